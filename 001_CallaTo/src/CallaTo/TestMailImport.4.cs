@@ -89,10 +89,10 @@ namespace CallaTo
                     try
                     {
                         #region getting xml file details
-                        List<ImportXmlData.PenddingXml> PenddxmlDetails = new List<ImportXmlData.PenddingXml>();
+                        List<ImportXmlData.PendingMailXML> PenddxmlDetails = new List<ImportXmlData.PendingMailXML>();
                         PenddxmlDetails = impXML.ReadToPendingMailXml();
                         int nxml = 0;
-                        foreach (ImportXmlData.PenddingXml pnddxml in PenddxmlDetails)
+                        foreach (ImportXmlData.PendingMailXML pnddxml in PenddxmlDetails)
                         {
                             if (nxml < Convert.ToInt32(pnddxml.ID))
                             {

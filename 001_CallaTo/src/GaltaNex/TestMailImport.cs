@@ -156,5 +156,18 @@ namespace CallaTo
                 releaseObject1(workSheet);
             }
         }
+
+        private void releaseObject1(object obj)
+        {
+            try
+            {
+                if (obj != null && System.Runtime.InteropServices.Marshal.IsComObject(obj))
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(obj);
+            }
+            catch (Exception ex)
+            {
+                WriteToLog("releaseObject1", ex.Message);
+            }
+        }
     }
 }

@@ -19,26 +19,6 @@ namespace CallaTo
 {
     public partial class TestMailImport
     {
-        #region Variable Declaration
-        public string Criteria = "";
-        public string UserId;
-        string connectionString;
-        string ReportId1;
-        string SerialNo1;
-        XmlTextWriter xmlWriterBrand;
-        XmlTextWriter xmlWriterCustClass;
-        XmlTextWriter xmlWriterArea;
-        String compname = "";
-        static System.IO.FileStream writer;
-        OdbcConnection conn = null;
-        DataSet dsSP;
-
-        string ss;
-        static string excelHeader = "font-family:calibri; font-Weight:bold;font-size:11pt";
-        static string excelTitle = "font-family:calibri; font-Weight:bold;font-size:12pt";
-        static string excelTD = "font-family:cambria; font-size:9pt; mso-number-format:\\#\\,\\#\\#0";
-        static string excelMainHeader = "background-color:white;font-family:Book Antiqua; font-Weight:bold;font-size:12pt";
-        #endregion
 
 
 

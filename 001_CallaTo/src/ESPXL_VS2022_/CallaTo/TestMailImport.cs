@@ -89,7 +89,7 @@ namespace CallaTo
         public string colGroup = "";
         private List<string> styleSheets;
         string aa = null, ss = null;
-        private static string excelHeader, excelTitle, excelTD, excelTotal, excelMainHeader,
+        private static string excelHeader = "font-family:calibri; font-Weight:bold;font-size:11pt", excelTitle = "font-family:calibri; font-Weight:bold;font-size:12pt", excelTD = "font-family:cambria; font-size:9pt; mso-number-format:\\#\\,\\#\\#0", excelTotal, excelMainHeader = "background-color:white;font-family:Book Antiqua; font-Weight:bold;font-size:12pt",
          excelTable, excelRed, excelGreen;
         private string strWinCss = "";
         bool uIdFlag = false;
