@@ -202,7 +202,6 @@ namespace SolbeRio
                 objListMaster = objImpXml.ReadToFavouriteReportXml();
 
                 dtFav = this.ToDataTable(objListMaster);
-                dtFav.ReadXml(strSAPLMailerPath + "//FavouriteReport.xml");
 
                 //WriteFavouriteUsersXML.
 
@@ -220,7 +219,6 @@ namespace SolbeRio
                 objListMasterFU = objImpXml.ReadToFavouriteReportUsersXml();
 
                 dtFavUSers = this.ToDataTable(objListMasterFU);
-                dtFavUSers.ReadXml(strSAPLMailerPath + "//FavouriteReportUsers.xml");
 
                 dtPostFav = new DataTable("POSTFAVOURITEREPORTS");
                

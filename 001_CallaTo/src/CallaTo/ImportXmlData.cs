@@ -101,7 +101,9 @@ namespace CallaTo
                 foreach (System.Reflection.PropertyInfo prop in typeof(PendingMailXML).GetProperties())
                 {
                     XmlElement child = doc.CreateElement(prop.Name);
-                    child.InnerText = (string)prop.GetValue(item, null) ?? "";
+                    string value = (string)prop.GetValue(item, null);
+                    if (!string.IsNullOrEmpty(value))
+                        child.InnerText = value;
                     node.AppendChild(child);
                 }
                 doc.DocumentElement.AppendChild(node);

@@ -1,0 +1,270 @@
+// Part of the SQL Server stand-in (see Program.cs): turns the T-SQL text that the programs send into
+// PostgreSQL statements. It rewrites only the T-SQL forms that PostgreSQL lacks:
+//   exec name args        -> select * from name(args)   (@p = v -> p => v)
+//   select top N ...      -> select ... limit N
+//   [name], "name"        -> "name" in lower case (T-SQL names ignore case), kept as written after AS
+//   N'text'               -> 'text'
+//   @param                -> $n (parameters of sp_executesql)
+//   begin/commit/rollback tran[saction] -> begin/commit/rollback;  set ... and use ... -> nothing
+// Everything else goes to PostgreSQL as it is; the schema supplies what T-SQL has and PostgreSQL names
+// otherwise (functions such as isnull, the sys.objects view, ...).
+using System.Text;
+
+namespace SqlServerStandIn;
+
+enum StatementKind { Sql, NoOp, Begin, Commit, Rollback }
+
+sealed class Statement
+{
+    public StatementKind Kind;
+    public string Text = "";
+    public List<int> Parameters = new();                       // $1.. -> index into the request's parameters
+    public Dictionary<string, string> Names = new();           // lower case -> as written, for column names
+}
+
+static class Sql
+{
+    enum T { Space, Str, Ident, Quoted, Var, Num, Sym, Semi }
+
+    sealed class Token
+    {
+        public T Kind;
+        public string Text;
+        public string Lower => Text.ToLowerInvariant();
+        public Token(T kind, string text) { Kind = kind; Text = text; }
+    }
+
+    static List<Token> Tokenize(string s)
+    {
+        var list = new List<Token>();
+        int i = 0;
+        while (i < s.Length)
+        {
+            char c = s[i];
+            int start = i;
+            if (char.IsWhiteSpace(c))
+            {
+                while (i < s.Length && char.IsWhiteSpace(s[i])) i++;
+                list.Add(new Token(T.Space, s[start..i]));
+            }
+            else if (c == '-' && i + 1 < s.Length && s[i + 1] == '-')
+            {
+                while (i < s.Length && s[i] != '\n') i++;
+                list.Add(new Token(T.Space, " "));
+            }
+            else if (c == '/' && i + 1 < s.Length && s[i + 1] == '*')
+            {
+                int end = s.IndexOf("*/", i + 2, StringComparison.Ordinal);
+                i = end < 0 ? s.Length : end + 2;
+                list.Add(new Token(T.Space, " "));
+            }
+            else if (c == '\'' || ((c == 'N' || c == 'n') && i + 1 < s.Length && s[i + 1] == '\''))
+            {
+                if (c != '\'') i++;
+                int open = i++;
+                while (i < s.Length)
+                {
+                    if (s[i] == '\'' && i + 1 < s.Length && s[i + 1] == '\'') i += 2;
+                    else if (s[i] == '\'') { i++; break; }
+                    else i++;
+                }
+                list.Add(new Token(T.Str, s[open..i]));
+            }
+            else if (c == '[' || c == '"')
+            {
+                char close = c == '[' ? ']' : '"';
+                var name = new StringBuilder();
+                i++;
+                while (i < s.Length)
+                {
+                    if (s[i] == close && i + 1 < s.Length && s[i + 1] == close) { name.Append(close); i += 2; }
+                    else if (s[i] == close) { i++; break; }
+                    else name.Append(s[i++]);
+                }
+                list.Add(new Token(T.Quoted, name.ToString()));
+            }
+            else if (c == '@')
+            {
+                i++;
+                while (i < s.Length && (char.IsLetterOrDigit(s[i]) || s[i] == '_' || s[i] == '@' || s[i] == '#')) i++;
+                list.Add(new Token(T.Var, s[start..i]));
+            }
+            else if (char.IsLetter(c) || c == '_' || c == '#')
+            {
+                while (i < s.Length && (char.IsLetterOrDigit(s[i]) || s[i] == '_' || s[i] == '#' || s[i] == '$')) i++;
+                list.Add(new Token(T.Ident, s[start..i]));
+            }
+            else if (char.IsDigit(c) || (c == '.' && i + 1 < s.Length && char.IsDigit(s[i + 1])))
+            {
+                while (i < s.Length && (char.IsDigit(s[i]) || s[i] == '.')) i++;
+                if (i < s.Length && (s[i] == 'e' || s[i] == 'E')) { i++; if (i < s.Length && (s[i] == '+' || s[i] == '-')) i++; while (i < s.Length && char.IsDigit(s[i])) i++; }
+                list.Add(new Token(T.Num, s[start..i]));
+            }
+            else if (c == ';')
+            {
+                i++;
+                list.Add(new Token(T.Semi, ";"));
+            }
+            else
+            {
+                i++;
+                if (i < s.Length && ((c == '<' && (s[i] == '=' || s[i] == '>')) || (c == '>' && s[i] == '=') || (c == '!' && (s[i] == '=' || s[i] == '<' || s[i] == '>')) || (c == ':' && s[i] == ':')))
+                    i++;
+                list.Add(new Token(T.Sym, s[start..i]));
+            }
+        }
+        return list;
+    }
+
+    // parameterNames: the names (with @) of the request's parameters, in order; empty for a plain batch
+    public static List<Statement> Translate(string text, IList<string> parameterNames)
+    {
+        var statements = new List<Statement>();
+        var current = new List<Token>();
+        foreach (var token in Tokenize(text))
+        {
+            if (token.Kind == T.Semi) { Add(statements, current, parameterNames); current = new List<Token>(); }
+            else current.Add(token);
+        }
+        Add(statements, current, parameterNames);
+        return statements;
+    }
+
+    static void Add(List<Statement> statements, List<Token> tokens, IList<string> parameterNames)
+    {
+        var words = tokens.Where(t => t.Kind != T.Space).ToList();
+        if (words.Count == 0) return;
+        var st = new Statement();
+        foreach (var t in words)
+            if ((t.Kind == T.Ident || t.Kind == T.Quoted) && !st.Names.ContainsKey(t.Lower)) st.Names[t.Lower] = t.Text;
+
+        string first = words[0].Kind == T.Ident ? words[0].Lower : "";
+        string second = words.Count > 1 && words[1].Kind == T.Ident ? words[1].Lower : "";
+        bool tran = second == "tran" || second == "transaction" || second == "work" || words.Count == 1;
+        if (first == "set" || first == "use") st.Kind = StatementKind.NoOp;
+        else if (first == "begin" && (second == "tran" || second == "transaction")) st.Kind = StatementKind.Begin;
+        else if (first == "commit" && tran) st.Kind = StatementKind.Commit;
+        else if (first == "rollback" && tran) st.Kind = StatementKind.Rollback;
+        else if (first == "exec" || first == "execute") st.Text = Exec(words, st, parameterNames);
+        else st.Text = Render(tokens, st, parameterNames);
+        statements.Add(st);
+    }
+
+    // exec [schema.]name [arg [, arg ...]]  ->  select * from [schema.]name(arg, ...)
+    static string Exec(List<Token> words, Statement st, IList<string> parameterNames)
+    {
+        int i = 1;
+        var name = new StringBuilder();
+        while (i < words.Count && (words[i].Kind == T.Ident || words[i].Kind == T.Quoted))
+        {
+            name.Append(words[i].Kind == T.Quoted ? Quote(words[i].Text.ToLowerInvariant()) : words[i].Text);
+            if (++i >= words.Count || words[i].Text != ".") break;
+            name.Append('.');
+            i++;
+        }
+        var args = new List<string>();
+        var arg = new List<Token>();
+        int depth = 0;
+        for (; i <= words.Count; i++)
+        {
+            if (i == words.Count || (words[i].Text == "," && depth == 0))
+            {
+                if (arg.Count > 0)
+                {
+                    if (arg.Count > 2 && arg[0].Kind == T.Var && arg[1].Text == "=")
+                        args.Add(arg[0].Text.Substring(1).ToLowerInvariant() + " => " + Render(Spaced(arg.Skip(2)), st, parameterNames));
+                    else
+                        args.Add(Render(Spaced(arg), st, parameterNames));
+                }
+                arg = new List<Token>();
+                continue;
+            }
+            if (words[i].Text == "(") depth++;
+            if (words[i].Text == ")") depth--;
+            arg.Add(words[i]);
+        }
+        return "select * from " + name + "(" + string.Join(", ", args) + ")";
+    }
+
+    static List<Token> Spaced(IEnumerable<Token> words)
+    {
+        var list = new List<Token>();
+        foreach (var w in words) { list.Add(w); list.Add(new Token(T.Space, " ")); }
+        return list;
+    }
+
+    static string Render(List<Token> tokens, Statement st, IList<string> parameterNames)
+    {
+        var output = new StringBuilder();
+        var limits = new Dictionary<int, string>();
+        int depth = 0;
+        Token previous = null, beforePrevious = null;
+        for (int i = 0; i < tokens.Count; i++)
+        {
+            var t = tokens[i];
+            if (t.Kind == T.Space) { output.Append(t.Text); continue; }
+
+            if (t.Kind == T.Ident && t.Lower == "top" && previous != null &&
+                (previous.Lower == "select" || ((previous.Lower == "distinct" || previous.Lower == "all") && beforePrevious?.Lower == "select")))
+            {
+                int j = Next(tokens, i);
+                bool paren = j < tokens.Count && tokens[j].Text == "(";
+                if (paren) j = Next(tokens, j);
+                if (j < tokens.Count && (tokens[j].Kind == T.Num || tokens[j].Kind == T.Var))
+                {
+                    limits[depth] = tokens[j].Kind == T.Var ? Parameter(tokens[j], st, parameterNames) : tokens[j].Text;
+                    if (paren) j = Next(tokens, j);
+                    i = j;
+                    continue;
+                }
+            }
+
+            if (t.Text == "(") depth++;
+            if (t.Text == ")")
+            {
+                if (limits.Remove(depth, out var n)) output.Append(" limit " + n + " ");
+                depth--;
+            }
+
+            switch (t.Kind)
+            {
+                case T.Quoted:
+                    output.Append(Quote(previous != null && previous.Lower == "as" ? t.Text : t.Text.ToLowerInvariant()));
+                    break;
+                case T.Str:
+                    output.Append(t.Text[0] == '\'' ? t.Text : t.Text.Substring(1));
+                    break;
+                case T.Var:
+                    output.Append(Parameter(t, st, parameterNames));
+                    break;
+                default:
+                    output.Append(t.Text);
+                    break;
+            }
+            beforePrevious = previous;
+            previous = t;
+        }
+        if (limits.Remove(0, out var last)) output.Append(" limit " + last);
+        return output.ToString();
+    }
+
+    static int Next(List<Token> tokens, int i)
+    {
+        i++;
+        while (i < tokens.Count && tokens[i].Kind == T.Space) i++;
+        return i;
+    }
+
+    static string Parameter(Token t, Statement st, IList<string> parameterNames)
+    {
+        int index = -1;
+        for (int k = 0; k < parameterNames.Count; k++)
+            if (string.Equals(parameterNames[k], t.Text, StringComparison.OrdinalIgnoreCase)) { index = k; break; }
+        if (index < 0) return t.Text;
+        int local = st.Parameters.IndexOf(index);
+        if (local < 0) { st.Parameters.Add(index); local = st.Parameters.Count - 1; }
+        return "$" + (local + 1);
+    }
+
+    static string Quote(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
+}
