@@ -14,6 +14,7 @@ run=${SOLBERIO_RUN:-/tmp/solberio}
 pgport=55432
 sqlport=11433
 pgbin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
+export PGOPTIONS="-c client_min_messages=warning"
 psql_=(psql -h 127.0.0.1 -p $pgport -U postgres -X -q -v ON_ERROR_STOP=1)
 
 as_pg() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi; }
