@@ -12,13 +12,15 @@ create table winstylesheet (
     cssproperty varchar(2000) not null
 );
 
+-- users: type 1 and 2 get the criteria-engine trees; parentid is the user above (fnGetUserChildren)
 create table usermaster (
     id varchar(15) primary key,
     name varchar(200) not null default '',
     type varchar(2) not null default '3',
     areaid varchar(15),
     emailid varchar(200) not null default '',
-    branchid varchar(15) not null default ''
+    branchid varchar(15) not null default '',
+    parentid varchar(15)
 );
 
 -- report controls (control ids of reports and of report columns) and their display names
@@ -56,4 +58,124 @@ create table dashboard (
 create table storedprocedurewhereclause (
     id varchar(50) not null,
     whereclause text
+);
+
+-- masters ---------------------------------------------------------------------------------------
+
+-- the values of the groupings: AREA (the areas of areatree), CUSTOMERCLASS, LICENCETYPE, OCTROIZONE,
+-- BRAND, ITEMTYPE, BRANCH, ...
+create table subgroupmaster (
+    id varchar(15) primary key,
+    name varchar(200) not null,
+    alias varchar(50) not null default '',
+    groupid varchar(30) not null
+);
+
+-- the area tree: level 1 is the top (000000000000001), level 2 the zones; names in subgroupmaster
+create table areatree (
+    areaid varchar(15) primary key,
+    parentid varchar(15),
+    levelid int not null
+);
+
+create table customermaster (
+    id varchar(15) primary key,
+    name varchar(200) not null,
+    licenceno varchar(50) not null default '',
+    address varchar(500) not null default '',
+    active boolean not null default true
+);
+
+-- a customer's value of each grouping (groupid AREA, CUSTOMERCLASS, LICENCETYPE, OCTROIZONE)
+create table customerdetails (
+    customerid varchar(15) not null,
+    groupid varchar(30) not null,
+    subgroupid varchar(15) not null,
+    primary key (customerid, groupid)
+);
+
+-- which user (salesman) serves which customer
+create table customerdivisionsalesman (
+    customerid varchar(15) not null,
+    userid varchar(15) not null,
+    divisionid varchar(15) not null default ''
+);
+
+create table itemmaster (
+    id varchar(15) primary key,
+    name varchar(200) not null,
+    bottlepercase int not null default 12,
+    active boolean not null default true
+);
+
+-- an item's value of each grouping (groupid BRAND, ITEMTYPE)
+create table itemdetails (
+    itemid varchar(15) not null,
+    groupid varchar(30) not null,
+    subgroupid varchar(15) not null,
+    primary key (itemid, groupid)
+);
+
+-- distributors: erpcode is the code in their data files' names; userid the user who looks after them
+create table distributormaster (
+    id varchar(15) primary key,
+    name varchar(200) not null,
+    erpcode varchar(30) not null,
+    userid varchar(15),
+    areaid varchar(15),
+    transfercode varchar(30) not null default ''
+);
+
+-- transactions (posted from the distributors' files) -------------------------------------------
+
+create table sales (
+    distributorid varchar(15) not null,
+    vouchernumber varchar(30) not null,
+    voucherdate timestamp not null,
+    customerid varchar(15) not null,
+    itemid varchar(15) not null,
+    salequantity numeric(18, 4) not null default 0,
+    freequantity numeric(18, 4) not null default 0,
+    chalannumber varchar(30) not null default '',
+    chalandate timestamp,
+    packing numeric(10, 2) not null default 0,
+    prst numeric(18, 2) not null default 0,
+    expirydate timestamp
+);
+
+-- purchases: customerid is the supplier
+create table purchases (like sales including defaults);
+
+-- adjustments (other transactions)
+create table othertransaction (like sales including defaults);
+
+-- the audit log of the web front end
+create table auditlog (
+    id serial primary key,
+    operation varchar(50) not null,
+    pagename varchar(100) not null,
+    executive varchar(100) not null,
+    logdate timestamp not null default localtimestamp(0),
+    ipaddress varchar(50) not null default '',
+    masterid varchar(50) not null default '',
+    mastername varchar(200) not null default '',
+    oldvalue varchar(2000) not null default '',
+    newvalue varchar(2000) not null default '',
+    operationvia varchar(50) not null default 'Web'
+);
+
+-- the field force (SelSalix mini): attendance and customer calls of each user
+create table attendance (
+    userid varchar(15) not null,
+    attendancedate date not null,
+    intime timestamp,
+    outtime timestamp,
+    primary key (userid, attendancedate)
+);
+
+create table customercalls (
+    userid varchar(15) not null,
+    customerid varchar(15) not null,
+    starttime timestamp not null,
+    endtime timestamp not null
 );

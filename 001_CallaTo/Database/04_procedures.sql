@@ -34,17 +34,22 @@ returns boolean language sql stable as $$
 $$;
 
 -- The reports of one run: a row for each user of each scheduled favourite (Action 1) that is due.
--- script is the favourite's Criteria: the SQL statement that gives the report's data; ExecutedOn is
--- this run's time, which the run writes back into the favourite file.
+-- script is the favourite's Criteria: the SQL statement that gives the report's data; OutputFileName
+-- is <user>_<title> <date> (the run puts its time in place of the date); copyfileto lists, as
+-- "<favourite>_<user>,", the users who get a pre-processed copy of the report (IsPreProcessed 1); ExecutedOn is
+-- this run's time, which the run writes back into the favourite file; GraphType the chart of format 5.
 create function prpostfavouritereport(fav favouritereporttype[], favusers favouritereportuserstype[])
 returns table ("Id" int, "FavouriteId" varchar, "cdate" timestamp, "script" text, "format" varchar,
                "Executed" boolean, "ExecutedOn" timestamp, "OutputFileName" varchar, "mailto" varchar,
-               "copyfileto" varchar, "SendMailAs" varchar, "ControlId" numeric(18, 3))
+               "copyfileto" varchar, "SendMailAs" varchar, "ControlId" numeric(18, 3), "GraphType" varchar)
 language sql stable as $$
     select (row_number() over (order by f.id, u.userid))::int, f.id, localtimestamp(0), f.criteria, f.format,
            false, localtimestamp(0),
-           (u.userid || '_' || f.reporttitle)::varchar, m.emailid, ''::varchar,
-           coalesce(nullif(trim(f.sendmailas), ''), '2')::varchar, nullif(trim(f.controlid), '')::numeric(18, 3)
+           (u.userid || '_' || f.reporttitle || ' ' || to_char(current_date, 'DD-Mon-YYYY'))::varchar, m.emailid,
+           coalesce((select string_agg(f.id || '_' || p.userid || ',', '' order by p.userid) from unnest(favusers) p
+                     where p.favouriteid = f.id and p.ispreprocessed = '1'), '')::varchar,
+           coalesce(nullif(trim(f.sendmailas), ''), '2')::varchar, nullif(trim(f.controlid), '')::numeric(18, 3),
+           coalesce(u.graphtype, '')::varchar
     from unnest(fav) f
     join unnest(favusers) u on u.favouriteid = f.id
     join usermaster m on m.id = u.userid

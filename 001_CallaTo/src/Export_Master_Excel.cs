@@ -510,7 +510,7 @@ namespace CallaTo
                         break;
 
                 }
-                if (format != "Graph" && format != "5" && format != "pivot" && format != "11" && format != "12")
+                if (format != "Graph" && format != "5" && format != "Gif" && format != "pivot" && format != "11" && format != "12")
                 {
                     WriteToLog("Excel Favourite Report", "Before Checking File Exist For Path " + rptPath + rptName);
                     if (CopyToFiles != "")
@@ -534,7 +534,7 @@ namespace CallaTo
 
                         string[] FileList = CopyToFiles.Split(',');
 
-                        for (int d = 1; d < FileList.Length - 1; d++)
+                        for (int d = 0; d < FileList.Length - 1; d++)
                         {
                             string source_path = rptPath + rptName;
                             String target_path = rptPath + FileList[d].ToString() + "_PREPROCESSED." + format;

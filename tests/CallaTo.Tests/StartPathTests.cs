@@ -13,7 +13,6 @@ namespace CallaTo.Tests
     {
         public StartPathTests()
         {
-            TestDatabase.Execute("delete from usermaster");
             TestDatabase.WriteFavourites(new string[0], new string[0]);
         }
 
@@ -85,9 +84,8 @@ namespace CallaTo.Tests
         [Fact]
         public void CreatePostFavouriteXmlReturnsWhatPrPostFavouriteReportGivesBack()
         {
-            TestDatabase.Execute("insert into usermaster (id, name, type, emailid) values ('U001', 'Asha', '1', 'asha@example.com')");
             TestDatabase.WriteFavourites(new[] { "000000000000004|579.000|Market Performance|exec prX|4|1|1||2" },
-                new[] { "000000000000004|U001|False||0|1" });
+                new[] { "000000000000004|SM01|False||0|1" });
 
             DataTable posted = Form().createPostFavouriteXML();
 
@@ -95,8 +93,8 @@ namespace CallaTo.Tests
             DataRow row = posted.Rows[0];
             Assert.Equal("000000000000004", row["FavouriteId"]);
             Assert.Equal("exec prX", row["script"]);
-            Assert.Equal("asha@example.com", row["mailto"]);
-            Assert.Equal("U001_Market Performance", row["OutputFileName"]);
+            Assert.Equal("sm01@solberio.example", row["mailto"]);
+            Assert.Equal("SM01_Market Performance " + DateTime.Today.ToString("dd-MMM-yyyy"), row["OutputFileName"]);
             Assert.Equal("579.000", row["ControlId"].ToString());
             Assert.False((bool)row["Executed"]);
         }
@@ -110,9 +108,8 @@ namespace CallaTo.Tests
             Assert.Contains("nosuchcolumn", TestDatabase.ReportLog);
 
             // SqlClient: prPostFavouriteReport fails on a favourite whose ExecutedOn is no date; the form logs the SqlException
-            TestDatabase.Execute("insert into usermaster (id, name, type, emailid) values ('U001', 'Asha', '1', 'asha@example.com')");
             TestDatabase.WriteFavourites(new[] { "000000000000004|501.000|Sales|select 1|1|1|1|no date|2" },
-                new[] { "000000000000004|U001|False||0|1" });
+                new[] { "000000000000004|SM01|False||0|1" });
 
             DataTable posted = Form().createPostFavouriteXML();
 

@@ -12,7 +12,7 @@ namespace CallaTo.Tests
     // The tests' database (solberio_test, through the SQL Server stand-in) and the folders that its settings name
     static class TestDatabase
     {
-        public static string ConnectionString { get { return ConfigurationManager.AppSettings["ConnectionString"]; } }
+        public static string ConnectionString { get { return ConfigurationSettings.AppSettings["ConnectionString"]; } }
 
         public static void Execute(string sql, params object[] values)
         {

@@ -126,6 +126,7 @@ namespace CallaTo
                         WriteToLog("ProcessData", "Inside Pre Processed Report");
                         rptTitle = dr["OutputFileName"].ToString().Substring(dr["OutputFileName"].ToString().IndexOf("_") + 1);
                         format = dr["format"].ToString();
+                        GraphType = dr["GraphType"].ToString();
 
                         strScript = "";
                         strScript = dr["script"].ToString();

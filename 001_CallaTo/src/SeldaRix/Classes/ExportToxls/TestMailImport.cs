@@ -636,7 +636,7 @@ namespace CallaTo
                             break;
                         }
                 }
-                if (format != "Graph" && format != "5" && format != "pivot" && format != "11" && format != "12")
+                if (format != "Graph" && format != "5" && format != "gif" && format != "pivot" && format != "11" && format != "12" && format != "xlsx")
                 {
 
                     WriteToLog("Excel Favourite Report", "Before Checking File Exist For Path " + rptPath + rptName);
