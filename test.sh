@@ -6,14 +6,14 @@ set -u
 cd "$(dirname "$0")"
 dotnet build SolbeRio.sln -nologo -v q || exit 1
 bash stubs/start.sh --fresh solberio_test || exit 1
-psql -h 127.0.0.1 -p 55432 -U postgres -X -q -v ON_ERROR_STOP=1 -d solberio_test -f tests/CallaTo.Tests/Data/sample.sql || exit 1
+psql -h 127.0.0.1 -p "${SOLBERIO_PGPORT:-55432}" -U postgres -X -q -v ON_ERROR_STOP=1 -d solberio_test -f tests/CallaTo.Tests/Data/sample.sql || exit 1
 
 # The tests run in the runner's own application domain, as SolbeRio runs in its own: there the
 # appSettings survive System.Web's configuration (HttpUtility), which they don't in a second domain.
 # So the runner gets the tests' App.config as its own config.
 rm -rf TestResults && mkdir -p TestResults
 cp -r "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48" TestResults/runner
-cp tests/CallaTo.Tests/App.config TestResults/runner/xunit.console.exe.config
+sed "s/11433/${SOLBERIO_SQLPORT:-11433}/" tests/CallaTo.Tests/App.config > TestResults/runner/xunit.console.exe.config
 xvfb-run -a mono TestResults/runner/xunit.console.exe tests/CallaTo.Tests/bin/Debug/net48/CallaTo.Tests.dll \
   -noappdomain -noshadow -xml TestResults/results.xml "$@"
 rc=$?

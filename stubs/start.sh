@@ -7,12 +7,13 @@
 #   bash stubs/start.sh --fresh NAME     start, and create the database NAME anew (the tests' database),
 #                                        its folders under <run>/NAME/
 # The run folder (SOLBERIO_RUN, default /tmp/solberio/) holds the cluster, the logs and the folders
-# that the settings name (reports/, import/, mailer/, dashboard/).
+# that the settings name (reports/, import/, mailer/, dashboard/). SOLBERIO_PGPORT and SOLBERIO_SQLPORT
+# move the two servers (a second set beside the first; the configs name 11433).
 set -eu
 root=$(cd "$(dirname "$0")/.." && pwd)
 run=${SOLBERIO_RUN:-/tmp/solberio}
-pgport=55432
-sqlport=11433
+pgport=${SOLBERIO_PGPORT:-55432}
+sqlport=${SOLBERIO_SQLPORT:-11433}
 pgbin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 export PGOPTIONS="-c client_min_messages=warning"
 psql_=(psql -h 127.0.0.1 -p $pgport -U postgres -X -q -v ON_ERROR_STOP=1)

@@ -38,7 +38,7 @@ namespace CallaTo.Tests
             Directory.CreateDirectory(Path.Combine(folder, "treeImgs"));
             foreach (string file in new[] { "SolbeRio.exe", "CallaTo.dll", "DotNetZip.dll", "Microsoft.Office.Interop.Excel.dll" })
                 File.Copy(Path.Combine(bin, file), Path.Combine(folder, file));
-            File.Copy(Path.Combine(bin, "CallaTo.Tests.dll.config"), Path.Combine(folder, "SolbeRio.exe.config"));
+            File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, Path.Combine(folder, "SolbeRio.exe.config"));
             int logLength = TestDatabase.FavouriteLog.Length;
 
             ProcessStartInfo start = new ProcessStartInfo("mono", "SolbeRio.exe") { WorkingDirectory = folder, UseShellExecute = false };
