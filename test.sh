@@ -6,7 +6,9 @@ set -u
 cd "$(dirname "$0")"
 dotnet build SolbeRio.sln -nologo -v q || exit 1
 bash stubs/start.sh --fresh solberio_test || exit 1
-psql -h 127.0.0.1 -p "${SOLBERIO_PGPORT:-55432}" -U postgres -X -q -v ON_ERROR_STOP=1 -d solberio_test -f tests/CallaTo.Tests/Data/sample.sql || exit 1
+for data in tests/CallaTo.Tests/Data/*.sql; do
+  psql -h 127.0.0.1 -p "${SOLBERIO_PGPORT:-55432}" -U postgres -X -q -v ON_ERROR_STOP=1 -d solberio_test -f "$data" || exit 1
+done
 
 # The tests run in the runner's own application domain, as SolbeRio runs in its own: there the
 # appSettings survive System.Web's configuration (HttpUtility), which they don't in a second domain.
