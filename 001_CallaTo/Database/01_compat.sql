@@ -3,6 +3,8 @@
 create schema if not exists dbo;
 create schema if not exists sys;
 alter database :"DBNAME" set search_path = dbo, public;
+-- the files may name functions of later files
+set check_function_bodies = off;
 set search_path = dbo, public;
 
 -- sys.objects: the procedures (PL/pgSQL functions), tables and views of dbo

@@ -149,6 +149,25 @@ create table purchases (like sales including defaults);
 -- adjustments (other transactions)
 create table othertransaction (like sales including defaults);
 
+-- the distributors' closing stock of an item on a day (the latest row on or before a date is the stock then)
+create table stock (
+    distributorid varchar(15) not null,
+    itemid varchar(15) not null,
+    stockdate date not null,
+    quantity numeric(18, 4) not null default 0,
+    primary key (distributorid, itemid, stockdate)
+);
+
+-- a user's monthly target of a brand, in cases and in value
+create table targets (
+    userid varchar(15) not null,
+    brandid varchar(15) not null,
+    targetmonth date not null,
+    targetcases numeric(18, 2) not null default 0,
+    targetvalue numeric(18, 2) not null default 0,
+    primary key (userid, brandid, targetmonth)
+);
+
 -- the audit log of the web front end
 create table auditlog (
     id serial primary key,

@@ -88,6 +88,15 @@ insert into purchases (distributorid, vouchernumber, voucherdate, customerid, it
 insert into othertransaction (distributorid, vouchernumber, voucherdate, customerid, itemid, salequantity, freequantity, prst) values
     ('000000000000101', 'A1001', current_date - 1, 'C001', 'I002', -2, 0, 240);
 
+insert into stock (distributorid, itemid, stockdate, quantity) values
+    ('000000000000101', 'I001', current_date - 3, 150), ('000000000000101', 'I001', current_date, 84),
+    ('000000000000101', 'I002', current_date, 200), ('000000000000101', 'I003', current_date, 6),
+    ('000000000000102', 'I001', current_date, 36), ('000000000000102', 'I003', current_date, 30);
+
+insert into targets (userid, brandid, targetmonth, targetcases, targetvalue) values
+    ('SM01', 'BR01', date_trunc('month', current_date), 10, 110000), ('SM01', 'BR02', date_trunc('month', current_date), 4, 34000),
+    ('SM02', 'BR01', date_trunc('month', current_date), 5, 56000), ('SM02', 'BR02', date_trunc('month', current_date), 4, 34000);
+
 insert into auditlog (operation, pagename, executive, logdate, ipaddress, masterid, mastername, oldvalue, newvalue) values
     ('Update', 'Customer Master', 'ADMIN', current_date + time '10:15', '127.0.0.1', 'C001', 'Andheri Wine Shop', 'FL2/000', 'FL2/001'),
     ('Insert', 'Item Master', 'ADMIN', current_date + time '11:00', '127.0.0.1', 'I003', 'Silver Gin 750ml', '', 'Silver Gin 750ml');
