@@ -63,7 +63,7 @@ fi
 if ! listening $sqlport; then
   dll="$root/stubs/SqlServer/bin/Debug/net10.0/SqlServerStandIn.dll"
   [ -f "$dll" ] || dotnet build "$root/stubs/SqlServer" -nologo -v q >/dev/null
-  setsid nohup dotnet "$dll" $sqlport "Host=127.0.0.1;Port=$pgport;Username=postgres;Maximum Pool Size=250" \
+  setsid nohup dotnet "$dll" $sqlport "Host=127.0.0.1;Port=$pgport;Username=postgres;Maximum Pool Size=250;Include Error Detail=true" \
     >"$run/sqlserver.log" 2>&1 < /dev/null &
   echo $! > "$run/sqlserver.pid"
   for _ in $(seq 60); do listening $sqlport && break; sleep 0.5; done

@@ -26,3 +26,7 @@ create function dbo.object_id(objectname text) returns int language sql stable a
 $$;
 
 create function dbo.getdate() returns timestamp language sql stable as $$ select localtimestamp(3) $$;
+
+-- a bit column compared with 1 or 0 (isdashboard=1)
+create function dbo.booleqint(boolean, integer) returns boolean language sql immutable as $$ select $1 = ($2 <> 0) $$;
+create operator dbo.= (leftarg = boolean, rightarg = integer, function = dbo.booleqint);

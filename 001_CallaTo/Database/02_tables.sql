@@ -29,6 +29,38 @@ create table reportcontrolmaster (
     controlname varchar(200) not null
 );
 
+-- the favourite reports of the web front end (FavouriteReport.xml and FavouriteReportUsers.xml of the
+-- mailer folder hold the same) and the users who get them
+create table favouritereport (
+    id varchar(15) primary key,
+    controlid numeric(18, 3) not null,
+    userid varchar(15) not null,
+    reporttitle varchar(500) not null,
+    criteria text not null default '',
+    format varchar(20) not null default '1',
+    action varchar(2) not null default '0',
+    frequency varchar(2) not null default '0',
+    executedon timestamp,
+    executeperuser varchar(2) not null default '0',
+    iscompanydashboard varchar(5) not null default 'False',
+    sendmailas varchar(2) not null default '2',
+    dayfrequency varchar(10) not null default '',
+    sendat varchar(10) not null default '',
+    timefrequency varchar(10) not null default '',
+    startendtime varchar(20) not null default '',
+    criteriacontrolvalue text not null default ''
+);
+
+create table favouritereportusers (
+    favouriteid varchar(15) not null,
+    userid varchar(15) not null,
+    isdashboard boolean not null default false,
+    graphtype varchar(20) not null default '',
+    ispreprocessed boolean not null default false,
+    displayorder int not null default 0,
+    primary key (favouriteid, userid)
+);
+
 -- favourites posted for one run (read by position: see TestMailImport.processDataUsingPostTableXML)
 create table postfavouritereportmaster (
     id serial primary key,

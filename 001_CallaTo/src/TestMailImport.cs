@@ -465,6 +465,7 @@ namespace CallaTo
                 {
                     TSMFlag = additionalObj.ToString();
                 }
+                conn.Close();
 
                 if (TSMFlag != "0")
                 {
@@ -493,11 +494,11 @@ namespace CallaTo
                 rptName = UserName + "MTDYTDGrowth Report" + strSuffix;
 
                 if (ExcelDataset == "Excel")
-                    excel(dsSP, rptName, "MTD Report", rptTitle, format);
+                    excel(ds, rptName, "MTD Report", rptTitle, format);
                 else if (ExcelDataset == "DASHBOARD")
                 {
                     rptName = "DASHBOARD_" + UserId;
-                    excel(dsSP, "DASHBOARD_" + UserId, "MTD Report", rptTitle, "1");
+                    excel(ds, "DASHBOARD_" + UserId, "MTD Report", rptTitle, "1");
                 }
                 else
                     dsDashBoard = ds;

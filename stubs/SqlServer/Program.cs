@@ -11,7 +11,7 @@ using System.Net.Sockets;
 using SqlServerStandIn;
 
 int port = args.Length > 0 ? int.Parse(args[0]) : 11433;
-string postgres = args.Length > 1 ? args[1] : "Host=127.0.0.1;Port=55432;Username=postgres;Maximum Pool Size=200";
+string postgres = args.Length > 1 ? args[1] : "Host=127.0.0.1;Port=55432;Username=postgres;Maximum Pool Size=200;Include Error Detail=true";
 
 var listener = new TcpListener(IPAddress.Loopback, port);
 listener.Start();

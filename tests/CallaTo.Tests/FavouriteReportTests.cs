@@ -98,7 +98,7 @@ namespace CallaTo.Tests
             Assert.Contains("<td align=\"left\">Andheri Bar</td><td>96.0000</td>", ReportText("ADMIN_Format Html*.html"));
             Assert.Contains("Andheri Bar", ReportText("ADMIN_Format Xls*.xls"));
             Assert.Contains("Colaba Bar", ReportText("ADMIN_Format Txt*.txt"));
-            Assert.Contains("Andheri Wine Shop,36.0000,1.0000", ReportText("ADMIN_Format Csv*.csv"));
+            Assert.Contains("Andheri Wine Shop,84.0000,1.0000", ReportText("ADMIN_Format Csv*.csv"));
             Assert.StartsWith("GIF8", ReportText("ADMIN_Format Graph*.Gif"));
             Assert.StartsWith("GIF8", ReportText("ADMIN_Format Gif*.Gif"));
             using (System.IO.Compression.ZipArchive xlsx = System.IO.Compression.ZipFile.OpenRead(Report("ADMIN_Format Xlsx*.xlsx")))

@@ -340,6 +340,7 @@ namespace CallaTo
                     DataTable dtReportTitle = dv.ToTable("Final");
                     rptTitle = dtReportTitle.Rows[0]["ReportTitle"].ToString();
                     UserId = dtFavrpt.Rows[j]["USERID"].ToString();
+                    pubReportId = dtFavrpt.Rows[j]["FavouriteId"].ToString();
 
 
                     Criteria = dtReportTitle.Rows[0]["Criteria"].ToString();
@@ -435,9 +436,9 @@ namespace CallaTo
                         {
                             if (Convert.ToInt32(controlId) == 509)
                                 excel(dsReport, rptName, compname, rptTitle, "6");
-                            if (Convert.ToInt32(controlId) == 517)
-                                excel(dsReport, rptName, compname, rptTitle, "7");
-                            if (Convert.ToInt32(controlId) == 537)
+                            else if (Convert.ToInt32(controlId) == 517)
+                                excel(dsReport, rptName, compname, rptTitle, "8");
+                            else if (Convert.ToInt32(controlId) == 537)
                                 excel(dsReport, rptName, compname, rptTitle, "9");
                             else
                                 excel(dsReport, rptName, compname, rptTitle, "1");

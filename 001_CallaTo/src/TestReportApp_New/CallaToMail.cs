@@ -24,7 +24,6 @@ using System.Web;
                 OdbcDataReader reader1 = null;
                 string sqlCmd = "";
                 this.conn = new OdbcConnection(this.connectionString);
-                this.conn.Open();
 
                 string lastNDays = string.Empty;
                 string[] strArray;
@@ -167,6 +166,7 @@ using System.Web;
                 cmd1.Parameters.AddWithValue("@Id", (object)pubReportId ?? string.Empty);
                 reader1 = cmd1.ExecuteReader();
                 reader1.Read();
+                this.conn.Close();
                
                 string originalCritiria = criteria; 
                 string[] strArray = new string[19];
@@ -310,6 +310,7 @@ using System.Web;
                 reader1 = cmd1.ExecuteReader();
                 reader1.Read();
                 string originalCritiria = reader1["criteria"].ToString();
+                this.conn.Close();
 
                 string[] strArray = new string[8];
                 strArray = originalCritiria.Split('_');

@@ -78,7 +78,8 @@ insert into sales (distributorid, vouchernumber, voucherdate, customerid, itemid
     ('000000000000101', 'S1003', current_date - 2, 'C003', 'I001', 36, 0, 900),
     ('000000000000102', 'S2001', current_date, 'C002', 'I001', 12, 0, 960),
     ('000000000000102', 'S2002', current_date - 1, 'C002', 'I003', 24, 2, 710),
-    ('000000000000102', 'S2003', current_date - 40, 'C002', 'I001', 48, 0, 940);
+    ('000000000000102', 'S2003', current_date - 40, 'C002', 'I001', 48, 0, 940),
+    ('000000000000102', 'S2004', current_date - 1, 'C001', 'I002', 48, 0, 245);
 
 insert into purchases (distributorid, vouchernumber, voucherdate, customerid, itemid, salequantity, freequantity, prst) values
     ('000000000000101', 'P1001', current_date - 3, 'COMPANY', 'I001', 120, 0, 800),
@@ -87,6 +88,11 @@ insert into purchases (distributorid, vouchernumber, voucherdate, customerid, it
 
 insert into othertransaction (distributorid, vouchernumber, voucherdate, customerid, itemid, salequantity, freequantity, prst) values
     ('000000000000101', 'A1001', current_date - 1, 'C001', 'I002', -2, 0, 240);
+
+-- in the first days of a month, the lines of the last days stay in this month
+update sales set voucherdate = date_trunc('month', current_date) where voucherdate < date_trunc('month', current_date) and voucherdate > current_date - 10;
+update purchases set voucherdate = date_trunc('month', current_date) where voucherdate < date_trunc('month', current_date) and voucherdate > current_date - 10;
+update othertransaction set voucherdate = date_trunc('month', current_date) where voucherdate < date_trunc('month', current_date) and voucherdate > current_date - 10;
 
 insert into stock (distributorid, itemid, stockdate, quantity) values
     ('000000000000101', 'I001', current_date - 3, 150), ('000000000000101', 'I001', current_date, 84),

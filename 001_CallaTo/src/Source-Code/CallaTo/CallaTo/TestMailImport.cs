@@ -442,6 +442,7 @@ namespace CallaTo
             dr = cmd.ExecuteReader();
             dr.Read();
             string v_criteria = dr["criteria"].ToString();
+            conn.Close();
 
             try
             {
@@ -579,7 +580,6 @@ namespace CallaTo
             string fileName = "";
 
             conn = new OdbcConnection(connectionString);
-            conn.Open();
 
             string[] dummyVar = criteria.Trim().Split(' ');
 
