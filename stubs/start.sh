@@ -1,19 +1,22 @@
 #!/usr/bin/env bash
 # Starts, once, what SolbeRio and CallaTo need on this machine in place of the servers that can't be
 # had here: PostgreSQL (a cluster of its own, 127.0.0.1:55432), the database solberio loaded from
-# 001_CallaTo/Database, and the SQL Server stand-in (stubs/SqlServer, 127.0.0.1:11433).
+# 001_CallaTo/Database, the SQL Server stand-in (stubs/SqlServer, 127.0.0.1:11433) and the mail server
+# stand-in (stubs/smtp, 127.0.0.1:10025, keeping each mail under <run>/smtp/).
 # Safe to call twice: what runs already is left as it is.
 #   bash stubs/start.sh                  start, and create the database solberio if it is missing
 #   bash stubs/start.sh --fresh NAME     start, and create the database NAME anew (the tests' database),
 #                                        its folders under <run>/NAME/
 # The run folder (SOLBERIO_RUN, default /tmp/solberio/) holds the cluster, the logs and the folders
-# that the settings name (reports/, import/, mailer/, dashboard/). SOLBERIO_PGPORT and SOLBERIO_SQLPORT
-# move the two servers (a second set beside the first; the configs name 11433).
+# that the settings name (reports/, import/, mailer/, dashboard/). SOLBERIO_PGPORT, SOLBERIO_SQLPORT and
+# SOLBERIO_SMTPPORT move the three servers (a second set beside the first; the configs name 11433, the
+# setting SMTPPORTNO of a database loaded here names SOLBERIO_SMTPPORT).
 set -eu
 root=$(cd "$(dirname "$0")/.." && pwd)
 run=${SOLBERIO_RUN:-/tmp/solberio}
 pgport=${SOLBERIO_PGPORT:-55432}
 sqlport=${SOLBERIO_SQLPORT:-11433}
+smtpport=${SOLBERIO_SMTPPORT:-10025}
 pgbin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 export PGOPTIONS="-c client_min_messages=warning"
 psql_=(psql -h 127.0.0.1 -p $pgport -U postgres -X -q -v ON_ERROR_STOP=1)
@@ -46,7 +49,7 @@ load() {
   "${psql_[@]}" -d postgres -c "drop database if exists $1 with (force)" -c "create database $1"
   local files=()
   for f in "$root"/001_CallaTo/Database/*.sql; do files+=(-f "$f"); done
-  "${psql_[@]}" -d "$1" -v base="$2" "${files[@]}"
+  "${psql_[@]}" -d "$1" -v base="$2" -v smtpport=$smtpport "${files[@]}"
 }
 if [ "${1:-}" = --fresh ]; then
   mkdir -p "$run/$2"/{reports,dashboard,import,mailer,favouritedata}
@@ -68,4 +71,15 @@ if ! listening $sqlport; then
   echo $! > "$run/sqlserver.pid"
   for _ in $(seq 60); do listening $sqlport && break; sleep 0.5; done
   listening $sqlport || { echo "the SQL Server stand-in did not start: see $run/sqlserver.log" >&2; exit 1; }
+fi
+
+# the mail server stand-in: STARTTLS with a certificate of its own CA, which cert.sh makes trusted here
+# (Mono's store included), and AUTH with the SMTPUSERNAME and SMTPPASSWORD of 09_settings.sql
+if ! listening $smtpport; then
+  bash "$root/stubs/smtp/cert.sh" "$run/smtp"
+  setsid nohup /usr/bin/python3 "$root/stubs/smtp/smtp.py" $smtpport "$run/smtp" reports reports \
+    >"$run/smtp.log" 2>&1 < /dev/null &
+  echo $! > "$run/smtp.pid"
+  for _ in $(seq 40); do listening $smtpport && break; sleep 0.25; done
+  listening $smtpport || { echo "the mail server stand-in did not start: see $run/smtp.log" >&2; exit 1; }
 fi

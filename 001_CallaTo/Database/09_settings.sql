@@ -1,5 +1,6 @@
 -- 09: the settings rows and the report styles. Folders lie under the run folder that stubs/start.sh
--- passes as psql variable base (a Linux folder ending in '/').
+-- passes as psql variable base (a Linux folder ending in '/'); the mail server stand-in's port is psql
+-- variable smtpport.
 insert into settings (id, name) values
     -- folders
     ('REPORTPATH', :'base' || 'reports/'),
@@ -36,7 +37,7 @@ insert into settings (id, name) values
     ('MAILFROM', 'reports@solberio.example'),
     ('LOGFILEMAILID', 'admin@solberio.example'),
     ('SMTPSERVER', '127.0.0.1'),
-    ('SMTPPORTNO', '10025'),
+    ('SMTPPORTNO', :'smtpport'),
     ('SMTPAUTHENTICATE', '1'),
     ('SMTPUSERNAME', 'reports'),
     ('SMTPPASSWORD', 'reports'),
