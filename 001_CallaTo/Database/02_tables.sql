@@ -38,8 +38,8 @@ create table favouritereport (
     reporttitle varchar(500) not null,
     criteria text not null default '',
     format varchar(20) not null default '1',
-    action varchar(2) not null default '0',
-    frequency varchar(2) not null default '0',
+    action int not null default 0,
+    frequency int not null default 0,
     executedon timestamp,
     executeperuser varchar(2) not null default '0',
     iscompanydashboard varchar(5) not null default 'False',
@@ -59,6 +59,17 @@ create table favouritereportusers (
     ispreprocessed boolean not null default false,
     displayorder int not null default 0,
     primary key (favouriteid, userid)
+);
+
+-- the reports a user ran lately from the web front end
+create table recentreport (
+    id varchar(15) primary key,
+    userid varchar(15) not null,
+    controlid numeric(18, 3) not null,
+    reporttitle varchar(500) not null default '',
+    criteria text not null default '',
+    format varchar(20) not null default '1',
+    createdon timestamp not null default localtimestamp(0)
 );
 
 -- favourites posted for one run (read by position: see TestMailImport.processDataUsingPostTableXML)
@@ -108,6 +119,15 @@ create table areatree (
     areaid varchar(15) primary key,
     parentid varchar(15),
     levelid int not null
+);
+
+-- each area with its level and zone, refreshed from the area tree by prAreaLevelMaster
+create table arealevelmaster (
+    areaid varchar(15) primary key,
+    area varchar(200) not null,
+    levelid int not null,
+    zoneid varchar(15),
+    zone varchar(200)
 );
 
 create table customermaster (

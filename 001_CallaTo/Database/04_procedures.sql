@@ -55,3 +55,38 @@ language sql stable as $$
     join usermaster m on m.id = u.userid
     where f.action = '1' and fnfavouritedue(f.frequency, f.dayfrequency, f.sendat, f.executedon)
 $$;
+
+-- The same without table-valued parameters, from the FAVOURITEREPORT tables: posts the due favourites
+-- into POSTFAVOURITEREPORTMASTER for the next run (processDataUsingPostTable) and stamps them executed
+create function prpostfavouritereport() returns void language sql as $$
+    insert into postfavouritereportmaster (script, format, outputfilename, mailto, copyfileto, sendmailas)
+    select f.criteria, f.format, u.userid || '_' || f.reporttitle || ' ' || to_char(current_date, 'DD-Mon-YYYY'), m.emailid,
+           coalesce((select string_agg(f.id || '_' || p.userid || ',', '' order by p.userid) from favouritereportusers p
+                     where p.favouriteid = f.id and p.ispreprocessed), ''),
+           f.sendmailas
+    from favouritereport f join favouritereportusers u on u.favouriteid = f.id join usermaster m on m.id = u.userid
+    where f.action = 1 and fnfavouritedue(f.frequency::varchar, f.dayfrequency, f.sendat, to_char(f.executedon, 'YYYY-MM-DD HH24:MI'))
+    order by f.id, u.userid;
+    update favouritereport f set executedon = localtimestamp(0)
+    where f.action = 1 and fnfavouritedue(f.frequency::varchar, f.dayfrequency, f.sendat, to_char(f.executedon, 'YYYY-MM-DD HH24:MI'));
+$$;
+
+-- Dealer-wise favourites: once a day, each distributor's upload snapshot (prDumpReport '4': its sales,
+-- purchases and adjustments of the day) posted for the distributor's user, named
+-- "<user>_Upload Snapshot For <from> To <to>" (the run reads the user and the period from the name)
+create function prdealerwisefavouritereport() returns void language sql as $$
+    insert into postfavouritereportmaster (script, format, outputfilename, mailto, sendmailas)
+    select format('exec prDumpReport ''%s'',''4'',''%s'',''%s''', n.userid, n.day, n.day), '10', n.name, n.emailid, '2'
+    from (select distinct d.userid, u.emailid, to_char(current_date, 'DD-Mon-YYYY') as day,
+                 d.userid || '_Upload Snapshot For ' || to_char(current_date, 'DD-Mon-YYYY') || ' To ' || to_char(current_date, 'DD-Mon-YYYY') as name
+          from distributormaster d join usermaster u on u.id = d.userid where u.emailid <> '') n
+    where not exists (select 1 from postfavouritereportmaster p where p.outputfilename = n.name);
+$$;
+
+-- The area level master anew from the area tree: each area with its level and its zone
+create function prarealevelmaster() returns void language sql as $$
+    delete from arealevelmaster;
+    insert into arealevelmaster (areaid, area, levelid, zoneid, zone)
+    select a.areaid, s.name, a.levelid, z.zoneid, z.zone
+    from areatree a join subgroupmaster s on s.id = a.areaid left join vw_customerareatree z on z.areaid = a.areaid;
+$$;

@@ -43,8 +43,12 @@ tls.load_cert_chain(os.path.join(folder, "server.crt"), os.path.join(folder, "se
 
 
 def session():
-    return SMTP(KeepMail(), hostname="127.0.0.1", tls_context=tls, require_starttls=True,
-                authenticator=authenticate, auth_required=True, auth_require_tls=True)
+    server = SMTP(KeepMail(), hostname="127.0.0.1", tls_context=tls, require_starttls=True,
+                  authenticator=authenticate, auth_required=True, auth_require_tls=True)
+    # Mono's SmtpClient sends an html body (the report itself, SendMailAs 1) as it is, in lines longer
+    # than SMTP's 1000 characters, which servers commonly take
+    server.line_length_limit = 1 << 20
+    return server
 
 
 loop = asyncio.new_event_loop()

@@ -66,7 +66,7 @@ namespace CallaTo.Tests
         {
             DataTable posted = Run(new[] { "41|501.000|Customer Sales|" + CustomerSales + "|html|2" });
 
-            Assert.Single(posted.Rows);
+            Assert.Single(posted.Rows.Cast<DataRow>(), r => (string)r["FavouriteId"] == "000000000000041");
             string zip = Report("ADMIN_Customer Sales*.zip");
             using (Ionic.Zip.ZipFile archive = Ionic.Zip.ZipFile.Read(zip))
             {

@@ -40,6 +40,7 @@ namespace CallaTo.Tests
             TestDatabase.Execute("delete from postfavouritereportmaster");
             TestDatabase.Execute("insert into postfavouritereportmaster (script, format, outputfilename, mailto, sendmailas) values (?, 'html', 'ADMIN_Mailed Sales', 'boss@solberio.example', '2')", CustomerSales);
             string[] before = Mails();
+            TestDatabase.ClearMailLogs();
 
             new TestMailImport().processDataUsingPostTable("Excel", "", "", "", "", "");
 

@@ -70,6 +70,13 @@ namespace CallaTo.Tests
         }
 
         public static string FavouriteLog { get { return Log("ZylemFavouriteReportLog_"); } }
+
+        // the copies of the report log that a run keeps (MailLog<time to the second>.txt): a second run in
+        // the same second would find its copy there already
+        public static void ClearMailLogs()
+        {
+            foreach (string file in Directory.GetFiles(Setting("IMPORTPATH"), "\\Log\\MailLog*")) File.Delete(file);
+        }
         public static string ReportLog { get { return Log("reportsAndMailLog_"); } }
 
         // favourites in the mailer folder: each favourite is "Id|ControlId|ReportTitle|Criteria|Format|Action|Frequency|ExecutedOn|SendMailAs"

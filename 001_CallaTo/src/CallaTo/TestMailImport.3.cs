@@ -454,7 +454,7 @@ namespace CallaTo
                                             if (sendMail(mailID, rptPath + rptName, rptTitle))
                                             {
                                                 WriteToLog("ProcessData", "Before Updating FavouriteReport Table For Weekly");
-                                                updateFavouriteReport(reader["id"].ToString(), ControlId, UserId);
+                                                updateFavouriteReport(reader["FVId"].ToString(), ControlId, UserId);
                                                 WriteToLog("ProcessData", "After Updating FavouriteReport Table For Weekly");
                                             }
                                             else
@@ -489,7 +489,7 @@ namespace CallaTo
                                             if (sendMail(mailID, rptPath + rptName, rptTitle))
                                             {
                                                 WriteToLog("ProcessData", "Before Updating FavouriteReport Table For Fortnight");
-                                                updateFavouriteReport(reader["id"].ToString(), ControlId, UserId);
+                                                updateFavouriteReport(reader["FVId"].ToString(), ControlId, UserId);
                                                 WriteToLog("ProcessData", "After Updating FavouriteReport Table For Fortnight");
                                             }
                                             else
@@ -524,7 +524,7 @@ namespace CallaTo
                                             if (sendMail(mailID, rptPath + rptName, rptTitle))
                                             {
                                                 WriteToLog("ProcessData", "Before Updating FavouriteReport Table For Monthly");
-                                                updateFavouriteReport(reader["id"].ToString(), ControlId, UserId);
+                                                updateFavouriteReport(reader["FVId"].ToString(), ControlId, UserId);
                                                 WriteToLog("ProcessData", "After Updating FavouriteReport Table For Monthly");
                                             }
                                             else
@@ -559,7 +559,7 @@ namespace CallaTo
                                             if (sendMail(mailID, rptPath + rptName, rptTitle))
                                             {
                                                 WriteToLog("ProcessData", "Before Updating FavouriteReport Table For Quarterly");
-                                                updateFavouriteReport(reader["id"].ToString(), ControlId, UserId);
+                                                updateFavouriteReport(reader["FVId"].ToString(), ControlId, UserId);
                                                 WriteToLog("ProcessData", "After Updating FavouriteReport Table For Quarterly");
                                             }
                                             else
@@ -594,7 +594,7 @@ namespace CallaTo
                                             if (sendMail(mailID, rptPath + rptName, rptTitle))
                                             {
                                                 WriteToLog("ProcessData", "Before Updating FavouriteReport Table For HalfYearly");
-                                                updateFavouriteReport(reader["id"].ToString(), ControlId, UserId);
+                                                updateFavouriteReport(reader["FVId"].ToString(), ControlId, UserId);
                                                 WriteToLog("ProcessData", "After Updating FavouriteReport Table For HalfYearly");
                                             }
                                             else
@@ -628,7 +628,7 @@ namespace CallaTo
                                             if (sendMail(mailID, rptPath + rptName, rptTitle))
                                             {
                                                 WriteToLog("ProcessData", "Before Updating FavouriteReport Table For Yearly");
-                                                updateFavouriteReport(reader["id"].ToString(), ControlId, UserId);
+                                                updateFavouriteReport(reader["FVId"].ToString(), ControlId, UserId);
                                                 WriteToLog("ProcessData", "After Updating FavouriteReport Table For Yearly");
                                             }
                                             else

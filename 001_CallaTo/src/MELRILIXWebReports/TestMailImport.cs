@@ -548,6 +548,7 @@ namespace CallaTo
 
         public void execDashBoard()
         {
+            OdbcConnection conn = new OdbcConnection(connectionString);
             strSql = "select * from favouritereport where id in (select distinct favouriteid from favouritereportusers where isdashboard=1)";
             conn.Open();
             com = new OdbcCommand(strSql, conn);
