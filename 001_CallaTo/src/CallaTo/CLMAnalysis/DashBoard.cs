@@ -95,9 +95,9 @@ public class DashBoard {
             OdbcDataReader dr = cmd.ExecuteReader();
             while(dr.Read()) {
                 if(dr["SerialNo"].ToString() == "0")
-                    graphType = dr[5].ToString();
+                    graphType = dr[6].ToString();
                 if(dr["SerialNo"].ToString() == "1")
-                    reportTitle = dr[5].ToString();
+                    reportTitle = dr[6].ToString();
             }
             cmd.Dispose();
             dr.Dispose();
@@ -119,8 +119,8 @@ public class DashBoard {
             int j = 0;
             strDataValue = new string[dt.Rows.Count, 2];
             foreach(DataRow myRow in dt.Rows) {
-                strDataValue[j, 0] = myRow[3].ToString();
-                strDataValue[j, 1] = myRow[4].ToString();
+                strDataValue[j, 0] = myRow[4].ToString();
+                strDataValue[j, 1] = myRow[5].ToString();
                 j++;
             }
 
@@ -323,7 +323,7 @@ public class DashBoard {
         for(GroupCount = 0; GroupCount <= arryAmt.Length - 1; GroupCount++) {
             xLocalPos = xLocalPos + 5;
             SolidBrush myBrush = new SolidBrush(Color.FromArgb(rnd.Next(0, 255), rnd.Next(0, 255), rnd.Next(0, 255)));
-            singleAngle = (float.Parse(string.IsNullOrEmpty(arryAmt[GroupCount]) ? "0.0" : arryAmt[GroupCount]) / Convert.ToInt32(total)) * 360;
+            singleAngle = (float.Parse(string.IsNullOrEmpty(arryAmt[GroupCount]) ? "0.0" : arryAmt[GroupCount]) / Convert.ToSingle(total)) * 360;
             g.FillPie(myBrush, 20, 50, 200, 200, pieAngle1, singleAngle);
             g.DrawPie(Pens.Black, 20, 50, 200, 200, pieAngle1, singleAngle);
             if(Convert.ToDecimal(string.IsNullOrEmpty(arryAmt[GroupCount]) ? "0.0" : arryAmt[GroupCount]) != 0) {
@@ -351,6 +351,7 @@ public class DashBoard {
 
         DataTable dt = dSet.Tables[0];
         string strCriteria = "";
+        string strRowTitle = RowName;
         int rptLegend, rptHeadVariant;
         try {
             conn.Open();
@@ -358,7 +359,7 @@ public class DashBoard {
             cmd.Parameters.AddWithValue("@ControlId", RowName);
             object result = cmd.ExecuteScalar();
             if(result != null && result != DBNull.Value)
-                RowName = result.ToString();
+                strRowTitle = result.ToString();
 
             conn.Close();
         } catch(OdbcException) {
@@ -369,7 +370,7 @@ public class DashBoard {
 
         for(int i = 0; i <= dSet.Tables[0].Columns.Count - 1; i++) {
             string strColName = dSet.Tables[0].Columns[i].ColumnName;
-            if(strColName != "SRNO" && strColName != "TOTAL" && strColName != RowName)
+            if(strColName != "SRNO" && strColName != "SL" && strColName != "TOTAL" && strColName != RowName)
                 strCriteria = strCriteria + strColName + ",";
         }
         if(graphType == "Pie")
@@ -377,7 +378,7 @@ public class DashBoard {
         else
             strDataValue = new string[dSet.Tables[0].Rows.Count, 2];
 
-        strDataValue[0, 0] = RowName;
+        strDataValue[0, 0] = strRowTitle;
         strDataValue[0, 1] = strCriteria.Remove(strCriteria.Length - 1, 1);
         rptLegend = 1;
         rptHeadVariant = 0;
@@ -388,7 +389,7 @@ public class DashBoard {
                 string strColName = dSet.Tables[0].Columns[i].ColumnName;
                 if(strColName == RowName)
                     rptHeadVariant = i;
-                if(strColName != "SRNO" && strColName != "TOTAL" && strColName != RowName)
+                if(strColName != "SRNO" && strColName != "SL" && strColName != "TOTAL" && strColName != RowName)
                     strLegends = strLegends + myRow[i] + ",";
             }
             if(graphType == "Pie") {
@@ -441,7 +442,7 @@ public class DashBoard {
 
         for(int i = 0; i < adTable.Columns.Count; i++) {
             string strColName = adTable.Columns[i].ColumnName;
-            if(strColName != "SRNO" && strColName != "TOTAL" && strColName != sValue)
+            if(strColName != "SRNO" && strColName != "SL" && strColName != "TOTAL" && strColName != sValue)
                 key = key + strColName + ",";
         }
 
