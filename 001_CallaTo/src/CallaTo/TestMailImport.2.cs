@@ -259,7 +259,7 @@ namespace CallaTo
                     //get the From Date
                     criteria = criteria.Remove(0, criteria.IndexOf("FRDT:"));
                     tIndex = criteria.IndexOf(":") + 1;
-                    tWordCnt = criteria.IndexOf(" ") - tIndex;
+                    tWordCnt = criteria.IndexOf("TODT:") - 1 - tIndex;
                     frmDate = criteria.Substring(tIndex, tWordCnt + 1).Trim();
 
                     //get the End Date

@@ -271,7 +271,7 @@ namespace CallaTo
                 SPComm.Parameters["@subTotal"].Value = subTotal;
 
                 SPComm.Parameters.Add(new SqlParameter("@orderBy", SqlDbType.VarChar));
-                SPComm.Parameters["@orderBy"].Value = SalesData;
+                SPComm.Parameters["@orderBy"].Value = orderBy;
 
                 SPComm.Parameters.Add(new SqlParameter("@ExecutiveId", SqlDbType.VarChar));
                 SPComm.Parameters["@ExecutiveId"].Value = Data1;

@@ -656,15 +656,15 @@ namespace CallaTo
 				if ((year != -1) && (month != -1))
 				{
 
-					int index = rptDataClause.IndexOf(",", 0, rptDataClause.Length);
-					int bindex = rptDataClause.IndexOf("}", 0, rptDataClause.Length);
+					int index = Criteria.IndexOf(",", year, Criteria.Length - year);
+					int bindex = Criteria.IndexOf("}", year, Criteria.Length - year);
 
-					string noOfDays = rptDataClause.Substring(index + 2, bindex - (index + 2));
+					string noOfDays = Criteria.Substring(index + 2, bindex - (index + 2));
 
 					getLastNDays(Int32.Parse(noOfDays.Trim()));
 
-					Criteria = Criteria.Replace("{frndt}", "'" + FromNDays + "'");
-					Criteria = Criteria.Replace("{tondt}", "'" + ToNDays + "'");
+					Criteria = Criteria.Replace(Criteria.Substring(year, bindex - year + 1), "'" + FromNDays + "'");
+					Criteria = Criteria.Replace("{tondt,0}", "'" + ToNDays + "'");
 					rptFromSubtitle = " For " + FromNDays + " To " + ToNDays;
 				}
 				//WHERE FROM WEEKNO

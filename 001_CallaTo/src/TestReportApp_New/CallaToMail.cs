@@ -568,6 +568,7 @@ using System.Web;
                 {
                     SPConn.Close();
                     SPComm.Dispose();
+                    this.conn.Close();
                     WriteToLog(" AvailabilityAnalysis ", " END ");
                 }
             }
