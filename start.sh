@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Starts the stand-ins (stubs/start.sh) and runs SolbeRio once under Xvfb, from the working folder
-# <run>/work (its tree XML files go to treeImgs/ there). SolbeRio ends by itself; its reports, mails
-# and logs land in the folders that the settings name (under the run folder, default /tmp/solberio/).
+# <run>/work (its tree XML files go there, named treeImgs\<user>...XML). SolbeRio ends by itself; its
+# reports, mails and logs land in the folders that the settings name (under the run folder, default
+# /tmp/solberio/).
 set -eu
 root=$(cd "$(dirname "$0")" && pwd)
 run=${SOLBERIO_RUN:-/tmp/solberio}

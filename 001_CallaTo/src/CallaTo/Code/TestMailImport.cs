@@ -188,6 +188,7 @@ namespace CallaTo
 
             OdbcDataAdapter adap = new OdbcDataAdapter();
             adap.SelectCommand = com;
+            dsSP = new DataSet();
             adap.Fill(dsSP);
             DataTable dtBrand = dsSP.Tables[0];
 
@@ -398,7 +399,7 @@ namespace CallaTo
                         userquery += ") as CustOfUser";
                     }
                     userquery += ",areaparentlist,(select UserAreaId from UserAreaMapping where UserId = ? ) as a where AreaParentId like '%' + a.UserAreaId + '%' and pcustomer.customerid = CustOfUser.customerid and pcustomer.areaid = areaparentlist.areaid )";
-                    queryValues.Add(rlInst[0]);
+                    queryValues.Add(dr_usermaster["Id"].ToString());
                     OdbcDataReader drAreaSubZone = SearchRecord(iniValue, userquery, queryValues.ToArray());
                     while (drAreaSubZone.Read())
                     {
