@@ -10,7 +10,7 @@ using Xunit;
 namespace CallaTo.Tests
 {
     // The current sales dashboard (InsertDashBoard) and the report dispatcher (CallStoredProcedure)
-    public class DashboardTests
+    public class DashboardTests : IDisposable
     {
         static readonly string Today = DateTime.Today.ToString("dd-MMM-yyyy");
         readonly string reports = TestDatabase.Setting("REPORTPATH");
@@ -22,6 +22,13 @@ namespace CallaTo.Tests
             TestDatabase.Execute("delete from dashboard");
             TestDatabase.Execute("delete from favouritereportusers");
             TestDatabase.Execute("delete from favouritereport");
+            // a sale across areas: Colaba's distributor to an Andheri customer
+            TestDatabase.Execute("insert into sales (distributorid, vouchernumber, voucherdate, customerid, itemid, salequantity, prst) values ('000000000000102', 'S2004', current_date, 'C001', 'I002', 48, 245)");
+        }
+
+        public void Dispose()
+        {
+            TestDatabase.Execute("delete from sales where vouchernumber = 'S2004'");
         }
 
         static TestMailImport Dispatch(string controlId, string criteria, string mode)

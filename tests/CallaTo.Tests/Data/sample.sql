@@ -78,8 +78,7 @@ insert into sales (distributorid, vouchernumber, voucherdate, customerid, itemid
     ('000000000000101', 'S1003', current_date - 2, 'C003', 'I001', 36, 0, 900),
     ('000000000000102', 'S2001', current_date, 'C002', 'I001', 12, 0, 960),
     ('000000000000102', 'S2002', current_date - 1, 'C002', 'I003', 24, 2, 710),
-    ('000000000000102', 'S2003', current_date - 40, 'C002', 'I001', 48, 0, 940),
-    ('000000000000102', 'S2004', current_date - 1, 'C001', 'I002', 48, 0, 245);
+    ('000000000000102', 'S2003', current_date - 40, 'C002', 'I001', 48, 0, 940);
 
 insert into purchases (distributorid, vouchernumber, voucherdate, customerid, itemid, salequantity, freequantity, prst) values
     ('000000000000101', 'P1001', current_date - 3, 'COMPANY', 'I001', 120, 0, 800),
@@ -118,3 +117,6 @@ insert into customercalls (userid, customerid, starttime, endtime) values
 
 insert into reportcontrolmaster (controlid, controlname) values
     ('501', 'Sales Analysis'), ('579', 'Market Performance'), ('586', 'Daily Sales Update');
+
+-- the area level master of the areas above (as executeAreaLevelStoredProcedure refreshes it)
+select prarealevelmaster();
