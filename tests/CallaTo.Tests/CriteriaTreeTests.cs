@@ -129,6 +129,12 @@ namespace CallaTo.Tests
 
         void RunWebTrees(params string[] calls)
         {
+            WebApplication(folder).Run(calls);
+        }
+
+        // an ASP.NET application in folder (its web.config with the tests' appSettings, its bin/)
+        internal static WebPage WebApplication(string folder)
+        {
             string bin = Path.GetDirectoryName(typeof(CriteriaTreeTests).Assembly.Location);
             Directory.CreateDirectory(Path.Combine(folder, "bin"));
             foreach (string file in new[] { "CallaTo.Tests.dll", "CallaTo.dll", "DotNetZip.dll", "Microsoft.Office.Interop.Excel.dll", "xunit.core.dll", "xunit.abstractions.dll" })
@@ -137,8 +143,7 @@ namespace CallaTo.Tests
                 "<configuration><appSettings><add key=\"ConnectionString\" value=\"" + System.Security.SecurityElement.Escape(TestDatabase.ConnectionString) + "\" />"
                 + "<add key=\"SqlConnectionString\" value=\"" + System.Security.SecurityElement.Escape(System.Configuration.ConfigurationSettings.AppSettings["SqlConnectionString"]) + "\" />"
                 + "</appSettings></configuration>");
-            WebPage page = (WebPage)ApplicationHost.CreateApplicationHost(typeof(WebPage), "/", folder);
-            page.Run(calls);
+            return (WebPage)ApplicationHost.CreateApplicationHost(typeof(WebPage), "/", folder);
         }
 
         [Fact]
@@ -185,6 +190,13 @@ namespace CallaTo.Tests
             TestMailImport tmi = new TestMailImport();
             foreach (string call in calls)
                 typeof(TestMailImport).GetMethod(call).Invoke(tmi, null);
+        }
+
+        // the due scheduled favourites, run from the page as processData("Excel") runs them
+        public void RunFavourites()
+        {
+            Run(new string[0]);
+            new TestMailImport().processData("Excel", "", "", 0, "", "", "");
         }
     }
 }

@@ -138,6 +138,30 @@ namespace CallaTo.Tests
         }
 
         [Fact]
+        public void ReportWritersThatUseTheSessionWriteTheirFilesInTheWebApplication()
+        {
+            string[] ids = { "515", "516", "527", "544", "546" };
+            string[] criteria = { "", "", "'3','','','','',''", "UNBILLED MONTH:1 YEAR:2001 GRANULARITY: GRANULARITYID:",
+                "AREAJUMP|AREA:|DIST:|CLASS:|FROM:" + DateTime.Today.AddDays(-5).ToString("dd-MMM-yyyy") + "|TO:" + Today + "|UOM:C" };
+            for (int i = 0; i < ids.Length; i++)
+            {
+                TestDatabase.Execute("insert into favouritereport (id, controlid, userid, reporttitle, criteria, format, action, frequency) values (?, ?, 'ADMIN', ?, ?, '1', 1, 1)",
+                    "000000000000" + ids[i], ids[i], "Report " + ids[i], criteria[i]);
+                TestDatabase.Execute("insert into favouritereportusers (favouriteid, userid) values (?, 'ADMIN')", "000000000000" + ids[i]);
+            }
+            TestDatabase.Execute("update favouritereport set criteria = ? where id = '000000000000516'",
+                "X_BR01__Executive_Name_" + DateTime.Today.AddDays(-20).ToString("dd-MMM-yyyy") + "_" + Today + "_1");
+            string site = Path.Combine(Path.GetTempPath(), "web-" + Path.GetRandomFileName());
+
+            CriteriaTreeTests.WebApplication(site).RunFavourites();
+
+            foreach (string name in new[] { "KFUltraTrackingReport", "DistributorFileUploadStatus", "UnBilled Outlet Report", "AreaJumpingReport" })
+                Assert.Contains("<tr", File.ReadAllText(Directory.GetFiles(reports, "*" + name + "*.html").First()));
+            Assert.Contains("INITIAL", File.ReadAllText(Directory.GetFiles(reports, "*KFUltraTrackingReport*.html").Single()));
+            Directory.Delete(site, true);
+        }
+
+        [Fact]
         public void DashboardAndExcelModesWriteTheirOutputs()
         {
             // DASHBOARD: DASHBOARD_<user>.html, or the data kept for the caller

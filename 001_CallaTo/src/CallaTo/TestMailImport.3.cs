@@ -381,6 +381,7 @@ namespace CallaTo
                         if (ExcelDataset == "Excel")
                         {
                             FavouriteId = reader["FVId"].ToString();
+                            pubReportId = FavouriteId;
                             UserName = reader["Name"].ToString();
                         }
                         ControlId = Convert.ToDecimal(reader["ControlId"]);
