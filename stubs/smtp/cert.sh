@@ -9,10 +9,11 @@ set -eu
 dir=$1
 mkdir -p "$dir"
 cd "$dir"
-id=$(printf %s "$dir" | md5sum | cut -c1-8)   # one CA per run folder, named after its path
+id=$(printf %s "$dir" | md5sum | cut -c1-8)   # one CA per run folder, named after its path; a CA made anew
+                                               # gets a subject of its own, so that Mono's store takes it too
 if [ ! -f server.crt ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -keyout ca.key -out ca.crt \
-    -subj "/CN=SolbeRio mail stand-in CA $id" \
+    -subj "/CN=SolbeRio mail stand-in CA $id $(date +%s)" \
     -addext "basicConstraints=critical,CA:TRUE" -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
   openssl req -newkey rsa:2048 -nodes -keyout server.key -out server.csr -subj "/CN=127.0.0.1" 2>/dev/null
   printf 'subjectAltName=IP:127.0.0.1,DNS:127.0.0.1,DNS:localhost\nextendedKeyUsage=serverAuth\n' > server.ext
