@@ -42,13 +42,15 @@ tls.set_ciphers("DEFAULT:@SECLEVEL=0")
 tls.load_cert_chain(os.path.join(folder, "server.crt"), os.path.join(folder, "server.key"))
 
 
-def session():
-    server = SMTP(KeepMail(), hostname="127.0.0.1", tls_context=tls, require_starttls=True,
-                  authenticator=authenticate, auth_required=True, auth_require_tls=True)
+class LongLines(SMTP):
     # Mono's SmtpClient sends an html body (the report itself, SendMailAs 1) as it is, in lines longer
     # than SMTP's 1000 characters, which servers commonly take
-    server.line_length_limit = 1 << 20
-    return server
+    line_length_limit = 1 << 20
+
+
+def session():
+    return LongLines(KeepMail(), hostname="127.0.0.1", tls_context=tls, require_starttls=True,
+                     authenticator=authenticate, auth_required=True, auth_require_tls=True)
 
 
 loop = asyncio.new_event_loop()
