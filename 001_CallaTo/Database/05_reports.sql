@@ -209,17 +209,20 @@ language sql stable as $$
     order by grouping(s.brand), s.brand, grouping(s.item), s.item
 $$;
 
+-- the first days of this month and of this year (the year begins in the month of setting FIRSTMONTH)
+create function fnmtdytd() returns table (mtd date, ytd date) language sql stable as $$
+    select date_trunc('month', current_date)::date,
+           make_date(extract(year from current_date)::int - case when extract(month from current_date) < f.m then 1 else 0 end, f.m, 1)
+    from (select (select name from settings where id = 'FIRSTMONTH')::int as m) f
+$$;
+
 -- MTD and YTD growth on last year (control id 517, format 8): zone rows with their distributors
 -- under them. The year begins in the month of setting FIRSTMONTH.
 create function prmtdytdgrowth(userid varchar, areaid varchar default '', division varchar default '')
 returns table ("Zone" varchar, "Distributor" varchar, "MTD LY" numeric, "MTD TY" numeric, "MTD Growth %" numeric,
                "YTD LY" numeric, "YTD TY" numeric, "YTD Growth %" numeric)
 language sql stable as $$
-    with bounds as (
-        select date_trunc('month', current_date)::date as mtd,
-               make_date(extract(year from current_date)::int - case when extract(month from current_date) < f.m then 1 else 0 end, f.m, 1) as ytd
-        from (select (select name from settings where id = 'FIRSTMONTH')::int as m) f
-    ), lines as (
+    with bounds as (select * from fnmtdytd()), lines as (
         select z.zone, d.name as distributor, s.salequantity / i.bottlepercase as cases, s.voucherdate::date as day
         from sales s join distributormaster d on d.id = s.distributorid join vw_itemmaster i on i.id = s.itemid
         join vw_customerareatree z on z.areaid = d.areaid
@@ -461,11 +464,7 @@ $$;
 create function prtsmmtdytdgrowth(userid varchar, areaid varchar default '', division varchar default '')
 returns table ("Executive" varchar, "Customer" varchar, "MTD LY" numeric, "MTD TY" numeric, "YTD LY" numeric, "YTD TY" numeric)
 language sql stable as $$
-    with bounds as (
-        select date_trunc('month', current_date)::date as mtd,
-               make_date(extract(year from current_date)::int - case when extract(month from current_date) < f.m then 1 else 0 end, f.m, 1) as ytd
-        from (select (select name from settings where id = 'FIRSTMONTH')::int as m) f
-    ), lines as (
+    with bounds as (select * from fnmtdytd()), lines as (
         select u.name as executive, c.name as customer, s.salequantity / i.bottlepercase as cases, s.voucherdate::date as day
         from sales s join customerdivisionsalesman cds on cds.customerid = s.customerid join usermaster u on u.id = cds.userid
         join customermaster c on c.id = s.customerid join vw_itemmaster i on i.id = s.itemid
