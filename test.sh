@@ -17,14 +17,19 @@ rm -rf TestResults && mkdir -p TestResults
 cp -r "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48" TestResults/runner
 sed "s/11433/${SOLBERIO_SQLPORT:-11433}/" tests/CallaTo.Tests/App.config > TestResults/runner/xunit.console.exe.config
 xvfb-run -a mono TestResults/runner/xunit.console.exe tests/CallaTo.Tests/bin/Debug/net48/CallaTo.Tests.dll \
-  -noappdomain -noshadow -xml TestResults/results.xml "$@"
+  -noappdomain -noshadow -notrait Paths=Windows -xml TestResults/results.xml "$@"
 rc=$?
-if [ -f TestResults/results.xml ]; then
-  passed=$(grep -o ' passed="[0-9]*"' TestResults/results.xml | head -1 | grep -o '[0-9]*')
-  failed=$(grep -o ' failed="[0-9]*"' TestResults/results.xml | head -1 | grep -o '[0-9]*')
-  echo "${passed:-0} passed, ${failed:-0} failed"
-else
-  echo "0 passed, 0 failed"
-  rc=1
-fi
+# The distributor file import (its tests have the trait Paths=Windows) lists a folder and then opens
+# folder + "\" + name, and reads its dates day first: its tests run in a second pass as its callers run it
+# on Mono, with the "\" of its paths mapped to "/" (MONO_IOMAP=all) and the culture of its hosts (en-GB).
+xvfb-run -a env MONO_IOMAP=all LANG=en_GB.UTF-8 mono TestResults/runner/xunit.console.exe \
+  tests/CallaTo.Tests/bin/Debug/net48/CallaTo.Tests.dll -noappdomain -noshadow -trait Paths=Windows \
+  -xml TestResults/results-windowspaths.xml "$@" || rc=1
+passed=0 failed=0
+for xml in TestResults/results.xml TestResults/results-windowspaths.xml; do
+  [ -f "$xml" ] || { rc=1; continue; }
+  passed=$((passed + $(grep -o ' passed="[0-9]*"' "$xml" | head -1 | grep -o '[0-9]*' || echo 0)))
+  failed=$((failed + $(grep -o ' failed="[0-9]*"' "$xml" | head -1 | grep -o '[0-9]*' || echo 0)))
+done
+echo "$passed passed, $failed failed"
 exit $rc

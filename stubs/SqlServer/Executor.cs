@@ -1,7 +1,8 @@
 // Part of the SQL Server stand-in (see Program.cs): runs each statement on PostgreSQL and writes what
 // it gives back as TDS tokens: result sets (COLMETADATA, ROW), row counts (DONE) and errors (ERROR).
 // A PostgreSQL function that returns refcursors gives one result set per cursor, as a T-SQL
-// procedure with several SELECTs does; one that returns void gives none.
+// procedure with several SELECTs does; one that returns void gives none. The rows of a bulk load
+// (SqlBulkCopy: INSERT BULK, then a message of type 7) are inserted into its table.
 using System.Globalization;
 using System.Numerics;
 using System.Text;
@@ -35,7 +36,14 @@ sealed class Executor : IDisposable
 
     public bool InTransaction => transaction != null;
 
-    public void Begin() { transaction ??= connection.BeginTransaction(); }
+    // a client transaction; @@trancount reads standin.trancount, which PostgreSQL forgets at its end
+    public void Begin()
+    {
+        if (transaction != null) return;
+        transaction = connection.BeginTransaction();
+        using var cmd = new NpgsqlCommand("select set_config('standin.trancount', '1', true)", connection, transaction);
+        cmd.ExecuteNonQuery();
+    }
     public void Commit() { transaction?.Commit(); transaction = null; }
     public void Rollback() { transaction?.Rollback(); transaction = null; }
 
@@ -78,6 +86,7 @@ sealed class Executor : IDisposable
                 case StatementKind.Begin: Begin(); WriteDone(w, doneToken, DoneMore, -1); return true;
                 case StatementKind.Commit: Commit(); WriteDone(w, doneToken, DoneMore, -1); return true;
                 case StatementKind.Rollback: Rollback(); WriteDone(w, doneToken, DoneMore, -1); return true;
+                case StatementKind.BulkInsert: bulkTable = st.Text; WriteDone(w, doneToken, DoneMore, -1); return true;
             }
             var tx = transaction ?? connection.BeginTransaction();
             try
@@ -130,8 +139,71 @@ sealed class Executor : IDisposable
             string message = e is PostgresException pe ? pe.MessageText + (pe.Detail != null ? " (" + pe.Detail + ")" : "") : e.Message;
             if (Log) Console.WriteLine("  error: " + message);
             WriteError(w, 50000, 16, message);
-            WriteDone(w, doneToken, DoneError, -1);
+            // in a procedure call (DONEINPROC) its RETURNSTATUS and DONEPROC follow: DONE_MORE tells the client so
+            WriteDone(w, doneToken, DoneError | (doneToken == DoneInProc ? DoneMore : 0), -1);
             return false;
+        }
+    }
+
+    private string bulkTable;                  // the table of the last INSERT BULK, which the bulk load fills
+
+    // A bulk load (SqlBulkCopy), after its INSERT BULK: COLMETADATA (the columns that it fills, with their
+    // TYPE_INFO), ROW tokens with the values, DONE. The rows are inserted into the table, in one
+    // transaction (or the client's); the answer is DONE with the row count, or the error.
+    public void BulkLoad(byte[] message, TdsWriter w)
+    {
+        try
+        {
+            if (bulkTable == null) throw new InvalidOperationException("A bulk load came without INSERT BULK");
+            var r = new TdsReader(message);
+            if (r.Byte() != 0x81) throw new NotSupportedException("A bulk load without COLMETADATA");
+            int count = r.UInt16();
+            var columns = new List<(string Name, TypeInfo Type)>();
+            for (int i = 0; i < count; i++)
+            {
+                r.UInt32();                                         // user type
+                r.UInt16();                                         // flags
+                var type = TypeInfo.Read(r);
+                if (type.Type == 0x23 || type.Type == 0x63 || type.Type == 0x22)
+                    for (int parts = r.Byte(), k = 0; k < parts; k++) r.UsVarchar();   // the table of a text column
+                columns.Add((r.BVarchar(), type));
+            }
+            var rows = new List<object[]>();
+            for (byte token = r.Byte(); token == 0xD1; token = r.Byte())
+                rows.Add(columns.Select(c => c.Type.ReadValue(r)).ToArray());
+
+            string sql = "insert into " + bulkTable + " (" + string.Join(", ", columns.Select(c => "\"" + c.Name.ToLowerInvariant().Replace("\"", "\"\"") + "\""))
+                + ") values (" + string.Join(", ", columns.Select((c, i) => "$" + (i + 1))) + ")";
+            if (Log) Console.WriteLine("[BulkLoad] " + sql + "  -- " + rows.Count + " rows");
+            var tx = transaction ?? connection.BeginTransaction();
+            try
+            {
+                foreach (var row in rows)
+                {
+                    using var cmd = new NpgsqlCommand(sql, connection, tx);
+                    foreach (var value in row) cmd.Parameters.Add(ToNpgsql(value));
+                    cmd.ExecuteNonQuery();
+                }
+                if (transaction == null) tx.Commit();
+            }
+            catch
+            {
+                if (transaction == null) tx.Rollback();
+                throw;
+            }
+            WriteDone(w, Done, DoneCount, rows.Count);
+        }
+        catch (Exception e)
+        {
+            if (transaction != null && e is PostgresException) { transaction.Rollback(); transaction = null; }
+            string text = e is PostgresException pe ? pe.MessageText + (pe.Detail != null ? " (" + pe.Detail + ")" : "") : e.Message;
+            if (Log) Console.WriteLine("  error: " + text);
+            WriteError(w, 4815, 16, text);
+            WriteDone(w, Done, DoneError, -1);
+        }
+        finally
+        {
+            bulkTable = null;
         }
     }
 

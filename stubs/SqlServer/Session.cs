@@ -42,7 +42,7 @@ sealed class Session
                     case PacketType.SqlBatch: Batch(message, w); break;
                     case PacketType.Rpc: Rpc(message, w); break;
                     case PacketType.TransactionManager: TransactionManager(message, w); break;
-                    case PacketType.BulkLoad: Executor.WriteDone(w, 0xFD, 0, 0); break;
+                    case PacketType.BulkLoad: executor.BulkLoad(message, w); break;
                     case PacketType.Attention: Executor.WriteDone(w, 0xFD, 0x20, 0); break;
                     default: Executor.WriteError(w, 50000, 16, "Request type " + type + " is not handled by the stand-in"); Executor.WriteDone(w, 0xFD, 2, 0); break;
                 }

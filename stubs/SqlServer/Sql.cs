@@ -6,13 +6,19 @@
 //   N'text'               -> 'text'
 //   @param                -> $n (parameters of sp_executesql)
 //   begin/commit/rollback tran[saction] -> begin/commit/rollback;  set ... and use ... -> nothing
+//   name args (a procedure called without exec, first in its batch) -> as exec name args
+//   exec db..name, exec ..name -> the name without its catalog
+//   delete table where ...  -> delete from table where ...
+//   @@trancount            -> the number of open client transactions (1 inside BEGIN TRAN, else 0)
+//   set fmtonly on <select> set fmtonly off -> the select's columns without its rows
+//   insert bulk table (...) -> a bulk load into table follows (SqlBulkCopy; see Executor.BulkLoad)
 // Everything else goes to PostgreSQL as it is; the schema supplies what T-SQL has and PostgreSQL names
 // otherwise (functions such as isnull, the sys.objects view, ...).
 using System.Text;
 
 namespace SqlServerStandIn;
 
-enum StatementKind { Sql, NoOp, Begin, Commit, Rollback }
+enum StatementKind { Sql, NoOp, Begin, Commit, Rollback, BulkInsert }
 
 sealed class Statement
 {
@@ -141,7 +147,40 @@ static class Sql
         string first = words[0].Kind == T.Ident ? words[0].Lower : "";
         string second = words.Count > 1 && words[1].Kind == T.Ident ? words[1].Lower : "";
         bool tran = second == "tran" || second == "transaction" || second == "work" || words.Count == 1;
+        if (first == "set" && second == "fmtonly" && words.Count > 2 && words[2].Lower == "on")
+        {
+            // SET FMTONLY ON <statement> SET FMTONLY OFF <more>: the statement's columns, no rows
+            int start = tokens.IndexOf(words[2]) + 1, end = tokens.Count, resume = tokens.Count;
+            for (int k = 3; k + 2 < words.Count; k++)
+                if (words[k].Lower == "set" && words[k + 1].Lower == "fmtonly" && words[k + 2].Lower == "off")
+                {
+                    end = tokens.IndexOf(words[k]);
+                    resume = tokens.IndexOf(words[k + 2]) + 1;
+                    break;
+                }
+            var inner = new List<Statement>();
+            Add(inner, tokens.GetRange(start, end - start), parameterNames);
+            foreach (var s in inner.Where(s => s.Kind == StatementKind.Sql))
+                s.Text = "select * from (" + s.Text + ") as fmtonly limit 0";
+            statements.AddRange(inner);
+            Add(statements, tokens.GetRange(resume, tokens.Count - resume), parameterNames);
+            return;
+        }
         if (first == "set" || first == "use") st.Kind = StatementKind.NoOp;
+        else if (first == "insert" && second == "bulk")
+        {
+            st.Kind = StatementKind.BulkInsert;
+            st.Text = string.Concat(words.Skip(2).TakeWhile(w => w.Text != "(")
+                .Select(w => w.Kind == T.Quoted ? Quote(w.Text.ToLowerInvariant()) : w.Text));
+        }
+        else if (first == "delete" && words.Count > 1 && (words[1].Kind == T.Quoted || (words[1].Kind == T.Ident && second != "from" && second != "top")))
+        {
+            var withFrom = new List<Token>(tokens);
+            withFrom.InsertRange(tokens.IndexOf(words[0]) + 1, new[] { new Token(T.Space, " "), new Token(T.Ident, "from") });
+            st.Text = Render(withFrom, st, parameterNames);
+        }
+        else if (statements.Count == 0 && words[0].Kind == T.Ident && !Statements.Contains(first) && (words.Count == 1 || words[1].Kind != T.Sym || words[1].Text == "."))
+            st.Text = Exec(new[] { new Token(T.Ident, "exec") }.Concat(words).ToList(), st, parameterNames);
         else if (first == "begin" && (second == "tran" || second == "transaction")) st.Kind = StatementKind.Begin;
         else if (first == "commit" && tran) st.Kind = StatementKind.Commit;
         else if (first == "rollback" && tran) st.Kind = StatementKind.Rollback;
@@ -150,18 +189,30 @@ static class Sql
         statements.Add(st);
     }
 
-    // exec [schema.]name [arg [, arg ...]]  ->  select * from [schema.]name(arg, ...)
+    // the first words of the statements that are not procedure calls without exec
+    static readonly HashSet<string> Statements = new()
+    {
+        "select", "insert", "update", "delete", "merge", "with", "create", "alter", "drop", "truncate", "declare",
+        "if", "while", "begin", "commit", "rollback", "save", "print", "raiserror", "throw", "return", "grant",
+        "revoke", "deny", "values", "table", "fetch", "open", "close", "deallocate", "waitfor", "goto", "go",
+        "dbcc", "backup", "restore", "checkpoint", "kill", "bulk", "readtext", "writetext", "updatetext",
+        "explain", "analyze", "vacuum", "copy", "do", "call", "lock", "show", "reset", "prepare", "execute", "exec"
+    };
+
+    // exec [[catalog].[schema].]name [arg [, arg ...]]  ->  select * from [schema.]name(arg, ...)
     static string Exec(List<Token> words, Statement st, IList<string> parameterNames)
     {
         int i = 1;
-        var name = new StringBuilder();
-        while (i < words.Count && (words[i].Kind == T.Ident || words[i].Kind == T.Quoted))
+        var parts = new List<string> { "" };
+        while (i < words.Count)
         {
-            name.Append(words[i].Kind == T.Quoted ? Quote(words[i].Text.ToLowerInvariant()) : words[i].Text);
+            if (words[i].Text == ".") { parts.Add(""); i++; continue; }
+            if ((words[i].Kind != T.Ident && words[i].Kind != T.Quoted) || parts[^1] != "") break;
+            parts[^1] = words[i].Kind == T.Quoted ? Quote(words[i].Text.ToLowerInvariant()) : words[i].Text;
             if (++i >= words.Count || words[i].Text != ".") break;
-            name.Append('.');
-            i++;
         }
+        if (parts.Count == 3) parts.RemoveAt(0);
+        var name = new StringBuilder(string.Join(".", parts.Where(p => p != "")));
         var args = new List<string>();
         var arg = new List<Token>();
         int depth = 0;
@@ -233,6 +284,9 @@ static class Sql
                     break;
                 case T.Str:
                     output.Append(t.Text[0] == '\'' ? t.Text : t.Text.Substring(1));
+                    break;
+                case T.Var when t.Lower == "@@trancount":
+                    output.Append("coalesce(nullif(current_setting('standin.trancount', true), ''), '0')::int");
                     break;
                 case T.Var:
                     output.Append(Parameter(t, st, parameterNames));

@@ -1308,6 +1308,7 @@ namespace CallaTo
                             objCommand1.Parameters.AddWithValue("@transfercode", DateTime.Today.ToString("dd-MM-yyyy"));
                             objCommand1.Parameters.AddWithValue("@id", Selection2);
                             objCommand1.ExecuteNonQuery();
+                            conn.Close();
                         }
 
 
@@ -1645,6 +1646,7 @@ namespace CallaTo
                             objCommand1.Parameters.AddWithValue("@transfercode", DateTime.Today.ToString("dd-MM-yyyy"));
                             objCommand1.Parameters.AddWithValue("@id", Selection2);
                             objCommand1.ExecuteNonQuery();
+                            conn.Close();
                         }
 
 
@@ -2380,6 +2382,7 @@ namespace CallaTo
                         objCommand1.Parameters.AddWithValue("@transfercode", DateTime.Today.ToString("dd-MM-yyyy"));
                         objCommand1.Parameters.AddWithValue("@id", Selection2);
                         objCommand1.ExecuteNonQuery();
+                        conn.Close();
                     }
 
                     File.Copy(strFilePath, backupFilePath + "\\" + ImportCompanyName + "_" + CompanyCodeName + "_" + Selection + FileInfoName.Extension, true);

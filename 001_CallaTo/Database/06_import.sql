@@ -1,0 +1,285 @@
+-- 06: the distributor file import (CallaTo.FileImport, CallaTo.FileAddToDB): the file settings of each
+-- distributor, the imported lines that wait for their links (the unlinked tables), the distributors'
+-- own customer and item masters, and the procedures that import the files' lines.
+-- A distributor sends its files as SOLB_<erpcode>_SALE|PURCHASE|ADJUSTMENT|RETAILER|PRODUCT (new style)
+-- or as IN|DN|OT|AD|PR<two-character code> (old style, the code padded with '0' to the distributor id).
+
+-- SQL Server's sp_tablecollations_100 N'[schema].[table]', which SqlBulkCopy asks before a bulk load: one
+-- row per column of the table, in column order; no collation names (the stand-in keeps PostgreSQL's)
+create function sp_tablecollations_100(object text)
+returns table (colid int, name varchar, tds_collation bytea, collation_name varchar) language sql stable as $$
+    select a.attnum::int, a.attname::varchar, null::bytea, null::varchar
+    from pg_attribute a
+    where a.attrelid = (
+            select c.oid from pg_class c join pg_namespace n on n.oid = c.relnamespace
+            where c.relname = lower(split_part(replace(replace(object, '[', ''), ']', ''), '.', -1))
+              and (n.nspname = lower(nullif(split_part(replace(replace(object, '[', ''), ']', ''), '.', -2), ''))
+                   or (nullif(split_part(replace(replace(object, '[', ''), ']', ''), '.', -2), '') is null
+                       and n.nspname = any (current_schemas(false))))
+            limit 1)
+      and a.attnum > 0 and not a.attisdropped
+    order by a.attnum
+$$;
+
+-- file types: NAME 'CSV' = lines of quoted fields ("a","b",...), anything else fixed-width lines;
+-- controlid is the same answer in the form that ConvertDataTableToStringAndInsertEntry reads (TXT, CSV)
+create table filetypemaster (
+    id varchar(15) primary key,
+    name varchar(50) not null,
+    controlid varchar(50) not null default ''
+);
+
+-- a distributor's files: their type, the .NET format of their dates, and whether it sends differential
+-- files (with the cut-off date before which its lines are not sent again)
+create table distributorfiletypesettings (
+    distributorid varchar(15) primary key,
+    filetype varchar(15) not null,
+    dateformat varchar(30) not null default 'dd/MM/yyyy',
+    isdifferentialimport boolean not null default false,
+    diffcutoffdate timestamp
+);
+
+-- the lines of the distributors' files, as imported, until their customer (vendorcode; for purchases
+-- the supplier) and item (productcode) codes are linked and they are posted to sales, purchases,
+-- othertransaction. The bulk import fills the columns by position, the first ten from the file.
+create table unlinkedsales (
+    distributorid varchar(15) not null,
+    vouchernumber varchar(30) not null,
+    voucherdate timestamp not null,
+    vendorcode varchar(30) not null default '',
+    productcode varchar(30) not null default '',
+    salequantity numeric(18, 4) not null default 0,
+    freequantity numeric(18, 4) not null default 0,
+    chalannumber varchar(30) not null default '',
+    chalandate timestamp,
+    packing numeric(10, 2) not null default 0,
+    prst numeric(18, 2) not null default 0,
+    expirydate timestamp,
+    lasteditdate timestamp,
+    pricelistid varchar(15) not null default '0',
+    rate numeric(18, 2) not null default 0,
+    value numeric(18, 2) not null default 0
+);
+
+create table unlinkedpurchases (like unlinkedsales including defaults);
+
+create table unlinkedothertransaction (like unlinkedsales including defaults);
+
+-- the period that a distributor's last file of a type covered (its lines of that period are replaced),
+-- and whether that file was imported to its end
+create table distributordeleteperiod (
+    distributorid varchar(15) not null,
+    mindate timestamp not null,
+    maxdate timestamp not null,
+    filetype varchar(20) not null,
+    isfilecomplete boolean not null default false
+);
+
+-- the MD5 of each sale file and its period, by import day (written through the Jet/ACE text driver only)
+create table filewisehashcode (
+    filename varchar(200) not null,
+    hashcode varchar(50) not null,
+    distributorid varchar(15) not null,
+    lastimportdate timestamp not null,
+    mindate timestamp,
+    maxdate timestamp
+);
+
+-- the distributors' own customers (RETAILER, AD files) and items (PRODUCT, PR files), by their codes
+create table distributorscustomermaster (
+    distributorid varchar(15) not null,
+    code varchar(30) not null,
+    name varchar(200) not null default '',
+    licencetype varchar(50) not null default '',
+    licencenumber varchar(50) not null default '',
+    pincode varchar(10) not null default '',
+    address varchar(500) not null default '',
+    primary key (distributorid, code)
+);
+
+create table distributorsitemmaster (
+    distributorid varchar(15) not null,
+    code varchar(30) not null,
+    name varchar(200) not null default '',
+    bottlepercase numeric(10, 2) not null default 0,
+    primary key (distributorid, code)
+);
+
+-- the bulk import's RETAILER and PRODUCT rows (filled by position), merged into the masters above by
+-- SP_CustomerLinkDiff and SP_ItemLinkDiff
+create table distributorscustomermaster_bulkinsert (
+    distributorid varchar(15) not null,
+    code varchar(30) not null,
+    name varchar(200) not null default '',
+    licencetype varchar(50) not null default '',
+    licencenumber varchar(50) not null default '',
+    pincode varchar(10) not null default '',
+    address varchar(500) not null default '',
+    insertdate timestamp not null
+);
+
+create table distributorsitemmaster_bulkinsert (
+    distributorid varchar(15) not null,
+    code varchar(30) not null,
+    name varchar(200) not null default '',
+    bpc numeric(10, 2) not null default 0,
+    status varchar(5) not null default '1',
+    insertdate timestamp not null
+);
+
+-- a distributor's item whose name in its PRODUCT/PR file differs from its name in the master: kept
+-- here for review (FileImport.DisplayItem, Update)
+create table temppr (
+    distributorid varchar(15) not null,
+    code varchar(30) not null,
+    name varchar(200) not null,
+    primary key (distributorid, code)
+);
+
+-- the unlinked table and the posted table of a file type (new or old style)
+create function fnimporttables(filetype varchar, out unlinked text, out posted text) language sql immutable as $$
+    select case when upper(filetype) in ('SALE', 'IN') then 'unlinkedsales'
+                when upper(filetype) in ('PURCHASE', 'DN') then 'unlinkedpurchases'
+                when upper(filetype) in ('ADJUSTMENT', 'OT') then 'unlinkedothertransaction' end,
+           case when upper(filetype) in ('SALE', 'IN') then 'sales'
+                when upper(filetype) in ('PURCHASE', 'DN') then 'purchases'
+                when upper(filetype) in ('ADJUSTMENT', 'OT') then 'othertransaction' end
+$$;
+
+-- the fields of one line of a distributor's file: a comma list when its file type is CSV (the caller
+-- has taken the quotes away), else fixed-width fields of these widths, without their padding
+create function fnimportfields(line text, distributorid varchar, widths int[]) returns text[] language plpgsql stable as $$
+declare
+    fields text[] := '{}';
+    at int := 1;
+    w int;
+begin
+    if exists (select 1 from distributorfiletypesettings s join filetypemaster t on t.id = s.filetype
+               where s.distributorid = fnimportfields.distributorid and upper(t.name) = 'CSV') then
+        return string_to_array(line, ',');
+    end if;
+    foreach w in array widths loop
+        fields := fields || btrim(substr(line, at, w));
+        at := at + w;
+    end loop;
+    return fields;
+end $$;
+
+-- a date of a distributor's file in its date format (a .NET format; dd/MM/yyyy when it has none)
+create function fnimportdate(value text, distributorid varchar) returns timestamp language sql stable as $$
+    select case when btrim(coalesce(value, '')) in ('', '0') or btrim(value) ~ '^[ /:-]*$' then null
+                else to_timestamp(btrim(value), replace(replace(replace(replace(replace(replace(
+                         coalesce((select s.dateformat from distributorfiletypesettings s
+                                   where s.distributorid = fnimportdate.distributorid), 'dd/MM/yyyy'),
+                         'yyyy', 'YYYY'), 'MMM', 'Mon'), 'dd', 'DD'), 'HH', 'HH24'), 'mm', 'MI'), 'ss', 'SS'))::timestamp end
+$$;
+
+-- one line of a SALE, PURCHASE, ADJUSTMENT (IN, DN, OT) file into the unlinked lines: voucher number,
+-- voucher date, customer (supplier) code, item code, quantity, free quantity, chalan (bill) number,
+-- chalan date, packing, rate; the fixed-width purchase line has a 15-character bill number. Blank lines
+-- are passed over.
+create function fnimportline(line text, distributorid varchar, filetype varchar) returns void language plpgsql as $$
+declare
+    f text[];
+begin
+    if btrim(coalesce(line, '')) = '' then
+        return;
+    end if;
+    f := fnimportfields(line, distributorid,
+                        case when upper(filetype) in ('PURCHASE', 'DN') then '{10,10,10,10,10,10,15,10,3,10}'::int[]
+                             else '{10,10,10,10,10,10,10,10,3,10}'::int[] end);
+    execute format('insert into %I (distributorid, vouchernumber, voucherdate, vendorcode, productcode, salequantity,
+                        freequantity, chalannumber, chalandate, packing, prst, lasteditdate)
+                    values ($1, $2, $3, $4, $5, $6, $7, $8, $9, $10, $11, localtimestamp(0))',
+                   (fnimporttables(filetype)).unlinked)
+    using distributorid, btrim(f[1]), fnimportdate(f[2], distributorid), btrim(coalesce(f[3], '')), btrim(coalesce(f[4], '')),
+          coalesce(nullif(btrim(f[5]), ''), '0')::numeric, coalesce(nullif(btrim(f[6]), ''), '0')::numeric, btrim(coalesce(f[7], '')),
+          fnimportdate(f[8], distributorid), coalesce(nullif(btrim(f[9]), ''), '0')::numeric, coalesce(nullif(btrim(f[10]), ''), '0')::numeric;
+end $$;
+
+-- the line procedures of the import (line, distributor id, user who imports; the user is not kept)
+create function primportsales(line text, distributorid varchar, username varchar default '') returns void language sql as $$
+    select fnimportline(line, distributorid, 'SALE')
+$$;
+
+create function primportpurchase(line text, distributorid varchar, username varchar default '') returns void language sql as $$
+    select fnimportline(line, distributorid, 'PURCHASE')
+$$;
+
+create function primportothertransaction(line text, distributorid varchar, username varchar default '') returns void language sql as $$
+    select fnimportline(line, distributorid, 'ADJUSTMENT')
+$$;
+
+-- one line of a RETAILER (AD) file into the distributor's customers, added or updated: code, name (a CSV
+-- line has the name in two fields, joined with a space), licence type, licence number, pin code, address
+create function prdistributorscustomer(line text, distributorid varchar) returns void language plpgsql as $$
+declare
+    f text[];
+begin
+    if btrim(coalesce(line, '')) = '' then
+        return;
+    end if;
+    f := fnimportfields(line, distributorid, '{10,100,10,10,7,150}');
+    if array_length(f, 1) >= 7 and exists (select 1 from distributorfiletypesettings s join filetypemaster t on t.id = s.filetype
+               where s.distributorid = prdistributorscustomer.distributorid and upper(t.name) = 'CSV') then
+        f := array[f[1], btrim(f[2] || ' ' || f[3]), f[4], f[5], f[6], array_to_string(f[7:], ',')];
+    end if;
+    insert into distributorscustomermaster as m (distributorid, code, name, licencetype, licencenumber, pincode, address)
+    values (prdistributorscustomer.distributorid, f[1], coalesce(f[2], ''), coalesce(f[3], ''), coalesce(f[4], ''),
+            coalesce(f[5], ''), coalesce(f[6], ''))
+    on conflict on constraint distributorscustomermaster_pkey do update
+        set name = excluded.name, licencetype = excluded.licencetype, licencenumber = excluded.licencenumber,
+            pincode = excluded.pincode, address = excluded.address;
+end $$;
+
+-- one line of a PRODUCT (PR) file: code, name, bottles per case. A new code is added to the
+-- distributor's items; a known code whose name differs waits in temppr for review.
+create function prdistributorsitem(line text, distributorid varchar) returns void language plpgsql as $$
+declare
+    f text[];
+begin
+    if btrim(coalesce(line, '')) = '' then
+        return;
+    end if;
+    f := fnimportfields(line, distributorid, '{10,35,10,10}');
+    perform fnmergedistributoritem(distributorid, f[1], coalesce(f[2], ''), coalesce(nullif(f[3], ''), '0')::numeric);
+end $$;
+
+create function fnmergedistributoritem(distributorid varchar, code varchar, name varchar, bpc numeric) returns void language plpgsql as $$
+begin
+    update distributorsitemmaster m set bottlepercase = fnmergedistributoritem.bpc
+    where m.distributorid = fnmergedistributoritem.distributorid and m.code = fnmergedistributoritem.code;
+    if not found then
+        insert into distributorsitemmaster (distributorid, code, name, bottlepercase) values (distributorid, code, name, bpc);
+    elsif exists (select 1 from distributorsitemmaster m where m.distributorid = fnmergedistributoritem.distributorid
+                  and m.code = fnmergedistributoritem.code and m.name <> fnmergedistributoritem.name) then
+        insert into temppr as t (distributorid, code, name) values (distributorid, code, name)
+        on conflict on constraint temppr_pkey do update set name = excluded.name;
+    end if;
+end $$;
+
+-- before a new-style file is imported (twice: with the period of the distributor's last file of that
+-- type, then with the period of the new file): its unlinked lines of that period are deleted
+create function prdeleteunlinkedsales(distributorid varchar, filetype varchar) returns void language plpgsql as $$
+declare
+    p record;
+begin
+    for p in select d.mindate, d.maxdate from distributordeleteperiod d
+             where d.distributorid = prdeleteunlinkedsales.distributorid and d.filetype = prdeleteunlinkedsales.filetype loop
+        execute format('delete from %I where distributorid = $1 and voucherdate >= $2 and voucherdate < $3 + interval ''1 day''',
+                       (fnimporttables(filetype)).unlinked)
+        using distributorid, p.mindate::date, p.maxdate::date;
+    end loop;
+end $$;
+
+-- before an old-style file is imported: the distributor's lines of the file's period (dates as
+-- MM/dd/yyyy), unlinked and posted, are deleted
+create function prdeletesales(mindate date, maxdate date, distributorid varchar, filetype varchar) returns void language plpgsql as $$
+declare
+    t text;
+begin
+    foreach t in array array[(fnimporttables(filetype)).unlinked, (fnimporttables(filetype)).posted] loop
+        execute format('delete from %I where distributorid = $1 and voucherdate >= $2 and voucherdate < $3 + 1', t)
+        using distributorid, mindate, maxdate;
+    end loop;
+end $$;
