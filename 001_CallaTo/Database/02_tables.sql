@@ -138,6 +138,8 @@ create table sales (
     freequantity numeric(18, 4) not null default 0,
     chalannumber varchar(30) not null default '',
     chalandate timestamp,
+    vendorcode varchar(30) not null default '',          -- the distributor's code of the customer (supplier)
+    productcode varchar(30) not null default '',         -- and of the item (FileAddToDB inserts them here by position)
     packing numeric(10, 2) not null default 0,
     prst numeric(18, 2) not null default 0,
     expirydate timestamp

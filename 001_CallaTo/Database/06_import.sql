@@ -105,6 +105,20 @@ create table distributorsitemmaster (
     primary key (distributorid, code)
 );
 
+-- the links of a distributor's codes to the company's masters: its customers' codes (customerlink) and
+-- suppliers' codes (supplierlink) to customermaster ids, its items' codes to itemmaster ids (targetid)
+create table customerlink (
+    distributorid varchar(15) not null,
+    code varchar(30) not null,
+    name varchar(200) not null default '',
+    targetid varchar(15) not null,
+    primary key (distributorid, code)
+);
+
+create table supplierlink (like customerlink including all);
+
+create table itemlink (like customerlink including all);
+
 -- the bulk import's RETAILER and PRODUCT rows (filled by position), merged into the masters above by
 -- SP_CustomerLinkDiff and SP_ItemLinkDiff
 create table distributorscustomermaster_bulkinsert (

@@ -2,7 +2,8 @@
 // it gives back as TDS tokens: result sets (COLMETADATA, ROW), row counts (DONE) and errors (ERROR).
 // A PostgreSQL function that returns refcursors gives one result set per cursor, as a T-SQL
 // procedure with several SELECTs does; one that returns void gives none. The rows of a bulk load
-// (SqlBulkCopy: INSERT BULK, then a message of type 7) are inserted into its table.
+// (SqlBulkCopy: INSERT BULK, then a message of type 7) are inserted into its table. A parameter ''
+// of a date type is read as 1900-01-01, as SQL Server reads it.
 using System.Globalization;
 using System.Numerics;
 using System.Text;
@@ -96,7 +97,15 @@ sealed class Executor : IDisposable
                 using (var cmd = new NpgsqlCommand(st.Text, connection, tx))
                 {
                     cmd.CommandTimeout = 0;
-                    foreach (int i in st.Parameters) cmd.Parameters.Add(ToNpgsql(parameters[i].Value));
+                    // SQL Server reads '' as a datetime as 1900-01-01: the parameters of a date type get that value
+                    var types = st.Parameters.Any(i => parameters[i].Value as string == "") ? ParameterTypes(st.Text, tx) : null;
+                    for (int k = 0; k < st.Parameters.Count; k++)
+                    {
+                        object value = parameters[st.Parameters[k]].Value;
+                        if (value as string == "" && types != null && k < types.Length && (types[k].StartsWith("timestamp") || types[k] == "date"))
+                            value = "1900-01-01";
+                        cmd.Parameters.Add(ToNpgsql(value));
+                    }
                     using var reader = cmd.ExecuteReader();
                     do
                     {
@@ -142,6 +151,28 @@ sealed class Executor : IDisposable
             // in a procedure call (DONEINPROC) its RETURNSTATUS and DONEPROC follow: DONE_MORE tells the client so
             WriteDone(w, doneToken, DoneError | (doneToken == DoneInProc ? DoneMore : 0), -1);
             return false;
+        }
+    }
+
+    // the types that PostgreSQL gives the parameters of a statement (PREPARE, then pg_prepared_statements);
+    // null when it can't be prepared
+    string[] ParameterTypes(string sql, NpgsqlTransaction tx)
+    {
+        tx.Save("standin_types");
+        try
+        {
+            using (var prepare = new NpgsqlCommand("prepare standin_types as " + sql, connection, tx)) prepare.ExecuteNonQuery();
+            string[] types;
+            using (var select = new NpgsqlCommand("select parameter_types::text[] from pg_prepared_statements where name = 'standin_types'", connection, tx))
+                types = (string[])select.ExecuteScalar();
+            using (var deallocate = new NpgsqlCommand("deallocate standin_types", connection, tx)) deallocate.ExecuteNonQuery();
+            tx.Release("standin_types");
+            return types;
+        }
+        catch (PostgresException)
+        {
+            tx.Rollback("standin_types");
+            return null;
         }
     }
 

@@ -268,7 +268,7 @@ namespace CallaTo
         public void ImportInFile(string connectionstring, string Selection)
         {
 
-            streamWriter.WriteLine(DateTime.Now.ToString() + "Inside IMPORT IN FILE");
+            WriteToLogFile("", "Inside IMPORT IN FILE");
             string foldername;
 
             try
@@ -303,13 +303,13 @@ namespace CallaTo
                             string distributorid = fi1.Name.ToString().Substring(2, 2);
                             distributorid = distributorid.PadLeft(15, '0');
                             string id = str.Substring(0, 9).Trim();
-                            string voucherdate = str.Substring(10, 10).Trim();
+                            string voucherdate = getValidDate(str.Substring(10, 10).Trim());
                             string vendorcode = str.Substring(20, 10).Trim();
                             string productcode = str.Substring(30, 10).Trim();
                             string salequantity = str.Substring(40, 10).Trim();
                             string freequantity = str.Substring(50, 10).Trim();
                             string chalannumber = str.Substring(60, 10).Trim();
-                            string chalandate = str.Substring(70, 10).Trim();
+                            string chalandate = str.Substring(70, 10).Trim() == "" ? "" : getValidDate(str.Substring(70, 10).Trim());
                             string bpc = str.Substring(80, 3).Trim();
                             string s = "";
                             try
@@ -344,7 +344,7 @@ namespace CallaTo
                 streamWriter.WriteLine(DateTime.Now);
                 streamWriter.WriteLine(e.StackTrace.ToString());
             }
-            streamWriter.WriteLine(DateTime.Now.ToString() + "END OF IN IMPORT");
+            WriteToLogFile("", "END OF IN IMPORT");
         }
 
         public void ImportDNFile(string connectionstring, string Selection)
@@ -380,15 +380,15 @@ namespace CallaTo
                         StreamReader sr = File.OpenText(filepath);
                         while ((str = sr.ReadLine()) != null)
                         {
-                            string distributorid = fi1.Name.ToString().Substring(2, 2);
+                            string distributorid = fi1.Name.ToString().Substring(2, 2).PadLeft(15, '0');
                             string id = str.Substring(0, 9).Trim();
-                            string voucherdate = str.Substring(10, 10).Trim();
+                            string voucherdate = getValidDate(str.Substring(10, 10).Trim());
                             string suppliercode = str.Substring(20, 10).Trim();
                             string itemcode = str.Substring(30, 10).Trim();
                             string purchasequantity = str.Substring(40, 10).Trim();
                             string freequantity = str.Substring(50, 10).Trim();
                             string billnumber = str.Substring(60, 15).Trim();
-                            string billdate = str.Substring(75, 10).Trim();
+                            string billdate = str.Substring(75, 10).Trim() == "" ? "" : getValidDate(str.Substring(75, 10).Trim());
                             string bpc = str.Substring(85, 3).Trim();
                             string purchase = "";
 
@@ -765,8 +765,8 @@ namespace CallaTo
 
                     #region Deleting Entries from the SALES Table
 
-                    string fromVoucherDate = null;
-                    string toVoucherDate = null;
+                    string fromVoucherDate = drSales.Length == 0 ? null : Convert.ToDateTime(drSales[drSales.GetUpperBound(0)][2].ToString()).ToString("yyyy-MMM-dd");
+                    string toVoucherDate = drSales.Length == 0 ? null : Convert.ToDateTime(drSales[drSales.GetLowerBound(0)][2].ToString()).ToString("yyyy-MMM-dd");
 
                     #region Delete from UNLINKEDSALES
 

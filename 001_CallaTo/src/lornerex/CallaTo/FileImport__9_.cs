@@ -427,10 +427,11 @@ namespace CallaTo
                             int inUdaptedrows = objCommand.ExecuteNonQuery();
                             if (inUdaptedrows == 0)
                             {
-                                strQuery += "INSERT INTO";
+                                strQuery = "INSERT INTO";
                                 strQuery += " DISTRIBUTORSCUSTOMERMASTER VALUES ";
                                 strQuery += "(?,?,?,?,?)";
                                 objCommand.CommandText = strQuery;
+                                objCommand.Parameters.Clear();
                                 objCommand.Parameters.AddWithValue("@distributorid2", DistributorId);
                                 objCommand.Parameters.AddWithValue("@code2", Code);
                                 objCommand.Parameters.AddWithValue("@name2", Name);
