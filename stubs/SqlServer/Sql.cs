@@ -12,6 +12,7 @@
 //   @@trancount            -> the number of open client transactions (1 inside BEGIN TRAN, else 0)
 //   set fmtonly on <select> set fmtonly off -> the select's columns without its rows
 //   insert bulk table (...) -> a bulk load into table follows (SqlBulkCopy; see Executor.BulkLoad)
+//   (select list from ... [order by keys] for xml path('')) -> (select string_agg((list)::text, '' [order by keys]) from ...)
 // Everything else goes to PostgreSQL as it is; the schema supplies what T-SQL has and PostgreSQL names
 // otherwise (functions such as isnull, the sys.objects view, ...).
 using System.Text;
@@ -138,6 +139,7 @@ static class Sql
 
     static void Add(List<Statement> statements, List<Token> tokens, IList<string> parameterNames)
     {
+        tokens = ForXmlPath(tokens);
         var words = tokens.Where(t => t.Kind != T.Space).ToList();
         if (words.Count == 0) return;
         var st = new Statement();
@@ -187,6 +189,48 @@ static class Sql
         else if (first == "exec" || first == "execute") st.Text = Exec(words, st, parameterNames);
         else st.Text = Render(tokens, st, parameterNames);
         statements.Add(st);
+    }
+
+    // The string aggregation of T-SQL: (select list from ... [order by keys] for xml path('')) gives the
+    // list's values of all rows joined; PostgreSQL's string_agg does that
+    static List<Token> ForXmlPath(List<Token> tokens)
+    {
+        while (true)
+        {
+            var w = Enumerable.Range(0, tokens.Count).Where(i => tokens[i].Kind != T.Space).ToList();
+            int at = -1;
+            for (int k = 0; k + 5 < w.Count && at < 0; k++)
+                if (tokens[w[k]].Lower == "for" && tokens[w[k + 1]].Lower == "xml" && tokens[w[k + 2]].Lower == "path" && tokens[w[k + 3]].Text == "("
+                    && tokens[w[k + 4]].Text == "''" && tokens[w[k + 5]].Text == ")")
+                    at = k;
+            if (at < 0) return tokens;
+            int depth = 0, open = -1;
+            for (int k = at - 1; k >= 0 && open < 0; k--)
+            {
+                if (tokens[w[k]].Text == ")") depth++;
+                else if (tokens[w[k]].Text == "(" && depth-- == 0) open = k;
+            }
+            if (open < 0 || open + 2 >= at || tokens[w[open + 1]].Lower != "select") return tokens;
+            int from = -1, order = -1;
+            depth = 0;
+            for (int k = open + 2; k < at; k++)
+            {
+                if (tokens[w[k]].Text == "(") depth++;
+                else if (tokens[w[k]].Text == ")") depth--;
+                else if (depth == 0 && from < 0 && tokens[w[k]].Lower == "from") from = k;
+                else if (depth == 0 && tokens[w[k]].Lower == "order" && tokens[w[k + 1]].Lower == "by") order = k;
+            }
+            if (from < 0) return tokens;
+            var result = new List<Token>(tokens.Take(w[open + 1] + 1));
+            result.AddRange(new[] { new Token(T.Space, " "), new Token(T.Ident, "string_agg"), new Token(T.Sym, "("), new Token(T.Sym, "(") });
+            result.AddRange(tokens.GetRange(w[open + 2], w[from] - w[open + 2]));
+            result.AddRange(new[] { new Token(T.Sym, ")"), new Token(T.Sym, "::"), new Token(T.Ident, "text"), new Token(T.Sym, ","), new Token(T.Str, "''") });
+            if (order >= 0) { result.Add(new Token(T.Space, " ")); result.AddRange(tokens.GetRange(w[order], w[at] - w[order])); }
+            result.AddRange(new[] { new Token(T.Sym, ")"), new Token(T.Space, " ") });
+            result.AddRange(tokens.GetRange(w[from], (order >= 0 ? w[order] : w[at]) - w[from]));
+            result.AddRange(tokens.Skip(w[at + 5] + 1));
+            tokens = result;
+        }
     }
 
     // the first words of the statements that are not procedure calls without exec

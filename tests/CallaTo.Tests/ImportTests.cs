@@ -14,9 +14,16 @@ namespace CallaTo.Tests
     public class ImportTests
     {
         internal const string BD01 = "000000000000201", TT01 = "000000000000202";
-        static readonly string[] Folders = { "InspectedFilePath", "OLDBackUpTxtPath", "BACKUPTXTPATH", "RejectedOldImportPath", "PeriodRejectedDiffPath" };
+        static readonly string[] Folders = { "InspectedFilePath", "OLDBackUpTxtPath", "BACKUPTXTPATH", "RejectedOldImportPath", "PeriodRejectedDiffPath",
+                                             "TemplateImportPath", "WholeFileBackupPath" };
 
         public ImportTests()
+        {
+            Clean();
+        }
+
+        // no imported rows, and the import's folders there and empty
+        internal static void Clean()
         {
             foreach (string table in new[] { "unlinkedsales", "unlinkedpurchases", "unlinkedothertransaction", "distributordeleteperiod",
                      "distributorscustomermaster", "distributorsitemmaster", "distributorscustomermaster_bulkinsert", "distributorsitemmaster_bulkinsert", "temppr" })

@@ -23,3 +23,8 @@ insert into distributorfiletypesettings (distributorid, filetype, dateformat, is
 insert into customerlink (distributorid, code, name, targetid) values ('000000000000021', 'K1', 'Dahisar Wines', 'CUST00000000021');
 insert into supplierlink (distributorid, code, name, targetid) values ('000000000000021', 'SUP', 'SolbeRio', '000000000000001');
 insert into itemlink (distributorid, code, name, targetid) values ('000000000000021', 'Q1', 'Royal Malt 750ml', 'ITEM00000000021');
+
+-- a template: a distributor's closing stock (file SOLB_<erpcode>_TEMPLATE1)
+insert into templatemaster (id, templatename) values ('1', 'closingstock');
+insert into templatedetails (templatemasterid, columnname, sequence) values
+    ('1', 'distributorid', 1), ('1', 'productcode', 2), ('1', 'stockdate', 3), ('1', 'quantity', 4);
