@@ -427,10 +427,11 @@ namespace CallaTo
                             int inUdaptedrows = objCommand.ExecuteNonQuery();
                             if (inUdaptedrows == 0)
                             {
-                                strQuery += "INSERT INTO";
+                                strQuery = "INSERT INTO";
                                 strQuery += " DISTRIBUTORSCUSTOMERMASTER VALUES ";
                                 strQuery += "(?,?,?,?,?)";
                                 objCommand.CommandText = strQuery;
+                                objCommand.Parameters.Clear();
                                 objCommand.Parameters.AddWithValue("@distributorid2", DistributorId);
                                 objCommand.Parameters.AddWithValue("@code2", Code);
                                 objCommand.Parameters.AddWithValue("@name2", Name);
@@ -1308,6 +1309,7 @@ namespace CallaTo
                             objCommand1.Parameters.AddWithValue("@transfercode", DateTime.Today.ToString("dd-MM-yyyy"));
                             objCommand1.Parameters.AddWithValue("@id", Selection2);
                             objCommand1.ExecuteNonQuery();
+                            conn.Close();
                         }
 
 
@@ -1645,6 +1647,7 @@ namespace CallaTo
                             objCommand1.Parameters.AddWithValue("@transfercode", DateTime.Today.ToString("dd-MM-yyyy"));
                             objCommand1.Parameters.AddWithValue("@id", Selection2);
                             objCommand1.ExecuteNonQuery();
+                            conn.Close();
                         }
 
 
@@ -2380,6 +2383,7 @@ namespace CallaTo
                         objCommand1.Parameters.AddWithValue("@transfercode", DateTime.Today.ToString("dd-MM-yyyy"));
                         objCommand1.Parameters.AddWithValue("@id", Selection2);
                         objCommand1.ExecuteNonQuery();
+                        conn.Close();
                     }
 
                     File.Copy(strFilePath, backupFilePath + "\\" + ImportCompanyName + "_" + CompanyCodeName + "_" + Selection + FileInfoName.Extension, true);
