@@ -1,9 +1,6 @@
 -- 07: what the criteria-engine trees of CallaTo read (TestMailImport.createBrandXML, createAreaXML,
 -- createCustClassXML; SolbeRio's own createAreaXML and createCustClassXML need only 02 and 03).
 
--- T-SQL joins strings with +: 'a' + b
-create operator + (leftarg = text, rightarg = text, function = textcat);
-
 -- the items of a brand are listed in this order
 alter table itemmaster add column displayorder int not null default 0;
 
