@@ -124,13 +124,7 @@ create table itemlink (like customerlink including all);
 -- the bulk import's RETAILER and PRODUCT rows (filled by position), merged into the masters above by
 -- SP_CustomerLinkDiff and SP_ItemLinkDiff
 create table distributorscustomermaster_bulkinsert (
-    distributorid varchar(15) not null,
-    code varchar(30) not null,
-    name varchar(200) not null default '',
-    licencetype varchar(50) not null default '',
-    licencenumber varchar(50) not null default '',
-    pincode varchar(10) not null default '',
-    address varchar(500) not null default '',
+    like distributorscustomermaster including defaults,
     insertdate timestamp not null
 );
 
