@@ -415,7 +415,14 @@ language sql stable as $$
 $$;
 
 -- Launch tracking (control ids 515, 516): for each executive, the outlets that bought the brand (items)
--- in the initial period, and how many of them bought again in each of the following months (at most 3)
+-- in the initial period, those of them that bought again in it, and those that bought again in each of the
+-- following months (at most 3). Each period gives three columns, named as the renderers read them
+-- (Export_Master_ExcelRENTENORTracking and ...Para, which head each column with its text after the last '_'):
+-- INI_<month>_<month>_Outlets, INI_<month>_<month>_Cases, INI_TOTAL; REP_Outlets, REP_Cases, REP_TOTAL;
+-- REPT<month>_<year>_Outlets, _Cases, _TOTAL: the outlets, their cases in the period and the outlets that they
+-- are counted from (the executive's universe, then the initial outlets). The where clause of the caller
+-- (text such as "and CustomerId in ('C001')") narrows the outlets; rowgroup and orderby name the columns
+-- (Zone, Executive, Universe) by which the rows stand together and are ordered.
 create function sp_kfultratracking_parameterised(userid varchar, brand varchar default '', items varchar default '',
     rowgroup varchar default '', orderby varchar default '', initialfromdate varchar default '', initialtodate varchar default '',
     noofmonths int default 3, whereclause varchar default '')
@@ -424,33 +431,49 @@ declare
     result refcursor := 'tracking';
     fromdate date := coalesce(nullif(trim(initialfromdate), '')::date, date_trunc('month', current_date)::date);
     todate date := coalesce(nullif(trim(initialtodate), '')::date, current_date);
-    itemlist text[] := string_to_array(replace(replace(coalesce(items, ''), '''', ''), ' ', ''), ',');
-    columns text := '';
+    itemlist text[] := string_to_array(nullif(replace(replace(coalesce(items, ''), '''', ''), ' ', ''), ''), ',');
+    initial text := format('INI_%s_%s_', extract(month from fromdate), extract(month from todate));
+    repeated text := ', (select count(distinct t.customerid) from tracked t join initial i using (userid, customerid) where t.userid = u.id and %1$s) as %2$I'
+        || ', (select round(coalesce(sum(t.cases), 0), 2) from tracked t join initial i using (userid, customerid) where t.userid = u.id and %1$s) as %3$I'
+        || ', (select count(*) from initial i where i.userid = u.id) as %4$I';
+    columns text;
+    orders text;
+    month date;
     m int;
 begin
+    execute format('create temp table outlets on commit drop as select c.userid, c.customerid from customerdivisionsalesman c where true %s',
+        replace(coalesce(whereclause, ''), 'CustomerId', 'c.customerid'));
     create temp table tracked on commit drop as
-        select cds.userid, s.customerid, s.voucherdate::date as day, s.salequantity / i.bottlepercase as cases
-        from sales s join vw_itemmaster i on i.id = s.itemid join customerdivisionsalesman cds on cds.customerid = s.customerid
-        where cds.userid in (select usercode from fngetuserchildren(sp_kfultratracking_parameterised.userid))
+        select o.userid, s.customerid, s.voucherdate::date as day, s.salequantity / i.bottlepercase as cases
+        from sales s join vw_itemmaster i on i.id = s.itemid join outlets o on o.customerid = s.customerid
+        where o.userid in (select usercode from fngetuserchildren(sp_kfultratracking_parameterised.userid))
           and (coalesce(sp_kfultratracking_parameterised.brand, '') = '' or i.brandid = sp_kfultratracking_parameterised.brand
                or i.brand = sp_kfultratracking_parameterised.brand)
-          and (coalesce(sp_kfultratracking_parameterised.items, '') = '' or i.id = any(itemlist));
+          and (itemlist is null or i.id = any(itemlist));
+    create temp table initial on commit drop as
+        select t.userid, t.customerid, min(t.day) as firstday from tracked t where t.day between fromdate and todate group by 1, 2;
+    columns := format(', (select count(*) from initial i where i.userid = u.id) as %I', initial || 'Outlets')
+        || format(', (select round(coalesce(sum(t.cases), 0), 2) from tracked t where t.userid = u.id and t.day between %L and %L) as %I',
+                  fromdate, todate, initial || 'Cases')
+        || ', (select count(*) from outlets o where o.userid = u.id) as "INI_TOTAL"'
+        || format(repeated, format('t.day > i.firstday and t.day <= %L', todate), 'REP_Outlets', 'REP_Cases', 'REP_TOTAL');
     for m in 1 .. least(greatest(coalesce(noofmonths, 3), 0), 3) loop
-        columns := columns || format(
-            ', (select count(distinct t.customerid) from tracked t where t.userid = u.id and t.day >= %L and t.day < %L
-                  and t.customerid in (select customerid from tracked where userid = u.id and day between %L and %L)) as %I',
-            date_trunc('month', todate) + make_interval(months => m), date_trunc('month', todate) + make_interval(months => m + 1),
-            fromdate, todate, 'REPEAT' || m || '_Outlets');
+        month := date_trunc('month', todate) + make_interval(months => m);
+        columns := columns || format(repeated, format('t.day >= %L and t.day < %L', month, month + interval '1 month'),
+            format('REPT%s_%s_Outlets', extract(month from month), extract(year from month)),
+            format('REPT%s_%s_Cases', extract(month from month), extract(year from month)),
+            format('REPT%s_%s_TOTAL', extract(month from month), extract(year from month)));
     end loop;
+    select string_agg(format('%I', initcap(trim(x))), ', ') || ', ' into orders
+    from unnest(string_to_array(concat_ws(',', rowgroup, orderby), ',')) x where trim(x) <> '';
+    orders := coalesce(orders, '') || '"Executive"';
     open result for execute
-        'select (row_number() over (order by u.name))::int as "SL", coalesce((select z.zone from vw_customerareatree z where z.areaid = u.areaid), '''') as "Zone",
-                u.name as "Executive", (select count(*) from customerdivisionsalesman c where c.userid = u.id) as "Universe",
-                $3 as "Brand",
-                (select count(distinct customerid) from tracked t where t.userid = u.id and t.day between $1 and $2) as "INITIAL_Outlets",
-                (select round(coalesce(sum(cases), 0), 2) from tracked t where t.userid = u.id and t.day between $1 and $2) as "INITIAL_Cases"'
+        'select (row_number() over (order by ' || orders || '))::int as "SL", r.* from (
+         select coalesce((select z.zone from vw_customerareatree z where z.areaid = u.areaid), '''') as "Zone",
+                u.name as "Executive", (select count(*) from outlets o where o.userid = u.id) as "Universe", $3 as "Brand"'
         || columns ||
-        ' from usermaster u where u.id in (select userid from customerdivisionsalesman) and u.id in (select usercode from fngetuserchildren($4))
-          order by u.name'
+        ' from usermaster u where u.id in (select userid from outlets)
+            and u.id in (select usercode from fngetuserchildren($4))) r order by ' || orders
         using fromdate, todate, coalesce(brand, ''), userid;
     return result;
 end $$;

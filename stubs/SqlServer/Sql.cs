@@ -143,8 +143,9 @@ static class Sql
         var words = tokens.Where(t => t.Kind != T.Space).ToList();
         if (words.Count == 0) return;
         var st = new Statement();
-        foreach (var t in words)
-            if ((t.Kind == T.Ident || t.Kind == T.Quoted) && !st.Names.ContainsKey(t.Lower)) st.Names[t.Lower] = t.Text;
+        for (int k = 0; k < words.Count; k++)    // a name as written, an alias after AS as its column's
+            if ((words[k].Kind == T.Ident || words[k].Kind == T.Quoted) && (!st.Names.ContainsKey(words[k].Lower) || (k > 0 && words[k - 1].Lower == "as")))
+                st.Names[words[k].Lower] = words[k].Text;
 
         string first = words[0].Kind == T.Ident ? words[0].Lower : "";
         string second = words.Count > 1 && words[1].Kind == T.Ident ? words[1].Lower : "";

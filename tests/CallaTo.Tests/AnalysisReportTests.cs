@@ -195,6 +195,8 @@ namespace CallaTo.Tests
 
             report.CallStoredProcedure("531", "Dataset");
             Assert.Equal(6, report.DataGrid1.Rows.Count);
+            // its columns are named as its SQL names them
+            Assert.Equal(new[] { "Area", "Customers" }, Columns(Grid("531", "\"select area as Area, count(*) as Customers from vw_customermaster group by area\"")));
             // the next report of the same instance still writes its html file
             report.Criteria = "X:Customer COL: WHERE:" + Days + " SUBTOTAL: ORDERBY:TOTAL SALESMAN:";
             report.CallStoredProcedure("525", "Excel");

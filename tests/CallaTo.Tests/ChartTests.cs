@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using CallaTo;
 using Xunit;
@@ -32,6 +33,22 @@ namespace CallaTo.Tests
             DataSet ds = new DataSet();
             ds.Tables.Add(TestDatabase.Table(sql));
             return ds;
+        }
+
+        // a report's rows: "SL|Customer|Quantity|Free", the GRANDTOTAL row without its SL
+        static DataTable Rows(params string[] rows)
+        {
+            DataTable table = new DataTable();
+            table.Columns.Add("SL");
+            table.Columns.Add("Customer");
+            table.Columns.Add("Quantity", typeof(decimal));
+            table.Columns.Add("Free", typeof(decimal));
+            foreach (string row in rows)
+            {
+                string[] v = row.Split('|');
+                table.Rows.Add(v[0] == "" ? (object)DBNull.Value : v[0], v[1], decimal.Parse(v[2], CultureInfo.InvariantCulture), decimal.Parse(v[3], CultureInfo.InvariantCulture));
+            }
+            return table;
         }
 
         static Size ImageSize(string file)
@@ -125,6 +142,41 @@ namespace CallaTo.Tests
             chart.FavouriteID = "000000000000084";
             chart.GenerateCharts("SM02", "1", "1");
             Assert.Empty(Directory.GetFiles(dashboard));
+        }
+
+        [Fact]
+        public void ChartsOfAReportWithoutAGrandTotalRow()
+        {
+            DataSet report = new DataSet();
+            report.Tables.Add(Rows("1|Andheri Bar|96|0", "2|Colaba Bar|84|2"));
+            foreach (string type in new[] { "Bar", "Line", "Pie" })
+            {
+                string file = reports + "ADMIN_No Total " + type + ".Gif";
+                File.Delete(file);
+                DashBoard chart = new DashBoard("EmailGraph");
+
+                chart.DataSetToChart(report, type, "No Total", "", "Customer", file);
+
+                Assert.StartsWith("GIF8", File.ReadAllText(file));
+                if (type == "Pie")
+                    Assert.Equal("180,2", chart.strDataValue[1, 1]);
+                else
+                    Assert.Equal("Colaba Bar", chart.strDataValue[2, 0]);
+            }
+        }
+
+        [Fact]
+        public void DashboardChartsOfZerosAndOfOneRowAreDrawnWithTheOthers()
+        {
+            new DashBoard("").DashBoardInsert(Rows("1|Andheri Bar|0|0", "2|Colaba Bar|0|0", "|GRANDTOTAL|0|0"), "Nothing Sold", "", "ASM01", "000000000000085", "Bar", "000000000000085");
+            new DashBoard("").DashBoardInsert(Rows("1|Andheri Bar|0|0", "2|Colaba Bar|0|0", "|GRANDTOTAL|0|0"), "Nothing Sold", "", "ASM02", "000000000000086", "Line", "000000000000086");
+            new DashBoard("").DashBoardInsert(Rows("1|Andheri Bar|96|0", "|GRANDTOTAL|96|0"), "One Customer", "", "SM02", "000000000000087", "Bar", "000000000000087");
+
+            new DashBoard("DashBoardThumbNail").GenerateCharts("", "", "");
+
+            Assert.Equal(new object[] { "Customer", "Quantity,Free" }, TestDatabase.Table("select name, value from dashboard where userid = 'SM02' and serialno = 0").Rows[0].ItemArray);
+            foreach (string chart in new[] { "ASM01_000000000000085", "ASM02_000000000000086", "SM02_000000000000087" })
+                Assert.StartsWith("GIF8", File.ReadAllText(dashboard + chart + ".gif"));
         }
     }
 }

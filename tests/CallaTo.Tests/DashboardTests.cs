@@ -114,13 +114,20 @@ namespace CallaTo.Tests
         {
             // 516 reads its criteria from its favourite (pubReportId): _brand_items_rowgroup_orderby_from_to_months
             TestDatabase.Execute("insert into favouritereport (id, controlid, userid, reporttitle, criteria) values ('000000000000516', 516, 'ADMIN', 'Tracking', ?)",
-                "X_BR01_I001,I002_Executive_Name_" + DateTime.Today.AddDays(-20).ToString("dd-MMM-yyyy") + "_" + Today + "_2");
+                "X_BR01_I001,I002_Zone_Executive_" + DateTime.Today.AddDays(-20).ToString("dd-MMM-yyyy") + "_" + Today + "_2");
             TestMailImport tracking = new TestMailImport();
             tracking.UserId = "ADMIN";
             tracking.pubReportId = "000000000000516";
             tracking.CallStoredProcedure("516", "Dataset");
-            Assert.Equal(new[] { "2", "1", "1" }, Column(tracking.DataGrid1, tracking.DataGrid1.Columns.IndexOf("INITIAL_Outlets")));
-            Assert.True(tracking.DataGrid1.Columns.Contains("REPEAT2_Outlets") && !tracking.DataGrid1.Columns.Contains("REPEAT3_Outlets"));
+            string initial = "INI_" + DateTime.Today.AddDays(-20).Month + "_" + DateTime.Today.Month + "_";
+            Assert.Equal(new[] { "Salesman Andheri", "Salesman Institutions", "Salesman Colaba" }, Column(tracking.DataGrid1, tracking.DataGrid1.Columns.IndexOf("Executive")));
+            Assert.Equal(new[] { "2", "1", "1" }, Column(tracking.DataGrid1, tracking.DataGrid1.Columns.IndexOf(initial + "Outlets")));
+            Assert.Equal(2, tracking.DataGrid1.Columns.Cast<DataColumn>().Count(c => c.ColumnName.StartsWith("REPT") && c.ColumnName.EndsWith("_TOTAL")));
+            // the caller's where clause narrows the outlets; no items: those of the brand
+            tracking.isCriteriaSingle = "and CustomerId in ('C001','C002')";
+            TestDatabase.Execute("update favouritereport set criteria = replace(criteria, '_I001,I002_', '__') where id = '000000000000516'");
+            tracking.CallStoredProcedure("516", "Dataset");
+            Assert.Equal(new[] { "1", "1" }, Column(tracking.DataGrid1, tracking.DataGrid1.Columns.IndexOf(initial + "Outlets")));
 
             // 510 narrows the outlets by the caller's where clause (isCriteriaSingle)
             TestMailImport availability = new TestMailImport();
@@ -150,14 +157,17 @@ namespace CallaTo.Tests
                 TestDatabase.Execute("insert into favouritereportusers (favouriteid, userid) values (?, 'ADMIN')", "000000000000" + ids[i]);
             }
             TestDatabase.Execute("update favouritereport set criteria = ? where id = '000000000000516'",
-                "X_BR01__Executive_Name_" + DateTime.Today.AddDays(-20).ToString("dd-MMM-yyyy") + "_" + Today + "_1");
+                "X_BR01__Zone_Executive_" + DateTime.Today.AddDays(-20).ToString("dd-MMM-yyyy") + "_" + Today + "_1");
             string site = Path.Combine(Path.GetTempPath(), "web-" + Path.GetRandomFileName());
 
             CriteriaTreeTests.WebApplication(site).RunFavourites();
 
             foreach (string name in new[] { "KFUltraTrackingReport", "DistributorFileUploadStatus", "UnBilled Outlet Report", "AreaJumpingReport" })
                 Assert.Contains("<tr", File.ReadAllText(Directory.GetFiles(reports, "*" + name + "*.html").First()));
-            Assert.Contains("INITIAL", File.ReadAllText(Directory.GetFiles(reports, "*KFUltraTrackingReport*.html").Single()));
+            // 516 (run last, its favourite updated) writes the file of the same name as 515's, with its months
+            DateTime next = DateTime.Today.AddMonths(1);
+            Assert.Contains("<b>REPEAT " + next.ToString("MMM", System.Globalization.CultureInfo.InvariantCulture).ToUpper() + " " + next.Year + "</b>",
+                File.ReadAllText(Directory.GetFiles(reports, "*KFUltraTrackingReport*.html").Single()));
             Directory.Delete(site, true);
         }
 

@@ -47,12 +47,19 @@ namespace CallaTo.Tests
         [Fact]
         public void ProcessDataRunsTheDueScheduledFavouritesMailsAndStampsThem()
         {
-            Favourites("11|506|Daily Status||1|1|1|", "12|507|Weekly Mtd||1|2|7|", "13|538|Sent Today||1|1|0|", "14|539|Not Scheduled||0|1||");
+            // a favourite is due after its frequency in days since it was last sent, or when it never was
+            Favourites("11|506|Daily Status||1|1|1|", "12|507|Weekly Mtd||1|2|7|", "13|538|Sent Today||1|1|0|", "14|539|Not Scheduled||0|1||",
+                "15|509|New Daily||1|1||", "16|513|Monthly Targets||1|4|35|", "17|510|Quarterly Availability||1|5|91|");
+            string[] before = MailTests.Mails();
 
             new TestMailImport().processData("Excel", "", "", 0, "", "", "");
 
             string today = DateTime.Today.ToString("yyyy-MM-dd");
-            Assert.Equal(new[] { today, today }, new[] { ExecutedOn("11"), ExecutedOn("12") });
+            Assert.Equal(new[] { today, today, today, today, today }, new[] { ExecutedOn("11"), ExecutedOn("12"), ExecutedOn("15"), ExecutedOn("16"), ExecutedOn("17") });
+            // each mail carries its report zipped (SendMailAs 2)
+            string[] mails = MailTests.Mails().Except(before).Select(File.ReadAllText).ToArray();
+            Assert.Equal(5, mails.Length);
+            Assert.All(mails, mail => Assert.Contains(".zip\"", mail));
             Assert.Single(Directory.GetFiles(reports, "*Distributor Status*.html"));
             Assert.Single(Directory.GetFiles(reports, "*MTD Report*.html"));
             Assert.Empty(Directory.GetFiles(reports, "*NewParty*"));
@@ -90,6 +97,15 @@ namespace CallaTo.Tests
             TestMailImport month = new TestMailImport();
             month.processData("Dataset", "ADMIN", "000000000000031", 0, "", "", "");
             Assert.Equal(new[] { "Andheri Wine Shop", "Colaba Bar" }, month.DataGrid1.Rows.Cast<DataRow>().Select(r => (string)r["Customer"]).ToArray());
+
+            // a criteria without FRDT (none at all, or words only) gets no date token
+            Favourites("32|506|Status||0|0||", "33|539|Closed|CLOSED PARTIES|0|0||");
+            TestMailImport status = new TestMailImport();
+            status.processData("Dataset", "ADMIN", "000000000000032", 0, "", "", "");
+            Assert.Equal(2, status.DataGrid1.Rows.Count);
+            TestMailImport closed = new TestMailImport();
+            closed.processData("Dataset", "ADMIN", "000000000000033", 0, "", "", "");
+            Assert.Equal("CLOSED PARTIES", closed.Criteria);
         }
 
         [Fact]
@@ -103,6 +119,12 @@ namespace CallaTo.Tests
 
             Assert.StartsWith("SCHEME:voucherdate>={frmn}", tmi.Criteria);
             Assert.Equal(2, tmi.DataGrid1.Rows.Count);
+
+            // one without criteria gets no date token
+            TestDatabase.Execute("insert into recentreport (id, userid, controlid, reporttitle, criteria) values ('000000000000042', 'ADMIN', 506, 'Status', '')");
+            TestMailImport status = new TestMailImport();
+            status.processDataRecent("Dataset", "ADMIN", "000000000000042", 0, "", "", "");
+            Assert.Equal(2, status.DataGrid1.Rows.Count);
         }
 
         [Fact]

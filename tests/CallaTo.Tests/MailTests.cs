@@ -15,7 +15,7 @@ namespace CallaTo.Tests
         static readonly string MailFolder = Path.Combine(Environment.GetEnvironmentVariable("SOLBERIO_RUN") ?? "/tmp/solberio", "smtp");
         const string CustomerSales = "select c.name as \"Customer\", sum(s.salequantity) as \"Quantity\" from sales s join customermaster c on c.id = s.customerid group by c.name";
 
-        static string[] Mails() { return Directory.GetFiles(MailFolder, "*.eml"); }
+        internal static string[] Mails() { return Directory.GetFiles(MailFolder, "*.eml"); }
 
         // the mail kept since `before` whose envelope goes to `to`
         static string MailTo(string[] before, string to)

@@ -22,7 +22,6 @@ namespace CallaTo
             {
                 WriteToLog("ProcessData", "Scanning FavouriteReport");
                 errorPosition = "Scanning FavouriteReport";
-                lastSentDate = new DateTime();
                 MTDDate = toDt;
                 WriteToLog("ProcessData", "Before Executing Favourite Report Select Query"); 
                 mailConn = new OdbcConnection(connectionString);
@@ -190,7 +189,8 @@ namespace CallaTo
                                     getCurrentMonth();
                                     frmDt = currentMonthFromDate;
                                     toDt = currentMonthToDate;
-                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{frmn}");
+                                    if (insertStart > -1)
+                                        trialCriteria = trialCriteria.Insert(insertStart + 5, "{frmn}");
                                     if (trialCriteria.Contains("TODT"))
                                     {
                                         insertEnd = trialCriteria.IndexOf("TODT");
@@ -201,7 +201,8 @@ namespace CallaTo
                                     getCurrentYear();
                                     frmDt = currentYearFromDate;
                                     toDt = currentYearToDate;
-                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{fryr}");
+                                    if (insertStart > -1)
+                                        trialCriteria = trialCriteria.Insert(insertStart + 5, "{fryr}");
                                     if (trialCriteria.Contains("TODT"))
                                     {
                                         insertEnd = trialCriteria.IndexOf("TODT");
@@ -212,7 +213,8 @@ namespace CallaTo
                                     getPreviousMonth();
                                     frmDt = PreviousFromMonth;
                                     toDt = PreviousToMonth;
-                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{frpmn}");
+                                    if (insertStart > -1)
+                                        trialCriteria = trialCriteria.Insert(insertStart + 5, "{frpmn}");
                                     if (trialCriteria.Contains("TODT"))
                                     {
                                         insertEnd = trialCriteria.IndexOf("TODT");
@@ -223,7 +225,8 @@ namespace CallaTo
                                     getPreviousYear();
                                     frmDt = PreviousFromYear;
                                     toDt = PreviousToYear;
-                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{frpyr}");
+                                    if (insertStart > -1)
+                                        trialCriteria = trialCriteria.Insert(insertStart + 5, "{frpyr}");
                                     if (trialCriteria.Contains("TODT"))
                                     {
                                         insertEnd = trialCriteria.IndexOf("TODT");
@@ -234,7 +237,8 @@ namespace CallaTo
                                     getLastNDays(int.Parse(nDays));
                                     frmDt = FromNDays;
                                     toDt = ToNDays;
-                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{frndt, " + nDays + "}");
+                                    if (insertStart > -1)
+                                        trialCriteria = trialCriteria.Insert(insertStart + 5, "{frndt, " + nDays + "}");
                                     if (trialCriteria.Contains("TODT"))
                                     {
                                         insertEnd = trialCriteria.IndexOf("TODT");
@@ -245,7 +249,8 @@ namespace CallaTo
                                     getCurrentWeek();
                                     frmDt = CurrentWeekFrom;
                                     toDt = CurrentWeekTo;
-                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{frwk}");
+                                    if (insertStart > -1)
+                                        trialCriteria = trialCriteria.Insert(insertStart + 5, "{frwk}");
                                     if (trialCriteria.Contains("TODT"))
                                     {
                                         insertEnd = trialCriteria.IndexOf("TODT");
@@ -256,7 +261,8 @@ namespace CallaTo
                                     getPreviousWeek();
                                     frmDt = PreviousWeekFrom;
                                     toDt = PreviousWeekTo;
-                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{frpwk}");
+                                    if (insertStart > -1)
+                                        trialCriteria = trialCriteria.Insert(insertStart + 5, "{frpwk}");
                                     if (trialCriteria.Contains("TODT"))
                                     {
                                         insertEnd = trialCriteria.IndexOf("TODT");
@@ -313,7 +319,7 @@ namespace CallaTo
                 }
 
                 if(ExcelDataset=="Excel")
-                    strSql = "select UserMaster.Id,UserMaster.Name,UserMaster.emailID, FavouriteReport.Id as FVId,FavouriteReportusers.UserId, FavouriteReport.Format,FavouriteReport.ControlId, FavouriteReport.ReportTitle,FavouriteReport.Action, FavouriteReport.Frequency, FavouriteReport.Criteria, FavouriteReport.ExecutedOn from favouritereport,favouritereportusers,usermaster where action=1 and favouritereport.id=favouritereportusers.favouriteid and UserMaster.Id = FavouriteReportusers.userId";
+                    strSql = "select UserMaster.Id,UserMaster.Name,UserMaster.emailID, FavouriteReport.Id as FVId,FavouriteReportusers.UserId, FavouriteReport.Format,FavouriteReport.ControlId, FavouriteReport.ReportTitle,FavouriteReport.Action, FavouriteReport.Frequency, FavouriteReport.Criteria, FavouriteReport.ExecutedOn, FavouriteReport.SendMailAs from favouritereport,favouritereportusers,usermaster where action=1 and favouritereport.id=favouritereportusers.favouriteid and UserMaster.Id = FavouriteReportusers.userId";
                 else
                     strSql = "SELECT Id as FVId, ControlId, UserId, ReportTitle, Criteria, Format, Action, Frequency, ExecutedOn FROM FAVOURITEREPORT WHERE (Id IN (SELECT FavouriteId FROM FavouriteReportUsers WHERE (UserId = ?) and FavouriteId=?))";
                 com = new OdbcCommand(strSql, mailConn);
@@ -326,6 +332,7 @@ namespace CallaTo
                 WriteToLog("ProcessData", "After Executing Favourite Report Select Query"); 
                 while (reader.Read())
                 {
+                    lastSentDate = new DateTime();
                     if (ExcelDataset != "Dataset")
                     {
                         OdbcCommand ct = new OdbcCommand("SELECT DISTINCT GRAPHTYPE FROM FAVOURITEREPORTUSERS WHERE FAVOURITEID=?", conn);
@@ -383,6 +390,7 @@ namespace CallaTo
                             FavouriteId = reader["FVId"].ToString();
                             pubReportId = FavouriteId;
                             UserName = reader["Name"].ToString();
+                            strSendMailAs = reader["SendMailAs"].ToString();
                         }
                         ControlId = Convert.ToDecimal(reader["ControlId"]);
                         format = reader["Format"].ToString();
@@ -409,7 +417,7 @@ namespace CallaTo
                                     case "1":        //Daily
 
                                         WriteToLog("ProcessData", "Inside Daily Case Begin");
-                                        value = (lastSentDate.Day - DateTime.Now.Day);
+                                        value = (DateTime.Now.Date - lastSentDate.Date).Days;
                                         small = String.Format("{0:#0;#0}", Math.Abs(value));
                                         if (int.Parse(small) >= 1)
                                         {
@@ -443,7 +451,7 @@ namespace CallaTo
                                         break;
                                     case "2":        //Weekly
                                         WriteToLog("ProcessData", "Inside Weekly Case Begin");
-                                        value = (lastSentDate.Day - DateTime.Now.Day);
+                                        value = (DateTime.Now.Date - lastSentDate.Date).Days;
                                         small = String.Format("{0:#0;#0}", Math.Abs(value));
 
                                         if (int.Parse(small) >= 7)
@@ -478,7 +486,7 @@ namespace CallaTo
                                         break;
                                     case "3":        //Fortnight
                                         WriteToLog("ProcessData", "Inside Fortnight Case Begin"); 
-                                        value = (lastSentDate.Day - DateTime.Now.Day);
+                                        value = (DateTime.Now.Date - lastSentDate.Date).Days;
                                         small = String.Format("{0:#0;#0}", Math.Abs(value));
 
                                         if (int.Parse(small) >= 15)
@@ -513,7 +521,7 @@ namespace CallaTo
                                         break;
                                     case "4":        //Monthly
                                         WriteToLog("ProcessData", "Inside Monthly Case Begin"); 
-                                        value = (lastSentDate.Day - DateTime.Now.Day);
+                                        value = (DateTime.Now.Date - lastSentDate.Date).Days;
                                         small = String.Format("{0:#0;#0}", Math.Abs(value));
 
                                         if (int.Parse(small) >= 30)
@@ -548,7 +556,7 @@ namespace CallaTo
                                         break;
                                     case "5":        //Quarterly
                                         WriteToLog("ProcessData", "Inside Quarterly Case Begin"); 
-                                        value = (lastSentDate.Day - DateTime.Now.Day);
+                                        value = (DateTime.Now.Date - lastSentDate.Date).Days;
                                         small = String.Format("{0:#0;#0}", Math.Abs(value));
 
                                         if (int.Parse(small) >= 90)

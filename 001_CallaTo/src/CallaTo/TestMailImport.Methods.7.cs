@@ -200,7 +200,8 @@ namespace CallaTo
                                                 this.getCurrentMonth();
                                                 frmDt = currentMonthFromDate;
                                                 toDt = currentMonthToDate;
-                                                trialCriteria = trialCriteria.Insert(insertStart + 5, "{frmn}");
+                                                if (insertStart > -1)
+                                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{frmn}");
                                                 if (trialCriteria.Contains("TODT"))
                                                 {
                                                     insertEnd = trialCriteria.IndexOf("TODT");
@@ -211,7 +212,8 @@ namespace CallaTo
                                                 this.getCurrentYear();
                                                 frmDt = currentYearFromDate;
                                                 toDt = currentYearToDate;
-                                                trialCriteria = trialCriteria.Insert(insertStart + 5, "{fryr}");
+                                                if (insertStart > -1)
+                                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{fryr}");
                                                 if (trialCriteria.Contains("TODT"))
                                                 {
                                                     insertEnd = trialCriteria.IndexOf("TODT");
@@ -222,7 +224,8 @@ namespace CallaTo
                                                 this.getPreviousMonth();
                                                 frmDt = PreviousFromMonth;
                                                 toDt = PreviousToMonth;
-                                                trialCriteria = trialCriteria.Insert(insertStart + 5, "{frpmn}");
+                                                if (insertStart > -1)
+                                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{frpmn}");
                                                 if (trialCriteria.Contains("TODT"))
                                                 {
                                                     insertEnd = trialCriteria.IndexOf("TODT");
@@ -233,7 +236,8 @@ namespace CallaTo
                                                 this.getPreviousYear();
                                                 frmDt = PreviousFromYear;
                                                 toDt = PreviousToYear;
-                                                trialCriteria = trialCriteria.Insert(insertStart + 5, "{frpyr}");
+                                                if (insertStart > -1)
+                                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{frpyr}");
                                                 if (trialCriteria.Contains("TODT"))
                                                 {
                                                     insertEnd = trialCriteria.IndexOf("TODT");
@@ -244,7 +248,8 @@ namespace CallaTo
                                                 this.getLastNDays(Int32.Parse(nDays));
                                                 frmDt = FromNDays;
                                                 toDt = ToNDays;
-                                                trialCriteria = trialCriteria.Insert(insertStart + 5, "{frndt, " + Int32.Parse(nDays).ToString() + "}");
+                                                if (insertStart > -1)
+                                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{frndt, " + Int32.Parse(nDays).ToString() + "}");
                                                 if (trialCriteria.Contains("TODT"))
                                                 {
                                                     insertEnd = trialCriteria.IndexOf("TODT");
@@ -255,7 +260,8 @@ namespace CallaTo
                                                 this.getCurrentWeek();
                                                 frmDt = CurrentWeekFrom;
                                                 toDt = CurrentWeekTo;
-                                                trialCriteria = trialCriteria.Insert(insertStart + 5, "{frwk}");
+                                                if (insertStart > -1)
+                                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{frwk}");
                                                 if (trialCriteria.Contains("TODT"))
                                                 {
                                                     insertEnd = trialCriteria.IndexOf("TODT");
@@ -266,7 +272,8 @@ namespace CallaTo
                                                 this.getPreviousWeek();
                                                 frmDt = PreviousWeekFrom;
                                                 toDt = PreviousWeekTo;
-                                                trialCriteria = trialCriteria.Insert(insertStart + 5, "{frpwk}");
+                                                if (insertStart > -1)
+                                                    trialCriteria = trialCriteria.Insert(insertStart + 5, "{frpwk}");
                                                 if (trialCriteria.Contains("TODT"))
                                                 {
                                                     insertEnd = trialCriteria.IndexOf("TODT");

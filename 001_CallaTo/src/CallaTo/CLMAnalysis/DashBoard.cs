@@ -179,7 +179,7 @@ public class DashBoard {
                 Decimal amt = Convert.ToDecimal(string.IsNullOrEmpty(arryMy[j]) ? "0" : arryMy[j]);
                 Decimal maxAmt = Convert.ToDecimal(maximum);
                 Decimal maxHeight = Convert.ToDecimal(375);
-                Decimal per = amt / maxAmt;
+                Decimal per = maxAmt == 0 ? 0 : amt / maxAmt;
                 int height = Convert.ToInt32((per * Convert.ToInt32(375)));
                 g.FillRectangle(sb, y, 400 - height, 45, height);
                 g.DrawString(val, f1, sb, Convert.ToSingle(y), 400);
@@ -244,7 +244,7 @@ public class DashBoard {
                 Decimal num = Convert.ToDecimal(string.IsNullOrEmpty(arryMy[j]) ? "0.0" : arryMy[j]);
                 Decimal max = Convert.ToDecimal(maximum);
                 Decimal maxHeight = Convert.ToDecimal(375);
-                Decimal retNum = num / max;
+                Decimal retNum = max == 0 ? 0 : num / max;
                 key1 = strDataValue[i, 0];
                 int height = Convert.ToInt32(retNum * (Convert.ToInt32(375)));
                 if(j != 0) {
@@ -375,13 +375,19 @@ public class DashBoard {
         }
         if(graphType == "Pie")
             strDataValue = new string[2, 2];
-        else
-            strDataValue = new string[dSet.Tables[0].Rows.Count, 2];
+        else {
+            int filled = 1;
+            foreach(DataRow myRow in dt.Rows)
+                if(myRow[RowName].ToString() != "GRANDTOTAL")
+                    filled++;
+            strDataValue = new string[filled, 2];
+        }
 
         strDataValue[0, 0] = strRowTitle;
         strDataValue[0, 1] = strCriteria.Remove(strCriteria.Length - 1, 1);
         rptLegend = 1;
         rptHeadVariant = 0;
+        decimal[] totals = new decimal[strDataValue[0, 1].Split(',').Length];
 
         foreach(DataRow myRow in dt.Rows) {
             string strLegends = "";
@@ -396,6 +402,13 @@ public class DashBoard {
                 if(myRow[rptHeadVariant].ToString() == "GRANDTOTAL") {
                     strDataValue[rptLegend, 0] = myRow[RowName].ToString();
                     strDataValue[rptLegend, 1] = strLegends.Remove(strLegends.Length - 1, 1);
+                } else {
+                    string[] values = strLegends.Split(',');
+                    for(int v = 0; v < totals.Length; v++) {
+                        decimal value;
+                        if(decimal.TryParse(values[v], out value))
+                            totals[v] += value;
+                    }
                 }
             } else {
                 if(myRow[rptHeadVariant].ToString() != "GRANDTOTAL" && graphType != "Pie") {
@@ -406,6 +419,11 @@ public class DashBoard {
             }
         }
 
+        if(graphType == "Pie" && strDataValue[1, 1] == null) {
+            // no GRANDTOTAL row: the pie of the rows' totals
+            strDataValue[1, 0] = "GRANDTOTAL";
+            strDataValue[1, 1] = string.Join(",", totals);
+        }
         if(graphType == "Line") {
             DrawLineChart(strTitle);
         }
@@ -428,7 +446,7 @@ public class DashBoard {
         DataRow rst = adTable.Rows[1];
         for(int i = 0; i < adTable.Columns.Count; i++) {
             string fldValue = "";
-            if(adTable.Columns[i].ColumnName != "SRNO" && adTable.Columns[i].ColumnName != "TOTAL") {
+            if(adTable.Columns[i].ColumnName != "SRNO" && adTable.Columns[i].ColumnName != "SL" && adTable.Columns[i].ColumnName != "TOTAL") {
                 int parsedValue;
                 bool tryParse = Int32.TryParse(Convert.ToString(rst[i]), System.Globalization.NumberStyles.Any, NumberFormatInfo.InvariantInfo, out parsedValue);
                 if(!tryParse) {
