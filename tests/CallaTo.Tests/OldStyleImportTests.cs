@@ -90,8 +90,10 @@ namespace CallaTo.Tests
             string work = Path.Combine(Path.GetTempPath(), "solberio-import-" + Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(work, "Recieve"));
             Write(Path.Combine(work, "Recieve"), "IN21.TXT", Fixed(SaleWidths, "V2101", "25/11/2025", "K1", "Q1", "10", "0", "CH1", "25/11/2025", "12"),
-                Fixed(SaleWidths, "V2102", "03/11/2025", "K2", "Q2", "5", "1", "CH2", "", "12"));
-            Write(recieve, "DN21.TXT", Fixed(LineWidths, "B2101", "20/11/2025", "SUP", "Q1", "60", "0", "BILL2101", "05/11/2025", "12"));
+                Fixed(SaleWidths, "V2102", "03/11/2025", "K2", "Q2", "5", "1", "CH2", "", "12"),
+                Fixed(SaleWidths, "V2103", "04/11/2025", "K2", "Q2", "1", "0", "CH3", "04/11/2025"));   // no bpc: logged
+            Write(recieve, "DN21.TXT", Fixed(LineWidths, "B2101", "20/11/2025", "SUP", "Q1", "60", "0", "BILL2101", "05/11/2025", "12"),
+                Fixed(LineWidths, "B2102", "21/11/2025", "SUP", "Q1", "1", "0", "BILL2102"));   // no bill date and bpc: logged
             Write(recieve, "AD21.TXT", Fixed(new[] { 10, 50, 2, 10, 15 }, "K1", "D'Souza Wines", "", "FL3", "FL3/21"));
             Write(recieve, "PR21.TXT", Fixed(new[] { 10, 35, 10, 10 }, "Q1", "Royal Malt 750ml", "12", "BR01"));
             string current = Environment.CurrentDirectory;
@@ -129,6 +131,7 @@ namespace CallaTo.Tests
                 Fixed(LineWidths, "V3102", "03/11/2025", "K2", "Q2", "5", "", "CH2", "", "12"));
             Write(recieve, "DN21.TXT", Fixed(LineWidths, "B3101", "20/11/2025", "SUP", "Q1", "60", "0", "BILL3101", "20/11/2025", "12"),
                 Fixed(LineWidths, "B3102", "05/11/2025", "SUP", "Q2", "30", "0", "BILL3102", "", "12"));
+            File.WriteAllText(Path.Combine(recieve, "DN22.TXT"), "");   // no purchases
 
             for (int run = 0; run < 2; run++)
             {

@@ -322,13 +322,11 @@ namespace CallaTo
                             catch (OdbcException odbcEx)
                             {
                                 Console.WriteLine(odbcEx.StackTrace);
-                                streamWriter.WriteLine(DateTime.Now);
-                                streamWriter.WriteLine(odbcEx.StackTrace.ToString());
+                                WriteToLogFile("IMPORTINFILE", "EXCEPTION " + odbcEx.Message.ToString() + " " + odbcEx.StackTrace.ToString());
                             }
                             catch (Exception e)
                             {
-                                streamWriter.WriteLine(DateTime.Now);
-                                streamWriter.WriteLine(e.StackTrace.ToString());
+                                WriteToLogFile("IMPORTINFILE", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
                                 Console.WriteLine(s);
                                 Console.WriteLine("An error occurred: '{0}'", e.StackTrace);
                             }
@@ -341,8 +339,7 @@ namespace CallaTo
             catch (Exception e)
             {
                 Console.WriteLine("The process failed: {0}", e.ToString());
-                streamWriter.WriteLine(DateTime.Now);
-                streamWriter.WriteLine(e.StackTrace.ToString());
+                WriteToLogFile("IMPORTINFILE", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
             }
             WriteToLogFile("", "END OF IN IMPORT");
         }
@@ -405,9 +402,7 @@ namespace CallaTo
                                 Console.WriteLine(purchase);
                                 Console.WriteLine("An error occurred: '{0}'", e.StackTrace);
 
-                                streamWriter.WriteLine(DateTime.Now);
-                                streamWriter.WriteLine("Message : " + e.Message.ToString());
-                                streamWriter.WriteLine("Stack Trace : " + e.StackTrace.ToString());
+                                WriteToLogFile("IMPORTDNFILE", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
                             }
                         }
                         Console.WriteLine("The end of the stream has been reached.");
@@ -418,9 +413,7 @@ namespace CallaTo
             catch (Exception e)
             {
                 Console.WriteLine("The process failed: {0}", e.ToString());
-                streamWriter.WriteLine(DateTime.Now);
-                streamWriter.WriteLine("Message : " + e.Message.ToString());
-                streamWriter.WriteLine("Stack Trace : " + e.StackTrace.ToString());
+                WriteToLogFile("IMPORTDNFILE", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
             }
         }
 
@@ -954,13 +947,8 @@ namespace CallaTo
 
                     DataRow[] drPurchase = tmpDataSet.Tables["tmpPurchase"].Select("", "VoucherDate DESC");
 
-                    string fromVoucherDate = null;
-                    string toVoucherDate = null;
-                    DateTime DateToConvert = Convert.ToDateTime(drPurchase[drPurchase.GetUpperBound(0)][2].ToString());
-                    fromVoucherDate = DateToConvert.ToString("yyyy-MMM-dd");
-
-                    DateToConvert = Convert.ToDateTime(drPurchase[drPurchase.GetLowerBound(0)][2].ToString());
-                    toVoucherDate = DateToConvert.ToString("yyyy-MMM-dd");
+                    string fromVoucherDate = drPurchase.Length == 0 ? null : Convert.ToDateTime(drPurchase[drPurchase.GetUpperBound(0)][2].ToString()).ToString("yyyy-MMM-dd");
+                    string toVoucherDate = drPurchase.Length == 0 ? null : Convert.ToDateTime(drPurchase[drPurchase.GetLowerBound(0)][2].ToString()).ToString("yyyy-MMM-dd");
                     #endregion Getting DateRange to Delete from Purchase Table
 
                     #region Delete from UNLINKEDPURCHASES
