@@ -469,7 +469,8 @@ create table customerhistorylog (
     licencenumber varchar(50) not null,
     pincode varchar(10) not null,
     address varchar(500) not null,
-    logdate timestamp not null default localtimestamp(0)
+    logdate timestamp not null default localtimestamp(0),
+    seq bigserial    -- the order of the rows of the same second
 );
 
 create function prcustomerhistorylog() returns void language sql as $$
@@ -478,7 +479,7 @@ create function prcustomerhistorylog() returns void language sql as $$
     from distributorscustomermaster m
     where not exists (
         select 1 from (select h.* from customerhistorylog h where h.distributorid = m.distributorid and h.code = m.code
-                       order by h.logdate desc limit 1) last
+                       order by h.logdate desc, h.seq desc limit 1) last
         where (last.name, last.licencetype, last.licencenumber, last.pincode, last.address)
               = (m.name, m.licencetype, m.licencenumber, m.pincode, m.address))
 $$;
@@ -521,8 +522,8 @@ begin
     if columns is null then
         raise exception 'There is no template %', tablename;
     end if;
-    execute format('create table %I (%s)', lower(tablename), columns);
-    execute format('create table %I (%s, foreign key (distributorid) references distributormaster (id))', lower(tablename) || '_bulkinsert', columns);
+    execute format('create table if not exists %I (%s)', lower(tablename), columns);
+    execute format('create table if not exists %I (%s, foreign key (distributorid) references distributormaster (id))', lower(tablename) || '_bulkinsert', columns);
 end $$;
 
 -- the rows of a template's _BULKINSERT table replace their distributors' rows in the template's table

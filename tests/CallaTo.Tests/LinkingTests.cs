@@ -106,6 +106,7 @@ namespace CallaTo.Tests
             import.getCustomerHistoryLog();
             TestDatabase.Execute("update distributorscustomermaster set name = 'Colaba Bar and Restaurant' where distributorid = ? and code = 'K7'", D21);
             import.getCustomerHistoryLog();
+            import.getCustomerHistoryLog();
             import.BizomUpdateSales(TestDatabase.ConnectionString, "", "");
 
             Assert.Equal(new[] { "K7|Colaba Bar", "K7|Colaba Bar and Restaurant" }, Rows("select code, name from customerhistorylog where distributorid = ? order by name", D21));
@@ -132,7 +133,8 @@ namespace CallaTo.Tests
         [Fact]
         public void TemplateFileOfAnUnknownDistributorIsAnError()
         {
-            Send("TemplateImportPath", "SOLB_XX01_TEMPLATE1.txt", "\"P1\",\"30/11/2025\",\"5\"");
+            Send("TemplateImportPath", "SOLB_BD01_TEMPLATE1.txt", "\"P1\",\"30/11/2025\",\"48\"");
+            Send("TemplateImportPath", "SOLB_XX01_TEMPLATE1.txt", "\"P9\",\"30/11/2025\",\"5\"");
 
             string[] errors = Rows(new FileImport().ImportFile_TemplateInsert(TestDatabase.ConnectionString, "", ""));
 
@@ -140,6 +142,7 @@ namespace CallaTo.Tests
             Assert.StartsWith("SOLB_XX01_TEMPLATE1.txt|Error While calculating date -- ", errors[0]);
             Assert.Contains("foreign key", errors[0]);
             Assert.Single(Directory.GetFiles(TestDatabase.Setting("TemplateImportPath")));
+            Assert.Equal(new[] { BD01 + "|P1|30/11/2025|48" }, Rows("select * from closingstock"));
             Assert.Equal(0, Convert.ToInt32(TestDatabase.Scalar("select count(*) from closingstock where distributorid = ''")));
         }
 

@@ -24,7 +24,7 @@ insert into customerlink (distributorid, code, name, targetid) values ('00000000
 insert into supplierlink (distributorid, code, name, targetid) values ('000000000000021', 'SUP', 'SolbeRio', '000000000000001');
 insert into itemlink (distributorid, code, name, targetid) values ('000000000000021', 'Q1', 'Royal Malt 750ml', 'ITEM00000000021');
 
--- a template: a distributor's closing stock (file SOLB_<erpcode>_TEMPLATE1)
-insert into templatemaster (id, templatename) values ('1', 'closingstock');
+-- a template: a distributor's closing stock (file SOLB_<erpcode>_TEMPLATE1; SQL Server's names ignore case)
+insert into templatemaster (id, templatename) values ('1', 'ClosingStock');
 insert into templatedetails (templatemasterid, columnname, sequence) values
     ('1', 'distributorid', 1), ('1', 'productcode', 2), ('1', 'stockdate', 3), ('1', 'quantity', 4);

@@ -3098,6 +3098,8 @@ namespace CallaTo
                 {
                     isEmptyFile = false;
                     successDel = false;
+                    strDistId = "";
+                    TemplateTable = "";
 
                     strFilePath = TemplateImportPath + "\\" + FileInfoName.Name.ToString();
 
