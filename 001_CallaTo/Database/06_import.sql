@@ -67,6 +67,13 @@ create table unlinkedpurchases (like unlinkedsales including defaults);
 
 create table unlinkedothertransaction (like unlinkedsales including defaults);
 
+-- the lines of a distributor's previous old-style file that its new one lacks (ImportINFile, differential)
+create table unlinkedsales_del (like unlinkedsales including defaults);
+
+create table unlinkedpurchases_del (like unlinkedsales including defaults);
+
+create table unlinkedothertransaction_del (like unlinkedsales including defaults);
+
 -- the period that a distributor's last file of a type covered (its lines of that period are replaced),
 -- and whether that file was imported to its end
 create table distributordeleteperiod (
@@ -98,6 +105,9 @@ create table distributorscustomermaster (
     address varchar(500) not null default '',
     primary key (distributorid, code)
 );
+
+-- the customers of a distributor's previous AD file that its new one lacks (ImportINFile, differential)
+create table distributorscustomermaster_del (like distributorscustomermaster including defaults);
 
 create table distributorsitemmaster (
     distributorid varchar(15) not null,

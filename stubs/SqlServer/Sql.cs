@@ -10,6 +10,7 @@
 //   exec db..name, exec ..name -> the name without its catalog
 //   delete table where ...  -> delete from table where ...
 //   @@trancount            -> the number of open client transactions (1 inside BEGIN TRAN, else 0)
+//   convert(type, expr[, style]) -> cast(expr as type); with a date style: to_char/to_timestamp(expr, its format)
 //   set fmtonly on <select> set fmtonly off -> the select's columns without its rows
 //   insert bulk table (...) -> a bulk load into table follows (SqlBulkCopy; see Executor.BulkLoad)
 //   (select list from ... [order by keys] for xml path('')) -> (select string_agg((list)::text, '' [order by keys]) from ...)
@@ -139,7 +140,7 @@ static class Sql
 
     static void Add(List<Statement> statements, List<Token> tokens, IList<string> parameterNames)
     {
-        tokens = ForXmlPath(tokens);
+        tokens = ConvertCalls(ForXmlPath(tokens));
         var words = tokens.Where(t => t.Kind != T.Space).ToList();
         if (words.Count == 0) return;
         var st = new Statement();
@@ -231,6 +232,50 @@ static class Sql
             result.AddRange(tokens.Skip(w[at + 5] + 1));
             tokens = result;
         }
+    }
+
+    // CONVERT(type, expr[, style]) as SQL Server reads it: its type names as PostgreSQL's (nvarchar -> varchar,
+    // datetime -> timestamp; (n)(var)char without a length is 30 long); a date style gives a date's text in
+    // the style's format (to a string) or reads a text in it (to a date)
+    static readonly Dictionary<string, string> DateStyles = new()
+    {
+        ["101"] = "MM/DD/YYYY", ["102"] = "YYYY.MM.DD", ["103"] = "DD/MM/YYYY", ["104"] = "DD.MM.YYYY", ["105"] = "DD-MM-YYYY",
+        ["106"] = "DD Mon YYYY", ["107"] = "Mon DD, YYYY", ["108"] = "HH24:MI:SS", ["110"] = "MM-DD-YYYY", ["111"] = "YYYY/MM/DD",
+        ["112"] = "YYYYMMDD", ["120"] = "YYYY-MM-DD HH24:MI:SS", ["121"] = "YYYY-MM-DD HH24:MI:SS.MS"
+    };
+
+    static List<Token> ConvertCalls(List<Token> tokens)
+    {
+        for (int at = tokens.Count - 1; at >= 0; at--)
+        {
+            int open = Next(tokens, at);
+            if (tokens[at].Kind != T.Ident || tokens[at].Lower != "convert" || open >= tokens.Count || tokens[open].Text != "(") continue;
+            var args = new List<List<Token>> { new() };
+            int depth = 0, close = open + 1;
+            for (; close < tokens.Count && (depth > 0 || tokens[close].Text != ")"); close++)
+            {
+                if (tokens[close].Text == "(") depth++;
+                if (tokens[close].Text == ")") depth--;
+                if (depth == 0 && tokens[close].Text == ",") args.Add(new());
+                else args[^1].Add(tokens[close]);
+            }
+            if (close >= tokens.Count || args.Count < 2) continue;
+            string type = string.Concat(args[0].Where(t => t.Kind != T.Space).Select(t => t.Lower)).Replace("(max)", "");
+            if (type.StartsWith("nchar") || type.StartsWith("nvarchar") || type == "ntext") type = type.Substring(1);
+            if (type == "char" || type == "varchar") type += "(30)";
+            if (type.StartsWith("datetime") || type == "smalldatetime") type = "timestamp";
+            string style = args.Count > 2 ? string.Concat(args[2].Where(t => t.Kind != T.Space).Select(t => t.Text)) : "";
+            var expr = args[1];
+            if (DateStyles.TryGetValue(style, out var format))
+                expr = new[] { new Token(T.Ident, type.Contains("char") || type == "text" ? "to_char" : "to_timestamp"), new Token(T.Sym, "(") }
+                    .Concat(expr).Concat(new[] { new Token(T.Sym, ","), new Token(T.Str, "'" + format + "'"), new Token(T.Sym, ")") }).ToList();
+            var result = new List<Token>(tokens.Take(at)) { new Token(T.Ident, "cast"), new Token(T.Sym, "(") };
+            result.AddRange(expr);
+            result.AddRange(new[] { new Token(T.Space, " "), new Token(T.Ident, "as"), new Token(T.Space, " "), new Token(T.Ident, type), new Token(T.Sym, ")") });
+            result.AddRange(tokens.Skip(close + 1));
+            tokens = result;
+        }
+        return tokens;
     }
 
     // the first words of the statements that are not procedure calls without exec
