@@ -67,6 +67,13 @@ create table unlinkedpurchases (like unlinkedsales including defaults);
 
 create table unlinkedothertransaction (like unlinkedsales including defaults);
 
+-- the lines of a distributor's previous old-style file that its new one lacks (ImportINFile, differential)
+create table unlinkedsales_del (like unlinkedsales including defaults);
+
+create table unlinkedpurchases_del (like unlinkedsales including defaults);
+
+create table unlinkedothertransaction_del (like unlinkedsales including defaults);
+
 -- the period that a distributor's last file of a type covered (its lines of that period are replaced),
 -- and whether that file was imported to its end
 create table distributordeleteperiod (
@@ -98,6 +105,9 @@ create table distributorscustomermaster (
     address varchar(500) not null default '',
     primary key (distributorid, code)
 );
+
+-- the customers of a distributor's previous AD file that its new one lacks (ImportINFile, differential)
+create table distributorscustomermaster_del (like distributorscustomermaster including defaults);
 
 create table distributorsitemmaster (
     distributorid varchar(15) not null,
@@ -469,7 +479,8 @@ create table customerhistorylog (
     licencenumber varchar(50) not null,
     pincode varchar(10) not null,
     address varchar(500) not null,
-    logdate timestamp not null default localtimestamp(0)
+    logdate timestamp not null default localtimestamp(0),
+    seq bigserial    -- the order of the rows of the same second
 );
 
 create function prcustomerhistorylog() returns void language sql as $$
@@ -478,7 +489,7 @@ create function prcustomerhistorylog() returns void language sql as $$
     from distributorscustomermaster m
     where not exists (
         select 1 from (select h.* from customerhistorylog h where h.distributorid = m.distributorid and h.code = m.code
-                       order by h.logdate desc limit 1) last
+                       order by h.logdate desc, h.seq desc limit 1) last
         where (last.name, last.licencetype, last.licencenumber, last.pincode, last.address)
               = (m.name, m.licencetype, m.licencenumber, m.pincode, m.address))
 $$;
@@ -521,8 +532,8 @@ begin
     if columns is null then
         raise exception 'There is no template %', tablename;
     end if;
-    execute format('create table %I (%s)', lower(tablename), columns);
-    execute format('create table %I (%s, foreign key (distributorid) references distributormaster (id))', lower(tablename) || '_bulkinsert', columns);
+    execute format('create table if not exists %I (%s)', lower(tablename), columns);
+    execute format('create table if not exists %I (%s, foreign key (distributorid) references distributormaster (id))', lower(tablename) || '_bulkinsert', columns);
 end $$;
 
 -- the rows of a template's _BULKINSERT table replace their distributors' rows in the template's table
