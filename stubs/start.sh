@@ -44,10 +44,11 @@ if ! listening $pgport; then
     -o "-h 127.0.0.1 -p $pgport -c unix_socket_directories= -c max_connections=300" start >/dev/null
 fi
 
-# load DATABASE BASE: (re)creates the database, its settings naming folders under BASE
+# load DATABASE BASE: (re)creates the database (the stand-in's T-SQL objects, then 001_CallaTo/Database),
+# its settings naming folders under BASE
 load() {
   "${psql_[@]}" -d postgres -c "drop database if exists $1 with (force)" -c "create database $1"
-  local files=()
+  local files=(-f "$root/stubs/SqlServer/tsql.sql")
   for f in "$root"/001_CallaTo/Database/*.sql; do files+=(-f "$f"); done
   "${psql_[@]}" -d "$1" -v base="$2" -v smtpport=$smtpport "${files[@]}"
 }

@@ -6,23 +6,6 @@
 -- A distributor sends its files as SOLB_<erpcode>_SALE|PURCHASE|ADJUSTMENT|RETAILER|PRODUCT (new style)
 -- or as IN|DN|OT|AD|PR<two-character code> (old style, the code padded with '0' to the distributor id).
 
--- SQL Server's sp_tablecollations_100 N'[schema].[table]', which SqlBulkCopy asks before a bulk load: one
--- row per column of the table, in column order; no collation names (the stand-in keeps PostgreSQL's)
-create function sp_tablecollations_100(object text)
-returns table (colid int, name varchar, tds_collation bytea, collation_name varchar) language sql stable as $$
-    select a.attnum::int, a.attname::varchar, null::bytea, null::varchar
-    from pg_attribute a
-    where a.attrelid = (
-            select c.oid from pg_class c join pg_namespace n on n.oid = c.relnamespace
-            where c.relname = lower(split_part(replace(replace(object, '[', ''), ']', ''), '.', -1))
-              and (n.nspname = lower(nullif(split_part(replace(replace(object, '[', ''), ']', ''), '.', -2), ''))
-                   or (nullif(split_part(replace(replace(object, '[', ''), ']', ''), '.', -2), '') is null
-                       and n.nspname = any (current_schemas(false))))
-            limit 1)
-      and a.attnum > 0 and not a.attisdropped
-    order by a.attnum
-$$;
-
 -- file types: NAME 'CSV' = lines of quoted fields ("a","b",...), anything else fixed-width lines;
 -- controlid is the same answer in the form that ConvertDataTableToStringAndInsertEntry reads (TXT, CSV)
 create table filetypemaster (
@@ -295,9 +278,6 @@ begin
 end $$;
 
 -- linking and posting ---------------------------------------------------------------------------
-
--- T-SQL joins strings with +
-create operator + (leftarg = text, rightarg = text, function = textcat);
 
 -- the imported purchases with the company's supplier (supplierlink) and item (itemlink) of their codes
 create view vw_linkedpurchases as
