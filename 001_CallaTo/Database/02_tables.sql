@@ -236,19 +236,3 @@ create table auditlog (
     newvalue varchar(2000) not null default '',
     operationvia varchar(50) not null default 'Web'
 );
-
--- the field force (SelSalix mini): attendance and customer calls of each user
-create table attendance (
-    userid varchar(15) not null,
-    attendancedate date not null,
-    intime timestamp,
-    outtime timestamp,
-    primary key (userid, attendancedate)
-);
-
-create table customercalls (
-    userid varchar(15) not null,
-    customerid varchar(15) not null,
-    starttime timestamp not null,
-    endtime timestamp not null
-);

@@ -106,15 +106,6 @@ insert into auditlog (operation, pagename, executive, logdate, ipaddress, master
     ('Update', 'Customer Master', 'ADMIN', current_date + time '10:15', '127.0.0.1', 'C001', 'Andheri Wine Shop', 'FL2/000', 'FL2/001'),
     ('Insert', 'Item Master', 'ADMIN', current_date + time '11:00', '127.0.0.1', 'I003', 'Silver Gin 750ml', '', 'Silver Gin 750ml');
 
-insert into attendance (userid, attendancedate, intime, outtime) values
-    ('SM01', current_date, current_date + time '09:00', current_date + time '18:30'),
-    ('SM02', current_date, current_date + time '09:30', current_date + time '17:00');
-
-insert into customercalls (userid, customerid, starttime, endtime) values
-    ('SM01', 'C001', current_date + time '10:00', current_date + time '10:45'),
-    ('SM01', 'C004', current_date + time '12:00', current_date + time '12:30'),
-    ('SM02', 'C002', current_date + time '11:00', current_date + time '11:20');
-
 insert into reportcontrolmaster (controlid, controlname) values
     ('501', 'Sales Analysis'), ('579', 'Market Performance'), ('586', 'Daily Sales Update');
 
