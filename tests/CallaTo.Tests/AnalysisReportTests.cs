@@ -3,7 +3,6 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using CallaTo;
 using Xunit;
@@ -38,12 +37,9 @@ namespace CallaTo.Tests
             return criteria;
         }
 
-        static TestMailImport Report(string criteria, string format = "1", string userId = "ADMIN")
+        static TestMailImport Report(string criteria, string userId = "ADMIN")
         {
-            TestMailImport report = new TestMailImport { Criteria = criteria, UserId = userId };
-            // format is set by processData from the favourite, whose tables the schema does not have yet
-            typeof(TestMailImport).GetField("format", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(report, format);
-            return report;
+            return new TestMailImport { Criteria = criteria, UserId = userId };
         }
 
         static DataTable Grid(string controlId, string criteria)
@@ -64,11 +60,17 @@ namespace CallaTo.Tests
             return table.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
         }
 
-        // the report file that CallStoredProcedure(controlId, "Excel") writes
-        string ReportFile(string controlId, string criteria, string name, string format = "1")
+        // the report file that processData("Excel") writes for ADMIN's due favourite of the control id (its run
+        // by `report` when given)
+        string ReportFile(string controlId, string criteria, string name, string format = "1", TestMailImport report = null)
         {
-            Report(criteria, format).CallStoredProcedure(controlId, "Excel");
-            string[] files = Directory.GetFiles(reports, name);
+            TestDatabase.Execute("delete from favouritereportusers");
+            TestDatabase.Execute("delete from favouritereport");
+            TestDatabase.Execute("insert into favouritereport (id, controlid, userid, reporttitle, criteria, format, action, frequency, executedon) values ('000000000000001', ?, 'ADMIN', 'Analysis', ?, ?, 1, 1, current_date - 1)",
+                controlId, criteria, format);
+            TestDatabase.Execute("insert into favouritereportusers (favouriteid, userid) values ('000000000000001', 'ADMIN')");
+            (report ?? new TestMailImport()).processData("Excel", "", "", 0, "", "", "");
+            string[] files = Directory.GetFiles(reports, "*" + name);
             Assert.True(files.Length == 1, name + " in " + string.Join(", ", Directory.GetFiles(reports).Select(Path.GetFileName)) + TestDatabase.ReportLog);
             return File.ReadAllText(files[0]);
         }
@@ -196,9 +198,7 @@ namespace CallaTo.Tests
             report.CallStoredProcedure("531", "Dataset");
             Assert.Equal(6, report.DataGrid1.Rows.Count);
             // the next report of the same instance still writes its html file
-            report.Criteria = "X:Customer COL: WHERE:" + Days + " SUBTOTAL: ORDERBY:TOTAL SALESMAN:";
-            report.CallStoredProcedure("525", "Excel");
-            Assert.Single(Directory.GetFiles(reports, "INVOICECOUNT*.html"));
+            ReportFile("525", "X:Customer COL: WHERE:" + Days + " SUBTOTAL: ORDERBY:TOTAL SALESMAN:", "INVOICECOUNT*.html", "1", report);
 
             Assert.Contains("Police Canteen,Royal Malt 750ml,3.00,32400.00", ReportFile("531", query, "AvailabilityAnalysis.csv", "4"));
         }
@@ -219,7 +219,7 @@ namespace CallaTo.Tests
 
             foreach (string run in toDataSet)
             {
-                TestMailImport report = Report(run.Substring(4), "", "ASM01");
+                TestMailImport report = Report(run.Substring(4), "ASM01");
                 report.CallStoredProcedure(run.Substring(0, 3), "DASHBOARD");
                 Assert.True(report.dsDashBoard != null && report.dsDashBoard.Tables[0].Rows.Count > 0, run);
                 Assert.Null(report.DataGrid1);
@@ -227,12 +227,12 @@ namespace CallaTo.Tests
             foreach (string run in toFile)
             {
                 File.Delete(dashboard);
-                Report(run.Substring(4), "", "ASM01").CallStoredProcedure(run.Substring(0, 3), "DASHBOARD");
+                Report(run.Substring(4), "ASM01").CallStoredProcedure(run.Substring(0, 3), "DASHBOARD");
                 Assert.True(File.Exists(dashboard), run);
                 Assert.Contains("Royal Malt", File.ReadAllText(dashboard));
             }
             // 502 gives nothing to the dashboard
-            TestMailImport purchases = Report("X:Brand COL: VALUEQTY:Q WHERE: HAVING: PURCHASEAS: DATA:", "", "ASM01");
+            TestMailImport purchases = Report("X:Brand COL: VALUEQTY:Q WHERE: HAVING: PURCHASEAS: DATA:", "ASM01");
             purchases.CallStoredProcedure("502", "DASHBOARD");
             Assert.Null(purchases.dsDashBoard);
             Assert.Null(purchases.DataGrid1);

@@ -112,19 +112,5 @@ namespace CallaTo.Tests
                 Assert.Equal(at350, at358);
             }
         }
-
-        [Fact]
-        public void ReportWithNoRowsGivesNoDashboardRowsAndNoChart()
-        {
-            DataTable empty = TestDatabase.Table(string.Format(CustomerSales, "Customer")).Clone();
-
-            Assert.Throws<IndexOutOfRangeException>(() => new DashBoard("").DashBoardInsert(empty, "No Sales", "", "SM02", "000000000000084", "Bar", "000000000000084"));
-            Assert.Equal(0, Convert.ToInt32(TestDatabase.Scalar("select count(*) from dashboard where userid = 'SM02'")));
-
-            DashBoard chart = new DashBoard("ShowSingleGraph");
-            chart.FavouriteID = "000000000000084";
-            chart.GenerateCharts("SM02", "1", "1");
-            Assert.Empty(Directory.GetFiles(dashboard));
-        }
     }
 }

@@ -175,15 +175,16 @@ namespace CallaTo.Tests
             DataSet growth = Dispatch("517", "", "Dataset").dsDashBoard;
             Assert.Equal(new[] { "DIST", "TSM" }, growth.Tables.Cast<DataTable>().Select(t => t.TableName).ToArray());
 
-            // Excel: the report file of the favourite's format
-            TestMailImport excel = new TestMailImport();
-            excel.UserId = "ADMIN";
-            excel.Criteria = "DIST:000000000000101 DATE:" + Today + " NORM:7 UOM:C";
-            typeof(TestMailImport).GetField("format", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(excel, "1");
-            excel.CallStoredProcedure("529", "Excel");
-            excel.CallStoredProcedure("517", "Excel");
-            Assert.Contains("Royal Malt 750ml", File.ReadAllText(Directory.GetFiles(reports, "DistReOrderLevelReport*.html").Single()));
-            Assert.Contains("Andheri Traders", File.ReadAllText(Directory.GetFiles(reports, "MTDYTDGrowth Report*.html").Single()));
+            // Excel: the report file of the favourite's format, as processData("Excel") runs the due favourites
+            foreach (string id in new[] { "529", "517" })
+            {
+                TestDatabase.Execute("insert into favouritereport (id, controlid, userid, reporttitle, criteria, format, action, frequency, executedon) values (?, ?, 'ADMIN', ?, ?, '1', 1, 1, current_date - 1)",
+                    "000000000000" + id, id, "Report " + id, id == "529" ? "DIST:000000000000101 DATE:" + Today + " NORM:7 UOM:C" : "");
+                TestDatabase.Execute("insert into favouritereportusers (favouriteid, userid) values (?, 'ADMIN')", "000000000000" + id);
+            }
+            new TestMailImport().processData("Excel", "", "", 0, "", "", "");
+            Assert.Contains("Royal Malt 750ml", File.ReadAllText(Directory.GetFiles(reports, "*DistReOrderLevelReport*.html").Single()));
+            Assert.Contains("Andheri Traders", File.ReadAllText(Directory.GetFiles(reports, "*MTDYTDGrowth Report*.html").Single()));
         }
     }
 }

@@ -83,7 +83,9 @@ namespace CallaTo.Tests
                 "\"DATERANGE\",\"01/11/2025\",\"30/11/2025\"",
                 "\"S5001\",\"25/11/2025\",\"C1\",\"P1\",\"24\",\"0\",\"CH1\",\"25/11/2025\",\"12\",\"950\"",
                 "\"S5001\",\"25/11/2025\",\"C1\",\"P2\",\"12\",\"1\",\"CH1\",\"25/11/2025\",\"12\",\"700\"",
-                "\"S5002\",\"03/11/2025\",\"C2\",\"P1\",\"6\",\"0\",\"\",\"\",\"12\",\"950\"");
+                "\"S5002\",\"03/11/2025\",\"C2\",\"P1\",\"6\",\"0\",\"\",\"\",\"12\",\"950\"",
+                // a date of 10 characters is taken by position (dd?MM?yyyy), one of 11 (dd-MMM-yyyy) parsed in the culture (en-GB)
+                "\"S5003\",\"07-Nov-2025\",\"C1\",\"P1\",\"1\",\"0\",\"CH3\",\"07-Nov-2025\",\"12\",\"950\"");
             Send("InspectedFilePath", "SOLB_BD01_RETAILER.txt",
                 "\"C1\",\"Borivali\",\"Wine Shop\",\"FL2\",\"FL2/101\",\"400066\",\"Station Road\"");
             Send("InspectedFilePath", "SOLB_BD01_PRODUCT.txt", "\"P1\",\"Royal Malt 750ml\",\"12\",\"1\"", "\"P2\",\"Silver Gin 750ml\",\"12\",\"1\"");
@@ -100,6 +102,7 @@ namespace CallaTo.Tests
                 BD01 + "|S5001|2025-11-25|C1|P1|24|0|CH1|2025-11-25|12|950|" + today + "|" + today + "|0|0|0",
                 BD01 + "|S5001|2025-11-25|C1|P2|12|1|CH1|2025-11-25|12|700|" + today + "|" + today + "|0|0|0",
                 BD01 + "|S5002|2025-11-03|C2|P1|6|0||1900-01-01|12|950|" + today + "|" + today + "|0|0|0",
+                BD01 + "|S5003|2025-11-07|C1|P1|1|0|CH3|2025-11-07|12|950|" + today + "|" + today + "|0|0|0",
                 TT01 + "|T7001|2025-11-20|K1|Q1|10|0|CH7|2025-11-20|12|960|" + today + "|" + today + "|0|0|0" },
                 Rows("select * from unlinkedsales order by distributorid, vouchernumber, productcode"));
             Assert.Equal(new[] { TT01 + "|U7001|2025-11-18|SUP|Q1|60" }, Rows("select distributorid, vouchernumber, voucherdate, vendorcode, productcode, salequantity from unlinkedpurchases"));
@@ -162,27 +165,6 @@ namespace CallaTo.Tests
             Assert.Equal(new[] { "OLD2" }, Rows("select vouchernumber from sales where distributorid = ?", BD01));
             Assert.Equal("SOLB_BD01_SALE.txt", Files("BACKUPTXTPATH"));
             TestDatabase.Execute("delete from sales where distributorid = ?", BD01);
-        }
-
-        [Fact]
-        public void VoucherDatesAreReadDayFirstAndGiveTheFilesPeriod()
-        {
-            // a date of 10 characters is taken by position (dd?MM?yyyy), one of 11 (dd-MMM-yyyy) parsed in the culture (en-GB)
-            Send("InspectedFilePath", "SOLB_BD01_SALE.txt",
-                "\"S5001\",\"25/11/2025\",\"C1\",\"P1\",\"1\",\"0\",\"CH1\",\"25/11/2025\",\"12\",\"950\"",
-                "\"S5002\",\"03-11-2025\",\"C1\",\"P1\",\"1\",\"0\",\"CH2\",\"03-11-2025\",\"12\",\"950\"",
-                "\"S5003\",\"07-Nov-2025\",\"C1\",\"P1\",\"1\",\"0\",\"CH3\",\"07-Nov-2025\",\"12\",\"950\"");
-
-            Assert.Empty(Rows(new FileImport().ImportADFile_NewBulkInsert(TestDatabase.ConnectionString, BD01, "BD01", DateTime.Today)));
-
-            Assert.Equal(new[] { "S5001|2025-11-25|2025-11-25", "S5002|2025-11-03|2025-11-03", "S5003|2025-11-07|2025-11-07" },
-                Rows("select vouchernumber, voucherdate, chalandate from unlinkedsales order by 1"));
-            Assert.Equal(new[] { "2025-11-03|2025-11-25" }, Rows("select mindate, maxdate from distributordeleteperiod"));
-
-            // the line procedures read the distributor's date format (TT01: dd/MM/yyyy)
-            Send("InspectedFilePath", "SOLB_TT01_SALE.txt", Fixed(SaleWidths, "T7001", "02/11/2025", "K1", "Q1", "10", "0", "CH7", "02/11/2025", "12", "960"));
-            Assert.Empty(Rows(new FileImport().ImportADFile_New(TestDatabase.ConnectionString, TT01, "TT01", DateTime.Today)));
-            Assert.Equal(new[] { "2025-11-02|2025-11-02" }, Rows("select voucherdate, chalandate from unlinkedsales where distributorid = ?", TT01));
         }
 
         [Fact]

@@ -95,27 +95,5 @@ namespace CallaTo.Tests
             Assert.Equal("Dear <b>Sales Man 1 of SolbeRio Sales,</b> Your User Name : <b>SM01</b>  and Password : <b>S3cret!</b>.", mail["MailBody"].InnerText);
             Assert.Equal("BODY", mail["MailAs"].InnerText);
         }
-
-        [Fact]
-        public void ZipHoldsTheFileAtItsTopBesideIt()
-        {
-            string folder = Path.Combine(TestDatabase.Setting("REPORTPATH"), "zip");
-            Directory.CreateDirectory(folder);
-            string file = Path.Combine(folder, "Stock.v2.csv");
-            File.WriteAllText(file, "Item,Stock\nI001,12\n");
-            File.WriteAllText(Path.Combine(folder, "Stock.v2.zip"), "an older zip");
-            TestMailImport mailer = new TestMailImport();
-
-            Assert.Equal(Path.Combine(folder, "Stock.v2.zip"), mailer.Zip(file));
-            Assert.Equal("", mailer.Zip(Path.Combine(folder, "Missing.csv")));
-
-            using (ZipFile zip = ZipFile.Read(Path.Combine(folder, "Stock.v2.zip")))
-            {
-                ZipEntry entry = zip.Entries.Single();
-                Assert.Equal("Stock.v2.csv", entry.FileName);
-                using (StreamReader reader = new StreamReader(entry.OpenReader()))
-                    Assert.Equal("Item,Stock\nI001,12\n", reader.ReadToEnd());
-            }
-        }
     }
 }

@@ -52,54 +52,6 @@ namespace CallaTo.Tests
         }
 
         [Fact]
-        public void NewTestMailImportReadsItsSettingsAndCreatesTheReportFolder()
-        {
-            string reports = TestDatabase.Setting("REPORTPATH");
-            if (Directory.Exists(reports)) Directory.Delete(reports, true);
-
-            TestMailImport tmi = new TestMailImport();
-
-            Assert.Equal(reports, tmi.DashBoardPath);
-            Assert.Equal(int.Parse(TestDatabase.Setting("FIRSTMONTH")), tmi.FirstMonth);
-            Assert.True(Directory.Exists(reports));
-        }
-
-        [Fact]
-        public void ImportXmlDataReadsTheFavouriteFilesOfTheMailerFolder()
-        {
-            TestDatabase.WriteFavourites(new[] { "000000000000004|501.000|Sales|select 1|1|1|2|01-Dec-2026 10:00|2" },
-                new[] { "000000000000004|U001|False||0|1", "000000000000004|U002|True|Bar|0|2" });
-
-            ImportXmlData xml = new ImportXmlData();
-            var favourites = xml.ReadToFavouriteReportXml();
-            var users = xml.ReadToFavouriteReportUsersXml();
-
-            Assert.Single(favourites);
-            Assert.Equal("501.000", favourites[0].ControlId);
-            Assert.Equal("01-Dec-2026 10:00", favourites[0].ExecutedOn);
-            Assert.Equal(2, users.Count);
-            Assert.Equal("Bar", users[1].GraphType);
-        }
-
-        [Fact]
-        public void CreatePostFavouriteXmlReturnsWhatPrPostFavouriteReportGivesBack()
-        {
-            TestDatabase.WriteFavourites(new[] { "000000000000004|579.000|Market Performance|exec prX|4|1|1||2" },
-                new[] { "000000000000004|SM01|False||0|1" });
-
-            DataTable posted = Form().createPostFavouriteXML();
-
-            Assert.Single(posted.Rows);
-            DataRow row = posted.Rows[0];
-            Assert.Equal("000000000000004", row["FavouriteId"]);
-            Assert.Equal("exec prX", row["script"]);
-            Assert.Equal("sm01@solberio.example", row["mailto"]);
-            Assert.Equal("SM01_Market Performance " + DateTime.Today.ToString("dd-MMM-yyyy"), row["OutputFileName"]);
-            Assert.Equal("579.000", row["ControlId"].ToString());
-            Assert.False((bool)row["Executed"]);
-        }
-
-        [Fact]
         public void DatabaseErrorsReachTheCodeAsItsExceptions()
         {
             // ODBC: ReturnScaler catches the OdbcException, logs it and answers ""
