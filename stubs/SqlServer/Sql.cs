@@ -14,8 +14,8 @@
 //   set fmtonly on <select> set fmtonly off -> the select's columns without its rows
 //   insert bulk table (...) -> a bulk load into table follows (SqlBulkCopy; see Executor.BulkLoad)
 //   (select list from ... [order by keys] for xml path('')) -> (select string_agg((list)::text, '' [order by keys]) from ...)
-// Everything else goes to PostgreSQL as it is; the schema supplies what T-SQL has and PostgreSQL names
-// otherwise (functions such as isnull, the sys.objects view, ...).
+// Everything else goes to PostgreSQL as it is; tsql.sql supplies in each database what T-SQL has and
+// PostgreSQL names otherwise (the sys.objects view, object_id, ...).
 using System.Text;
 
 namespace SqlServerStandIn;
