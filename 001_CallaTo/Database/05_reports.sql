@@ -319,7 +319,7 @@ declare
     fromdate date := coalesce(nullif(trim(initialfromdate), '')::date, date_trunc('month', current_date)::date);
     todate date := coalesce(nullif(trim(initialtodate), '')::date, current_date);
     itemlist text[] := string_to_array(nullif(replace(replace(coalesce(items, ''), '''', ''), ' ', ''), ''), ',');
-    initial text := format('INI_%s_%s_', extract(month from fromdate), extract(month from todate));
+    prefix text := format('INI_%s_%s_', extract(month from fromdate), extract(month from todate));
     repeated text := ', (select count(distinct t.customerid) from tracked t join initial i using (userid, customerid) where t.userid = u.id and %1$s) as %2$I'
         || ', (select round(coalesce(sum(t.cases), 0), 2) from tracked t join initial i using (userid, customerid) where t.userid = u.id and %1$s) as %3$I'
         || ', (select count(*) from initial i where i.userid = u.id) as %4$I';
@@ -339,17 +339,16 @@ begin
           and (itemlist is null or i.id = any(itemlist));
     create temp table initial on commit drop as
         select t.userid, t.customerid, min(t.day) as firstday from tracked t where t.day between fromdate and todate group by 1, 2;
-    columns := format(', (select count(*) from initial i where i.userid = u.id) as %I', initial || 'Outlets')
+    columns := format(', (select count(*) from initial i where i.userid = u.id) as %I', prefix || 'Outlets')
         || format(', (select round(coalesce(sum(t.cases), 0), 2) from tracked t where t.userid = u.id and t.day between %L and %L) as %I',
-                  fromdate, todate, initial || 'Cases')
+                  fromdate, todate, prefix || 'Cases')
         || ', (select count(*) from outlets o where o.userid = u.id) as "INI_TOTAL"'
         || format(repeated, format('t.day > i.firstday and t.day <= %L', todate), 'REP_Outlets', 'REP_Cases', 'REP_TOTAL');
     for m in 1 .. least(greatest(coalesce(noofmonths, 3), 0), 3) loop
         month := date_trunc('month', todate) + make_interval(months => m);
+        prefix := format('REPT%s_%s_', extract(month from month), extract(year from month));
         columns := columns || format(repeated, format('t.day >= %L and t.day < %L', month, month + interval '1 month'),
-            format('REPT%s_%s_Outlets', extract(month from month), extract(year from month)),
-            format('REPT%s_%s_Cases', extract(month from month), extract(year from month)),
-            format('REPT%s_%s_TOTAL', extract(month from month), extract(year from month)));
+            prefix || 'Outlets', prefix || 'Cases', prefix || 'TOTAL');
     end loop;
     select string_agg(format('%I', initcap(trim(x))), ', ') || ', ' into orders
     from unnest(string_to_array(concat_ws(',', rowgroup, orderby), ',')) x where trim(x) <> '';
