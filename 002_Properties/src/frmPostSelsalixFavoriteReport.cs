@@ -58,6 +58,7 @@ namespace SolbeRio
                 OdbcCommand cmd = new OdbcCommand("select name from settings where id='CRITERIAENGINE'", conn);
                 reader = cmd.ExecuteReader(); reader.Read();
                 CriteriaEngine = reader["NAME"].ToString();
+                reader.Close();
                 a.WriteToFavLogFile("After CriteriaEngine setting fetch  " + CriteriaEngine, System.DateTime.Now.ToString());
                 isCriteriaEngine = bool.Parse(CriteriaEngine);
 
@@ -91,6 +92,7 @@ namespace SolbeRio
                 {
                     isCurrentSalesFavouriteDashboard = false;
                 }
+                reader.Close();
 
 
                
@@ -136,6 +138,7 @@ namespace SolbeRio
             catch (Exception ex)
             {
                 a.WriteToFavLogFile("frmSelsalixFavoriteReport_Load", ex.Message.ToString() + " " + (ex.InnerException != null ? ex.InnerException.ToString() : ""));
+                Application.Exit();
             }
 
         }
@@ -172,9 +175,10 @@ namespace SolbeRio
             try
             {
                
-                OdbcCommand cmd = new OdbcCommand("select name from settings where id='SAPLMAILERPATH'", conn);
+                conn.Close();
                 conn = new OdbcConnection(ConString);
                 conn.Open();
+                OdbcCommand cmd = new OdbcCommand("select name from settings where id='SAPLMAILERPATH'", conn);
                 strSAPLMailerPath = cmd.ExecuteScalar().ToString();
 
                 //Write Favourite XML.
@@ -343,6 +347,7 @@ namespace SolbeRio
                         OdbcCommand cmd1 = new OdbcCommand("select areaid from usermaster where id = ?", conn1); cmd1.Parameters.AddWithValue("@id", recinst["Id"].ToString()); AreaID = cmd1.ExecuteScalar().ToString();
                     }
 
+                    LevelID = "";
                     if (AreaID != "")
                     {
                         if (AreaID == "000000000000001")
@@ -359,7 +364,7 @@ namespace SolbeRio
 
                     }
 
-                    if ((int.Parse(LevelID) >= 1) && (int.Parse(LevelID) <= 7))
+                    if (LevelID != "" && (int.Parse(LevelID) >= 1) && (int.Parse(LevelID) <= 7))
                     {
                         //Write the XML File
 
@@ -418,9 +423,11 @@ namespace SolbeRio
                                 xmlWriterArea.WriteFullEndElement();
                                 xmlWriterArea.WriteWhitespace("\n");
                             }
+                            recsm.Close();
                             xmlWriterArea.WriteFullEndElement();
                             xmlWriterArea.WriteWhitespace("\n");
                         }
+                        rec.Close();
                         // End Code for Retail Subzone
 
                         xmlWriterArea.WriteFullEndElement();
@@ -453,6 +460,7 @@ namespace SolbeRio
                             xmlWriterArea.WriteFullEndElement();
                             xmlWriterArea.WriteWhitespace("\n");
                         }
+                        rec.Close();
 
                         xmlWriterArea.WriteFullEndElement();
                         xmlWriterArea.WriteWhitespace("\n");
@@ -478,6 +486,7 @@ namespace SolbeRio
                             xmlWriterArea.WriteWhitespace("\n");
 
                         }
+                        rec.Close();
 
                         xmlWriterArea.WriteFullEndElement();
                         xmlWriterArea.WriteWhitespace("\n");
@@ -488,6 +497,7 @@ namespace SolbeRio
                     }
 
                 }
+                recinst.Close();
             }
             catch (Exception ex)
             {
@@ -524,7 +534,7 @@ namespace SolbeRio
             }
             catch (Exception ex)
             {
-                ;
+                throw;
             }
             finally
             {
@@ -601,6 +611,7 @@ namespace SolbeRio
                     {
                         OCL1 = recL["Name"].ToString();
                     }
+                    recL.Close();
 
                     string[] CustomerName = new string[4];
 
@@ -669,6 +680,7 @@ namespace SolbeRio
                                 xmlWriterCustClass.WriteWhitespace("\n");
 
                             }
+                            recC.Close();
 
                             xmlWriterCustClass.WriteFullEndElement();
                             xmlWriterCustClass.WriteWhitespace("\n");
@@ -710,6 +722,7 @@ namespace SolbeRio
 
 
                             }
+                            recC.Close();
 
                             xmlWriterCustClass.WriteFullEndElement();
                             xmlWriterCustClass.WriteWhitespace("\n");
@@ -747,6 +760,7 @@ namespace SolbeRio
 
                                 xmlWriterCustClass.WriteWhitespace("\n");
                             }
+                            recC.Close();
 
                             xmlWriterCustClass.WriteFullEndElement();
                             xmlWriterCustClass.WriteWhitespace("\n");
@@ -759,6 +773,7 @@ namespace SolbeRio
                   
 
                 }
+                recr.Close();
 
             }
             catch (Exception ex)

@@ -119,6 +119,59 @@ namespace CallaTo.Tests
             Assert.Empty(Values(unset, "//Customer1[@name='Temporary']"));
         }
 
+        [Fact]
+        public void AManagerWithoutAnAreaGetsNoAreaTree()
+        {
+            // ASM00 comes after ADMIN (the top area): it takes no level of ADMIN's
+            TestDatabase.Execute("insert into usermaster (id, name, type, areaid) values ('ASM00', 'No Area', '2', '')");
+            try
+            {
+                RunProgramTrees();
+                RunWebTrees("createAreaXML");
+            }
+            finally
+            {
+                TestDatabase.Execute("delete from usermaster where id = 'ASM00'");
+            }
+            Assert.Equal(0, new FileInfo(Path.Combine(folder, "treeImgs\\ASM00Area.XML")).Length);
+            Assert.Equal(0, new FileInfo(Path.Combine(folder, "treeImgs", "ASM00Area.XML")).Length);
+        }
+
+        [Fact]
+        public void WithoutARetailManagerCallaToPutsTheZonesOfTheManagersAreaUnderRetail()
+        {
+            TestDatabase.SetSetting("ASMRETAIL", "");
+            try
+            {
+                RunWebTrees("createAreaXML");
+            }
+            finally
+            {
+                TestDatabase.SetSetting("ASMRETAIL", "ASM01");
+            }
+            Assert.Equal(new[] { "000000000000011", "000000000000012" }, Values(WebTree("ADMINArea.XML"), "//Area1[@name='Retail']/Subzone"));
+        }
+
+        [Fact]
+        public void ATreeQueryThatFailsGivesTheDatabaseError()
+        {
+            // an empty INSTITUTIONID leaves the octroi zones' "not in ()" without a value
+            TestDatabase.SetSetting("INSTITUTIONID", "");
+            int logLength = TestDatabase.FavouriteLog.Length;
+            Exception error;
+            try
+            {
+                RunProgramTrees();
+                error = Record.Exception(() => RunWebTrees("createAreaXML"));
+            }
+            finally
+            {
+                TestDatabase.SetSetting("INSTITUTIONID", "'OZ09'");
+            }
+            Assert.IsType<System.Data.Odbc.OdbcException>(error.InnerException);
+            Assert.Contains("syntax error", TestDatabase.FavouriteLog.Substring(logLength));
+        }
+
         // CallaTo's trees in an ASP.NET application of their own (folder, with web.config and bin/), as a page calls them
         XmlDocument WebTree(string name)
         {

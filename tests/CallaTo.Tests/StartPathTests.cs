@@ -52,6 +52,26 @@ namespace CallaTo.Tests
         }
 
         [Fact]
+        public void ScheduledRunEndsByItselfWhenAStepFails()
+        {
+            // an empty favourites file: createPostFavouriteXML gives no table, and the Load handler fails on it
+            File.WriteAllText(Path.Combine(TestDatabase.Setting("SAPLMAILERPATH"), "FavouriteReport.xml"), "");
+            string bin = Path.GetDirectoryName(typeof(frmSelsalixFavoriteReport).Assembly.Location);
+            string folder = Path.Combine(Path.GetTempPath(), "solberio-run-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            foreach (string file in new[] { "SolbeRio.exe", "CallaTo.dll", "DotNetZip.dll", "Microsoft.Office.Interop.Excel.dll" })
+                File.Copy(Path.Combine(bin, file), Path.Combine(folder, file));
+            File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, Path.Combine(folder, "SolbeRio.exe.config"));
+            int logLength = TestDatabase.FavouriteLog.Length;
+
+            using (Process run = Process.Start(new ProcessStartInfo("mono", "SolbeRio.exe") { WorkingDirectory = folder, UseShellExecute = false }))
+                Assert.True(run.WaitForExit(120000), "SolbeRio did not end by itself");
+
+            TestDatabase.WriteFavourites(new string[0], new string[0]);
+            Assert.Contains("frmSelsalixFavoriteReport_Load", TestDatabase.FavouriteLog.Substring(logLength));
+        }
+
+        [Fact]
         public void DatabaseErrorsReachTheCodeAsItsExceptions()
         {
             // ODBC: ReturnScaler catches the OdbcException, logs it and answers ""

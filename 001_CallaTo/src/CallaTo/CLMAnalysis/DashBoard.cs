@@ -101,6 +101,7 @@ public class DashBoard {
             }
             cmd.Dispose();
             dr.Dispose();
+            conn.Close();
 
             string[] serialNos = aSelectName.Split(',');
             string serialPlaceholders = "";
@@ -220,7 +221,7 @@ public class DashBoard {
                 if(num > maximum)
                     maximum = num;
                 string key = strDataValue[i, 0].ToString();
-                if(arryMy.Length > maxlen)
+                if(key.Length > maxlen)
                     maxlen = key.Length;
             }
         }

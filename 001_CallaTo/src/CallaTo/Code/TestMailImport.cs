@@ -69,7 +69,7 @@ namespace CallaTo
                                 oStringBuilder.Append("<td> " + oDS.Tables[0].Columns[intcol].ColumnName.ToString() + " </td>");
                         }
 
-                        if (ParentItemValue == "TARGET" || ParentItemValue == "GROWTH")
+                        if (isSrno && (ParentItemValue == "TARGET" || ParentItemValue == "GROWTH"))
                         { oStringBuilder.Append("<td>&nbsp;&nbsp;&nbsp;&nbsp;</td>"); }
 
                         if (!isSrno && isColumnHeader)
@@ -191,6 +191,7 @@ namespace CallaTo
             dsSP = new DataSet();
             adap.Fill(dsSP);
             DataTable dtBrand = dsSP.Tables[0];
+            con.Close();
 
             while (dr_usermaster.Read())
             {
@@ -250,15 +251,18 @@ namespace CallaTo
                             xmlWriterBrand.WriteFullEndElement();
                             xmlWriterBrand.WriteWhitespace("\n");
                         }
+                        drItem.Close();
                         xmlWriterBrand.WriteFullEndElement();
                         xmlWriterBrand.WriteWhitespace("\n");
                     }
+                    drSubGroup.Close();
                 }
                 xmlWriterBrand.WriteFullEndElement();
                 xmlWriterBrand.WriteWhitespace("\n");
                 xmlWriterBrand.WriteEndDocument();
                 xmlWriterBrand.Close();
             }
+            dr_usermaster.Close();
         }
 
         public void createAreaXML()
@@ -337,6 +341,7 @@ namespace CallaTo
                     areaid = cmd.ExecuteScalar().ToString();
                 }
 
+                levelid = "";
                 if (areaid != "")
                 {
                     if (areaid == "000000000000001")
@@ -352,7 +357,7 @@ namespace CallaTo
                     }
                 }
 
-                if (int.Parse(levelid) >= 1 && int.Parse(levelid) <= 7)
+                if (levelid != "" && int.Parse(levelid) >= 1 && int.Parse(levelid) <= 7)
                 {
                     //initialize xml writer
 
@@ -398,7 +403,7 @@ namespace CallaTo
                         }
                         userquery += ") as CustOfUser";
                     }
-                    userquery += ",areaparentlist,(select UserAreaId from UserAreaMapping where UserId = ? ) as a where AreaParentId like '%' + a.UserAreaId + '%' and pcustomer.customerid = CustOfUser.customerid and pcustomer.areaid = areaparentlist.areaid )";
+                    userquery += ",areaparentlist,(select UserAreaId from UserAreaMapping where UserId = ? ) as a where AreaParentId like '%' + a.UserAreaId + '%' and " + (rlInst[0] != "" ? "pcustomer.customerid = CustOfUser.customerid and " : "") + "pcustomer.areaid = areaparentlist.areaid )";
                     queryValues.Add(dr_usermaster["Id"].ToString());
                     OdbcDataReader drAreaSubZone = SearchRecord(iniValue, userquery, queryValues.ToArray());
                     while (drAreaSubZone.Read())
@@ -427,9 +432,11 @@ namespace CallaTo
                             xmlWriterArea.WriteFullEndElement();
                             xmlWriterArea.WriteWhitespace("\n");
                         }
+                        drUserMaster.Close();
                         xmlWriterArea.WriteFullEndElement();
                         xmlWriterArea.WriteWhitespace("\n");
                     }
+                    drAreaSubZone.Close();
                     xmlWriterArea.WriteFullEndElement();
                     xmlWriterArea.WriteWhitespace("\n");
                     xmlWriterArea.WriteWhitespace("\n");
@@ -462,6 +469,7 @@ namespace CallaTo
                         xmlWriterArea.WriteFullEndElement();
                         xmlWriterArea.WriteWhitespace("\n");
                     }
+                    drSubInstitution.Close();
 
                     xmlWriterArea.WriteFullEndElement();
                     xmlWriterArea.WriteWhitespace("\n");
@@ -489,12 +497,14 @@ namespace CallaTo
                         xmlWriterArea.WriteFullEndElement();
                         xmlWriterArea.WriteWhitespace("\n");
                     }
+                    drSub.Close();
                     xmlWriterArea.WriteFullEndElement();
                     xmlWriterArea.WriteWhitespace("\n");
                     xmlWriterArea.WriteEndDocument();
                     xmlWriterArea.Close();
                 }
             }
+            dr_usermaster.Close();
         }
 
         public void createCustClassXML()
@@ -537,6 +547,7 @@ namespace CallaTo
                 {
                     offLicVal = drOffLicense["Name"].ToString();
                 }
+                drOffLicense.Close();
 
                 string offPrem = "";
                 OdbcCommand itemCom = new OdbcCommand("select Name from settings where id = 'OTHERCUSTCLASS'", conn);
@@ -612,6 +623,7 @@ namespace CallaTo
                             xmlWriterCustClass.WriteFullEndElement();
                             xmlWriterCustClass.WriteWhitespace("\n");
                         }
+                        drCustClass1.Close();
                         xmlWriterCustClass.WriteFullEndElement();
                         xmlWriterCustClass.WriteWhitespace("\n");
                     }
@@ -646,6 +658,7 @@ namespace CallaTo
                             xmlWriterCustClass.WriteFullEndElement();
                             xmlWriterCustClass.WriteWhitespace("\n");
                         }
+                        drCustClass1.Close();
                         xmlWriterCustClass.WriteFullEndElement();
                         xmlWriterCustClass.WriteWhitespace("\n");
                     }
@@ -673,6 +686,7 @@ namespace CallaTo
                             xmlWriterCustClass.WriteFullEndElement();
                             xmlWriterCustClass.WriteWhitespace("\n");
                         }
+                        drCustClass1.Close();
                         xmlWriterCustClass.WriteFullEndElement();
                         xmlWriterCustClass.WriteWhitespace("\n");
                     }
@@ -681,6 +695,7 @@ namespace CallaTo
                 xmlWriterCustClass.WriteEndDocument();
                 xmlWriterCustClass.Close();
             }
+            dr_usermaster.Close();
         }
         #endregion
 
@@ -715,7 +730,7 @@ namespace CallaTo
             }
             catch (Exception)
             {
-
+                throw;
             }
             finally
             {
