@@ -30,8 +30,8 @@ namespace CallaTo.Tests
             return form;
         }
 
-        [Fact]
-        public void ScheduledRunStartsLogsAndEndsByItself()
+        // runs SolbeRio.exe as start.sh does, from a new working folder, and gives what it added to the favourite log
+        static string RunProgram()
         {
             string bin = Path.GetDirectoryName(typeof(frmSelsalixFavoriteReport).Assembly.Location);
             string folder = Path.Combine(Path.GetTempPath(), "solberio-run-" + Path.GetRandomFileName());
@@ -44,8 +44,13 @@ namespace CallaTo.Tests
             ProcessStartInfo start = new ProcessStartInfo("mono", "SolbeRio.exe") { WorkingDirectory = folder, UseShellExecute = false };
             using (Process run = Process.Start(start))
                 Assert.True(run.WaitForExit(120000), "SolbeRio did not end by itself");
+            return TestDatabase.FavouriteLog.Substring(logLength);
+        }
 
-            string log = TestDatabase.FavouriteLog.Substring(logLength);
+        [Fact]
+        public void ScheduledRunStartsLogsAndEndsByItself()
+        {
+            string log = RunProgram();
             int started = log.IndexOf("SolbeRio started"), ended = log.IndexOf("SolbeRio ended");
             Assert.True(started >= 0 && ended > started, log);
             Assert.DoesNotContain("Error", log.Substring(started, ended - started));
@@ -56,19 +61,9 @@ namespace CallaTo.Tests
         {
             // an empty favourites file: createPostFavouriteXML gives no table, and the Load handler fails on it
             File.WriteAllText(Path.Combine(TestDatabase.Setting("SAPLMAILERPATH"), "FavouriteReport.xml"), "");
-            string bin = Path.GetDirectoryName(typeof(frmSelsalixFavoriteReport).Assembly.Location);
-            string folder = Path.Combine(Path.GetTempPath(), "solberio-run-" + Path.GetRandomFileName());
-            Directory.CreateDirectory(folder);
-            foreach (string file in new[] { "SolbeRio.exe", "CallaTo.dll", "DotNetZip.dll", "Microsoft.Office.Interop.Excel.dll" })
-                File.Copy(Path.Combine(bin, file), Path.Combine(folder, file));
-            File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, Path.Combine(folder, "SolbeRio.exe.config"));
-            int logLength = TestDatabase.FavouriteLog.Length;
-
-            using (Process run = Process.Start(new ProcessStartInfo("mono", "SolbeRio.exe") { WorkingDirectory = folder, UseShellExecute = false }))
-                Assert.True(run.WaitForExit(120000), "SolbeRio did not end by itself");
-
+            string log = RunProgram();
             TestDatabase.WriteFavourites(new string[0], new string[0]);
-            Assert.Contains("frmSelsalixFavoriteReport_Load", TestDatabase.FavouriteLog.Substring(logLength));
+            Assert.Contains("frmSelsalixFavoriteReport_Load", log);
         }
 
         [Fact]
