@@ -93,6 +93,9 @@ namespace CallaTo.Tests
             range.processData("Dataset", "ADMIN", "000000000000031", 8, "", "01-Jan-2001", "31-Jan-2001");
             Assert.Equal("SCHEME:voucherdate>=\"01-Jan-2001\"  and voucherdate<=\"31-Jan-2001\" ", range.Criteria);
             Assert.Empty(range.DataGrid1.Rows);
+            // a date that is no date is logged as such, and the call returns
+            new TestMailImport().processData("Dataset", "ADMIN", "000000000000031", 8, "", "32-Jan-2001", "31-Jan-2001");
+            Assert.Contains("ProcessData ### Invalid date: 32-Jan-2001", TestDatabase.ReportLog);
 
             TestMailImport month = new TestMailImport();
             month.processData("Dataset", "ADMIN", "000000000000031", 0, "", "", "");

@@ -182,6 +182,17 @@ namespace CallaTo.Tests
         }
 
         [Fact]
+        public void SmsQueueScriptGivesTheSmsReport()
+        {
+            TestDatabase.Execute("create table if not exists sms (id int, mobile varchar(20), message varchar(100))");
+            TestDatabase.Execute("insert into sms values (1, '9800000001', 'Stock low at Andheri')");
+
+            Run(new[] { "93|500.000|Sms Queue|SELECT * FROM SMS order by id|html|1" });
+
+            Assert.Contains("1,9800000001,Stock low at Andheri", ReportText("SMSReport.csv"));
+        }
+
+        [Fact]
         public void AFailingScriptSkipsOnlyItsRow()
         {
             Run(new[] {

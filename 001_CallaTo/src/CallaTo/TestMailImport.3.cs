@@ -41,6 +41,7 @@ namespace CallaTo
                         trialCriteria = reader["Criteria"].ToString();
                         controlid = reader["controlid"].ToString();
                     }
+                    reader.Close();
                   
 
                     if (controlid == "503.000")
@@ -442,7 +443,7 @@ namespace CallaTo
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
-                                                File.Copy(logFilePath + logFile, path2);
+                                                File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Daily Case");
                                             }
@@ -477,7 +478,7 @@ namespace CallaTo
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
-                                                File.Copy(logFilePath + logFile, path2);
+                                                File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Weekly Case");
                                             }
@@ -512,7 +513,7 @@ namespace CallaTo
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
-                                                File.Copy(logFilePath + logFile, path2);
+                                                File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Fortnight Case");
                                             }
@@ -547,7 +548,7 @@ namespace CallaTo
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
-                                                File.Copy(logFilePath + logFile, path2);
+                                                File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Monthly Case");
                                             }
@@ -582,7 +583,7 @@ namespace CallaTo
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
-                                                File.Copy(logFilePath + logFile, path2);
+                                                File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Quarterly Case");
                                             }
@@ -591,10 +592,10 @@ namespace CallaTo
                                         break;
                                     case "6":        //Half Yearly
                                         WriteToLog("ProcessData", "Inside HalfYearly Case Begin"); 
-                                        value = ((int)lastSentDate.Month - (int)DateTime.Now.Month);
+                                        value = (DateTime.Now.Date - lastSentDate.Date).Days;
                                         small = String.Format("{0:#0;#0}", Math.Abs(value));
 
-                                        if (int.Parse(small) >= 6)
+                                        if (int.Parse(small) >= 180)
                                         {
                                             // Send Mail
                                             WriteToLog("ProcessData", "Before Calling Store Procedure For HalfYearly");
@@ -617,7 +618,7 @@ namespace CallaTo
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
-                                                File.Copy(logFilePath + logFile, path2);
+                                                File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For HalfYearly Case");
                                             }
@@ -651,7 +652,7 @@ namespace CallaTo
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
-                                                File.Copy(logFilePath + logFile, path2);
+                                                File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Yearly Case");
                                             }
@@ -675,8 +676,8 @@ namespace CallaTo
             finally
             {
                 mailConn.Close();
-                com.Dispose();
-                reader.Close();
+                if (com != null) com.Dispose();
+                if (reader != null) reader.Close();
                 WriteToLog("ProcessData", "ProcessData Finished");
             }
             WriteToLog("ProcessData", "End");

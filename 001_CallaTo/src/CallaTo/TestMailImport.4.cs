@@ -335,7 +335,7 @@ namespace CallaTo
                                 {
                                     strOutput = excelNewBrand(dsSP, rptName, strXML, rptTitle, format);
                                 }
-                                else if (strQuery.Contains("prKPITargetVsAchivementYTD"))
+                                else if (strScript.Contains("prKPITargetVsAchivementYTD"))
                                 {
                                     strOutput = KPITargetVsAchivementYTD("", "Generated On " + System.DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"), "CustomerWise Target Vs Achivement", "", "", ds1, true, true);
                                     rptName += ".xls";
@@ -344,7 +344,7 @@ namespace CallaTo
                                     tw1.WriteLine(strOutput);
                                     tw1.Close();
                                 }
-                                else if (strQuery.Contains("prKPIStockNormSMS"))
+                                else if (strScript.Contains("prKPIStockNormSMS"))
                                 {
                                     strOutput = KPIStockNorms("", "Generated On " + System.DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"), "Stock Norms", "", "", ds1, true, true);
                                     rptName += ".xls";
@@ -353,7 +353,7 @@ namespace CallaTo
                                     tw1.WriteLine(strOutput);
                                     tw1.Close();
                                 }
-                                else if (strQuery.Contains("SELECT * FROM SMS order by id"))
+                                else if (strScript.Contains("SELECT * FROM SMS order by id"))
                                 {
                                     rptName = "SMSReport.csv";
                                     dtSMS = ds1.Tables[0];
@@ -535,6 +535,7 @@ namespace CallaTo
             finally
             {
                 connOdbc.Close();
+                connOdbc2.Close();
                 WriteToLog("processDataUsingPostTableXML", " Finished");
             }
 
@@ -551,6 +552,7 @@ namespace CallaTo
                 connOdbc.Open();
                 OdbcCommand cmdSQL = new OdbcCommand("select name from settings where id='IsExcelErrorDebug'", connOdbc);
                 strErrorLog = cmdSQL.ExecuteScalar().ToString();
+                connOdbc.Close();
                 if (strErrorLog.ToUpper().Equals("TRUE"))
                 {
                     WriteToExcelErrorLog(" Test.aspx.cs :SaveAsExcel()", "Method Start ");
@@ -643,6 +645,7 @@ namespace CallaTo
                 string ReportPath = cmdSQL.ExecuteScalar().ToString();
                 cmdSQL = new OdbcCommand("select name from settings where id='IMPORTPATH'", connOdbc);
                 string ErrorPath = cmdSQL.ExecuteScalar().ToString();
+                connOdbc.Close();
                 ErrorPath += "\\Log\\";
                 string logStringPreffix = "ExcelErrorLog_";
                 string logStringDate;

@@ -382,7 +382,7 @@ namespace CallaTo
                                             {
                                                 WriteToLog("ProcessData", "Before Mail not sent For Daily Case");
                                                 string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
-                                                System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
+                                                System.IO.File.Copy(logFilePath + logFile, sRenamedFile, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Daily Case");
                                             }
@@ -555,6 +555,7 @@ namespace CallaTo
                     catch (Exception ex)
                     {
                         WriteToLog("processDataUsingPostTable,Error while executing procedure :" + strSqlForSP + ", Error:", ex.Message);
+                        if (conn.State == ConnectionState.Open) conn.Close();
                     }
                 }
 
@@ -574,13 +575,14 @@ namespace CallaTo
             finally
             {
                 conForProcedure.Close();
+                connection.Close();
                 if (com != null) com.Dispose();
                 if (reader != null) reader.Close();
                 WriteToLog("ProcessData", "ProcessData Finished");
                 if (ExcelDataset == "Excel")
                 {
                     string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
-                    System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
+                    System.IO.File.Copy(logFilePath + logFile, sRenamedFile, true);
                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "");
                 }
             }
