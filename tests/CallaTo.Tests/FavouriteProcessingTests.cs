@@ -49,16 +49,17 @@ namespace CallaTo.Tests
         {
             // a favourite is due after its frequency in days since it was last sent, or when it never was
             Favourites("11|506|Daily Status||1|1|1|", "12|507|Weekly Mtd||1|2|7|", "13|538|Sent Today||1|1|0|", "14|539|Not Scheduled||0|1||",
-                "15|509|New Daily||1|1||", "16|513|Monthly Targets||1|4|35|", "17|510|Quarterly Availability||1|5|91|");
+                "15|509|New Daily||1|1||", "16|513|Monthly Targets||1|4|35|", "17|510|Quarterly Availability||1|5|91|",
+                "18|513|Half Yearly Targets||1|6|365|");
             string[] before = MailTests.Mails();
 
             new TestMailImport().processData("Excel", "", "", 0, "", "", "");
 
             string today = DateTime.Today.ToString("yyyy-MM-dd");
-            Assert.Equal(new[] { today, today, today, today, today }, new[] { ExecutedOn("11"), ExecutedOn("12"), ExecutedOn("15"), ExecutedOn("16"), ExecutedOn("17") });
+            Assert.Equal(new[] { today, today, today, today, today, today }, new[] { ExecutedOn("11"), ExecutedOn("12"), ExecutedOn("15"), ExecutedOn("16"), ExecutedOn("17"), ExecutedOn("18") });
             // each mail carries its report zipped (SendMailAs 2)
             string[] mails = MailTests.Mails().Except(before).Select(File.ReadAllText).ToArray();
-            Assert.Equal(5, mails.Length);
+            Assert.Equal(6, mails.Length);
             Assert.All(mails, mail => Assert.Contains(".zip\"", mail));
             Assert.Single(Directory.GetFiles(reports, "*Distributor Status*.html"));
             Assert.Single(Directory.GetFiles(reports, "*MTD Report*.html"));

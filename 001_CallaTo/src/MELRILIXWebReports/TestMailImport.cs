@@ -334,119 +334,119 @@ namespace CallaTo
                 {
                     try
                     {
-                        strCriteria = "Id='" + dtFavrpt.Rows[j]["FavouriteId"]?.ToString() + "'";
-                        strSort = null;
+                    strCriteria = "Id='" + dtFavrpt.Rows[j]["FavouriteId"]?.ToString() + "'";
+                    strSort = null;
 
-                        dv = new DataView(dtFav, strCriteria, strSort, DataViewRowState.CurrentRows);
-                        DataTable dtReportTitle = dv.ToTable("Final");
-                        rptTitle = dtReportTitle.Rows[0]["ReportTitle"].ToString();
-                        UserId = dtFavrpt.Rows[j]["USERID"].ToString();
-                        pubReportId = dtFavrpt.Rows[j]["FavouriteId"].ToString();
+                    dv = new DataView(dtFav, strCriteria, strSort, DataViewRowState.CurrentRows);
+                    DataTable dtReportTitle = dv.ToTable("Final");
+                    rptTitle = dtReportTitle.Rows[0]["ReportTitle"].ToString();
+                    UserId = dtFavrpt.Rows[j]["USERID"].ToString();
+                    pubReportId = dtFavrpt.Rows[j]["FavouriteId"].ToString();
 
 
-                        Criteria = dtReportTitle.Rows[0]["Criteria"].ToString();
-                        format = dtReportTitle.Rows[0]["Format"].ToString();
+                    Criteria = dtReportTitle.Rows[0]["Criteria"].ToString();
+                    format = dtReportTitle.Rows[0]["Format"].ToString();
 
-                        string controlId = dtReportTitle.Rows[0]["ControlId"].ToString();
-                        if (controlId.Contains(".000")) controlId = controlId.Replace(".000", "");
-                        int Pos = Convert.ToInt32(controlId);
+                    string controlId = dtReportTitle.Rows[0]["ControlId"].ToString();
+                    if (controlId.Contains(".000")) controlId = controlId.Replace(".000", "");
+                    int Pos = Convert.ToInt32(controlId);
 
-                        if (Pos.ToString() != "537")
-                            CallStoredProcedure(Pos.ToString(), Criteria);
-                        if (Pos.ToString() == "500")
-                            compname = "Query Report";
-                        else if (Pos.ToString() == "501")
-                            compname = "Sales Analysis";
-                        else if (Pos.ToString() == "502")
-                            compname = "Purchase Analysis";
-                        else if (Pos.ToString() == "503")
-                            compname = "Stock Analysis";
-                        else if (Pos.ToString() == "504")
-                            compname = "Stock Sales Analysis";
-                        else if (Pos.ToString() == "505")
-                            compname = "Target Vs Achivement";
-                        else if (Pos.ToString() == "506")
-                            compname = "Distributor Status";
-                        else if (Pos.ToString() == "527")
-                            compname = "Distributor Upload Status";
-                        else if (Pos.ToString() == "538")
-                            compname = "New Party";
-                        else if (Pos.ToString() == "539")
-                            compname = "Closed Party";
-                        else if (Pos.ToString() == "507")
+                    if (Pos.ToString() != "537")
+                        CallStoredProcedure(Pos.ToString(), Criteria);
+                    if (Pos.ToString() == "500")
+                        compname = "Query Report";
+                    else if (Pos.ToString() == "501")
+                        compname = "Sales Analysis";
+                    else if (Pos.ToString() == "502")
+                        compname = "Purchase Analysis";
+                    else if (Pos.ToString() == "503")
+                        compname = "Stock Analysis";
+                    else if (Pos.ToString() == "504")
+                        compname = "Stock Sales Analysis";
+                    else if (Pos.ToString() == "505")
+                        compname = "Target Vs Achivement";
+                    else if (Pos.ToString() == "506")
+                        compname = "Distributor Status";
+                    else if (Pos.ToString() == "527")
+                        compname = "Distributor Upload Status";
+                    else if (Pos.ToString() == "538")
+                        compname = "New Party";
+                    else if (Pos.ToString() == "539")
+                        compname = "Closed Party";
+                    else if (Pos.ToString() == "507")
+                    {
+                        compname = "Sales Analysis";
+                        DateTime vdtCurrentClient = DateTime.Today;
+                        DateTime vdtNext = new DateTime(vdtCurrentClient.Year, vdtCurrentClient.Month, 1);
+
+
+                        rptTitle = rptTitle + " FOR THE PERIOD " + vdtNext.Day.ToString() + "-" + getMonthInWords(vdtNext.Month) + "-" + vdtNext.Year.ToString() + " TO " + vdtCurrentClient.Day.ToString() + "-" + getMonthInWords(vdtCurrentClient.Month) + "-" + vdtCurrentClient.Year.ToString();
+                    }
+                    else if (Pos.ToString() == "508")
+                    {
+                        compname = "Sales Analysis";
+                        DateTime vdtCurrentClient = DateTime.Today;
+                        DateTime vdtNext = new DateTime(vdtCurrentClient.Year, vdtCurrentClient.Month, 1);
+                    }
+                    else if (Pos.ToString() == "509")
+                    {
+                        conn2.Open();
+                        OdbcCommand com = new OdbcCommand("select name from usermaster where id=?", conn2);
+                        com.Parameters.AddWithValue("@id", UserId);
+                        string executiveName = Convert.ToString(com.ExecuteScalar());
+                        conn2.Close();
+                        compname = "Sales Analysis";
+                        DateTime vdtCurrentClient = DateTime.Today;
+                        DateTime vdtNext = new DateTime(vdtCurrentClient.Year, vdtCurrentClient.Month, 1);
+                        rptTitle = rptTitle + " For Executive " + executiveName;
+                    }
+                    else if (Pos.ToString() == "537")
+                    {
+                        WriteToLog("Insert dashboard Loop ", "FavouriteId = " + UserId + "FavouriteId = " + dtFavrpt.Rows[j]["FavouriteId"].ToString() + ", GraphType= " + dtFavrpt.Rows[j]["GRAPHTYPE"].ToString());
+                        CallStoredProcedure(Pos.ToString(), "DASHBOARD");
+                        conn2.Open();
+                        string executiveName = "";
+                        OdbcCommand com = new OdbcCommand("select name from usermaster where id=?", conn2);
+                        com.Parameters.AddWithValue("@id", UserId);
+
+                        object dr = com.ExecuteScalar();
+                        if (dr != null)
                         {
-                            compname = "Sales Analysis";
-                            DateTime vdtCurrentClient = DateTime.Today;
-                            DateTime vdtNext = new DateTime(vdtCurrentClient.Year, vdtCurrentClient.Month, 1);
-
-
-                            rptTitle = rptTitle + " FOR THE PERIOD " + vdtNext.Day.ToString() + "-" + getMonthInWords(vdtNext.Month) + "-" + vdtNext.Year.ToString() + " TO " + vdtCurrentClient.Day.ToString() + "-" + getMonthInWords(vdtCurrentClient.Month) + "-" + vdtCurrentClient.Year.ToString();
+                            executiveName = dr.ToString();
                         }
-                        else if (Pos.ToString() == "508")
-                        {
-                            compname = "Sales Analysis";
-                            DateTime vdtCurrentClient = DateTime.Today;
-                            DateTime vdtNext = new DateTime(vdtCurrentClient.Year, vdtCurrentClient.Month, 1);
-                        }
-                        else if (Pos.ToString() == "509")
-                        {
-                            conn2.Open();
-                            OdbcCommand com = new OdbcCommand("select name from usermaster where id=?", conn2);
-                            com.Parameters.AddWithValue("@id", UserId);
-                            string executiveName = Convert.ToString(com.ExecuteScalar());
-                            conn2.Close();
-                            compname = "Sales Analysis";
-                            DateTime vdtCurrentClient = DateTime.Today;
-                            DateTime vdtNext = new DateTime(vdtCurrentClient.Year, vdtCurrentClient.Month, 1);
-                            rptTitle = rptTitle + " For Executive " + executiveName;
-                        }
-                        else if (Pos.ToString() == "537")
-                        {
-                            WriteToLog("Insert dashboard Loop ", "FavouriteId = " + UserId + "FavouriteId = " + dtFavrpt.Rows[j]["FavouriteId"].ToString() + ", GraphType= " + dtFavrpt.Rows[j]["GRAPHTYPE"].ToString());
-                            CallStoredProcedure(Pos.ToString(), "DASHBOARD");
-                            conn2.Open();
-                            string executiveName = "";
-                            OdbcCommand com = new OdbcCommand("select name from usermaster where id=?", conn2);
-                            com.Parameters.AddWithValue("@id", UserId);
+                        conn2.Close();
+                        compname = "Sales Analysis";
+                        DateTime vdtCurrentClient = DateTime.Today;
+                        DateTime vdtNext = new DateTime(vdtCurrentClient.Year, vdtCurrentClient.Month, 1);
+                        rptTitle = rptTitle + " For Executive " + executiveName;
+                    }
+                    DashBoard d;
 
-                            object dr = com.ExecuteScalar();
-                            if (dr != null)
-                            {
-                                executiveName = dr.ToString();
-                            }
-                            conn2.Close();
-                            compname = "Sales Analysis";
-                            DateTime vdtCurrentClient = DateTime.Today;
-                            DateTime vdtNext = new DateTime(vdtCurrentClient.Year, vdtCurrentClient.Month, 1);
-                            rptTitle = rptTitle + " For Executive " + executiveName;
-                        }
-                        DashBoard d;
+                    d = new DashBoard("");
 
-                        d = new DashBoard("");
+                    if (dtFavrpt.Rows[j]["GRAPHTYPE"].ToString() == "Table")
+                    {
+                        rptName = UserId + "_" + dtFavrpt.Rows[j]["FavouriteId"].ToString() + "_DASHBOARDHTML";
+                        DataSet dsReport = new DataSet();
+                        if (Convert.ToInt32(controlId) == 517)
+                            dsReport = dsDashBoard;
 
-                        if (dtFavrpt.Rows[j]["GRAPHTYPE"].ToString() == "Table")
-                        {
-                            rptName = UserId + "_" + dtFavrpt.Rows[j]["FavouriteId"].ToString() + "_DASHBOARDHTML";
-                            DataSet dsReport = new DataSet();
-                            if (Convert.ToInt32(controlId) == 517)
-                                dsReport = dsDashBoard;
-
-                            else
-                                if (DataGrid1 != null) dsReport.Tables.Add(DataGrid1.Copy());
-                            if (dsReport.Tables.Count > 0)
-                            {
-                                if (Convert.ToInt32(controlId) == 509)
-                                    excel(dsReport, rptName, compname, rptTitle, "6");
-                                else if (Convert.ToInt32(controlId) == 517)
-                                    excel(dsReport, rptName, compname, rptTitle, "8");
-                                else if (Convert.ToInt32(controlId) == 537)
-                                    excel(dsReport, rptName, compname, rptTitle, "9");
-                                else
-                                    excel(dsReport, rptName, compname, rptTitle, "1");
-                            }
-                        }
                         else
-                            d.DashBoardInsert(DataGrid1, rptTitle, Criteria, UserId, dtFavrpt.Rows[j]["FavouriteId"].ToString(), dtFavrpt.Rows[j]["GRAPHTYPE"].ToString(), dtFavrpt.Rows[j]["FavouriteId"].ToString());
+                            if (DataGrid1 != null) dsReport.Tables.Add(DataGrid1.Copy());
+                        if (dsReport.Tables.Count > 0)
+                        {
+                            if (Convert.ToInt32(controlId) == 509)
+                                excel(dsReport, rptName, compname, rptTitle, "6");
+                            else if (Convert.ToInt32(controlId) == 517)
+                                excel(dsReport, rptName, compname, rptTitle, "8");
+                            else if (Convert.ToInt32(controlId) == 537)
+                                excel(dsReport, rptName, compname, rptTitle, "9");
+                            else
+                                excel(dsReport, rptName, compname, rptTitle, "1");
+                        }
+                    }
+                    else
+                        d.DashBoardInsert(DataGrid1, rptTitle, Criteria, UserId, dtFavrpt.Rows[j]["FavouriteId"].ToString(), dtFavrpt.Rows[j]["GRAPHTYPE"].ToString(), dtFavrpt.Rows[j]["FavouriteId"].ToString());
                     }
                     catch (Exception ex)
                     {
