@@ -332,7 +332,8 @@ namespace CallaTo
 
                 for (int j = 0; j < dtFavrpt.Rows.Count; j++)
                 {
-
+                    try
+                    {
                     strCriteria = "Id='" + dtFavrpt.Rows[j]["FavouriteId"]?.ToString() + "'";
                     strSort = null;
 
@@ -392,7 +393,7 @@ namespace CallaTo
                         conn2.Open();
                         OdbcCommand com = new OdbcCommand("select name from usermaster where id=?", conn2);
                         com.Parameters.AddWithValue("@id", UserId);
-                        string executiveName = com.ExecuteScalar().ToString();
+                        string executiveName = Convert.ToString(com.ExecuteScalar());
                         conn2.Close();
                         compname = "Sales Analysis";
                         DateTime vdtCurrentClient = DateTime.Today;
@@ -446,7 +447,12 @@ namespace CallaTo
                     }
                     else
                         d.DashBoardInsert(DataGrid1, rptTitle, Criteria, UserId, dtFavrpt.Rows[j]["FavouriteId"].ToString(), dtFavrpt.Rows[j]["GRAPHTYPE"].ToString(), dtFavrpt.Rows[j]["FavouriteId"].ToString());
-
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteToLog("InsertDashBoard", ex.Message);
+                        conn2.Close();
+                    }
                 }
                 conn1.Close();
                 
