@@ -86,31 +86,18 @@ namespace CallaTo.Tests
         [Fact]
         public void FileAddToDBImportsTheFilesOfItsRecieveFolder()
         {
-            // ImportInFile reads .\Recieve of the working folder, the others IMPORTPATH\Recieve
-            string work = Path.Combine(Path.GetTempPath(), "solberio-import-" + Path.GetRandomFileName());
-            Directory.CreateDirectory(Path.Combine(work, "Recieve"));
-            Write(Path.Combine(work, "Recieve"), "IN21.TXT", Fixed(SaleWidths, "V2101", "25/11/2025", "K1", "Q1", "10", "0", "CH1", "25/11/2025", "12"),
+            Write(recieve, "IN21.TXT", Fixed(SaleWidths, "V2101", "25/11/2025", "K1", "Q1", "10", "0", "CH1", "25/11/2025", "12"),
                 Fixed(SaleWidths, "V2102", "03/11/2025", "K2", "Q2", "5", "1", "CH2", "", "12"),
                 Fixed(SaleWidths, "V2103", "04/11/2025", "K2", "Q2", "1", "0", "CH3", "04/11/2025"));   // no bpc: logged
             Write(recieve, "DN21.TXT", Fixed(LineWidths, "B2101", "20/11/2025", "SUP", "Q1", "60", "0", "BILL2101", "05/11/2025", "12"),
                 Fixed(LineWidths, "B2102", "21/11/2025", "SUP", "Q1", "1", "0", "BILL2102"));   // no bill date and bpc: logged
             Write(recieve, "AD21.TXT", Fixed(new[] { 10, 50, 2, 10, 15 }, "K1", "D'Souza Wines", "", "FL3", "FL3/21"));
             Write(recieve, "PR21.TXT", Fixed(new[] { 10, 35, 10, 10 }, "Q1", "Royal Malt 750ml", "12", "BR01"));
-            string current = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = work;
-            try
-            {
-                FileAddToDB add = new FileAddToDB();
-                add.ImportInFile(TestDatabase.ConnectionString, "*");
-                add.ImportDNFile(TestDatabase.ConnectionString, "*");
-                add.ImportADFile(TestDatabase.ConnectionString, "*");
-                add.ImportPRFile(TestDatabase.ConnectionString, "*");
-            }
-            finally
-            {
-                Environment.CurrentDirectory = current;
-                Directory.Delete(work, true);
-            }
+            FileAddToDB add = new FileAddToDB();
+            add.ImportInFile(TestDatabase.ConnectionString, "*");
+            add.ImportDNFile(TestDatabase.ConnectionString, "*");
+            add.ImportADFile(TestDatabase.ConnectionString, "*");
+            add.ImportPRFile(TestDatabase.ConnectionString, "*");
 
             // dates are read day first (getValidDate); a blank one is 1900-01-01, as SQL Server reads ''
             Assert.Equal(new[] {
@@ -129,9 +116,11 @@ namespace CallaTo.Tests
             // distributor 21 has links for customer K1, supplier SUP and item Q1
             Write(recieve, "IN21.TXT", Fixed(LineWidths, "V3101", "25/11/2025", "K1", "Q1", "10", "0", "CH1", "25/11/2025", "12"),
                 Fixed(LineWidths, "V3102", "03/11/2025", "K2", "Q2", "5", "", "CH2", "", "12"));
+            Write(recieve, "IN22.TXT", Fixed(LineWidths, "V3201", "26/11/2025", "K5", "Q5", "2", "0", "CH5", "", "12"));
             Write(recieve, "DN21.TXT", Fixed(LineWidths, "B3101", "20/11/2025", "SUP", "Q1", "60", "0", "BILL3101", "20/11/2025", "12"),
                 Fixed(LineWidths, "B3102", "05/11/2025", "SUP", "Q2", "30", "0", "BILL3102", "", "12"));
-            File.WriteAllText(Path.Combine(recieve, "DN22.TXT"), "");   // no purchases
+            Write(recieve, "DN22.TXT", Fixed(LineWidths, "B3201", "21/11/2025", "SUP", "Q5", "3", "0", "BILL3201", "", "12"));
+            File.WriteAllText(Path.Combine(recieve, "DN23.TXT"), "");   // no purchases
 
             for (int run = 0; run < 2; run++)
             {
@@ -142,9 +131,11 @@ namespace CallaTo.Tests
             Assert.Equal(new[] { "P|B3101|2025-11-20|000000000000001|ITEM00000000021|60|SUP|Q1", "S|V3101|2025-11-25|CUST00000000021|ITEM00000000021|10|K1|Q1" },
                 Rows("select 'S', vouchernumber, voucherdate, customerid, itemid, salequantity, vendorcode, productcode from sales where distributorid = ?" +
                      " union all select 'P', vouchernumber, voucherdate, customerid, itemid, salequantity, vendorcode, productcode from purchases where distributorid = ? order by 1", D21, D21));
-            Assert.Equal(new[] { "P|B3102|2025-11-05|SUP|Q2|30|0|1900-01-01", "S|V3102|2025-11-03|K2|Q2|5|0|1900-01-01" },
+            // each file's lines once, whichever file comes first
+            Assert.Equal(new[] { "P|B3102|2025-11-05|SUP|Q2|30|0|1900-01-01", "P|B3201|2025-11-21|SUP|Q5|3|0|1900-01-01",
+                    "S|V3102|2025-11-03|K2|Q2|5|0|1900-01-01", "S|V3201|2025-11-26|K5|Q5|2|0|1900-01-01" },
                 Rows("select 'S', vouchernumber, voucherdate, vendorcode, productcode, salequantity, freequantity, chalandate from unlinkedsales" +
-                     " union all select 'P', vouchernumber, voucherdate, vendorcode, productcode, salequantity, freequantity, chalandate from unlinkedpurchases order by 1"));
+                     " union all select 'P', vouchernumber, voucherdate, vendorcode, productcode, salequantity, freequantity, chalandate from unlinkedpurchases order by 1, 2"));
         }
 
         [Fact]

@@ -273,7 +273,7 @@ namespace CallaTo
 
             try
             {
-                string filepath = @".\";
+                string filepath = myPath;
                 DirectoryInfo di = new DirectoryInfo(@filepath);
                 DirectoryInfo[] arrdi = di.GetDirectories("Recieve");
                 foreach (DirectoryInfo currdi in arrdi)
@@ -290,7 +290,7 @@ namespace CallaTo
                     foreach (FileInfo fi1 in currdi.GetFileSystemInfos(Selection))
                     {
 
-                        filepath = @".\" + "\\Recieve\\" + fi1.Name.ToString();
+                        filepath = myPath + "\\Recieve\\" + fi1.Name.ToString();
                         if (!File.Exists(filepath))
                         {
                             Console.WriteLine("{0} does not exist.", filepath);
@@ -688,6 +688,7 @@ namespace CallaTo
                     string strFileContent;
                     StreamReader objStreamReader = File.OpenText(filepath);
                     int count = 0;
+                    dtSales.Clear();
                     try
                     {
                         while ((strFileContent = objStreamReader.ReadLine()) != null)
@@ -729,6 +730,7 @@ namespace CallaTo
                                 WriteToLogFile("FillDataSetIN", ex.Message);
                             }
                         }
+                        objStreamReader.Close();
                         WriteToLogFile("", "IN File Read count:" + count);
                     }
                     catch (ArgumentOutOfRangeException ex)
@@ -781,6 +783,7 @@ namespace CallaTo
                     Command2.CommandText = SQL;
                     Command2.CommandTimeout = 0;
                     Command2.ExecuteNonQuery();
+                    myConnection2.Close();
                     #endregion Delete from SALES
 
                     #endregion Deleting Entries from the SALES Table
@@ -886,6 +889,7 @@ namespace CallaTo
                     string strFileContent;
                     StreamReader objStreamReader = File.OpenText(filepath);
                     int count = 0;
+                    dtPurchase.Clear();
                     try
                     {
                         while ((strFileContent = objStreamReader.ReadLine()) != null)
@@ -968,6 +972,7 @@ namespace CallaTo
                     AddParameters(Command2, fromVoucherDate, toVoucherDate, fi1.Name.ToString().Substring(2, 2).PadLeft(15, '0'));
                     Command2.CommandTimeout = 0;
                     Command2.ExecuteNonQuery();
+                    myConnection2.Close();
                     #endregion Delete from PURCHASES
 
                     #endregion Deleting Entries from the PURCHASES Table
@@ -1085,6 +1090,7 @@ namespace CallaTo
             {
                 result = tmpReader["TargetId"].ToString();
             }
+            tmpReader.Close();
             tmpCommand.Dispose();
 
             string ItSQL = "select * from ITEMLINK where DistributorId = ? and Code = ?";
@@ -1100,6 +1106,8 @@ namespace CallaTo
             {
                 result = result + tmpReader["TargetId"].ToString();
             }
+            tmpReader.Close();
+            tmpConnection.Close();
 
             if (nullcheck == true)
             {

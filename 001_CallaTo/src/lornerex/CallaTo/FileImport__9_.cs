@@ -348,6 +348,10 @@ namespace CallaTo
                 odbcCommand.ExecuteNonQuery();
                 FAD.WriteToLogFile("LinkCustomer : ", " Error " + ex.Message);
             }
+            finally
+            {
+                CN.Close();
+            }
         }
 
         //Function used to check string for any character and replace it.
@@ -439,6 +443,7 @@ namespace CallaTo
                                 objCommand.Parameters.AddWithValue("@licenceno2", LicenceNo);
                                 objCommand.ExecuteNonQuery();
                             }
+                            objConn.Close();
                         }
                         sr.Close();
                     }
@@ -1727,6 +1732,7 @@ namespace CallaTo
             string strFilePath = InspectedPath + fi.ToString();
             if (!File.Exists(strFilePath))
             {
+                conn.Close();
                 return;
             }
 
@@ -1899,7 +1905,7 @@ namespace CallaTo
                             DateTime dtMinVoucherDate = new DateTime();
                             DateTime dtMaxVoucherDate = new DateTime();
 
-                            for (int i = 0; i < dt_insert.Rows.Count; i++)
+                            for (int i = dt_insert.Rows.Count - 1; i >= 0; i--)
                             {
                                 if (!(dt_insert.Rows[i]["Vouchernumber"].ToString() != "" && dt_insert.Rows[i]["VoucherDate"].ToString() != "" && dt_insert.Rows[i]["vendorcode"].ToString() != "" && dt_insert.Rows[i]["vendorcode"].ToString() != "" && dt_insert.Rows[i]["productcode"].ToString() != "") || dt_insert.Rows[i]["salequantity"].ToString() == "")
                                     dt_insert.Rows.Remove(dt_insert.Rows[i]);
@@ -1945,7 +1951,7 @@ namespace CallaTo
                         DateTime dtMinVoucherDate = new DateTime();
                         DateTime dtMaxVoucherDate = new DateTime();
 
-                        for (int i = 0; i < dt_insert.Rows.Count; i++)
+                        for (int i = dt_insert.Rows.Count - 1; i >= 0; i--)
                         {
                             if (!(dt_insert.Rows[i]["Vouchernumber"].ToString() != "" && dt_insert.Rows[i]["VoucherDate"].ToString() != "" && dt_insert.Rows[i]["vendorcode"].ToString() != "" && dt_insert.Rows[i]["vendorcode"].ToString() != "" && dt_insert.Rows[i]["productcode"].ToString() != "") || dt_insert.Rows[i]["salequantity"].ToString() == "")
                                 dt_insert.Rows.Remove(dt_insert.Rows[i]);
@@ -2016,6 +2022,10 @@ namespace CallaTo
             {
                 a.WriteToLogFile("Exception ", ex.Message);
                 a.WriteToLogFile("Error", ex.Message + " Line ");
+            }
+            finally
+            {
+                conn.Close();
             }
         }
 
