@@ -387,14 +387,15 @@ namespace CallaTo
 			OdbcDataReader dr = null;
 			try
 			{
+				controlName = "";
 				ControlId = decimal.Floor(ControlId);
 				string query = "Select Name From ControlMaster Where Id = " + ControlId.ToString();
 				conn = new OdbcConnection(connectionString);
 				conn.Open();
 				cmd = new OdbcCommand(query, conn);
 				dr = cmd.ExecuteReader();
-				dr.Read();
-				controlName = dr["Name"].ToString();
+				if (dr.Read())
+					controlName = dr["Name"].ToString();
 			}
 			catch (OdbcException ex)
 			{
@@ -552,14 +553,15 @@ namespace CallaTo
 			OdbcDataReader dr = null;
 			try
 			{
+				settingName = "";
 				conn = new OdbcConnection(connectionString);
 				conn.Open();
 				string query = "Select Name From Settings Where Id = ?";
 				cmd = new OdbcCommand(query, conn);
 				cmd.Parameters.Add(new OdbcParameter("Id", OdbcType.VarChar)).Value = Id.Trim();
 				dr = cmd.ExecuteReader();
-				dr.Read();
-				settingName = dr["Name"].ToString();
+				if (dr.Read())
+					settingName = dr["Name"].ToString();
 			}
 			catch (OdbcException ex)
 			{

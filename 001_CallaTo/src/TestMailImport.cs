@@ -133,9 +133,9 @@ namespace CallaTo
                     threeMonthRefLast = WhereId.IndexOf("{tondt,0", 0, WhereId.Length);
                     if (threeMonthRef != -1 && threeMonthRefLast != -1)
                     {
-                        curntDaysTRValueStrt = WhereId.IndexOf(",", 0, WhereId.Length);
-                        curntDaysTRValueEnd = WhereId.IndexOf("}", 0, WhereId.Length);
-                        curntDaysTRValue = WhereId.Substring(curntDaysTRValueStrt + 2, (curntDaysTRValueEnd) - (curntDaysTRValueStrt + 2));
+                        curntDaysTRValueStrt = WhereId.IndexOf(",", threeMonthRef, WhereId.Length - threeMonthRef);
+                        curntDaysTRValueEnd = WhereId.IndexOf("}", threeMonthRef, WhereId.Length - threeMonthRef);
+                        curntDaysTRValue = WhereId.Substring(curntDaysTRValueStrt + 1, (curntDaysTRValueEnd) - (curntDaysTRValueStrt + 1));
                         getLastNDays(int.Parse(curntDaysTRValue.Trim()));
                         FRDT = FromNDays;
                         TODT = ToNDays;
@@ -470,6 +470,8 @@ namespace CallaTo
                 if (TSMFlag != "0")
                 {
                     WriteToLog("execute TSM_MTD_YTD_Availability StoredProcedure", "BEGIN ");
+                    SPConn.Close();
+                    SPComm.Dispose();
                     SPConn = new SqlConnection(SqlConnectionString);
                     SPComm = new SqlCommand("dbo.prTSMMTDYTDGrowth", SPConn);
                     SPComm.CommandTimeout = 0;

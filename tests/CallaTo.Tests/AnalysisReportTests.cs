@@ -190,6 +190,36 @@ namespace CallaTo.Tests
         }
 
         [Fact]
+        public void TheLastNDaysTokenIsReadAfterAListInTheWhereClauseAndWithoutItsSpace()
+        {
+            string brands = "PItem.brand in (\"Royal Malt\",\"Silver Gin\") and ";
+            string nDays = brands + "voucherdate>={frndt, 2} and voucherdate<={tondt,0}";
+            Assert.Equal(Rows(Grid("501", "X:Zone COL:Brand WHERE:" + Days + " " + SalesTokens)), Rows(Grid("501", "X:Zone COL:Brand WHERE:" + nDays + " " + SalesTokens)));
+            Assert.Equal(Rows(Grid("525", "X:Customer COL: WHERE:" + brands + Days + " SUBTOTAL: ORDERBY: SALESMAN:")), Rows(Grid("525", "X:Customer COL: WHERE:" + nDays + " SUBTOTAL: ORDERBY: SALESMAN:")));
+            // {frndt,5},{tondt,0} as the code's comment writes it
+            string targets = "X:Salesman COL:Brand WHERE: FRDT:\"" + Day(-2) + "\" TODT:\"" + Day(0) + "\" ROWCOL:R TARGETON:CASES TARGETASPER:M USERID:ADMIN AREAID:";
+            Assert.Equal(Rows(Grid("505", targets)), Rows(Grid("505", targets.Replace("\"" + Day(-2) + "\"", "{frndt,2}").Replace("\"" + Day(0) + "\"", "{tondt,0}"))));
+        }
+
+        [Fact]
+        public void TheCriteriaEnginesWhereClauseIsAddedToAWhereClauseWithoutDates()
+        {
+            TestDatabase.SetSetting("CRITERIAENGINE", "True");
+            try
+            {
+                TestMailImport report = Report("X:Zone COL:Brand WHERE: " + SalesTokens);
+                report.isCriteria = " and PItem.brand = \"Silver Gin\"";
+                report.CallStoredProcedure("501", "Dataset");
+                Assert.True(report.DataGrid1 != null, TestDatabase.ReportLog);
+                Assert.Equal(new[] { "SL", "Zone", "Silver Gin", "TOTAL" }, Columns(report.DataGrid1));
+            }
+            finally
+            {
+                TestDatabase.SetSetting("CRITERIAENGINE", "False");
+            }
+        }
+
+        [Fact]
         public void AvailabilityAnalysis531RunsItsSqlAndLeavesTheNextReportItsConnection()
         {
             string query = "\"exec prCustomerWiseSales \"ADMIN\",\"" + Day(-2) + "\",\"" + Day(0) + "\"\"";

@@ -128,6 +128,11 @@ namespace CallaTo.Tests
             TestDatabase.Execute("update favouritereport set criteria = replace(criteria, '_I001,I002_', '__') where id = '000000000000516'");
             tracking.CallStoredProcedure("516", "Dataset");
             Assert.Equal(new[] { "1", "1" }, Column(tracking.DataGrid1, tracking.DataGrid1.Columns.IndexOf(initial + "Outlets")));
+            // without a favourite of their own and with a where clause that has no customer filter
+            TestMailImport unsaved = new TestMailImport { UserId = "ADMIN", isCriteriaSingle = "and AreaId in ('000000000000011')" };
+            unsaved.CallStoredProcedure("515", "Dataset");
+            Assert.NotEmpty(unsaved.DataGrid1.Rows);
+            unsaved.CallStoredProcedure("516", "Dataset");
 
             // 510 narrows the outlets by the caller's where clause (isCriteriaSingle)
             TestMailImport availability = new TestMailImport();

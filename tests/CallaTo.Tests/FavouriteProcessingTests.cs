@@ -125,6 +125,18 @@ namespace CallaTo.Tests
             TestMailImport status = new TestMailImport();
             status.processDataRecent("Dataset", "ADMIN", "000000000000042", 0, "", "", "");
             Assert.Equal(2, status.DataGrid1.Rows.Count);
+
+            // in Excel mode it writes the report's file
+            TestDatabase.ClearMailLogs();
+            new TestMailImport().processDataRecent("Excel", "ADMIN", "000000000000042", 0, "", "", "");
+            Assert.Single(Directory.GetFiles(reports, "*Distributor Status*"));
+
+            // 505 with the current month: its dates become the month's tokens
+            TestDatabase.Execute("insert into recentreport (id, userid, controlid, reporttitle, criteria) values ('000000000000043', 'ADMIN', 505, 'Targets', ?)",
+                "X:Salesman COL:Brand WHERE: FRDT:\"01-Jan-2001\" TODT:\"31-Jan-2001\" ROWCOL:R TARGETON:CASES TARGETASPER:M USERID:ADMIN AREAID:");
+            TestMailImport targets = new TestMailImport();
+            targets.processDataRecent("Dataset", "ADMIN", "000000000000043", 0, "", "", "");
+            Assert.Equal("GRANDTOTAL", targets.DataGrid1.Rows.Cast<DataRow>().Last()["Salesman"]);
         }
 
         [Fact]

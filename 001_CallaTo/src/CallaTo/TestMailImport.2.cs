@@ -352,7 +352,7 @@ namespace CallaTo
                         int index1 = frmDate.IndexOf(",", 0, frmDate.Length);
                         int index2 = frmDate.IndexOf("}", 0, frmDate.Length);
 
-                        string days = frmDate.Substring(index1 + 2, (index2 - (index1 + 2)));
+                        string days = frmDate.Substring(index1 + 1, (index2 - (index1 + 1)));
 
                         getLastNDays(Convert.ToInt32(days.Trim()));
                         frmDate = frmDate.Remove(tFindfr, (index2 - tFindfr) + 1);

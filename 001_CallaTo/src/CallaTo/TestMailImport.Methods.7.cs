@@ -32,17 +32,17 @@ namespace CallaTo
                     mailConn.Open();
 
 
+                com = new OdbcCommand("select criteria,ControlId from RecentReport where Id=?", mailConn);
+                com.Parameters.AddWithValue("@Id", ReportId);
+                reader = com.ExecuteReader();
+                while (reader.Read())
+                {
+                    trialCriteria = reader["Criteria"].ToString();
+                    controlId = reader["controlid"].ToString();
+                }
+
                 if (ExcelDataset == "Dataset")
                 {
-                    com = new OdbcCommand("select criteria,ControlId from RecentReport where Id=?", mailConn);
-                    com.Parameters.AddWithValue("@Id", ReportId);
-                    reader = com.ExecuteReader();
-                    while (reader.Read())
-                    {
-                        trialCriteria = reader["Criteria"].ToString();
-                        controlId = reader["controlid"].ToString();
-                    }
-
                     EnsureDateText(frmDt);
                     EnsureDateText(toDt);
 
@@ -303,7 +303,7 @@ namespace CallaTo
 
                                         }
                                     }
-                                    if (controlId == "505.000")   ////sales report
+                                    if (controlId == "505.000" && trialCriteria.Contains("FRDT:\""))   ////sales report
                                     {
                                         insertStart = trialCriteria.IndexOf("FRDT:\"") + 6;
                                         trialCriteria = trialCriteria.Remove(insertStart - 1, 13);

@@ -130,9 +130,9 @@ namespace CallaTo
                     start2 = condition5.IndexOf("{tondt,0", 0, condition5.Length);
                     if ((start1 != -1) && (start2 != -1))
                     {
-                        int n_start1 = condition5.IndexOf(",", 0, condition5.Length);
-                        int n_start2 = condition5.IndexOf("}", 0, condition5.Length);
-                        string NoOfDays = condition5.Substring(n_start1 + 2, n_start2 - (n_start1 + 2));
+                        int n_start1 = condition5.IndexOf(",", start1, condition5.Length - start1);
+                        int n_start2 = condition5.IndexOf("}", start1, condition5.Length - start1);
+                        string NoOfDays = condition5.Substring(n_start1 + 1, n_start2 - (n_start1 + 1));
                         getLastNDays(int.Parse(NoOfDays.Trim()));
 
                         condition5 = condition5.Remove(start1, (n_start2 - start1) + 1);
@@ -187,7 +187,7 @@ namespace CallaTo
                         if (isCriteria != "")
                         {
                             int start3 = condition5.IndexOf("<=");
-                            int temp2 = condition5.IndexOf("and", start3);
+                            int temp2 = start3 < 0 ? -1 : condition5.IndexOf("and", start3);
 
                             if (temp2 >= 0)
                                 condition5 = condition5.Substring(0, temp2);
@@ -449,9 +449,9 @@ namespace CallaTo
                     start2 = condition.IndexOf("{tondt,0", 0, condition.Length);
                     if ((start1 != -1) && (start2 != -1))
                     {
-                        int n_start1 = condition.IndexOf(",", 0, condition.Length);
-                        int n_start2 = condition.IndexOf("}", 0, condition.Length);
-                        string NoOfDays = condition.Substring(n_start1 + 2, n_start2 - (n_start1 + 2));
+                        int n_start1 = condition.IndexOf(",", start1, condition.Length - start1);
+                        int n_start2 = condition.IndexOf("}", start1, condition.Length - start1);
+                        string NoOfDays = condition.Substring(n_start1 + 1, n_start2 - (n_start1 + 1));
                         getLastNDays(int.Parse(NoOfDays.Trim()));
 
                         condition = condition.Remove(start1, (n_start2 - start1) + 1);

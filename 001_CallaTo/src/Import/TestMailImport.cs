@@ -140,10 +140,10 @@ namespace CallaTo
 					if ((year != -1) && (month != -1))
 					{
 
-						int index = rptWhereClause.IndexOf(",", 0, rptWhereClause.Length);
-						int bindex = rptWhereClause.IndexOf("}", 0, rptWhereClause.Length);
+						int index = rptWhereClause.IndexOf(",", year, rptWhereClause.Length - year);
+						int bindex = rptWhereClause.IndexOf("}", year, rptWhereClause.Length - year);
 
-						string noOfDays = rptWhereClause.Substring(index + 2, bindex - (index + 2));
+						string noOfDays = rptWhereClause.Substring(index + 1, bindex - (index + 1));
 
 						getLastNDays(Int32.Parse(noOfDays.Trim()));
 
@@ -197,7 +197,7 @@ namespace CallaTo
 						if (isCriteria != "")
 						{
 							int empt = rptWhereClause.IndexOf("<=");
-							int andNo = rptWhereClause.IndexOf("and", empt);
+							int andNo = empt < 0 ? -1 : rptWhereClause.IndexOf("and", empt);
 							if (andNo >= 0)
 								rptWhereClause = rptWhereClause.Substring(0, andNo);
 
@@ -659,7 +659,7 @@ namespace CallaTo
 					int index = Criteria.IndexOf(",", year, Criteria.Length - year);
 					int bindex = Criteria.IndexOf("}", year, Criteria.Length - year);
 
-					string noOfDays = Criteria.Substring(index + 2, bindex - (index + 2));
+					string noOfDays = Criteria.Substring(index + 1, bindex - (index + 1));
 
 					getLastNDays(Int32.Parse(noOfDays.Trim()));
 

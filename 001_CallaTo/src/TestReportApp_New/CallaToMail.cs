@@ -296,7 +296,7 @@ using System.Web;
                     isCriteriaSingle = isCriteriaSingle.Replace("'')", "')");
                 }
 
-                if (isCriteriaSingle != "")
+                if (isCriteriaSingle.Contains("and CustomerId"))
                     stfilter = isCriteriaSingle.Substring(isCriteriaSingle.IndexOf("and CustomerId"));
 
                 OdbcCommand cmd1 = null;
@@ -308,8 +308,9 @@ using System.Web;
                 cmd1 = new OdbcCommand(sqlCmd, conn);
                 cmd1.Parameters.AddWithValue("@Id", (object)pubReportId ?? string.Empty);
                 reader1 = cmd1.ExecuteReader();
-                reader1.Read();
-                string originalCritiria = reader1["criteria"].ToString();
+                string originalCritiria = "";
+                if (reader1.Read())
+                    originalCritiria = reader1["criteria"].ToString();
                 this.conn.Close();
 
                 string[] strArray = new string[8];

@@ -230,6 +230,7 @@ namespace CallaTo
             catch (OdbcException OdbcException)
             {
                 string Oout = OdbcException.ToString();
+                throw;
             }
             finally
             {

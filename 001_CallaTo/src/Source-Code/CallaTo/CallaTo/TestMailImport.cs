@@ -309,9 +309,9 @@ namespace CallaTo
                         int tempST;
                         int tempET;
 
-                        tempST = v_arrReportNameValueFormat.IndexOf(",", 0, v_arrReportNameValueFormat.Length);
-                        tempET = v_arrReportNameValueFormat.IndexOf("}", 0, v_arrReportNameValueFormat.Length);
-                        string strDays = v_arrReportNameValueFormat.Substring(tempST + 2, (tempET) - (tempST + 2));
+                        tempST = v_arrReportNameValueFormat.IndexOf(",", JC, v_arrReportNameValueFormat.Length - JC);
+                        tempET = v_arrReportNameValueFormat.IndexOf("}", JC, v_arrReportNameValueFormat.Length - JC);
+                        string strDays = v_arrReportNameValueFormat.Substring(tempST + 1, (tempET) - (tempST + 1));
 
                         getLastNDays(Int32.Parse(strDays.Trim()));
                         v_arrReportNameValueFormat = v_arrReportNameValueFormat.Remove(JC, (tempET) - (JC) + 1);
@@ -427,7 +427,7 @@ namespace CallaTo
                 isCriteriaSingle = isCriteriaSingle.Replace("'')", "')");
             }
 
-            if (isCriteriaSingle != "" )
+            if (isCriteriaSingle.Contains("and CustomerId"))
                 strTemp = isCriteriaSingle.Substring(isCriteriaSingle.IndexOf("and CustomerId"));
 
             OdbcCommand cmd = null;
@@ -440,8 +440,9 @@ namespace CallaTo
             cmd = new OdbcCommand(criteria1, conn);
             cmd.Parameters.AddWithValue("@Id", pubReportId ?? "");
             dr = cmd.ExecuteReader();
-            dr.Read();
-            string v_criteria = dr["criteria"].ToString();
+            string v_criteria = "";
+            if (dr.Read())
+                v_criteria = dr["criteria"].ToString();
             conn.Close();
 
             try
