@@ -23,14 +23,14 @@ namespace CallaTo
                 HtmlTextWriter oHtmlTextWriter = new HtmlTextWriter(oStringWriter);
                 oSB = new StringBuilder();
 
-                int totcols = oDS.Tables[0].Columns.Count;
+                int totcols = oDS.Tables.Count > 0 ? oDS.Tables[0].Columns.Count : 0;
 
                 if (oDS.Tables.Count > 0)
                 {
                     oSB.Append("<table style=" + excelTable + "><table><tr><TD colspan=" + oDS.Tables[0].Columns.Count + " style=\"font-weight:bold;"
                         + "\tfont-size:10px;"
                         + "\tfont-family:Verdana,Arial,Helvetica,sans-serif;"
-                        + "\ttext-align:center;\">" + ReportTitle);
+                        + "\ttext-align:center;\">" + HttpUtility.HtmlEncode(ReportTitle));
                     oSB.Append("</TD></tr>");
                     oSB.Append("<tr><TD colspan=" + totcols +
                         " style=\"font-family:Verdana,Arial,Helvetica,sans-serif;"
@@ -106,23 +106,23 @@ namespace CallaTo
                                             strConcateHeader = strList;
                                         }
 
-                                        oSB.Append("<td> " + strConcateHeader + " </td>");
+                                        oSB.Append("<td> " + HttpUtility.HtmlEncode(strConcateHeader) + " </td>");
                                     }
                                     else if (strConcateHeader.ToString().Contains("}"))
                                     {
                                         string strHeader = strConcateHeader.Substring(strConcateHeader.IndexOf('}'), strConcateHeader.Length - strConcateHeader.IndexOf('}'));
-                                        oSB.Append("<td> " + strHeader.ToString().Replace("}", "").Replace("{", "") + " </td>");
+                                        oSB.Append("<td> " + HttpUtility.HtmlEncode(strHeader.ToString().Replace("}", "").Replace("{", "")) + " </td>");
                                     }
                                     else
                                     {
-                                        oSB.Append("<td> " + strConcateHeader.ToString() + " </td>");
+                                        oSB.Append("<td> " + HttpUtility.HtmlEncode(strConcateHeader.ToString()) + " </td>");
                                     }
                                 }
 
                                 if (!isSrno & isColumnHeader)
                                 {
                                     if (oDS.Tables[i].Columns[k].ColumnName != "SL")
-                                        oSB.Append("<td> " + oDS.Tables[i].Columns[k].ColumnName.ToString() + " </td>");
+                                        oSB.Append("<td> " + HttpUtility.HtmlEncode(oDS.Tables[i].Columns[k].ColumnName.ToString()) + " </td>");
                                 }
                             }
                             oSB.Append("</tr>");
@@ -151,14 +151,14 @@ namespace CallaTo
                                         {
                                             if (isnum)
                                                 if (oDS.Tables[i].Rows[j][k].ToString().Contains("."))
-                                                    oSB.Append("<td style=" + excelTotal + ">" + oDS.Tables[i].Rows[j][k]
-                                                        .ToString() + "</td>");
+                                                    oSB.Append("<td style=" + excelTotal + ">" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
+                                                        .ToString()) + "</td>");
                                                 else
                                                     oSB.Append("<td style=" + excelTotal.Replace("mso-number-format:0\\.00;", "")
-                                                        + ">" + oDS.Tables[i].Rows[j][k].ToString() + "</td>");
+                                                        + ">" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k].ToString()) + "</td>");
                                             else
                                                 oSB.Append("<td style=" + excelTotal.Replace("right", "left") +
-                                                    ">" + oDS.Tables[i].Rows[j][k].ToString() + "</td>");
+                                                    ">" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k].ToString()) + "</td>");
                                         }
                                         else
                                         {
@@ -166,8 +166,8 @@ namespace CallaTo
                                             {
                                                 if (oDS.Tables[i].Rows[j][k].ToString().Contains("."))
                                                 {
-                                                    oSB.Append("<td >" + oDS.Tables[i].Rows[j][k]
-                                                           .ToString() + "</td>");
+                                                    oSB.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
+                                                           .ToString()) + "</td>");
                                                 }
                                                 else if (strSL == "1")
                                                 {
@@ -177,8 +177,8 @@ namespace CallaTo
                                                     }
                                                     else
                                                     {
-                                                        oSB.Append("<td >" + oDS.Tables[i].Rows[j][k]
-                                                           .ToString() + "</td>");
+                                                        oSB.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
+                                                           .ToString()) + "</td>");
                                                     }
                                                 }
                                                 else if (strSL == "0")
@@ -189,14 +189,14 @@ namespace CallaTo
                                                     }
                                                     else
                                                     {
-                                                        oSB.Append("<td >" + oDS.Tables[i].Rows[j][k]
-                                                           .ToString() + "</td>");
+                                                        oSB.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
+                                                           .ToString()) + "</td>");
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    oSB.Append("<td >" + oDS.Tables[i].Rows[j][k]
-                                            .ToString() + "</td>");
+                                                    oSB.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
+                                            .ToString()) + "</td>");
                                                 }
                                             }
 
@@ -207,20 +207,20 @@ namespace CallaTo
                                                     if (oDS.Tables[i].Rows[j][k].ToString().IndexOf(":") != 14 && oDS.Tables[i].Rows[j][k].ToString().IndexOf(":") != 15)
                                                     {
                                                         if (!oDS.Tables[i].Rows[j][k].ToString().Contains(":{"))
-                                                            oSB.Append("<td align=left>" + oDS.Tables[i].Rows[j][k]
-                                                                .ToString().ToString() + "</td>");
+                                                            oSB.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
+                                                                .ToString().ToString()) + "</td>");
                                                         else
-                                                            oSB.Append("<td align=left>" + oDS.Tables[i].Rows[j][k]
-                                                               .ToString().Substring(oDS.Tables[i].Rows[j][k].ToString().IndexOf(":") + 1) + "</td>");
+                                                            oSB.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
+                                                               .ToString().Substring(oDS.Tables[i].Rows[j][k].ToString().IndexOf(":") + 1)) + "</td>");
                                                     }
                                                     else
-                                                        oSB.Append("<td align=left>[" + oDS.Tables[i].Rows[j][k]
-                                                            .ToString().ToString() + "]</td>");
+                                                        oSB.Append("<td align=left>[" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
+                                                            .ToString().ToString()) + "]</td>");
                                                 }
                                                 else if (oDS.Tables[i].Rows[j][k].ToString().IndexOf("}") >= 0)
                                                 {
-                                                    oSB.Append("<td align=left>" + oDS.Tables[i].Rows[j][k]
-                                                               .ToString().Substring(oDS.Tables[i].Rows[j][k].ToString().IndexOf("}") + 1) + "</td>");
+                                                    oSB.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
+                                                               .ToString().Substring(oDS.Tables[i].Rows[j][k].ToString().IndexOf("}") + 1)) + "</td>");
                                                 }
                                                 else
                                                 {
@@ -228,16 +228,16 @@ namespace CallaTo
                                                     {
                                                         if (oDS.Tables[i].Columns[k].ColumnName == "Lag Invoice Days" || oDS.Tables[i].Columns[k].ColumnName == "Lag Upload Days")
                                                         {
-                                                            oSB.Append("<td align=right>" + oDS.Tables[i].Rows[j][k]
-                                                               .ToString().ToString() + "</td>");
+                                                            oSB.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
+                                                               .ToString().ToString()) + "</td>");
                                                         }
                                                         else
-                                                            oSB.Append("<td align=left>" + oDS.Tables[i].Rows[j][k]
-                                                       .ToString().ToString() + "</td>");
+                                                            oSB.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
+                                                       .ToString().ToString()) + "</td>");
                                                     }
                                                     else
-                                                        oSB.Append("<td align=left>" + oDS.Tables[i].Rows[j][k]
-                                                                .ToString().ToString() + "</td>");
+                                                        oSB.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
+                                                                .ToString().ToString()) + "</td>");
                                                 }
                                             }
                                         }
@@ -250,7 +250,7 @@ namespace CallaTo
                                             if (sVal == "GRANDTOTAL" || sVal == "AVAILABILITY")
                                                 bEnd = true;
                                             else
-                                                oSB.Append("<td >" + oDS.Tables[i].Rows[j][k].ToString() + "</td>");
+                                                oSB.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k].ToString()) + "</td>");
                                         }
                                     }
 
@@ -258,7 +258,7 @@ namespace CallaTo
                                     {
                                         if (oDS.Tables[i].Columns[k].ColumnName != "SL")
                                         {
-                                            oSB.Append("<td >" + oDS.Tables[i].Rows[j][k].ToString() + "</td>");
+                                            oSB.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k].ToString()) + "</td>");
                                         }
                                     }
                                     if (!isSrno && !isColumnHeader)
@@ -269,7 +269,7 @@ namespace CallaTo
                                             if (sVal == "GRANDTOTAL" || sVal == "AVAILABILITY")
                                                 bEnd = true;
                                             else
-                                                oSB.Append("<td >" + oDS.Tables[i].Rows[j][k].ToString() + "</td>");
+                                                oSB.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k].ToString()) + "</td>");
                                         }
                                     }
 
@@ -375,7 +375,7 @@ namespace CallaTo
                         for (int d = 0; d < FileList.Length - 1; d++)
                         {
                             string source_path = rptPath + rptName;
-                            String target_path = rptPath + FileList[d].ToString() + "_PREPROCESSED." + format;
+                            String target_path = rptPath + FileList[d].ToString() + "_PREPROCESSED" + Path.GetExtension(rptName);
                             if (File.Exists(target_path))
                             {
                                 File.Delete(target_path);
@@ -537,7 +537,7 @@ namespace CallaTo
                         for (int d = 0; d < FileList.Length - 1; d++)
                         {
                             string source_path = rptPath + rptName;
-                            String target_path = rptPath + FileList[d].ToString() + "_PREPROCESSED." + format;
+                            String target_path = rptPath + FileList[d].ToString() + "_PREPROCESSED" + Path.GetExtension(rptName);
                             if (File.Exists(target_path))
                             {
                                 File.Delete(target_path);

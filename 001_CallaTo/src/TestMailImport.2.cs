@@ -44,7 +44,7 @@ namespace CallaTo
                 oStringBuilder.Append("<HTML><HEAD><title>Current Sales Status</title><SCRIPT language='javascript' src='js/ExpandCollapseCurrentSales.js'></script></HEAD><body><form id='Form1' method='post' runat='server'>");
 
                 oStringBuilder.Append("<Table >");
-                oStringBuilder.Append("<tr><TD align=center colspan=" + CNT + " style=" + excelMainHeader + "> " + ReportTitle + "</TD></tr>");
+                oStringBuilder.Append("<tr><TD align=center colspan=" + CNT + " style=" + excelMainHeader + "> " + HttpUtility.HtmlEncode(ReportTitle) + "</TD></tr>");
                 oStringBuilder.Append("<tr><TD colspan=" + CNT + " style=" + excelTitle + "> Generated On " + System.DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"));
                 oStringBuilder.Append("</TD></tr>");
                 oStringBuilder.Append("</table>");
@@ -52,7 +52,7 @@ namespace CallaTo
                 oStringBuilder.Append("<tr style=" + excelHeader + "><td></td><td></td><td></td>");
                 for (int iCtr = 0; iCtr <= oDS.Tables[0].Columns.Count - 1; iCtr++)
                 {
-                    oStringBuilder.Append("<td > " + oDS.Tables[0].Columns[iCtr].ColumnName.ToString() + " </td>");
+                    oStringBuilder.Append("<td > " + HttpUtility.HtmlEncode(oDS.Tables[0].Columns[iCtr].ColumnName.ToString()) + " </td>");
                 }
                 oStringBuilder.Append("</tr>");
 
@@ -85,25 +85,25 @@ namespace CallaTo
 
                                 end = nCol;
                                 string stry = "\"" + start + "-" + nCol + "\"";
-                                oStringBuilder.Append("<td><img ID='imgTab' onclick='javascript:Toggle(this, " + stry + ",3);'  src='plus.gif' /></td><td></td><td></td><td align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : oDS.Tables[0].Rows[iRow1][iCtrr].ToString()) + "</td>");
+                                oStringBuilder.Append("<td><img ID='imgTab' onclick='javascript:Toggle(this, " + stry + ",3);'  src='plus.gif' /></td><td></td><td></td><td align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[iRow1][iCtrr].ToString())) + "</td>");
                             }
                             else if (iCtrr == 1)
                             {
                                 string s = oDS.Tables[0].Rows[iRow1][iCtrr].ToString();
 
                                 pCol++;
-                                oStringBuilder.Append("<td id='Td-" + iRow1 + "' align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : oDS.Tables[0].Rows[iRow1][iCtrr].ToString()) + "</td>");
+                                oStringBuilder.Append("<td id='Td-" + iRow1 + "' align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[iRow1][iCtrr].ToString())) + "</td>");
                             }
                             else if (iCtrr == 2)
                             {
                                 string s = oDS.Tables[0].Rows[iRow1][iCtrr].ToString();
 
                                 skuCol += 2;
-                                oStringBuilder.Append("<td id='Tdd-" + iRow1 + "' align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : oDS.Tables[0].Rows[iRow1][iCtrr].ToString()) + "</td>");
+                                oStringBuilder.Append("<td id='Tdd-" + iRow1 + "' align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[iRow1][iCtrr].ToString())) + "</td>");
 
                             }
                             else
-                                oStringBuilder.Append("<td align=right >" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? (object)0 : oDS.Tables[0].Rows[iRow1][iCtrr]) + "</td>");
+                                oStringBuilder.Append("<td align=right >" + HttpUtility.HtmlEncode((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? (object)0 : oDS.Tables[0].Rows[iRow1][iCtrr]) + "</td>");
                         }
                         else
                         {
@@ -116,7 +116,7 @@ namespace CallaTo
                                     string stry = "\"" + pCol + "-" + end + "\"";
 
                                     pCol = end + 2;
-                                    oStringBuilder.Append("<td>&nbsp;&nbsp;</td><td><img ID='imgTab' onclick='javascript:Toggle1(this, " + stry + ",3);'  src='plus.gif' /></td><td></td><td align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : oDS.Tables[0].Rows[iRow1][iCtrr].ToString()) + "</td>");
+                                    oStringBuilder.Append("<td>&nbsp;&nbsp;</td><td><img ID='imgTab' onclick='javascript:Toggle1(this, " + stry + ",3);'  src='plus.gif' /></td><td></td><td align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[iRow1][iCtrr].ToString())) + "</td>");
 
                                 }
                                 else if (oDS.Tables[0].Rows[iRow1][2].ToString() != "")
@@ -127,11 +127,11 @@ namespace CallaTo
 
 
                                     skuCol = end1 + 2;
-                                    oStringBuilder.Append("<td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td><img ID='imgTab' onclick='javascript:ToggleSKU(this, " + sty + ",3);'  src='plus.gif' /></td><td align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : oDS.Tables[0].Rows[iRow1][iCtrr].ToString()) + "</td>");
+                                    oStringBuilder.Append("<td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td><img ID='imgTab' onclick='javascript:ToggleSKU(this, " + sty + ",3);'  src='plus.gif' /></td><td align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[iRow1][iCtrr].ToString())) + "</td>");
 
                                 }
                                 else
-                                    oStringBuilder.Append("<td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td align=right>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : oDS.Tables[0].Rows[iRow1][iCtrr].ToString()) + "</td>");
+                                    oStringBuilder.Append("<td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td align=right>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[iRow1][iCtrr].ToString())) + "</td>");
                             }
                             else if (iCtrr == 1)
                             {
@@ -139,13 +139,13 @@ namespace CallaTo
                                 {
 
                                 }
-                                oStringBuilder.Append("<td id='Td-" + iRow1 + "' align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : oDS.Tables[0].Rows[iRow1][iCtrr].ToString()) + "</td>");
+                                oStringBuilder.Append("<td id='Td-" + iRow1 + "' align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[iRow1][iCtrr].ToString())) + "</td>");
 
                             }
                             else if (iCtrr == 2)
-                                oStringBuilder.Append("<td id='Tdd-" + iRow1 + "' align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : oDS.Tables[0].Rows[iRow1][iCtrr].ToString()) + "</td>");
+                                oStringBuilder.Append("<td id='Tdd-" + iRow1 + "' align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[iRow1][iCtrr].ToString())) + "</td>");
                             else
-                                oStringBuilder.Append("<td align=right>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? (object)0 : oDS.Tables[0].Rows[iRow1][iCtrr]) + "</td>");
+                                oStringBuilder.Append("<td align=right>" + HttpUtility.HtmlEncode((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? (object)0 : oDS.Tables[0].Rows[iRow1][iCtrr]) + "</td>");
                         }
                     }
                     oStringBuilder.Append("</tr>");
@@ -172,8 +172,8 @@ namespace CallaTo
             string hdFileName = "";
             StringBuilder oStringBuilder = null;
             string color;
-            string[] lstColor = null;
-            string[] lstText = null;
+            string[] lstColor = { "" };
+            string[] lstText = { "" };
             string yesText, noText;
             string colorList, textList;
             try
@@ -201,9 +201,9 @@ namespace CallaTo
                     sdate = oDS.Tables[0].Columns[iCtr].ColumnName;
 
                     if (!sdate.Contains("/"))
-                        oStringBuilder.Append("<TH rowspan'2'>" + sdate + "</TH>");
+                        oStringBuilder.Append("<TH rowspan'2'>" + HttpUtility.HtmlEncode(sdate) + "</TH>");
                     else
-                        oStringBuilder.Append("<TD rowspan'2'>" + sdate.Substring(0, sdate.LastIndexOf("/")) + "</TD>");
+                        oStringBuilder.Append("<TD rowspan'2'>" + HttpUtility.HtmlEncode(sdate.Substring(0, sdate.LastIndexOf("/"))) + "</TD>");
                 }
 
                 oStringBuilder.Append("</tr>");
@@ -269,7 +269,7 @@ namespace CallaTo
                             oStringBuilder.Append("<TD bgcolor='" + color + "'>" + noText + "</TD>");
                         }
                         else
-                            oStringBuilder.Append("<TD>" + value + "</TD>");
+                            oStringBuilder.Append("<TD>" + HttpUtility.HtmlEncode(value) + "</TD>");
                     }
                     oStringBuilder.Append("</TR>");
                 }
@@ -278,9 +278,11 @@ namespace CallaTo
             }
             catch (OdbcException)
             {
+                throw;
             }
             finally
             {
+                conn.Close();
             }
             return oStringBuilder.ToString();
         }

@@ -113,12 +113,24 @@ namespace CallaTo.Tests
                 "61|509.000|Status Tree|exec prCurrentSalesStatus 'ADMIN'|6|1",
                 "62|527.000|Upload Status|exec prDistributorFileUploadStatus 'ADMIN','','3'|7|1",
                 "63|517.000|Growth|exec prMTDYTDGrowth 'ADMIN','',''|8|1",
-                "64|537.000|Status Flat|exec prCurrentSalesStatusGeneric 'ADMIN'|9|1" });
+                "64|537.000|Status Flat|exec prCurrentSalesStatusGeneric 'ADMIN'|9|1",
+                "65|501.000|Status Amp|select 'Wines & Spirits' as \"Brand\", '' as \"Pack\", 1 as \"Cases\"|6|1" });
 
             Assert.Contains("Toggle1(", ReportText("ADMIN_Status Tree*.html"));
             Assert.Contains(">Yes</TD>", ReportText("ADMIN_Upload Status*.html"));
             Assert.Contains("Andheri Traders", ReportText("ADMIN_Growth*.html"));
             Assert.Contains("Royal Malt TOTAL", ReportText("ADMIN_Status Flat*.html"));
+            Assert.Contains(">Wines &amp; Spirits</td>", ReportText("ADMIN_Status Amp*.html"));
+        }
+
+        [Fact]
+        public void UploadStatusWithoutItsTextSettingStillListsTheDistributors()
+        {
+            TestDatabase.Execute("delete from settings where id = 'FILEUPLOADSTATUSTEXT'");
+            try { Run(new[] { "66|527.000|Upload Plain|exec prDistributorFileUploadStatus 'ADMIN','','3'|7|1" }); }
+            finally { TestDatabase.SetSetting("FILEUPLOADSTATUSTEXT", "Yes,No"); }
+
+            Assert.Contains("<TD bgcolor='#00FF00'></TD>", ReportText("ADMIN_Upload Plain*.html"));
         }
 
         [Fact]
@@ -156,6 +168,9 @@ namespace CallaTo.Tests
             Assert.Contains("Distributor Quality Check Report", ReportText("ADMIN_Quality*.xls"));
             Assert.Contains("02:30:00", ReportText("ADMIN_Compliance*.xls"));
             Assert.Contains("18:30:00", ReportText("ADMIN_Attendance*.xls"));
+
+            Run(new[] { "588|579.000|Spaced|select 'Brand Wise Performance' as \"Title\"; select 'Royal Malt' as \"Brand Name\", 2 as \"Sales_Cases\"|html|1" });
+            Assert.Contains(">Royal Malt</td>", ReportText("ADMIN_Spaced*.html"));
         }
 
         [Fact]
@@ -174,11 +189,13 @@ namespace CallaTo.Tests
         [Fact]
         public void AuditLogReportListsTheChangesByPage()
         {
+            TestDatabase.Execute("insert into auditlog (operation, pagename, executive, logdate, mastername, oldvalue, newvalue) values ('Update', 'Customer Master', 'ADMIN', ?, 'Colaba Bar', 'Bar', 'Bar & Restaurant')", DateTime.Now);
             Run(new[] { "91|501.000|Audit|exec prSelsalixAuditLogReport '" + Today + "','" + Today + "'|xls|1" });
 
             string log = ReportText("ADMIN_Audit*.xls");
             Assert.Contains("Customer Master", log);
             Assert.Contains("FL2/000", log);
+            Assert.Contains(" Bar &amp; Restaurant ", log);
         }
 
         [Fact]

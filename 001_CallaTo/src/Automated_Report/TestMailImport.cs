@@ -122,9 +122,9 @@ if(format != "5" && format != "Graph")
 
                     strHTMLBuild.Replace("<table>", "");
                     strHTMLBuild.Append("<table><tr align=center><TD align=center colspan=" + oDS.Tables[0].Columns.Count.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\"></FONT>");
-                    strHTMLBuild.Append("<table><tr><TD align=center colspan=" + cnt.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + ReportTitle + "</FONT>");
+                    strHTMLBuild.Append("<table><tr><TD align=center colspan=" + cnt.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + HttpUtility.HtmlEncode(ReportTitle) + "</FONT>");
                     strHTMLBuild.Append("</TD></tr>");
-                    strHTMLBuild.Append("<tr><TD align=center colspan=" + cnt.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + Control + "</FONT>");
+                    strHTMLBuild.Append("<tr><TD align=center colspan=" + cnt.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + HttpUtility.HtmlEncode(Control) + "</FONT>");
                     strHTMLBuild.Append("</TD></tr>");
                     strHTMLBuild.Append("<tr><TD align=center colspan=" + cnt.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + WC + "</FONT>");
                     strHTMLBuild.Append("</TD></tr>");
@@ -156,19 +156,19 @@ if(format != "5" && format != "Graph")
                             {
                                 if (!(colnew.IndexOf("}") < 0))
                                 {
-                                    strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + colnew.Substring(colnew.IndexOf("}") + 1) + " </td>");
+                                    strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(colnew.Substring(colnew.IndexOf("}") + 1)) + " </td>");
                                 }
                                 else
-                                    strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + colnew.Substring(colnew.IndexOf(":") + 1) + " </td>");
+                                    strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(colnew.Substring(colnew.IndexOf(":") + 1)) + " </td>");
 
                             }
                             else
-                                strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + colnew.ToString() + " </td>");
+                                strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(colnew.ToString()) + " </td>");
                         }
                         if (!isSrno & isColumnHeader)
                         {
                             if (oDS.Tables[0].Columns[i].ColumnName != "SL")
-                                strHTMLBuild.Append("<td style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + oDS.Tables[0].Columns[i].ColumnName.ToString() + " </td>");
+                                strHTMLBuild.Append("<td style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(oDS.Tables[0].Columns[i].ColumnName.ToString()) + " </td>");
                         }
                     }
                     strHTMLBuild.Append("</tr>");
@@ -190,13 +190,13 @@ if(format != "5" && format != "Graph")
                                 {
                                     if (!(colnew.IndexOf("}") < 0))
                                     {
-                                        strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + colnew.Substring(colnew.IndexOf("}") + 1) + " </td>");
+                                        strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(colnew.Substring(colnew.IndexOf("}") + 1)) + " </td>");
                                     }
                                     else
-                                        strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + colnew.Substring(colnew.IndexOf(":") + 1) + " </td>");
+                                        strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(colnew.Substring(colnew.IndexOf(":") + 1)) + " </td>");
                                 }
                                 else
-                                    strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + colnew.ToString() + " </td>");
+                                    strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(colnew.ToString()) + " </td>");
                             }
                             if (isSrno && !isColumnHeader)
                             {
@@ -206,13 +206,13 @@ if(format != "5" && format != "Graph")
                                     if (sc == "GRANDTOTAL" || sc == "AVAILABILITY")
                                         blankRecord = true;
                                     else
-                                        strHTMLBuild.Append("<td align=right>" + (oDS.Tables[0].Rows[j][i].ToString() == "" ? 0 : oDS.Tables[0].Rows[j][i]) + "</td>");
+                                        strHTMLBuild.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[j][i].ToString() == "" ? 0 : oDS.Tables[0].Rows[j][i]) + "</td>");
                                 }
                             }
                             if (!isSrno & isColumnHeader)
                             {
                                 if (oDS.Tables[0].Columns[i].ColumnName != "SL")
-                                    strHTMLBuild.Append("<td align=right>" + (oDS.Tables[0].Rows[j][i].ToString() == "" ? 0 : oDS.Tables[0].Rows[j][i]) + "</td>");
+                                    strHTMLBuild.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[j][i].ToString() == "" ? 0 : oDS.Tables[0].Rows[j][i]) + "</td>");
                             }
                             if (!isSrno && !isColumnHeader)
                             {
@@ -222,7 +222,7 @@ if(format != "5" && format != "Graph")
                                     if (sc == "GRANDTOTAL" || sc == "AVAILABILITY")
                                         blankRecord = true;
                                     else
-                                        strHTMLBuild.Append("<td align=right>" + (oDS.Tables[0].Rows[j][i].ToString() == "" ? 0 : oDS.Tables[0].Rows[j][i]) + "</td>");
+                                        strHTMLBuild.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[j][i].ToString() == "" ? 0 : oDS.Tables[0].Rows[j][i]) + "</td>");
                                 }
                             }
                         }
@@ -268,19 +268,19 @@ if(format != "5" && format != "Graph")
                             {
                                 if (!(colnew.IndexOf("}") < 0))
                                 {
-                                    strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + colnew.Substring(colnew.IndexOf("}") + 1) + " </td>");
+                                    strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(colnew.Substring(colnew.IndexOf("}") + 1)) + " </td>");
                                 }
                                 else
-                                    strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + colnew.Substring(colnew.IndexOf(":") + 1) + " </td>");
+                                    strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(colnew.Substring(colnew.IndexOf(":") + 1)) + " </td>");
 
                             }
                             else
-                                strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + colnew.ToString() + " </td>");
+                                strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(colnew.ToString()) + " </td>");
                         }
                         if (!isSrno & isColumnHeader)
                         {
                             if (oDS.Tables[1].Columns[i].ColumnName != "SL")
-                                strHTMLBuild.Append("<td style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + oDS.Tables[1].Columns[i].ColumnName.ToString() + " </td>");
+                                strHTMLBuild.Append("<td style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(oDS.Tables[1].Columns[i].ColumnName.ToString()) + " </td>");
                         }
                     }
                     strHTMLBuild.Append("</tr>");
@@ -302,13 +302,13 @@ if(format != "5" && format != "Graph")
                                 {
                                     if (!(colnew.IndexOf("}") < 0))
                                     {
-                                        strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + colnew.Substring(colnew.IndexOf("}") + 1) + " </td>");
+                                        strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(colnew.Substring(colnew.IndexOf("}") + 1)) + " </td>");
                                     }
                                     else
-                                        strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + colnew.Substring(colnew.IndexOf(":") + 1) + " </td>");
+                                        strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(colnew.Substring(colnew.IndexOf(":") + 1)) + " </td>");
                                 }
                                 else
-                                    strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + colnew.ToString() + " </td>");
+                                    strHTMLBuild.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(colnew.ToString()) + " </td>");
                             }
                             if (isSrno && !isColumnHeader)
                             {
@@ -318,13 +318,13 @@ if(format != "5" && format != "Graph")
                                     if (sc == "GRANDTOTAL" || sc == "AVAILABILITY")
                                         blankRecord = true;
                                     else
-                                        strHTMLBuild.Append("<td align=right>" + (oDS.Tables[1].Rows[j][i].ToString() == "" ? 0 : oDS.Tables[1].Rows[j][i]) + "</td>");
+                                        strHTMLBuild.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[1].Rows[j][i].ToString() == "" ? 0 : oDS.Tables[1].Rows[j][i]) + "</td>");
                                 }
                             }
                             if (!isSrno & isColumnHeader)
                             {
                                 if (oDS.Tables[1].Columns[i].ColumnName != "SL")
-                                    strHTMLBuild.Append("<td align=right>" + (oDS.Tables[1].Rows[j][i].ToString() == "" ? 0 : oDS.Tables[1].Rows[j][i]) + "</td>");
+                                    strHTMLBuild.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[1].Rows[j][i].ToString() == "" ? 0 : oDS.Tables[1].Rows[j][i]) + "</td>");
                             }
                             if (!isSrno && !isColumnHeader)
                             {
@@ -334,7 +334,7 @@ if(format != "5" && format != "Graph")
                                     if (sc == "GRANDTOTAL" || sc == "AVAILABILITY")
                                         blankRecord = true;
                                     else
-                                        strHTMLBuild.Append("<td align=right>" + (oDS.Tables[1].Rows[j][i].ToString() == "" ? 0 : oDS.Tables[1].Rows[j][i]) + "</td>");
+                                        strHTMLBuild.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[1].Rows[j][i].ToString() == "" ? 0 : oDS.Tables[1].Rows[j][i]) + "</td>");
                                 }
                             }
                         }
@@ -520,7 +520,7 @@ if(format != "5" && format != "Graph")
             {
                 strHTMLBuild = new StringBuilder();
 
-                strHTMLBuild.Append("<html><body><table style=" + excelTable.ToString() + "><tr><TD colspan=" + oDS.Tables[0].Columns.Count.ToString() + " style=" + excelMainHeader.ToString() + ">" + ReportTitle);
+                strHTMLBuild.Append("<html><body><table style=" + excelTable.ToString() + "><tr><TD colspan=" + oDS.Tables[0].Columns.Count.ToString() + " style=" + excelMainHeader.ToString() + ">" + HttpUtility.HtmlEncode(ReportTitle));
                 WriteToLog("Export_Master_Excel ", "After connection open");
 
                 for (int k = oDS.Tables.Count - 1; k > -1; k--)
@@ -531,7 +531,7 @@ if(format != "5" && format != "Graph")
                         strHTMLBuild.Append("</TD></tr>");
                         strHTMLBuild.Append("<tr><TD colspan=" + cnt.ToString() + " style=" + excelTitle.ToString() + "> Generated On " + DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"));
                         strHTMLBuild.Append("</TD></tr>");
-                        strHTMLBuild.Append("<tr><TD colspan=" + cnt.ToString() + " style=" + excelTitle.ToString() + ">" + Control);
+                        strHTMLBuild.Append("<tr><TD colspan=" + cnt.ToString() + " style=" + excelTitle.ToString() + ">" + HttpUtility.HtmlEncode(Control));
                         strHTMLBuild.Append("</TD></tr>");
                         strHTMLBuild.Append("<tr><TD colspan=" + cnt.ToString() + " style=" + excelTitle.ToString() + ">" + WC);
                         strHTMLBuild.Append("</TD></tr>");
@@ -581,12 +581,12 @@ if(format != "5" && format != "Graph")
                                         colnew = value;
                                     }
                                     colnew = GetControlName(colnew);
-                                    strHTMLBuild.Append("<td> " + colnew + " </td>");
+                                    strHTMLBuild.Append("<td> " + HttpUtility.HtmlEncode(colnew) + " </td>");
                                 }
                                 else
                                 {
                                     colnew = GetControlName(colnew);
-                                    strHTMLBuild.Append("<td> " + colnew.ToString() + " </td>");
+                                    strHTMLBuild.Append("<td> " + HttpUtility.HtmlEncode(colnew.ToString()) + " </td>");
                                 }
                             }
                             if (!isSrno & isColumnHeader)
@@ -595,7 +595,7 @@ if(format != "5" && format != "Graph")
                                 {
                                     string colnew = oDS.Tables[k].Columns[i].ColumnName.ToString();
                                     colnew = GetControlName(colnew);
-                                    strHTMLBuild.Append("<td> " + colnew + " </td>");
+                                    strHTMLBuild.Append("<td> " + HttpUtility.HtmlEncode(colnew) + " </td>");
                                 }
                             }
                         }
@@ -620,16 +620,16 @@ if(format != "5" && format != "Graph")
                                         if (resultNum)
                                         {
                                             if (cell.Contains("."))
-                                                strHTMLBuild.Append("<td style=" + excelTotal.ToString() + ">" + cell + "</td>");
+                                                strHTMLBuild.Append("<td style=" + excelTotal.ToString() + ">" + HttpUtility.HtmlEncode(cell) + "</td>");
                                             else
-                                                strHTMLBuild.Append("<td style=" + excelTotal.Replace("mso-number-format:0\\.00;", "").ToString() + ">" + cell + "</td>");
+                                                strHTMLBuild.Append("<td style=" + excelTotal.Replace("mso-number-format:0\\.00;", "").ToString() + ">" + HttpUtility.HtmlEncode(cell) + "</td>");
                                         }
                                         else
-                                            strHTMLBuild.Append("<td style=" + excelTotal.Replace("right", "left").ToString() + ">" + cell + "</td>");
+                                            strHTMLBuild.Append("<td style=" + excelTotal.Replace("right", "left").ToString() + ">" + HttpUtility.HtmlEncode(cell) + "</td>");
                                     }
                                     else if (resultNum)
                                     {
-                                        strHTMLBuild.Append("<td>" + cell + "</td>");
+                                        strHTMLBuild.Append("<td>" + HttpUtility.HtmlEncode(cell) + "</td>");
                                     }
                                     else
                                     {
@@ -637,17 +637,17 @@ if(format != "5" && format != "Graph")
                                         if (cPos >= 0)
                                         {
                                             if (cPos == 13 || cPos == 14 || cPos == 15 || cPos == 16)
-                                                strHTMLBuild.Append("<td align=\"left\">" + cell + "</td>");
+                                                strHTMLBuild.Append("<td align=\"left\">" + HttpUtility.HtmlEncode(cell) + "</td>");
                                             else
-                                                strHTMLBuild.Append("<td align=\"left\">" + cell.Substring(cPos + 1) + "</td>");
+                                                strHTMLBuild.Append("<td align=\"left\">" + HttpUtility.HtmlEncode(cell.Substring(cPos + 1)) + "</td>");
                                         }
                                         else if (cell.IndexOf("}") >= 0)
                                         {
-                                            strHTMLBuild.Append("<td align=\"left\">" + cell.Substring(cell.IndexOf("}") + 1) + "</td>");
+                                            strHTMLBuild.Append("<td align=\"left\">" + HttpUtility.HtmlEncode(cell.Substring(cell.IndexOf("}") + 1)) + "</td>");
                                         }
                                         else
                                         {
-                                            strHTMLBuild.Append("<td align=\"left\">" + cell + "</td>");
+                                            strHTMLBuild.Append("<td align=\"left\">" + HttpUtility.HtmlEncode(cell) + "</td>");
                                         }
                                     }
                                 }
@@ -659,7 +659,7 @@ if(format != "5" && format != "Graph")
                                         if (cell == "GRANDTOTAL" || cell == "AVAILABILITY")
                                             blankRecord = true;
                                         else
-                                            strHTMLBuild.Append("<td>" + cell + "</td>");
+                                            strHTMLBuild.Append("<td>" + HttpUtility.HtmlEncode(cell) + "</td>");
                                     }
                                 }
 
@@ -667,7 +667,7 @@ if(format != "5" && format != "Graph")
                                 {
                                     if (oDS.Tables[k].Columns[i].ColumnName != "SL")
                                     {
-                                        strHTMLBuild.Append("<td>" + cell + "</td>");
+                                        strHTMLBuild.Append("<td>" + HttpUtility.HtmlEncode(cell) + "</td>");
                                     }
                                 }
                                 if (!isSrno && !isColumnHeader)
@@ -677,7 +677,7 @@ if(format != "5" && format != "Graph")
                                         if (cell == "GRANDTOTAL" || cell == "AVAILABILITY")
                                             blankRecord = true;
                                         else
-                                            strHTMLBuild.Append("<td>" + cell + "</td>");
+                                            strHTMLBuild.Append("<td>" + HttpUtility.HtmlEncode(cell) + "</td>");
                                     }
                                 }
                             }

@@ -19,6 +19,7 @@ namespace CallaTo
             int srno = 0;
             bool allDigitsWithDecimal = false;
             string strValue = string.Empty;
+            bool isGenerated = false;
 
             var dataTable = ds.Tables[0];
             Microsoft.Office.Interop.Excel.Application _excel = null;
@@ -138,15 +139,17 @@ namespace CallaTo
                 //BOrder Style Stop
 
                 WriteToLog("TestMailImport.cs:GenerateExcelUsingExcelObjectForFavouriteInMail()", "Excel file generated successfully");
+                isGenerated = true;
             }
             catch (Exception ex)
             {
                 WriteToLog("Excel file generated failed", ex.ToString());
                 WriteToLog("GenerateExcelUsingExcelObjectForFavouriteInMail()", "Error at row number=" + rowNo + " and column Number=" + iColCount + " and value =" + strValue);
+                throw;
             }
             finally
             {
-                workBook.Close(true, strFilePath, Type.Missing);
+                workBook.Close(isGenerated, strFilePath, Type.Missing);
                 _excel.Workbooks.Close();
                 _excel.Quit();
 

@@ -34,7 +34,7 @@ namespace CallaTo
                 sbTableTotal = new System.Text.StringBuilder();
                 sbTableDetails.Append("<HTML><HEAD><title>Current Sales Status</title><SCRIPT language='javascript' src='js/ExpandAndCollapse.js'></script></HEAD><body><form id='Form1' method='post' runat='server'>");
                 sbTableDetails.Append("<Table>");
-                sbTableDetails.Append("<tr><TD align=center colspan=" + iTotCols.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + ReportTitle + "</FONT></TD></tr>");
+                sbTableDetails.Append("<tr><TD align=center colspan=" + iTotCols.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + HttpUtility.HtmlEncode(ReportTitle) + "</FONT></TD></tr>");
                 sbTableDetails.Append("</table>");
                 sbTableDetails.Append("<table border=\"1\" cellspacing=\"0\">");
                 sbTableDetails.Append("<tr style=\"color:#FFF;background-color:#03668D;font-weight:bold;text-align:left;font-size: 10px;\"><td></td>");
@@ -42,7 +42,7 @@ namespace CallaTo
 
                 for (int columncount = 0; columncount <= oDS.Tables[0].Columns.Count - 1; columncount++)
                 {
-                    sbTableDetails.Append("<td style=\"color:#FFF;background-color:#03668D;font-weight:bold;text-align:left;font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;\"> " + oDS.Tables[0].Columns[columncount].ColumnName.ToString() + " </td>");
+                    sbTableDetails.Append("<td style=\"color:#FFF;background-color:#03668D;font-weight:bold;text-align:left;font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;\"> " + HttpUtility.HtmlEncode(oDS.Tables[0].Columns[columncount].ColumnName.ToString()) + " </td>");
                 }
                 sbTableDetails.Append("</tr>");
 
@@ -71,27 +71,27 @@ namespace CallaTo
                                 string strdisval = "\"" + setprevValue.ToString() + "-" + jcount.ToString() + "\"";
                                 if (oDS.Tables[0].Rows[rowcount][0].ToString() == "TOTAL BEER" || oDS.Tables[0].Rows[rowcount][0].ToString() == "TOTAL WINE")
                                 {
-                                    sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td align=left>" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
+                                    sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
                                 }
                                 else
                                 {
-                                    sbTableDetails.Append("<td><img ID='imgTab' onclick='javascript:Toggle(this, " + strdisval + ",3);'  src='plus.gif' /></td><td align=right>" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
+                                    sbTableDetails.Append("<td><img ID='imgTab' onclick='javascript:Toggle(this, " + strdisval + ",3);'  src='plus.gif' /></td><td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
                                 }
                             }
                             else
                             {
-                                sbTableDetails.Append("<td align=right >" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
+                                sbTableDetails.Append("<td align=right >" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
                             }
                         }
                         else
                         {
                             if (columncount == 0)
                             {
-                                sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
+                                sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td align=right  style=\"font-size:8pt;\">" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
                             }
                             else
                             {
-                                sbTableDetails.Append("<td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
+                                sbTableDetails.Append("<td align=right  style=\"font-size:8pt;\">" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
                             }
                         }
                     }
@@ -129,7 +129,7 @@ namespace CallaTo
                 sbTableTotal = new System.Text.StringBuilder();
                 sbTableDetails.Append("<HTML><HEAD><title>Current Sales Status</title><SCRIPT language='javascript' src='js/ExpandCollapseCurrentSales.js'></script></HEAD><body><form id='Form1' method='post' runat='server'>");
                 sbTableDetails.Append("<Table>");
-                sbTableDetails.Append("<tr><TD align=center colspan=" + iTotCols.ToString() + " style=" + excelMainHeader.ToString() + ">" + ReportTitle + "</TD></tr>");
+                sbTableDetails.Append("<tr><TD align=center colspan=" + iTotCols.ToString() + " style=" + excelMainHeader.ToString() + ">" + HttpUtility.HtmlEncode(ReportTitle) + "</TD></tr>");
                 sbTableDetails.Append("<tr><TD colspan=" + iTotCols.ToString() + " style=" + excelTitle.ToString() + "> Generated On " + System.DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"));
                 sbTableDetails.Append("</TD></tr>");
 
@@ -140,7 +140,7 @@ namespace CallaTo
 
                 for (int columncount = 0; columncount <= oDS.Tables[0].Columns.Count - 1; columncount++)
                 {
-                    sbTableDetails.Append("<td style=\"color:#FFF;background-color:#03668D;font-weight:bold;text-align:left;font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;\"> " + oDS.Tables[0].Columns[columncount].ColumnName.ToString() + " </td>");
+                    sbTableDetails.Append("<td style=\"color:#FFF;background-color:#03668D;font-weight:bold;text-align:left;font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;\"> " + HttpUtility.HtmlEncode(oDS.Tables[0].Columns[columncount].ColumnName.ToString()) + " </td>");
                 }
                 sbTableDetails.Append("</tr>");
 
@@ -175,23 +175,23 @@ namespace CallaTo
                                 string z = oDS.Tables[0].Rows[rowcount][0].ToString();
                                 string zz = oDS.Tables[0].Rows[rowcount][1].ToString();
 
-                                sbTableDetails.Append("<td><img ID='imgTab' onclick='javascript:Toggle(this, " + strdisval + ",3);'  src='plus.gif' /></td><td></td><td></td><td align=right>" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[0].Rows[rowcount][columncount].ToString()) + "</td>");
+                                sbTableDetails.Append("<td><img ID='imgTab' onclick='javascript:Toggle(this, " + strdisval + ",3);'  src='plus.gif' /></td><td></td><td></td><td align=right>" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                             }
                             else if (columncount == 1)
                             {
                                 string z = oDS.Tables[0].Rows[rowcount][columncount].ToString();
                                 VicNyL++;
-                                sbTableDetails.Append("<td id='Td-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[0].Rows[rowcount][columncount].ToString()) + "</td>");
+                                sbTableDetails.Append("<td id='Td-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                             }
                             else if (columncount == 2)
                             {
                                 string z = oDS.Tables[0].Rows[rowcount][columncount].ToString();
                                 VicNySku = VicNySku + 2;
-                                sbTableDetails.Append("<td id='Tdd-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[0].Rows[rowcount][columncount].ToString()) + "</td>");
+                                sbTableDetails.Append("<td id='Tdd-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                             }
                             else
                             {
-                                sbTableDetails.Append("<td align=right >" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
+                                sbTableDetails.Append("<td align=right >" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
 
                             }
                         }
@@ -207,7 +207,7 @@ namespace CallaTo
 
                                     VicNyL = VicNy + 2;
 
-                                    sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td><img ID='imgTab' onclick='javascript:Toggle1(this, " + strdisval1 + ",3);'  src='plus.gif' /></td><td></td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[0].Rows[rowcount][columncount].ToString()) + "</td>");
+                                    sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td><img ID='imgTab' onclick='javascript:Toggle1(this, " + strdisval1 + ",3);'  src='plus.gif' /></td><td></td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                                 }
                                 else if (oDS.Tables[0].Rows[rowcount][2].ToString() != "")
                                 {
@@ -220,10 +220,10 @@ namespace CallaTo
 
                                     VicNySku = VicNyLSku + 2;
 
-                                    sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td><img ID='imgTab' onclick='javascript:ToggleSKU(this, " + strdisval1 + ",3);'  src='plus.gif' /></td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[0].Rows[rowcount][columncount].ToString()) + "</td>");
+                                    sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td><img ID='imgTab' onclick='javascript:ToggleSKU(this, " + strdisval1 + ",3);'  src='plus.gif' /></td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                                 }
                                 else
-                                    sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[0].Rows[rowcount][columncount].ToString()) + "</td>");
+                                    sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
 
 
                             }
@@ -232,12 +232,12 @@ namespace CallaTo
                                 if (oDS.Tables[0].Rows[rowcount][2].ToString() != "")
                                 {
                                 }
-                                sbTableDetails.Append("<td id='Td-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[0].Rows[rowcount][columncount].ToString()) + "</td>");
+                                sbTableDetails.Append("<td id='Td-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                             }
                             else if (columncount == 2)
-                                sbTableDetails.Append("<td id='Tdd-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[0].Rows[rowcount][columncount].ToString()) + "</td>");
+                                sbTableDetails.Append("<td id='Tdd-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                             else
-                                sbTableDetails.Append("<td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
+                                sbTableDetails.Append("<td align=right  style=\"font-size:8pt;\">" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
 
                         }
                     }
@@ -284,7 +284,7 @@ namespace CallaTo
                 for (int tableCheck = 0; tableCheck < oDS.Tables.Count; tableCheck++)
                 {
                     sbTableDetails.Append("<Table>");
-                    sbTableDetails.Append("<tr><TD align=center colspan=" + iTotCols.ToString() + " style=" + excelMainHeader.ToString() + ">" + ReportTitle + "</TD></tr>");
+                    sbTableDetails.Append("<tr><TD align=center colspan=" + iTotCols.ToString() + " style=" + excelMainHeader.ToString() + ">" + HttpUtility.HtmlEncode(ReportTitle) + "</TD></tr>");
                     sbTableDetails.Append("<tr><TD colspan=" + iTotCols.ToString() + " style=" + excelTitle.ToString() + "> Generated On " + System.DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"));
                     sbTableDetails.Append("</TD></tr>");
                     sbTableDetails.Append("</table>");
@@ -292,7 +292,7 @@ namespace CallaTo
                     sbTableDetails.Append("<tr style=" + excelHeader.ToString() + "><td></td><td></td>");
                     for (int columncount = 0; columncount <= oDS.Tables[tableCheck].Columns.Count - 1; columncount++)
                     {
-                        sbTableDetails.Append("<td> " + oDS.Tables[tableCheck].Columns[columncount].ColumnName.ToString() + " </td>");
+                        sbTableDetails.Append("<td> " + HttpUtility.HtmlEncode(oDS.Tables[tableCheck].Columns[columncount].ColumnName.ToString()) + " </td>");
 
                     }
                     sbTableDetails.Append("</tr>");
@@ -320,18 +320,18 @@ namespace CallaTo
 
                                     jcount = prevCount;
                                     string strdisval = "\"" + setvalue.ToString() + "-" + prevCount.ToString() + "\"";
-                                    sbTableDetails.Append("<td><img ID='imgTab' onclick='javascript:Toggle(this, " + strdisval + ",3);'  src='plus.gif' /></td><td></td><td align=right>" + (oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString()) + "</td>");
+                                    sbTableDetails.Append("<td><img ID='imgTab' onclick='javascript:Toggle(this, " + strdisval + ",3);'  src='plus.gif' /></td><td></td><td align=right>" + (oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString())) + "</td>");
 
                                 }
                                 else if (columncount == 1)
                                 {
 
-                                    sbTableDetails.Append("<td id='Td-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString()) + "</td>");
+                                    sbTableDetails.Append("<td id='Td-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString())) + "</td>");
 
                                 }
                                 else
                                 {
-                                    sbTableDetails.Append("<td align=right >" + (oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? 0 : oDS.Tables[tableCheck].Rows[rowcount - k][columncount]) + "</td>");
+                                    sbTableDetails.Append("<td align=right >" + HttpUtility.HtmlEncode(oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? 0 : oDS.Tables[tableCheck].Rows[rowcount - k][columncount]) + "</td>");
 
                                 }
                             }
@@ -347,15 +347,15 @@ namespace CallaTo
 
                                         jcount = rowcount - 1;
                                         string strdisval = "\"" + setvalue.ToString() + "-" + jcount.ToString() + "\"";
-                                        sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td><img ID='imgTab' onclick='javascript:ToggleBrand(this, " + strdisval + ",3);'  src='plus.gif' /></td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString()) + "</td>");
+                                        sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td><img ID='imgTab' onclick='javascript:ToggleBrand(this, " + strdisval + ",3);'  src='plus.gif' /></td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString())) + "</td>");
                                     }
                                     else
-                                        sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString()) + "</td>");
+                                        sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString())) + "</td>");
                                 }
                                 else if (columncount == 1)
-                                    sbTableDetails.Append("<td id='Td-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? "&nbsp;" : oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString()) + "</td>");
+                                    sbTableDetails.Append("<td id='Td-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString())) + "</td>");
                                 else
-                                    sbTableDetails.Append("<td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? 0 : oDS.Tables[tableCheck].Rows[rowcount - k][columncount]) + "</td>");
+                                    sbTableDetails.Append("<td align=right  style=\"font-size:8pt;\">" + HttpUtility.HtmlEncode(oDS.Tables[tableCheck].Rows[rowcount - k][columncount].ToString() == "" ? 0 : oDS.Tables[tableCheck].Rows[rowcount - k][columncount]) + "</td>");
 
                             }
                         }
@@ -400,7 +400,7 @@ namespace CallaTo
                 sbTableTotal = new System.Text.StringBuilder();
                 sbTableDetails.Append("<HTML><HEAD><title>Current Sales Status</title><SCRIPT language='javascript' src='js/ExpandAndCollapse.js'></script></HEAD><body><form id='Form1' method='post' runat='server'>");
                 sbTableDetails.Append("<Table>");
-                sbTableDetails.Append("<tr><TD colspan=" + iTotCols.ToString() + " style=" + excelMainHeader.ToString() + ">" + ReportTitle + "</TD></tr>");
+                sbTableDetails.Append("<tr><TD colspan=" + iTotCols.ToString() + " style=" + excelMainHeader.ToString() + ">" + HttpUtility.HtmlEncode(ReportTitle) + "</TD></tr>");
                 sbTableDetails.Append("<tr><TD colspan=" + iTotCols.ToString() + " style=" + excelTitle.ToString() + "> Generated On " + System.DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"));
 
                 sbTableDetails.Append("</TD></tr>");
@@ -411,7 +411,7 @@ namespace CallaTo
 
                 for (int columncount = 0; columncount <= oDS.Tables[0].Columns.Count - 1; columncount++)
                 {
-                    sbTableDetails.Append("<td> " + oDS.Tables[0].Columns[columncount].ColumnName.ToString() + " </td>");
+                    sbTableDetails.Append("<td> " + HttpUtility.HtmlEncode(oDS.Tables[0].Columns[columncount].ColumnName.ToString()) + " </td>");
 
                 }
                 sbTableDetails.Append("</tr>");
@@ -443,26 +443,26 @@ namespace CallaTo
                                 {
                                     string val = oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "0" : oDS.Tables[0].Rows[rowcount][columncount].ToString();
                                     if (val.Contains("BTOTAL"))
-                                        sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td align=left>" + val.Substring(1) + "</td>");
+                                        sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td align=left>" + HttpUtility.HtmlEncode(val.Substring(1)) + "</td>");
                                     else
-                                        sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td align=left>" + val + "</td>");
+                                        sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td align=left>" + HttpUtility.HtmlEncode(val) + "</td>");
                                 }
                                 else
                                 {
-                                    sbTableDetails.Append("<td><img ID='imgTab' onclick='javascript:Toggle(this, " + strdisval + ",3);'  src='plus.gif' /></td><td align=left>" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
+                                    sbTableDetails.Append("<td><img ID='imgTab' onclick='javascript:Toggle(this, " + strdisval + ",3);'  src='plus.gif' /></td><td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
                                 }
 
                             }
                             else
-                                sbTableDetails.Append("<td align=right >" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
+                                sbTableDetails.Append("<td align=right >" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
 
                         }
                         else
                         {
                             if (columncount == 0)
-                                sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td align=left >" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
+                                sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td align=left >" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
                             else
-                                sbTableDetails.Append("<td align=right >" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
+                                sbTableDetails.Append("<td align=right >" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? 0 : oDS.Tables[0].Rows[rowcount][columncount]) + "</td>");
                         }
                     }
                     sbTableDetails.Append("</tr>");

@@ -24,7 +24,7 @@ namespace CallaTo
                 System.IO.StringWriter stringWrite = new System.IO.StringWriter();
                 System.Web.UI.HtmlTextWriter htmlWrit = new System.Web.UI.HtmlTextWriter(stringWrite);
                 sb = new StringBuilder();
-                sb.Append("<table style=" + excelTable.ToString() + "><table><tr><TD colspan=" + oDS.Tables[0].Columns.Count.ToString() + " style=" + excelMainHeader.ToString() + ">" + ReportTitle);
+                sb.Append("<table style=" + excelTable.ToString() + "><table><tr><TD colspan=" + oDS.Tables[0].Columns.Count.ToString() + " style=" + excelMainHeader.ToString() + ">" + HttpUtility.HtmlEncode(ReportTitle));
                 sb.Append("</TD></tr>");
                 sb.Append("<tr><TD colspan=" + (oDS.Tables[0].Columns.Count).ToString() + " style=" + excelTitle.ToString() + ">" + Criteria);
                 sb.Append("<tr><TD colspan=" + (oDS.Tables[0].Columns.Count).ToString() + " style=" + excelTitle.ToString() + "> Generated On " + DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"));
@@ -427,7 +427,7 @@ namespace CallaTo
                                     value = dt.Rows[icol][jcol].ToString();
                                         if (jcol == 0 && spancnt == icol)
                                         {    
-                                            DataRow[] rows = dt.Select(ColValue +  "='" + value.Replace("'", "''") +"'");
+                                            DataRow[] rows = dt.Select("[" + ColValue.Replace("\\", "\\\\").Replace("]", "\\]") + "]='" + value.Replace("'", "''") +"'");
                                             if (rows.Length > 1)
                                                 HeaderCount += rows.Length;
                                             else
@@ -526,7 +526,7 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             return sb.ToString();
         }
@@ -633,7 +633,7 @@ namespace CallaTo
                     if (isFirstRow)
                     {
                         sb.Append("<table class='table'><table>");
-                        sb.Append("<tr><TD colspan=" + oDS.Tables[0].Columns.Count.ToString() + " style='color: #003ce7;'>" + ReportTitle);
+                        sb.Append("<tr><TD colspan=" + oDS.Tables[0].Columns.Count.ToString() + " style='color: #003ce7;'>" + HttpUtility.HtmlEncode(ReportTitle));
                         sb.Append("</TD></tr>");
                         sb.Append("<tr><td colspan=" + oDS.Tables[0].Columns.Count.ToString() + " style='color: #003ce7;'> Generated on " + DateTime.Now.ToString());
                         sb.Append("</td></tr>");
@@ -728,7 +728,7 @@ namespace CallaTo
                             value = oDS.Tables[0].Rows[i][c].ToString();
                             if (c == 0 && spancnt == i)
                             {
-                                DataRow[] rows = oDS.Tables[0].Select(ColValue + "='" + value.Replace("'", "''") + "'");
+                                DataRow[] rows = oDS.Tables[0].Select("[" + ColValue.Replace("\\", "\\\\").Replace("]", "\\]") + "]='" + value.Replace("'", "''") + "'");
                                 if (rows.Length > 1)
                                     HeaderCount += rows.Length;
                                 else
@@ -855,7 +855,7 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             return sb.ToString();
 
@@ -908,7 +908,7 @@ namespace CallaTo
             }
             catch (Exception e)
             {
-
+                sw.Close();
             }
         }
         #endregion

@@ -30,7 +30,7 @@ namespace CallaTo
 		{
 			compname = "";
 			WriteToLog("Export_Master_Excel ", "Start");			
-			StringBuilder ss = null;
+			StringBuilder ss = new StringBuilder();
 			fetchExcelCss();
 			try 
 			{
@@ -54,7 +54,7 @@ namespace CallaTo
 							for (int j = 0; j < dtOperation.Rows.Count; j++)
 							{
 
-                                dataview.RowFilter = "Operation='" + dtOperation.Rows[j]["Operation"].ToString() + "' And PageName ='" + dtPages.Rows[i]["PageName"].ToString() + "'";
+                                dataview.RowFilter = "Operation='" + dtOperation.Rows[j]["Operation"].ToString().Replace("'", "''") + "' And PageName ='" + dtPages.Rows[i]["PageName"].ToString().Replace("'", "''") + "'";
                                 DataTable dtNewAuditLog = dataview.ToTable();
 								
 								if (dtNewAuditLog.Rows.Count > 0)
@@ -62,14 +62,14 @@ namespace CallaTo
 									ss.Append("<table id='tblNewAudit_" + i.ToString() + j.ToString() + "' border=\"1\" cellspacing=\"0\" cellpadding=\"3\" style='z-index: \"-1\"; position: \"relative\";'>");
 									if (isFirstUser)
 									{
-										ss.Append("<tr style='background-color: #F7F9FB;'><td width='50%'>" + dtPages.Rows[i]["PageName"].ToString() + " </td></tr>");
+										ss.Append("<tr style='background-color: #F7F9FB;'><td width='50%'>" + HttpUtility.HtmlEncode(dtPages.Rows[i]["PageName"].ToString()) + " </td></tr>");
 									}
 									else
 									{
 										ss.Append("<tr style='border-right: dimgray thin solid;border-top: dimgray thin solid;border-left: dimgray thin solid;border-bottom: darkgray thin solid;font-weight: bold;color: black;background-color: #F7F9FB;font-family:Helvetica,Arial,sans-serif;font-size: 12px;border: 1px solid #D8DDE6;'><td Style='visibility:hidden'> </td></tr>");
 									}
 
-									ss.Append("<tr><td></td ><td> " + dtOperation.Rows[j]["Operation"].ToString() + " </td ></tr>");
+									ss.Append("<tr><td></td ><td> " + HttpUtility.HtmlEncode(dtOperation.Rows[j]["Operation"].ToString()) + " </td ></tr>");
 									ss.Append("<th> Name </th><th> Date </th>"
 										+ "<th> Time </th><th> IP Address </th>"
 										+ "<th> Master Id </th>"
@@ -80,15 +80,15 @@ namespace CallaTo
 
 									for (int k=0; k  < dtNewAuditLog.Rows.Count; k++)
 									{
-										ss.Append("<tr><td width='10%'> " + dtNewAuditLog.Rows[k]["Executive"]?.ToString() + " </td >");
-										ss.Append("<td width='10%'> " + dtNewAuditLog.Rows[k]["Date"]?.ToString() + " </td>");
-                                        ss.Append("<td width='10%'> " + dtNewAuditLog.Rows[k]["Time"]?.ToString() + " </td>");
-										ss.Append("<td width='10%'> " + dtNewAuditLog.Rows[k]["IPAddress"]?.ToString() + " </td>");
-										ss.Append("<td width='20%'> " + dtNewAuditLog.Rows[k]["MasterId"]?.ToString() + " </td>");
-										ss.Append("<td style='max-width:250px;word- wrap:break-word;overflow-wrap: break-word;'> " + dtNewAuditLog.Rows[k]["MasterName"]?.ToString() + " </td>");
-										ss.Append("<td style='max-width:250px;word- wrap:break-word;overflow-wrap: break-word;'> " + dtNewAuditLog.Rows[k]["OldValue"]?.ToString() + " </td>");
-										ss.Append("<td style='max-width:250px;word- wrap:break-word;overflow-wrap: break-word;'> " + dtNewAuditLog.Rows[k]["NewValue"]?.ToString() + " </td>");
-										ss.Append("<td width='20%'> " + dtNewAuditLog.Rows[k]["OperationVia"]?.ToString() + " </td></tr>");
+										ss.Append("<tr><td width='10%'> " + HttpUtility.HtmlEncode(dtNewAuditLog.Rows[k]["Executive"]?.ToString()) + " </td >");
+										ss.Append("<td width='10%'> " + HttpUtility.HtmlEncode(dtNewAuditLog.Rows[k]["Date"]?.ToString()) + " </td>");
+                                        ss.Append("<td width='10%'> " + HttpUtility.HtmlEncode(dtNewAuditLog.Rows[k]["Time"]?.ToString()) + " </td>");
+										ss.Append("<td width='10%'> " + HttpUtility.HtmlEncode(dtNewAuditLog.Rows[k]["IPAddress"]?.ToString()) + " </td>");
+										ss.Append("<td width='20%'> " + HttpUtility.HtmlEncode(dtNewAuditLog.Rows[k]["MasterId"]?.ToString()) + " </td>");
+										ss.Append("<td style='max-width:250px;word- wrap:break-word;overflow-wrap: break-word;'> " + HttpUtility.HtmlEncode(dtNewAuditLog.Rows[k]["MasterName"]?.ToString()) + " </td>");
+										ss.Append("<td style='max-width:250px;word- wrap:break-word;overflow-wrap: break-word;'> " + HttpUtility.HtmlEncode(dtNewAuditLog.Rows[k]["OldValue"]?.ToString()) + " </td>");
+										ss.Append("<td style='max-width:250px;word- wrap:break-word;overflow-wrap: break-word;'> " + HttpUtility.HtmlEncode(dtNewAuditLog.Rows[k]["NewValue"]?.ToString()) + " </td>");
+										ss.Append("<td width='20%'> " + HttpUtility.HtmlEncode(dtNewAuditLog.Rows[k]["OperationVia"]?.ToString()) + " </td></tr>");
 										
 									}
 									ss.Append("</table>");
@@ -103,7 +103,7 @@ namespace CallaTo
 						if (oDS.Tables[0].Rows.Count >0)
 						{							
 							ss.Append("<table id='tblNewAudit' border=\"1\" cellspacing=\"0\" cellpadding=\"3\" style='z-index: \"-1\"; position: \"relative\";'>");
-							ss.Append("<tr style='background-color: #F7F9FB;'><td width='50%'>" + oDS.Tables[0].Rows[0]["Message"].ToString() + " </td></tr></table>");
+							ss.Append("<tr style='background-color: #F7F9FB;'><td width='50%'>" + HttpUtility.HtmlEncode(oDS.Tables[0].Rows[0]["Message"].ToString()) + " </td></tr></table>");
 						}
 					}
 				}
@@ -121,6 +121,7 @@ namespace CallaTo
 		{
 			string strname="";
 			string myname="";
+			SqlConnection SPConn = null;
 
 			try
 			{				
@@ -142,6 +143,11 @@ namespace CallaTo
 			{
 				WriteToLog("GetControlName()", e.Message);
 			}	
+			finally
+			{
+				if (SPConn != null)
+					SPConn.Close();
+			}
 			return myname;
 		}
 		#endregion
@@ -186,9 +192,9 @@ namespace CallaTo
 				{
 					tempColumn = oDS.Tables[0].Columns[i].ColumnName;
 					if (!(tempColumn.Contains("/")))
-						ss.Append("<TH rowspan'2'>" + tempColumn + "</TH>");
+						ss.Append("<TH rowspan'2'>" + HttpUtility.HtmlEncode(tempColumn) + "</TH>");
 					else
-						ss.Append("<TD rowspan'2'>" + tempColumn.Substring(0, tempColumn.LastIndexOf("/")) + "</TD>");
+						ss.Append("<TD rowspan'2'>" + HttpUtility.HtmlEncode(tempColumn.Substring(0, tempColumn.LastIndexOf("/"))) + "</TD>");
 				}
 				ss.Append("</tr>");
 				colorcode = "";
@@ -212,11 +218,11 @@ namespace CallaTo
 								colorcode = "#FFFFFF";
 								flag = 1;
 								tempColumn = "";
-								ss.Append("<TD bgcolor='" + colorcode + "'>" + tdvalue + "</TD>");
+								ss.Append("<TD bgcolor='" + colorcode + "'>" + HttpUtility.HtmlEncode(tdvalue) + "</TD>");
 							}
 							else
 							{
-								ss.Append("<TD>" + tdvalue + "</TD>");
+								ss.Append("<TD>" + HttpUtility.HtmlEncode(tdvalue) + "</TD>");
 							}
 							flag = 1;
 							tempColumn = "";
@@ -230,16 +236,16 @@ namespace CallaTo
 								{
 									tdvalue = tdvalue.Remove((tdvalue.Length - 2), 2);
 								}
-								ss.Append("<TD bgcolor='" + colorcode + "'>" + tdvalue + "</TD>");
+								ss.Append("<TD bgcolor='" + colorcode + "'>" + HttpUtility.HtmlEncode(tdvalue) + "</TD>");
 							}
 							else if (tdvalue.Contains("_0"))
 							{
 								tdvalue = tdvalue.Remove((tdvalue.Length - 2), 2);
-								ss.Append("<TD>" + tdvalue + "</TD>");
+								ss.Append("<TD>" + HttpUtility.HtmlEncode(tdvalue) + "</TD>");
 							}
 							else
 							{
-								ss.Append("<TD>" + tdvalue + "</TD>");
+								ss.Append("<TD>" + HttpUtility.HtmlEncode(tdvalue) + "</TD>");
 							}
 
 						}
@@ -280,11 +286,11 @@ namespace CallaTo
 						int ColumnCount = oDS.Tables[tablecnt].Columns.Count;
 						if (isColumnHeader)
 						{
-							ss.Append("<tr><TD colspan=" + ColumnCount.ToString() + " style=" + excelMainHeader.ToString() + ">" + ReportTitle);
+							ss.Append("<tr><TD colspan=" + ColumnCount.ToString() + " style=" + excelMainHeader.ToString() + ">" + HttpUtility.HtmlEncode(ReportTitle));
 							ss.Append("</TD></tr>");
 							ss.Append("<tr><TD colspan=" + ColumnCount.ToString() + " style=" + excelMainHeader.ToString() + "> Generated on " + DateTime.Now.ToString());
 							ss.Append("</TD></tr>");
-							ss.Append("<tr><TD colspan=" + ColumnCount.ToString() + " style=" + excelMainHeader.ToString() + ">" + Control);
+							ss.Append("<tr><TD colspan=" + ColumnCount.ToString() + " style=" + excelMainHeader.ToString() + ">" + HttpUtility.HtmlEncode(Control));
 							ss.Append("</TD></tr>");
 							ss.Append("<tr><TD colspan=" + ColumnCount.ToString() + " style=" + excelTitle.ToString() + ">" + WC);
 							ss.Append("</TD></tr>");
@@ -333,16 +339,16 @@ namespace CallaTo
 											colName1 = strPass;
 										}
 
-										ss.Append("<td> " + colName1 + " </td>");
+										ss.Append("<td> " + HttpUtility.HtmlEncode(colName1) + " </td>");
 									}
 									else if (colName1.ToString().Contains("}"))
 									{
 										string first = colName1.Substring(colName1.IndexOf('}'), (colName1.Length - colName1.IndexOf('}')));
-										ss.Append("<td> " + first.ToString().Replace("}", "").Replace("{", "") + " </td>");
+										ss.Append("<td> " + HttpUtility.HtmlEncode(first.ToString().Replace("}", "").Replace("{", "")) + " </td>");
 									}
 									else
 									{
-										ss.Append("<td> " + colName1.ToString() + " </td>");
+										ss.Append("<td> " + HttpUtility.HtmlEncode(colName1.ToString()) + " </td>");
 									}
 
 								}
@@ -350,7 +356,7 @@ namespace CallaTo
 								if (!isSrno & isColumnHeader)
 								{
 									if (oDS.Tables[tablecnt].Columns[i].ColumnName != "SL")
-										ss.Append("<td> " + oDS.Tables[tablecnt].Columns[i].ColumnName.ToString() + " </td>");
+										ss.Append("<td> " + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Columns[i].ColumnName.ToString()) + " </td>");
 								}
 							}
 							ss.Append("</tr>");
@@ -384,20 +390,20 @@ namespace CallaTo
 										{
 											if (IsNumericValue)
 												if (oDS.Tables[tablecnt].Rows[j][k].ToString().Contains("."))
-													ss.Append("<td style=" + excelTotal.ToString() + ">" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+													ss.Append("<td style=" + excelTotal.ToString() + ">" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 												else
-													ss.Append("<td style=" + excelTotal.Replace("mso-number-format:0\\.00;", "").ToString() + ">" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+													ss.Append("<td style=" + excelTotal.Replace("mso-number-format:0\\.00;", "").ToString() + ">" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 											else
-												ss.Append("<td style=" + excelTotal.Replace("right", "left").ToString() + ">" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+												ss.Append("<td style=" + excelTotal.Replace("right", "left").ToString() + ">" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 										}
 										else
 										{
 											if (IsNumericValue)
 											{
 												if (oDS.Tables[tablecnt].Rows[j][k].ToString().Contains("."))
-													ss.Append("<td >" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+													ss.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 												else
-													ss.Append("<td >" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+													ss.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 											}
 											else
 											{
@@ -411,24 +417,24 @@ namespace CallaTo
 
                                                         if ( callDurationTime < DateTime.ParseExact("07:30:00", "HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture))
                                                         {
-                                                            ss.Append("<td align=left style='color: red !important;'>" + CallDurationValue + "</td>");
+                                                            ss.Append("<td align=left style='color: red !important;'>" + HttpUtility.HtmlEncode(CallDurationValue) + "</td>");
                                                         }
                                                         else
                                                         {
-                                                            ss.Append("<td align=left>" + CallDurationValue + "</td>");
+                                                            ss.Append("<td align=left>" + HttpUtility.HtmlEncode(CallDurationValue) + "</td>");
                                                         }
                                                     }
 													else
 													{
-                                                        ss.Append("<td align=left>" + CallDurationValue + "</td>");
+                                                        ss.Append("<td align=left>" + HttpUtility.HtmlEncode(CallDurationValue) + "</td>");
                                                     }
                                                 }
                                                 else if (oDS.Tables[tablecnt].Rows[j][k].ToString().StartsWith("}"))
                                                 {
-                                                    ss.Append("<td align=left>" + oDS.Tables[tablecnt].Rows[j][k].ToString().Substring(oDS.Tables[tablecnt].Rows[j][k].ToString().IndexOf("}") + 1) + "</td>");
+                                                    ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString().Substring(oDS.Tables[tablecnt].Rows[j][k].ToString().IndexOf("}") + 1)) + "</td>");
                                                 }
                                                 else
-                                                    ss.Append("<td align=left>" + oDS.Tables[tablecnt].Rows[j][k].ToString().ToString() + "</td>");
+                                                    ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString().ToString()) + "</td>");
                                             }
 										}
 									}
@@ -441,14 +447,14 @@ namespace CallaTo
 											if (StrTotalName == "GRANDTOTAL" || StrTotalName == "AVAILABILITY")
 												Total = true;
 											else
-												ss.Append("<td >" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+												ss.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 										}
 									}
 									if (!isSrno & isColumnHeader)
 									{
 										if (oDS.Tables[tablecnt].Columns[k].ColumnName != "SL")
 										{
-											ss.Append("<td >" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+											ss.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 										}
 									}
 									if (!isSrno && !isColumnHeader)
@@ -459,7 +465,7 @@ namespace CallaTo
 											if (StrTotalName == "GRANDTOTAL" || StrTotalName == "AVAILABILITY")
 												Total = true;
 											else
-												ss.Append("<td >" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+												ss.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 										}
 									}
 								}
@@ -534,11 +540,11 @@ namespace CallaTo
 						int ColumnCount = oDS.Tables[tablecnt].Columns.Count;
 						if (isColumnHeader)
 						{
-							ss.Append("<tr><TD colspan=" + ColumnCount.ToString() + " style=" + excelMainHeader.ToString() + ">" + ReportTitle);
+							ss.Append("<tr><TD colspan=" + ColumnCount.ToString() + " style=" + excelMainHeader.ToString() + ">" + HttpUtility.HtmlEncode(ReportTitle));
 							ss.Append("</TD></tr>");
 							ss.Append("<tr><TD colspan=" + ColumnCount.ToString() + " style=" + excelMainHeader.ToString() + "> Generated on " + DateTime.Now.ToString());
 							ss.Append("</TD></tr>");
-							ss.Append("<tr><TD colspan=" + ColumnCount.ToString() + " style=" + excelMainHeader.ToString() + ">" + Control);
+							ss.Append("<tr><TD colspan=" + ColumnCount.ToString() + " style=" + excelMainHeader.ToString() + ">" + HttpUtility.HtmlEncode(Control));
 							ss.Append("</TD></tr>");
 							ss.Append("<tr><TD colspan=" + ColumnCount.ToString() + " style=" + excelTitle.ToString() + ">" + WC);
 							ss.Append("</TD></tr>");
@@ -581,16 +587,16 @@ namespace CallaTo
 											colName1 = strPass;
 										}
 
-										ss.Append("<td> " + colName1 + " </td>");
+										ss.Append("<td> " + HttpUtility.HtmlEncode(colName1) + " </td>");
 									}
 									else if (colName1.ToString().Contains("}"))
 									{
 										string first = colName1.Substring(colName1.IndexOf('}'), (colName1.Length - colName1.IndexOf('}')));
-										ss.Append("<td> " + first.ToString().Replace("}", "").Replace("{", "") + " </td>");
+										ss.Append("<td> " + HttpUtility.HtmlEncode(first.ToString().Replace("}", "").Replace("{", "")) + " </td>");
 									}
 									else
 									{
-										ss.Append("<td> " + colName1.ToString() + " </td>");
+										ss.Append("<td> " + HttpUtility.HtmlEncode(colName1.ToString()) + " </td>");
 									}
 
 								}
@@ -598,7 +604,7 @@ namespace CallaTo
 								if (!isSrno & isColumnHeader)
 								{
 									if (oDS.Tables[tablecnt].Columns[i].ColumnName != "SL")
-										ss.Append("<td> " + oDS.Tables[tablecnt].Columns[i].ColumnName.ToString() + " </td>");
+										ss.Append("<td> " + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Columns[i].ColumnName.ToString()) + " </td>");
 								}
 							}
 							ss.Append("</tr>");
@@ -632,20 +638,20 @@ namespace CallaTo
 										{
 											if (IsNumericValue)
 												if (oDS.Tables[tablecnt].Rows[j][k].ToString().Contains("."))
-													ss.Append("<td style=" + excelTotal.ToString() + ">" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+													ss.Append("<td style=" + excelTotal.ToString() + ">" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 												else
-													ss.Append("<td style=" + excelTotal.Replace("mso-number-format:0\\.00;", "").ToString() + ">" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+													ss.Append("<td style=" + excelTotal.Replace("mso-number-format:0\\.00;", "").ToString() + ">" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 											else
-												ss.Append("<td style=" + excelTotal.Replace("right", "left").ToString() + ">" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+												ss.Append("<td style=" + excelTotal.Replace("right", "left").ToString() + ">" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 										}
 										else
 										{
 											if (IsNumericValue)
 											{
 												if (oDS.Tables[tablecnt].Rows[j][k].ToString().Contains("."))
-													ss.Append("<td >" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+													ss.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 												else
-													ss.Append("<td >" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+													ss.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 											}
 											else
 											{
@@ -659,24 +665,24 @@ namespace CallaTo
 
                                                         if ( callDurationTime < DateTime.ParseExact("07:30:00", "HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture))
                                                         {
-                                                            ss.Append("<td align=left style='color: red !important;'>" + CallDurationValue + "</td>");
+                                                            ss.Append("<td align=left style='color: red !important;'>" + HttpUtility.HtmlEncode(CallDurationValue) + "</td>");
                                                         }
                                                         else
                                                         {
-                                                            ss.Append("<td align=left>" + CallDurationValue + "</td>");
+                                                            ss.Append("<td align=left>" + HttpUtility.HtmlEncode(CallDurationValue) + "</td>");
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        ss.Append("<td align=left>" + CallDurationValue + "</td>");
+                                                        ss.Append("<td align=left>" + HttpUtility.HtmlEncode(CallDurationValue) + "</td>");
                                                     }
                                                 }
                                                 else if (oDS.Tables[tablecnt].Rows[j][k].ToString().StartsWith("}"))
                                                 {
-                                                    ss.Append("<td align=left>" + oDS.Tables[tablecnt].Rows[j][k].ToString().Substring(oDS.Tables[tablecnt].Rows[j][k].ToString().IndexOf("}") + 1) + "</td>");
+                                                    ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString().Substring(oDS.Tables[tablecnt].Rows[j][k].ToString().IndexOf("}") + 1)) + "</td>");
                                                 }
                                                 else
-                                                    ss.Append("<td align=left>" + oDS.Tables[tablecnt].Rows[j][k].ToString().ToString() + "</td>");
+                                                    ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString().ToString()) + "</td>");
                                             }
 										}
 									}
@@ -689,14 +695,14 @@ namespace CallaTo
 											if (StrTotalName == "GRANDTOTAL" || StrTotalName == "AVAILABILITY")
 												Total = true;
 											else
-												ss.Append("<td >" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+												ss.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 										}
 									}
 									if (!isSrno & isColumnHeader)
 									{
 										if (oDS.Tables[tablecnt].Columns[k].ColumnName != "SL")
 										{
-											ss.Append("<td >" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+											ss.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 										}
 									}
 									if (!isSrno && !isColumnHeader)
@@ -707,7 +713,7 @@ namespace CallaTo
 											if (StrTotalName == "GRANDTOTAL" || StrTotalName == "AVAILABILITY")
 												Total = true;
 											else
-												ss.Append("<td >" + oDS.Tables[tablecnt].Rows[j][k].ToString() + "</td>");
+												ss.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
 										}
 									}
 								}

@@ -38,7 +38,7 @@ namespace CallaTo
                 HttpContext.Current.Session["ErrorPosition"] = "Export Master Excel Function, After StringBuilder Object";
                 sb.Append("<table>");
 
-                sb.Append("<table><tr align=center><TD align=center colspan=" + oDS.Tables[0].Columns.Count.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + ReportTitle + "</FONT>");
+                sb.Append("<table><tr align=center><TD align=center colspan=" + oDS.Tables[0].Columns.Count.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + HttpUtility.HtmlEncode(ReportTitle) + "</FONT>");
 
                 // Last table to first
                 for (int l = oDS.Tables.Count - 1; l > -1; l--)
@@ -48,7 +48,7 @@ namespace CallaTo
                     if (isColumnHeader)
                     {
                         sb.Append("</TD></tr>");
-                        sb.Append("<tr><TD align=center colspan=" + columnCount.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"#191E55\" size=\"2\">" + Control + "</FONT>");
+                        sb.Append("<tr><TD align=center colspan=" + columnCount.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"#191E55\" size=\"2\">" + HttpUtility.HtmlEncode(Control) + "</FONT>");
                         sb.Append("</TD></tr>");
 
                         sb.Append("<tr><TD align=center colspan=" + columnCount.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"#191E55\" size=\"2\">" + WC + "</FONT>");
@@ -74,20 +74,20 @@ namespace CallaTo
                                 {
                                     if (strNm.IndexOf("}") >= 0)
                                     {
-                                        sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + strNm.Substring(strNm.IndexOf("}") + 1) + " </td>");
+                                        sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(strNm.Substring(strNm.IndexOf("}") + 1)) + " </td>");
                                     }
                                     else
-                                        sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + strNm.Substring(strNm.IndexOf(":") + 1) + " </td>");
+                                        sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(strNm.Substring(strNm.IndexOf(":") + 1)) + " </td>");
                                 }
                                 else
-                                    sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + strNm.ToString() + " </td>");
+                                    sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(strNm.ToString()) + " </td>");
 
                             }
 
                             if (!isSrno & isColumnHeader)
                             {
                                 if (oDS.Tables[l].Columns[k].ColumnName != "SL")
-                                    sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + oDS.Tables[l].Columns[k].ColumnName.ToString() + " </td>");
+                                    sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(oDS.Tables[l].Columns[k].ColumnName.ToString()) + " </td>");
                             }
                         }
 
@@ -113,14 +113,14 @@ namespace CallaTo
                                 if (totalRow == "SUBTOTAL" || totalRow == "GRANDTOTAL")
                                 {
                                     if (IsNum)
-                                        sb.Append("<td align=right bgcolor='#78A1AB'><font color='white'><b>" + oDS.Tables[l].Rows[m][k].ToString() + "</b></font></td>");
+                                        sb.Append("<td align=right bgcolor='#78A1AB'><font color='white'><b>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</b></font></td>");
                                     else
-                                        sb.Append("<td align=left  bgcolor='#78A1AB'><font color='white'><b>" + oDS.Tables[l].Rows[m][k].ToString() + "</b></font></td>");
+                                        sb.Append("<td align=left  bgcolor='#78A1AB'><font color='white'><b>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</b></font></td>");
                                 }
                                 else
                                 {
                                     if (IsNum)
-                                        sb.Append("<td align=right>" + oDS.Tables[l].Rows[m][k].ToString() + "</td>");
+                                        sb.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
                                     else
                                     {
                                         #region AVAILABILITY
@@ -128,9 +128,9 @@ namespace CallaTo
                                         {
 
                                             if (oDS.Tables[l].Rows[m][k].ToString().ToString() == "PLACED")
-                                                sb.Append("<td align=left><Font color=green >" + oDS.Tables[l].Rows[m][k].ToString().ToString() + "</font></td>");
+                                                sb.Append("<td align=left><Font color=green >" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().ToString()) + "</font></td>");
                                             else
-                                                sb.Append("<td align=left>" + oDS.Tables[l].Rows[m][k].ToString().ToString() + "</td>");
+                                                sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().ToString()) + "</td>");
                                         }
                                         else
                                             sb.Append("<td align=left><Font color=red >ATTACK</font></td>");
@@ -148,7 +148,7 @@ namespace CallaTo
                                     if (oDSVal == "GRANDTOTAL" || oDSVal == "AVAILABILITY")
                                         flag = true;
                                     else
-                                        sb.Append("<td align=right>" + oDS.Tables[l].Rows[m][k].ToString() + "</td>");
+                                        sb.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
                                 }
                             }// is Srno
 
@@ -156,7 +156,7 @@ namespace CallaTo
                             {
                                 if (oDS.Tables[l].Columns[k].ColumnName != "SL")
                                 {
-                                    sb.Append("<td align=right>" + oDS.Tables[l].Rows[m][k].ToString() + "</td>");
+                                    sb.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
                                 }
                             }
 
@@ -168,7 +168,7 @@ namespace CallaTo
                                     if (oDSVal == "GRANDTOTAL" || oDSVal == "AVAILABILITY")
                                         flag = true;
                                     else
-                                        sb.Append("<td align=right>" + oDS.Tables[l].Rows[m][k].ToString() + "</td>");
+                                        sb.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
                                 }
                                 // If rest other than SrNo & Total Column
                             }
@@ -205,7 +205,7 @@ namespace CallaTo
                 HttpContext.Current.Session["ErrorPosition"] = "Export Master Excel Function, After StringBuilder Object";
                 sb.Append("<table>");
 
-                sb.Append("<table><tr align=center><TD align=center colspan=" + oDS.Tables[0].Columns.Count.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + ReportTitle + "</FONT>");
+                sb.Append("<table><tr align=center><TD align=center colspan=" + oDS.Tables[0].Columns.Count.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + HttpUtility.HtmlEncode(ReportTitle) + "</FONT>");
 
                 // Last table to first
                 for (int l = oDS.Tables.Count - 1; l > -1; l--)
@@ -215,7 +215,7 @@ namespace CallaTo
                     if (isColumnHeader)
                     {
                         sb.Append("</TD></tr>");
-                        sb.Append("<tr><TD align=center colspan=" + columnCount.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"#191E55\" size=\"2\">" + Control + "</FONT>");
+                        sb.Append("<tr><TD align=center colspan=" + columnCount.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"#191E55\" size=\"2\">" + HttpUtility.HtmlEncode(Control) + "</FONT>");
                         sb.Append("</TD></tr>");
 
                         sb.Append("<tr><TD align=center colspan=" + columnCount.ToString() + "> <FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"#191E55\" size=\"2\">" + WC + "</FONT>");
@@ -228,7 +228,7 @@ namespace CallaTo
                         sb.Append("<table border=\"1\" cellspacing=\"0\" cellpadding=\"3\" style=\"font-family: Verdana, Arial, Helvetica, sans-serif;\" >");
 
                         sb.Append("<tr style=\"color:#FFF;background-color:#03668D;font-weight:bold;text-align:left;font-size: 10px;\"></tr>");
-                        sb.Append("<tr><FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"#191E55\" size=\"2\"><TD align=center colspan=4 style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"></td><TD align=center colspan=3 style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\">BENCHMARK (" + Col1BrandName + ")</td><TD align=center style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\" colspan=" + colCountRnd.ToString() + ">" + col2SKU + "</td></font></tr>");
+                        sb.Append("<tr><FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"#191E55\" size=\"2\"><TD align=center colspan=4 style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"></td><TD align=center colspan=3 style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\">BENCHMARK (" + HttpUtility.HtmlEncode(Col1BrandName) + ")</td><TD align=center style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\" colspan=" + colCountRnd.ToString() + ">" + HttpUtility.HtmlEncode(col2SKU) + "</td></font></tr>");
                         sb.Append("<tr style=\"color:#FFF;background-color:#03668D;font-weight:bold;text-align:left;font-size: 10px;\">");
 
                         for (int k = 0; k <= oDS.Tables[l].Columns.Count - 1; k++)
@@ -246,20 +246,20 @@ namespace CallaTo
                                 {
                                     if (strNm.IndexOf("}") >= 0)
                                     {
-                                        sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + strNm.Substring(strNm.IndexOf("}") + 1) + " </td>");
+                                        sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(strNm.Substring(strNm.IndexOf("}") + 1)) + " </td>");
                                     }
                                     else
-                                        sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + strNm.Substring(strNm.IndexOf(":") + 1) + " </td>");
+                                        sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(strNm.Substring(strNm.IndexOf(":") + 1)) + " </td>");
                                 }
                                 else
-                                    sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + strNm.ToString() + " </td>");
+                                    sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(strNm.ToString()) + " </td>");
 
                             }
 
                             if (!isSrno & isColumnHeader)
                             {
                                 if (oDS.Tables[l].Columns[k].ColumnName != "SL")
-                                    sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + oDS.Tables[l].Columns[k].ColumnName.ToString() + " </td>");
+                                    sb.Append("<td width ='30px' style=\"font-family:Verdana, Arial, Helvetica, sans-serif;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(oDS.Tables[l].Columns[k].ColumnName.ToString()) + " </td>");
                             }
                         }
 
@@ -285,14 +285,14 @@ namespace CallaTo
                                 if (totalRow == "SUBTOTAL" || totalRow == "GRANDTOTAL" || totalRow.Contains("TOTAL"))
                                 {
                                     if (IsNum)
-                                        sb.Append("<td align=right bgcolor='#78A1AB'><font color='white'><b>" + oDS.Tables[l].Rows[m][k].ToString() + "</b></font></td>");
+                                        sb.Append("<td align=right bgcolor='#78A1AB'><font color='white'><b>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</b></font></td>");
                                     else
-                                        sb.Append("<td align=left  bgcolor='#78A1AB'><font color='white'><b>" + oDS.Tables[l].Rows[m][k].ToString() + "</b></font></td>");
+                                        sb.Append("<td align=left  bgcolor='#78A1AB'><font color='white'><b>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</b></font></td>");
                                 }
                                 else
                                 {
                                     if (IsNum)
-                                        sb.Append("<td align=right>" + oDS.Tables[l].Rows[m][k].ToString() + "</td>");
+                                        sb.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
                                     else
                                     {
                                         #region PRODUCTLAUNCHING
@@ -300,18 +300,18 @@ namespace CallaTo
                                         {
                                             if (oDS.Tables[l].Rows[m][k].ToString().IndexOf(":") == 14 || oDS.Tables[l].Rows[m][k].ToString().IndexOf(":") == 15)
                                             {
-                                                sb.Append("<td align=left>" + oDS.Tables[l].Rows[m][k].ToString().ToString() + "</td>");
+                                                sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().ToString()) + "</td>");
                                             }
 
                                             else
-                                                sb.Append("<td align=left>" + oDS.Tables[l].Rows[m][k].ToString().Substring(oDS.Tables[l].Rows[m][k].ToString().IndexOf(":") + 1) + "</td>");
+                                                sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().Substring(oDS.Tables[l].Rows[m][k].ToString().IndexOf(":") + 1)) + "</td>");
                                         }
                                         else if (oDS.Tables[l].Rows[m][k].ToString().IndexOf("}") >= 0)
                                         {
-                                            sb.Append("<td align=left>" + oDS.Tables[l].Rows[m][k].ToString().Substring(oDS.Tables[l].Rows[m][k].ToString().IndexOf("}") + 1) + "</td>");
+                                            sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().Substring(oDS.Tables[l].Rows[m][k].ToString().IndexOf("}") + 1)) + "</td>");
                                         }
                                         else
-                                            sb.Append("<td align=left>" + oDS.Tables[l].Rows[m][k].ToString().ToString() + "</td>");
+                                            sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().ToString()) + "</td>");
 
                                         #endregion
 
@@ -327,7 +327,7 @@ namespace CallaTo
                                     if (oDSVal == "GRANDTOTAL" || oDSVal == "AVAILABILITY")
                                         flag = true;
                                     else
-                                        sb.Append("<td align=right>" + oDS.Tables[l].Rows[m][k].ToString() + "</td>");
+                                        sb.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
                                 }
                             }// is Srno
 
@@ -335,7 +335,7 @@ namespace CallaTo
                             {
                                 if (oDS.Tables[l].Columns[k].ColumnName != "SL")
                                 {
-                                    sb.Append("<td align=right>" + oDS.Tables[l].Rows[m][k].ToString() + "</td>");
+                                    sb.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
                                 }
                             }
 
@@ -347,7 +347,7 @@ namespace CallaTo
                                     if (oDSVal == "GRANDTOTAL" || oDSVal == "AVAILABILITY")
                                         flag = true;
                                     else
-                                        sb.Append("<td align=right>" + oDS.Tables[l].Rows[m][k].ToString() + "</td>");
+                                        sb.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
                                 }
                                 // If rest other than SrNo & Total Column
                             }
