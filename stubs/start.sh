@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts, once, what SolbeRio and CallaTo need on this machine in place of the servers that can't be
 # had here: PostgreSQL (a cluster of its own, 127.0.0.1:55432), the database solberio loaded from
-# 001_CallaTo/Database, the SQL Server stand-in (stubs/SqlServer, 127.0.0.1:11433) and the mail server
+# CallaTo/Database, the SQL Server stand-in (stubs/SqlServer, 127.0.0.1:11433) and the mail server
 # stand-in (stubs/smtp, 127.0.0.1:10025, keeping each mail under <run>/smtp/).
 # Safe to call twice: what runs already is left as it is.
 #   bash stubs/start.sh                  start, and create the database solberio if it is missing
@@ -44,12 +44,12 @@ if ! listening $pgport; then
     -o "-h 127.0.0.1 -p $pgport -c unix_socket_directories= -c max_connections=300" start >/dev/null
 fi
 
-# load DATABASE BASE: (re)creates the database (the stand-in's T-SQL objects, then 001_CallaTo/Database),
+# load DATABASE BASE: (re)creates the database (the stand-in's T-SQL objects, then CallaTo/Database),
 # its settings naming folders under BASE
 load() {
   "${psql_[@]}" -d postgres -c "drop database if exists $1 with (force)" -c "create database $1"
   local files=(-f "$root/stubs/SqlServer/tsql.sql")
-  for f in "$root"/001_CallaTo/Database/*.sql; do files+=(-f "$f"); done
+  for f in "$root"/CallaTo/Database/*.sql; do files+=(-f "$f"); done
   "${psql_[@]}" -d "$1" -v base="$2" -v smtpport=$smtpport "${files[@]}"
 }
 if [ "${1:-}" = --fresh ]; then

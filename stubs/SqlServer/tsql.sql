@@ -1,5 +1,5 @@
 -- Part of the SQL Server stand-in (see Program.cs): what makes PostgreSQL answer the T-SQL that the programs
--- send, loaded by stubs/start.sh into each database before 001_CallaTo/Database (the schema dbo is SQL Server's).
+-- send, loaded by stubs/start.sh into each database before CallaTo/Database (the schema dbo is SQL Server's).
 create schema if not exists dbo;
 create schema if not exists sys;
 set search_path = dbo, public;

@@ -24,13 +24,13 @@ namespace CallaTo
                     case "1":
                         WriteToLog("Excel Favourite Report", "Html Case");
                         rptName = rptName + ".html";
-                        message = Export_Master_ExcelRENTENORTracking(title, title, title1, "", "", source, true, true);
+                        message = Export_Master_ExcelKFUTracking(title, title, title1, "", "", source, true, true);
                         break;
                     case "excel":
                     case "2":
                         WriteToLog("Excel Favourite Report", "Excel Case");
                         rptName = rptName + ".xls";
-                        message = Export_Master_ExcelRENTENORTracking(title, title, title1, "", "", source, true, true);
+                        message = Export_Master_ExcelKFUTracking(title, title, title1, "", "", source, true, true);
                         break;
                     case "ascii":
                     case "3":

@@ -593,12 +593,12 @@ namespace CallaTo
                     case "1":
                         WriteToLog("Excel Favourite Report", "Html Case");
                         rptName += ".html";
-                        str = Export_Master_ExcelRENTENORTrackingPara(title, title, title1, "", "", source, true, true);
+                        str = Export_Master_ExcelKFUTrackingPara(title, title, title1, "", "", source, true, true);
                         break;
                     case "2":
                         WriteToLog("Excel Favourite Report", "Excel Case");
                         rptName += ".xls";
-                        str = Export_Master_ExcelRENTENORTrackingPara(title, title, title1, "", "", source, true, true);
+                        str = Export_Master_ExcelKFUTrackingPara(title, title, title1, "", "", source, true, true);
                         break;
                     case "3":
                         WriteToLog("Excel Favourite Report", "Ascii Case");

@@ -284,7 +284,7 @@ namespace CallaTo
         }
         #region ExcelExport FOR RENTENOR
 
-        public string Export_Master_ExcelRENTENORTracking(string CName, string ReportTitle, string Control, string WC, string Criteria, DataSet oDS, bool isColumnHeader, bool isSrno)
+        public string Export_Master_ExcelKFUTracking(string CName, string ReportTitle, string Control, string WC, string Criteria, DataSet oDS, bool isColumnHeader, bool isSrno)
         {
 
 
@@ -453,7 +453,7 @@ namespace CallaTo
 
         #region ExcelExport FOR RENTENOR-Parameters
 
-        public string Export_Master_ExcelRENTENORTrackingPara(string CName, string ReportTitle, string Control, string WC, string Criteria, DataSet oDS, bool isColumnHeader, bool isSrno)
+        public string Export_Master_ExcelKFUTrackingPara(string CName, string ReportTitle, string Control, string WC, string Criteria, DataSet oDS, bool isColumnHeader, bool isSrno)
         {
 
 

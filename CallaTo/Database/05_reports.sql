@@ -304,7 +304,7 @@ $$;
 -- Launch tracking (control ids 515, 516): for each executive, the outlets that bought the brand (items)
 -- in the initial period, those of them that bought again in it, and those that bought again in each of the
 -- following months (at most 3). Each period gives three columns, named as the renderers read them
--- (Export_Master_ExcelRENTENORTracking and ...Para, which head each column with its text after the last '_'):
+-- (Export_Master_ExcelKFUTracking and ...Para, which head each column with its text after the last '_'):
 -- INI_<month>_<month>_Outlets, INI_<month>_<month>_Cases, INI_TOTAL; REP_Outlets, REP_Cases, REP_TOTAL;
 -- REPT<month>_<year>_Outlets, _Cases, _TOTAL: the outlets, their cases in the period and the outlets that they
 -- are counted from (the executive's universe, then the initial outlets). The where clause of the caller
