@@ -7,8 +7,8 @@ set -eu
 root=$(cd "$(dirname "$0")" && pwd)
 run=${SOLBERIO_RUN:-/tmp/solberio}
 bash "$root/stubs/start.sh"
-exe="$root/002_Properties/bin/Debug/net48/SolbeRio.exe"
-[ -f "$exe" ] || dotnet build "$root/002_Properties/SolbeRio.csproj" -nologo -v q >/dev/null
+exe="$root/SolbeRio/bin/Debug/net48/SolbeRio.exe"
+[ -f "$exe" ] || dotnet build "$root/SolbeRio/SolbeRio.csproj" -nologo -v q >/dev/null
 cd "$run/work"
 xvfb-run -a mono "$exe"
 echo "SolbeRio ended; its log: $(ls -t "$run"/import/*FavouriteReportLog_* 2>/dev/null | head -1)"

@@ -26,7 +26,7 @@ listening() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 
 mkdir -p "$run"/{reports,dashboard,import,mailer,favouritedata,work/treeImgs}
 # the favourite files of the mailer folder, with no favourites yet
-cp -n "$root"/002_Properties/Mailer/*.xml "$run/mailer/"
+cp -n "$root"/SolbeRio/Mailer/*.xml "$run/mailer/"
 
 # ODBC: the FreeTDS driver, registered under the name that the connection string gives
 if ! odbcinst -q -d -n FreeTDS >/dev/null 2>&1; then
