@@ -14,7 +14,7 @@ namespace SolbeRio
 {
     public class frmSelsalixFavoriteReport : System.Windows.Forms.Form
     {
-        FileAddToDB a = new FileAddToDB();
+        FileAddToDB favouriteLog = new FileAddToDB();
         TestMailImport tmi = new TestMailImport();
         ImportXmlData objImpXml = new ImportXmlData();
 
@@ -31,7 +31,7 @@ namespace SolbeRio
         string strSAPLMailerPath = "";
 
         DataTable dtFav;
-        DataTable dtFavUSers;
+        DataTable dtFavUsers;
         DataTable dtPostFav;
 
         string strCurrentSalesFavouriteDashboard = string.Empty;
@@ -48,7 +48,7 @@ namespace SolbeRio
         {
             try
             {
-                a.WriteToFavLogFile("SolbeRio started ", System.DateTime.Now.ToString());
+                favouriteLog.WriteToFavLogFile("SolbeRio started ", System.DateTime.Now.ToString());
 
                 ConString = System.Configuration.ConfigurationSettings.AppSettings["ConnectionString"].ToString();
                 conn = new OdbcConnection(ConString);
@@ -59,7 +59,7 @@ namespace SolbeRio
                 reader = cmd.ExecuteReader(); reader.Read();
                 CriteriaEngine = reader["NAME"].ToString();
                 reader.Close();
-                a.WriteToFavLogFile("After CriteriaEngine setting fetch  " + CriteriaEngine, System.DateTime.Now.ToString());
+                favouriteLog.WriteToFavLogFile("After CriteriaEngine setting fetch  " + CriteriaEngine, System.DateTime.Now.ToString());
                 isCriteriaEngine = bool.Parse(CriteriaEngine);
 
                 cmd = new OdbcCommand("select name from settings where id='CurrentSalesFavouriteDashboard'", conn);
@@ -67,7 +67,7 @@ namespace SolbeRio
                 if (reader != null && reader.HasRows)
                 {
                     strCurrentSalesFavouriteDashboard = reader["NAME"].ToString().Trim();
-                    a.WriteToFavLogFile("After CurrentSalesFavouriteDashboard setting fetch  " + strCurrentSalesFavouriteDashboard, System.DateTime.Now.ToString());
+                    favouriteLog.WriteToFavLogFile("After CurrentSalesFavouriteDashboard setting fetch  " + strCurrentSalesFavouriteDashboard, System.DateTime.Now.ToString());
 
                     if (strCurrentSalesFavouriteDashboard != null && strCurrentSalesFavouriteDashboard.Length > 0)
                     {
@@ -96,25 +96,25 @@ namespace SolbeRio
 
 
                
-                a.WriteToFavLogFile("After setting fetch  ", System.DateTime.Now.ToString());
-                a.WriteToFavLogFile("Before  dtFinalFav", System.DateTime.Now.ToString());
+                favouriteLog.WriteToFavLogFile("After setting fetch  ", System.DateTime.Now.ToString());
+                favouriteLog.WriteToFavLogFile("Before  dtFinalFav", System.DateTime.Now.ToString());
 
                 DataTable dtFinalFav = createPostFavouriteXML();
                
-                a.WriteToFavLogFile("after  dtFinalFav", System.DateTime.Now.ToString());
+                favouriteLog.WriteToFavLogFile("after  dtFinalFav", System.DateTime.Now.ToString());
                   
-                a.WriteToFavLogFile("after  dtFinalFav:" + dtFinalFav.Rows.Count.ToString(), System.DateTime.Now.ToString());
+                favouriteLog.WriteToFavLogFile("after  dtFinalFav:" + dtFinalFav.Rows.Count.ToString(), System.DateTime.Now.ToString());
 
                 tmi.processDataUsingPostTableXML("Excel", "", "", "", "", "", dtFinalFav);
                
 
-               a.WriteToFavLogFile("Completed processDataUsingPostTableXML ", System.DateTime.Now.ToString());
+               favouriteLog.WriteToFavLogFile("Completed processDataUsingPostTableXML ", System.DateTime.Now.ToString());
 
                 if (isCurrentSalesFavouriteDashboard)
                 {
                     // Current Sales Favourite Dashboard table insert
-                    tmi.InsertDashBoard(dtFav, dtFavUSers);
-                    a.WriteToFavLogFile("Completed InsertDashBoard ", System.DateTime.Now.ToString());
+                    tmi.InsertDashBoard(dtFav, dtFavUsers);
+                    favouriteLog.WriteToFavLogFile("Completed InsertDashBoard ", System.DateTime.Now.ToString());
                 }
 
 
@@ -125,19 +125,19 @@ namespace SolbeRio
                    
                 }
               
-                a.WriteToFavLogFile("Completed GenerateCharts ", System.DateTime.Now.ToString());
+                favouriteLog.WriteToFavLogFile("Completed GenerateCharts ", System.DateTime.Now.ToString());
                 
-                a.WriteToFavLogFile("--- Exit Application ---", System.DateTime.Now.ToString());
-                a.WriteToFavLogFile("  ", "  ");
+                favouriteLog.WriteToFavLogFile("--- Exit Application ---", System.DateTime.Now.ToString());
+                favouriteLog.WriteToFavLogFile("  ", "  ");
                               
-                a.WriteToFavLogFile("SolbeRio ended ", System.DateTime.Now.ToString());
+                favouriteLog.WriteToFavLogFile("SolbeRio ended ", System.DateTime.Now.ToString());
 
                 Application.Exit();
                
             }
             catch (Exception ex)
             {
-                a.WriteToFavLogFile("frmSelsalixFavoriteReport_Load", ex.Message.ToString() + " " + (ex.InnerException != null ? ex.InnerException.ToString() : ""));
+                favouriteLog.WriteToFavLogFile("frmSelsalixFavoriteReport_Load", ex.Message + " " + (ex.InnerException != null ? ex.InnerException.ToString() : ""));
                 Application.Exit();
             }
 
@@ -182,47 +182,15 @@ namespace SolbeRio
                 strSAPLMailerPath = cmd.ExecuteScalar().ToString();
 
                 //Write Favourite XML.
-                 dtFav = new DataTable();
-               
-                dtFav.Columns.Add("Id");
-                dtFav.Columns.Add("ControlId");
-                dtFav.Columns.Add("UserId");
-                dtFav.Columns.Add("ReportTitle");
-                dtFav.Columns.Add("Criteria");
-                dtFav.Columns.Add("Format");
-                dtFav.Columns.Add("Action");
-                dtFav.Columns.Add("Frequency");
-                dtFav.Columns.Add("ExecutedOn");
-                dtFav.Columns.Add("Executeperuser");
-                // Current Sales Favourite Dashboard columns
-                dtFav.Columns.Add("IsCompanyDashboard");
-                dtFav.Columns.Add("SendMailAs");
-                dtFav.Columns.Add("DayFrequency");
-                dtFav.Columns.Add("SendAt");
-                dtFav.Columns.Add("TimeFrequency");
-                dtFav.Columns.Add("StartEndTime");
-                dtFav.Columns.Add("CriteriaControlValue");
-                List<ImportXmlData.FavouriteReport> objListMaster = new List<ImportXmlData.FavouriteReport>();
-                objListMaster = objImpXml.ReadToFavouriteReportXml();
+                List<ImportXmlData.FavouriteReport> objListMaster = objImpXml.ReadToFavouriteReportXml();
 
                 dtFav = this.ToDataTable(objListMaster);
 
                 //WriteFavouriteUsersXML.
 
-                 dtFavUSers = new DataTable();
-               
-                dtFavUSers.Columns.Add("FavouriteId");
-                dtFavUSers.Columns.Add("UserId");
-                dtFavUSers.Columns.Add("IsDashboard");
-                dtFavUSers.Columns.Add("GraphType");
-                dtFavUSers.Columns.Add("IsPreProcessed");
-                // Current Sales Favourite Dashboard column
-                dtFavUSers.Columns.Add("DisplayOrder");
-                
-                List<ImportXmlData.FavouriteReportUsers> objListMasterFU = new List<ImportXmlData.FavouriteReportUsers>();
-                objListMasterFU = objImpXml.ReadToFavouriteReportUsersXml();
+                List<ImportXmlData.FavouriteReportUsers> objListMasterFU = objImpXml.ReadToFavouriteReportUsersXml();
 
-                dtFavUSers = this.ToDataTable(objListMasterFU);
+                dtFavUsers = this.ToDataTable(objListMasterFU);
 
                 dtPostFav = new DataTable("POSTFAVOURITEREPORTS");
                
@@ -245,8 +213,7 @@ namespace SolbeRio
                 SqlConnection sqlConn;
                 SqlCommand cmdSL;
                 DataSet ds = new DataSet();
-                string ConStringSQL = "";
-                ConStringSQL = System.Configuration.ConfigurationSettings.AppSettings["SQLConnectionString"].ToString();
+                string ConStringSQL = System.Configuration.ConfigurationSettings.AppSettings["SQLConnectionString"].ToString();
                 try
                 {
 
@@ -255,16 +222,16 @@ namespace SolbeRio
                     cmdSL.CommandTimeout = 0;
                     cmdSL.CommandText = "dbo.prPostFavouriteReport";
                     cmdSL.CommandType = CommandType.StoredProcedure;
-                    a.WriteToFavLogFile("executeSalesStoredProcedure", "Before Setting Store Procedure Parameter");
+                    favouriteLog.WriteToFavLogFile("executeSalesStoredProcedure", "Before Setting Store Procedure Parameter");
                     cmdSL.Parameters.Add(new SqlParameter("@Fav", SqlDbType.Structured, 2000, ParameterDirection.Input.ToString()));
                     cmdSL.Parameters["@Fav"].Value = dtFav;
                    
                     cmdSL.Parameters.Add(new SqlParameter("@FavUsers", SqlDbType.Structured, 2000, ParameterDirection.Input.ToString()));
-                    cmdSL.Parameters["@FavUsers"].Value = dtFavUSers;
+                    cmdSL.Parameters["@FavUsers"].Value = dtFavUsers;
                    
                     sqlConn.Open();
                     cmdSL.CommandTimeout = 0;
-                    a.WriteToFavLogFile("executeSalesStoredProcedure", "After Executing Store Procedure For User ");
+                    favouriteLog.WriteToFavLogFile("executeSalesStoredProcedure", "After Executing Store Procedure For User ");
 
                     SqlDataAdapter sda = new SqlDataAdapter();
                     sda.SelectCommand = cmdSL;
@@ -279,7 +246,7 @@ namespace SolbeRio
                 }
                 catch (Exception ex)
                 {
-                    a.WriteToFavLogFile("Error While Creating Favourite Xml  ", ex.Message + ex.StackTrace);
+                    favouriteLog.WriteToFavLogFile("Error While Creating Favourite Xml  ", ex.Message + ex.StackTrace);
                 }
 
                 finally
@@ -293,7 +260,7 @@ namespace SolbeRio
          
             catch (Exception ex)
             {
-                a.WriteToFavLogFile("createPostFavouriteXML", ex.Message.ToString() + " " + (ex.InnerException != null ? ex.InnerException.ToString() : ""));
+                favouriteLog.WriteToFavLogFile("createPostFavouriteXML", ex.Message + " " + (ex.InnerException != null ? ex.InnerException.ToString() : ""));
             }
 
             return dtPostFav;
@@ -306,9 +273,8 @@ namespace SolbeRio
             string strQuery = "";
             string ConnectionString = "";
             OdbcDataReader rec, recsm, recinst;
-            string AreaID = ""; string LevelID = ""; string InstId = "''"; string or = "";
+            string AreaID = ""; string LevelID = ""; string InstId = "''"; string othersMumbai = "";
             string asmid = "";
-            int j = 0;
             string[] nParentId = new string[2];
 
             try
@@ -325,7 +291,7 @@ namespace SolbeRio
                 cmdarea = new OdbcCommand("select name from settings where id = 'AREAIDFORXML'", conn1); if (cmdarea.ExecuteScalar() != null) areaid = cmdarea.ExecuteScalar().ToString();
                 cmdarea = new OdbcCommand("select Name from settings where id = 'ASMRETAIL'", conn1); if (cmdarea.ExecuteScalar() != null) nParentId[0] = cmdarea.ExecuteScalar().ToString();
                 cmdarea = new OdbcCommand("select Name from settings where id = 'NIM'", conn1); if (cmdarea.ExecuteScalar() != null) asmid = cmdarea.ExecuteScalar().ToString();
-                cmdarea = new OdbcCommand("select Name from settings where id = 'OTHERSMUMBAI'", conn1); if (cmdarea.ExecuteScalar() != null) or = cmdarea.ExecuteScalar().ToString();
+                cmdarea = new OdbcCommand("select Name from settings where id = 'OTHERSMUMBAI'", conn1); if (cmdarea.ExecuteScalar() != null) othersMumbai = cmdarea.ExecuteScalar().ToString();
                 cmdarea = new OdbcCommand("select Name from settings where id = 'ASMINSTITUTION'", conn1); if (cmdarea.ExecuteScalar() != null) nParentId[1] = cmdarea.ExecuteScalar().ToString();
                 cmdarea = new OdbcCommand("select Name from settings where id = 'INSTITUTIONID'", conn1); if (cmdarea.ExecuteScalar() != null) InstId = cmdarea.ExecuteScalar().ToString();
                 while (recinst.Read())
@@ -388,7 +354,7 @@ namespace SolbeRio
                         xmlWriterArea.WriteAttributeString("parentid", areaid);
                         xmlWriterArea.WriteWhitespace("\n");
                         // For Retail existing Subgroup write
-                        strQuery = "select * from subgroupmaster where id not in ('" + SqlQuote(or) + "') and id in (select distinct zoneid from VW_CUSTOMERAREATREE where areaid in (select subgroupid from customerdetails where groupid='AREA' and customerid in (select CustomerId from customerdivisionsalesman where userid in (select usercode from fnGetUserChildren('" + SqlQuote(nParentId[0]) + "')))) and areaid in (select areacode from fnGetAreaChildren('" + SqlQuote(AreaID) + "')))";
+                        strQuery = "select * from subgroupmaster where id not in ('" + SqlQuote(othersMumbai) + "') and id in (select distinct zoneid from VW_CUSTOMERAREATREE where areaid in (select subgroupid from customerdetails where groupid='AREA' and customerid in (select CustomerId from customerdivisionsalesman where userid in (select usercode from fnGetUserChildren('" + SqlQuote(nParentId[0]) + "')))) and areaid in (select areacode from fnGetAreaChildren('" + SqlQuote(AreaID) + "')))";
 
                         rec = SearchRecord(ConnectionString, strQuery);
 
@@ -501,7 +467,7 @@ namespace SolbeRio
             }
             catch (Exception ex)
             {
-                a.WriteToFavLogFile("Error While Creating Customer Class Xml  ", ex.Message + ex.StackTrace);
+                favouriteLog.WriteToFavLogFile("Error While Creating Customer Class Xml  ", ex.Message + ex.StackTrace);
             }
 
             finally
@@ -557,7 +523,6 @@ namespace SolbeRio
             strQuery = "select Id from usermaster where type in ('2','1') order by id";
             OdbcDataReader recC, recL;
             OdbcDataReader recr = SearchRecord(ConString, strQuery);
-            int j = 0;
             string[] nParentId = new string[4];
             ConnectionString = System.Configuration.ConfigurationSettings.AppSettings["ConnectionString"];
             try
@@ -649,7 +614,7 @@ namespace SolbeRio
                        
                         }
                     
-                        if (CustomerName[i].ToString() == "Off Premise")
+                        if (CustomerName[i] == "Off Premise")
                         {
 
                             recC = null;
@@ -666,7 +631,6 @@ namespace SolbeRio
                                 string CustClassName = recC["Name"].ToString();
                                 string CustClassId = recC["Id"].ToString();
 
-                                string CustClassA = recC["alias"].ToString();
                                 xmlWriterCustClass.WriteStartElement("CustClass");
 
                                 xmlWriterCustClass.WriteAttributeString("parentid", CustClassName);
@@ -687,7 +651,7 @@ namespace SolbeRio
 
 
                         }
-                        if (CustomerName[i].ToString() == "On Premise")
+                        if (CustomerName[i] == "On Premise")
                         {
 
                             recC = null;
@@ -706,7 +670,6 @@ namespace SolbeRio
                                 string CustClassName = recC["Name"].ToString();
                                 string CustClassId = recC["Id"].ToString();
 
-                                string CustClassA = recC["alias"].ToString();
                                 xmlWriterCustClass.WriteStartElement("CustClass");
 
                                 xmlWriterCustClass.WriteAttributeString("parentid", CustClassName);
@@ -747,7 +710,6 @@ namespace SolbeRio
                             {
                                 string CustClassName = recC["Name"].ToString();
                                 string CustClassId = recC["Id"].ToString();
-                                string CustClassA = recC["alias"].ToString();
                                 xmlWriterCustClass.WriteStartElement("CustClass");
 
                                 xmlWriterCustClass.WriteAttributeString("parentid", CustClassName);
@@ -778,7 +740,7 @@ namespace SolbeRio
             }
             catch (Exception ex)
             {
-                a.WriteToFavLogFile("Error While Creating Area Xml ", ex.Message + ex.StackTrace);
+                favouriteLog.WriteToFavLogFile("Error While Creating Area Xml ", ex.Message + ex.StackTrace);
             }
 
             finally

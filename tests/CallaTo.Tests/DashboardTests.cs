@@ -59,7 +59,7 @@ namespace CallaTo.Tests
             form.createPostFavouriteXML();
             Func<string, DataTable> table = name => (DataTable)typeof(frmSelsalixFavoriteReport).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 
-            new TestMailImport().InsertDashBoard(table("dtFav"), table("dtFavUSers"));
+            new TestMailImport().InsertDashBoard(table("dtFav"), table("dtFavUsers"));
 
             Assert.Contains("Toggle1(", File.ReadAllText(Path.Combine(reports, "ADMIN_000000000000201_DASHBOARDHTML.html")));
             Assert.Contains("MTD YTD GROWTH", File.ReadAllText(Path.Combine(reports, "ADMIN_000000000000202_DASHBOARDHTML.html")));

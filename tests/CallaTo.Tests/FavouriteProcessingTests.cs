@@ -168,7 +168,7 @@ namespace CallaTo.Tests
             form.createPostFavouriteXML();
             Func<string, DataTable> table = name => (DataTable)typeof(frmSelsalixFavoriteReport).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 
-            new TestMailImport().PreProcessReport(table("dtFav"), table("dtFavUSers"));
+            new TestMailImport().PreProcessReport(table("dtFav"), table("dtFavUsers"));
 
             Assert.Contains("Andheri Traders", File.ReadAllText(Path.Combine(reports, "000000000000061_ASM01_PREPROCESSED.html")));
             Assert.Empty(Directory.GetFiles(reports, "000000000000062*"));
