@@ -124,8 +124,8 @@ namespace CallaTo
             }
             catch (Exception e)
             {
-                WriteToLogFile("readINI", e.Message.ToString());
-                WriteToLogFile("readINI", e.StackTrace.ToString());
+                WriteToLogFile("readINI", e.Message);
+                WriteToLogFile("readINI", e.StackTrace);
             }
             finally
             {
@@ -290,7 +290,7 @@ namespace CallaTo
                     foreach (FileInfo fi1 in currdi.GetFileSystemInfos(Selection))
                     {
 
-                        filepath = myPath + "\\Recieve\\" + fi1.Name.ToString();
+                        filepath = myPath + "\\Recieve\\" + fi1.Name;
                         if (!File.Exists(filepath))
                         {
                             Console.WriteLine("{0} does not exist.", filepath);
@@ -300,7 +300,7 @@ namespace CallaTo
                         StreamReader sr = File.OpenText(filepath);
                         while ((str = sr.ReadLine()) != null)
                         {
-                            string distributorid = fi1.Name.ToString().Substring(2, 2);
+                            string distributorid = fi1.Name.Substring(2, 2);
                             distributorid = distributorid.PadLeft(15, '0');
                             string id = str.Substring(0, 9).Trim();
                             string voucherdate = getValidDate(str.Substring(10, 10).Trim());
@@ -322,11 +322,11 @@ namespace CallaTo
                             catch (OdbcException odbcEx)
                             {
                                 Console.WriteLine(odbcEx.StackTrace);
-                                WriteToLogFile("IMPORTINFILE", "EXCEPTION " + odbcEx.Message.ToString() + " " + odbcEx.StackTrace.ToString());
+                                WriteToLogFile("IMPORTINFILE", "EXCEPTION " + odbcEx.Message + " " + odbcEx.StackTrace);
                             }
                             catch (Exception e)
                             {
-                                WriteToLogFile("IMPORTINFILE", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
+                                WriteToLogFile("IMPORTINFILE", "EXCEPTION " + e.Message + " " + e.StackTrace);
                                 Console.WriteLine(s);
                                 Console.WriteLine("An error occurred: '{0}'", e.StackTrace);
                             }
@@ -339,7 +339,7 @@ namespace CallaTo
             catch (Exception e)
             {
                 Console.WriteLine("The process failed: {0}", e.ToString());
-                WriteToLogFile("IMPORTINFILE", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
+                WriteToLogFile("IMPORTINFILE", "EXCEPTION " + e.Message + " " + e.StackTrace);
             }
             WriteToLogFile("", "END OF IN IMPORT");
         }
@@ -367,7 +367,7 @@ namespace CallaTo
                     {
 
                         string filepath;
-                        filepath = myPath + "\\Recieve\\" + fi1.Name.ToString();
+                        filepath = myPath + "\\Recieve\\" + fi1.Name;
                         if (!File.Exists(filepath))
                         {
                             Console.WriteLine("{0} does not exist.", filepath);
@@ -377,7 +377,7 @@ namespace CallaTo
                         StreamReader sr = File.OpenText(filepath);
                         while ((str = sr.ReadLine()) != null)
                         {
-                            string distributorid = fi1.Name.ToString().Substring(2, 2).PadLeft(15, '0');
+                            string distributorid = fi1.Name.Substring(2, 2).PadLeft(15, '0');
                             string id = str.Substring(0, 9).Trim();
                             string voucherdate = getValidDate(str.Substring(10, 10).Trim());
                             string suppliercode = str.Substring(20, 10).Trim();
@@ -402,7 +402,7 @@ namespace CallaTo
                                 Console.WriteLine(purchase);
                                 Console.WriteLine("An error occurred: '{0}'", e.StackTrace);
 
-                                WriteToLogFile("IMPORTDNFILE", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
+                                WriteToLogFile("IMPORTDNFILE", "EXCEPTION " + e.Message + " " + e.StackTrace);
                             }
                         }
                         Console.WriteLine("The end of the stream has been reached.");
@@ -413,7 +413,7 @@ namespace CallaTo
             catch (Exception e)
             {
                 Console.WriteLine("The process failed: {0}", e.ToString());
-                WriteToLogFile("IMPORTDNFILE", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
+                WriteToLogFile("IMPORTDNFILE", "EXCEPTION " + e.Message + " " + e.StackTrace);
             }
         }
 
@@ -442,7 +442,7 @@ namespace CallaTo
                     {
 
                         string filepath;
-                        filepath = myPath + "\\Recieve\\" + fi1.Name.ToString();
+                        filepath = myPath + "\\Recieve\\" + fi1.Name;
                         fileBeingImported = filepath;
                         if (!File.Exists(filepath))
                         {
@@ -455,7 +455,7 @@ namespace CallaTo
                         int count = 0;
                         while ((strFileContent = objStreamReader.ReadLine()) != null)
                         {
-                            string DistributorId = fi1.Name.ToString().Substring(2, 2);
+                            string DistributorId = fi1.Name.Substring(2, 2);
                             DistributorId = DistributorId.PadLeft(15, '0');
                             string CustomerCode = strFileContent.Substring(0, 9).Trim();
                             string CustomerName = strFileContent.Substring(10, 50).Trim();
@@ -499,13 +499,13 @@ namespace CallaTo
                             catch (OdbcException odbcEx)
                             {
                                 Console.WriteLine(odbcEx.StackTrace);
-                                WriteToLogFile("IMPORTADFILE", "EXCEPTION " + odbcEx.Message.ToString() + " " + odbcEx.StackTrace.ToString());
+                                WriteToLogFile("IMPORTADFILE", "EXCEPTION " + odbcEx.Message + " " + odbcEx.StackTrace);
                             }
                             catch (Exception e)
                             {
                                 Console.WriteLine(addSQL);
                                 Console.WriteLine("An error occurred: '{0}'", e.StackTrace);
-                                WriteToLogFile("IMPORTADFILE", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
+                                WriteToLogFile("IMPORTADFILE", "EXCEPTION " + e.Message + " " + e.StackTrace);
                             }
 
                         }
@@ -519,7 +519,7 @@ namespace CallaTo
             catch (Exception e)
             {
                 Console.WriteLine("The process failed: {0}", e.ToString());
-                WriteToLogFile("IMPORTADFILE", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
+                WriteToLogFile("IMPORTADFILE", "EXCEPTION " + e.Message + " " + e.StackTrace);
             }
             finally
             {
@@ -551,7 +551,7 @@ namespace CallaTo
                     foreach (FileInfo fi1 in currdi.GetFileSystemInfos(Selection))
                     {
                         string filepath;
-                        filepath = myPath + "\\Recieve\\" + fi1.Name.ToString();
+                        filepath = myPath + "\\Recieve\\" + fi1.Name;
                         fileBeingImported = filepath;
                         if (!File.Exists(filepath))
                         {
@@ -567,7 +567,7 @@ namespace CallaTo
                         {
                             try
                             {
-                                string DistributorId = fi1.Name.ToString().Substring(2, 2);
+                                string DistributorId = fi1.Name.Substring(2, 2);
                                 DistributorId = DistributorId.PadLeft(15, '0');
                                 string ItemCode = strFileContent.Substring(0, 9).Trim();
                                 string ItemName = strFileContent.Substring(10, 35).Trim();
@@ -606,13 +606,13 @@ namespace CallaTo
                                 catch (OdbcException odbcEx)
                                 {
                                     Console.WriteLine(odbcEx.StackTrace);
-                                    WriteToLogFile("IMPORTPRFILE", "EXCEPTION " + odbcEx.Message.ToString() + " " + odbcEx.StackTrace.ToString());
+                                    WriteToLogFile("IMPORTPRFILE", "EXCEPTION " + odbcEx.Message + " " + odbcEx.StackTrace);
                                 }
                                 catch (Exception e)
                                 {
                                     Console.WriteLine(addSQL);
                                     Console.WriteLine("An error occurred: '{0}'", e.StackTrace);
-                                    WriteToLogFile("IMPORTPRFILE", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
+                                    WriteToLogFile("IMPORTPRFILE", "EXCEPTION " + e.Message + " " + e.StackTrace);
                                 }
                                 connection.Close();
                                 WriteToLogFile("","PR Count" + count.ToString());
@@ -631,7 +631,7 @@ namespace CallaTo
             catch (Exception e)
             {
                 Console.WriteLine("The process failed: {0}", e.ToString());
-                WriteToLogFile("IMPORTPRFILE", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
+                WriteToLogFile("IMPORTPRFILE", "EXCEPTION " + e.Message + " " + e.StackTrace);
             }
         }
 
@@ -677,7 +677,7 @@ namespace CallaTo
                 {
 
                     string filepath = "";
-                    filepath = myPath + "\\Recieve\\" + fi1.Name.ToString();
+                    filepath = myPath + "\\Recieve\\" + fi1.Name;
                     fileBeingImported = filepath;
                     if (!File.Exists(filepath))
                     {
@@ -695,7 +695,7 @@ namespace CallaTo
                         {
                             try
                             {
-                                string distributorid = fi1.Name.ToString().Substring(2, 2);
+                                string distributorid = fi1.Name.Substring(2, 2);
                                 distributorid = distributorid.PadLeft(15, '0');
                                 id = strFileContent.Substring(0, 9).Trim();
                                 string voucherdate = getValidDate(strFileContent.Substring(10, 10).Trim());
@@ -735,19 +735,19 @@ namespace CallaTo
                     }
                     catch (ArgumentOutOfRangeException ex)
                     {
-                        WriteToLogFile("FILLDATASETIN", "EXCEPTION " + ex.Message.ToString() + " " + ex.StackTrace.ToString());
+                        WriteToLogFile("FILLDATASETIN", "EXCEPTION " + ex.Message + " " + ex.StackTrace);
                         objStreamReader.Close();
                     }
                     catch (IndexOutOfRangeException ex)
                     {
-                        WriteToLogFile("FILLDATASETIN", "EXCEPTION " + ex.Message.ToString() + " " + ex.StackTrace.ToString());
+                        WriteToLogFile("FILLDATASETIN", "EXCEPTION " + ex.Message + " " + ex.StackTrace);
                         objStreamReader.Close();
                         return;
                     }
                     catch (Exception e)
                     {
                         Console.WriteLine("An error occurred: '{0}'", e.StackTrace);
-                        WriteToLogFile("FILLDATASETIN", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
+                        WriteToLogFile("FILLDATASETIN", "EXCEPTION " + e.Message + " " + e.StackTrace);
                         objStreamReader.Close();
                         return;
                     }
@@ -772,7 +772,7 @@ namespace CallaTo
                     Command2.Connection = myConnection2;
                     SQL = "Delete From UNLINKEDSALES where VoucherDate>=? and VoucherDate<=? and DistributorId=?";
                     Command2.CommandText = SQL;
-                    AddParameters(Command2, fromVoucherDate, toVoucherDate, fi1.Name.ToString().Substring(2, 2).PadLeft(15, '0'));
+                    AddParameters(Command2, fromVoucherDate, toVoucherDate, fi1.Name.Substring(2, 2).PadLeft(15, '0'));
                     Command2.CommandTimeout = 0;
                     Command2.ExecuteNonQuery();
                     #endregion Delete from UNLINKEDSALES
@@ -796,7 +796,7 @@ namespace CallaTo
                         string CustomerCode = drSales[i][3].ToString();
                         string ItemCode = drSales[i][4].ToString();
 
-                        string LinkedStatus = fnCheckAvailability(connectionstring, "CUSTOMERLINK", fi1.Name.ToString().Substring(2, 2).PadLeft(15, '0'), CustomerCode, ItemCode);
+                        string LinkedStatus = fnCheckAvailability(connectionstring, "CUSTOMERLINK", fi1.Name.Substring(2, 2).PadLeft(15, '0'), CustomerCode, ItemCode);
                         string CustomerId;
                         string ItemId;
                         string Linked = "";
@@ -878,7 +878,7 @@ namespace CallaTo
                 {
 
                     string filepath;
-                    filepath = myPath + "\\Recieve\\" + fi1.Name.ToString();
+                    filepath = myPath + "\\Recieve\\" + fi1.Name;
                     fileBeingImported = filepath;
                     if (!File.Exists(filepath))
                     {
@@ -896,7 +896,7 @@ namespace CallaTo
                         {
                             try
                             {
-                                string distributorid = fi1.Name.ToString().Substring(2, 2);
+                                string distributorid = fi1.Name.Substring(2, 2);
                                 distributorid = distributorid.PadLeft(15, '0');
 
                                 string id = strFileContent.Substring(0, 9).Trim();
@@ -943,7 +943,7 @@ namespace CallaTo
                     catch (Exception e)
                     {
                         Console.WriteLine("An error occurred: '{0}'", e.StackTrace);
-                        WriteToLogFile("FILLDATASETDN", "EXCEPTION " + e.Message.ToString() + " " + e.StackTrace.ToString());
+                        WriteToLogFile("FILLDATASETDN", "EXCEPTION " + e.Message + " " + e.StackTrace);
                     }
 
                     #region Deleting Entries from the PURCHASES Table
@@ -961,7 +961,7 @@ namespace CallaTo
                     myConnection2.Open();
                     SQL = "Delete From UNLINKEDPURCHASES where VoucherDate>=? and VoucherDate<=? and DistributorId=?";
                     OdbcCommand Command2 = new OdbcCommand(SQL, myConnection2);
-                    AddParameters(Command2, fromVoucherDate, toVoucherDate, fi1.Name.ToString().Substring(2, 2).PadLeft(15, '0'));
+                    AddParameters(Command2, fromVoucherDate, toVoucherDate, fi1.Name.Substring(2, 2).PadLeft(15, '0'));
                     Command2.CommandTimeout = 0;
                     Command2.ExecuteNonQuery();
                     #endregion Delete from UNLINKEDPURCHASES
@@ -969,7 +969,7 @@ namespace CallaTo
                     #region Delete from PURCHASES
                     SQL = "Delete From PURCHASES where VoucherDate>=? and VoucherDate<=? and DistributorId=?";
                     Command2 = new OdbcCommand(SQL, myConnection2);
-                    AddParameters(Command2, fromVoucherDate, toVoucherDate, fi1.Name.ToString().Substring(2, 2).PadLeft(15, '0'));
+                    AddParameters(Command2, fromVoucherDate, toVoucherDate, fi1.Name.Substring(2, 2).PadLeft(15, '0'));
                     Command2.CommandTimeout = 0;
                     Command2.ExecuteNonQuery();
                     myConnection2.Close();
@@ -984,7 +984,7 @@ namespace CallaTo
                         string SupplierCode = drPurchase[i][3].ToString();
                         string ItemCode = drPurchase[i][4].ToString();
 
-                        string LinkedStatus = fnCheckAvailability(connectionstring, "SUPPLIERLINK", fi1.Name.ToString().Substring(2, 2).PadLeft(15, '0'), SupplierCode, ItemCode);
+                        string LinkedStatus = fnCheckAvailability(connectionstring, "SUPPLIERLINK", fi1.Name.Substring(2, 2).PadLeft(15, '0'), SupplierCode, ItemCode);
                         string CustomerId;
                         string ItemId;
                         string Linked = "";
@@ -1048,13 +1048,13 @@ namespace CallaTo
             }
             catch (OdbcException odbcEx)
             {
-                Console.WriteLine(odbcEx.Message.ToString());
+                Console.WriteLine(odbcEx.Message);
                 while (odbcEx.InnerException != null)
                 {
                     WriteToLogFile("EXECUTESQLSTATEMENT", "INNER EXCEPTION " + odbcEx.InnerException.ToString() + odbcEx.TargetSite.ToString());
                     odbcEx = (OdbcException)odbcEx.InnerException;
                 }
-                WriteToLogFile("EXECUTESQLSTATEMENT", "EXCEPTION " + odbcEx.Message.ToString() + " " + odbcEx.StackTrace.ToString());
+                WriteToLogFile("EXECUTESQLSTATEMENT", "EXCEPTION " + odbcEx.Message + " " + odbcEx.StackTrace);
                 connection.Close();
             }
 
@@ -1168,7 +1168,7 @@ namespace CallaTo
             catch (FormatException e)
             {
                 //--- ...exception returns false.
-                System.Console.Write(e.Message.ToString());
+                System.Console.Write(e.Message);
                 return (false);
             }
         }
