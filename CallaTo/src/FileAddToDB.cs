@@ -182,9 +182,8 @@ namespace CallaTo
                 streamWriter = new StreamWriter(writer);
                 streamWriter.WriteLine(DateTime.Now.ToString() + " : " + FunctionName + " ### " + message);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string s = e.Message;
             }
             finally
             {
@@ -216,9 +215,8 @@ namespace CallaTo
                 streamWriter = new StreamWriter(writer);
                 streamWriter.WriteLine(DateTime.Now.ToString() + " : " + FunctionName + " ### " + message);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string s = e.Message;
             }
             finally
             {
@@ -269,7 +267,6 @@ namespace CallaTo
         {
 
             WriteToLogFile("", "Inside IMPORT IN FILE");
-            string foldername;
 
             try
             {
@@ -278,7 +275,6 @@ namespace CallaTo
                 DirectoryInfo[] arrdi = di.GetDirectories("Recieve");
                 foreach (DirectoryInfo currdi in arrdi)
                 {
-                    foldername = currdi.ToString();
                     if (Selection == "*")
                     {
                         Selection = "IN*";
@@ -348,12 +344,10 @@ namespace CallaTo
         {
             try
             {
-                string foldername;
                 DirectoryInfo di = new DirectoryInfo(myPath);
                 DirectoryInfo[] arrdi = di.GetDirectories("Recieve");
                 foreach (DirectoryInfo currdi in arrdi)
                 {
-                    foldername = currdi.ToString();
                     if (Selection == "*")
                     {
                         Selection = "DN*";
@@ -419,7 +413,6 @@ namespace CallaTo
 
         public void ImportADFile(string connectionstring, string Selection)
         {
-            string foldername;
             OdbcConnection connection = new OdbcConnection();
             WriteToLogFile("", "IMPORT AD FILE");
             try
@@ -428,7 +421,6 @@ namespace CallaTo
                 DirectoryInfo[] arrdi = di.GetDirectories("Recieve");
                 foreach (DirectoryInfo currdi in arrdi)
                 {
-                    foldername = currdi.ToString();
                     if (Selection == "*")
                     {
                         Selection = "AD*";
@@ -529,7 +521,6 @@ namespace CallaTo
 
         public void ImportPRFile(string connectionstring, string Selection)
         {
-            string foldername;
             WriteToLogFile("", "PR FILE IMPORT");
 
             try
@@ -538,7 +529,6 @@ namespace CallaTo
                 DirectoryInfo[] arrdi = di.GetDirectories("Recieve");
                 foreach (DirectoryInfo currdi in arrdi)
                 {
-                    foldername = currdi.ToString();
                     if (Selection == "*")
                     {
                         Selection = "PR*";
@@ -575,8 +565,7 @@ namespace CallaTo
                                 string BrandCode = strFileContent.Substring(55, 10).Trim();
                                 string addSQL = "";
 
-                                OdbcConnection connection = new OdbcConnection();
-                                connection = new OdbcConnection(connectionstring);
+                                OdbcConnection connection = new OdbcConnection(connectionstring);
 
                                 connection.Open();
                                 OdbcCommand Command = new OdbcCommand();
@@ -639,7 +628,6 @@ namespace CallaTo
         {
             WriteToLogFile("", "In File Read");
             string id;
-            string FolderName;
 
             #region In File Data Table Declarations
 
@@ -663,7 +651,6 @@ namespace CallaTo
             DirectoryInfo[] arrdi = di.GetDirectories("Recieve");
             foreach (DirectoryInfo currdi in arrdi)
             {
-                FolderName = currdi.ToString();
                 if (Selection == "*")
                 {
                     Selection = "IN*";
@@ -859,12 +846,10 @@ namespace CallaTo
             dtPurchase.Columns.Add("BottlePerCase", typeof(string));
             #endregion DNFile Temporary Table Declaration
 
-            string foldername;
             DirectoryInfo di = new DirectoryInfo(myPath);
             DirectoryInfo[] arrdi = di.GetDirectories("Recieve");
             foreach (DirectoryInfo currdi in arrdi)
             {
-                foldername = currdi.ToString();
                 if (Selection == "*")
                 {
                     Selection = "DN*";
@@ -1181,7 +1166,6 @@ namespace CallaTo
             string _year = gDate.Substring(6, 4).Trim();
 
             string _Month = "";
-            string retVal = "";
             switch (_month)
             {
                 case "01":
@@ -1234,8 +1218,7 @@ namespace CallaTo
 
             }
 
-            retVal = _year + "/" + _Month + "/" + _day;
-            return retVal;
+            return _year + "/" + _Month + "/" + _day;
         }
 
         private string checkAndReplaceCharactersInString(string str, string strToCheck, string strToReplace)
