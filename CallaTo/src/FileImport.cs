@@ -687,7 +687,6 @@ namespace CallaTo
                             iniFileCreationAD(myPath + "\\Receive\\", finfo.Name.ToString());
                         }
 
-                        dt_cur = new DataTable();
                         dt_cur = returnTable(myPath + "\\Receive\\", finfo.Name.ToString(), CompanyCodeName, Selection);
 
                         string BackupFi = finfo.Name.ToString();
@@ -710,11 +709,8 @@ namespace CallaTo
                                 iniFileCreationAD(backupFilePath, fiBackup.Name.ToString());
                             }
 
-                            dt_prev = new DataTable();
                             dt_prev = returnTable(backupFilePath, fiBackup.Name.ToString(), CompanyCodeName, Selection);
-                            dt_insert = new DataTable();
                             dt_insert = CompareDataTables(dt_cur, dt_prev);
-                            dt_delete = new DataTable();
                             dt_delete = CompareDataTables(dt_prev, dt_cur);
 
                             if (Selection.StartsWith("IN"))
@@ -806,7 +802,6 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-                string Err = ex.ToString();
                 Console.WriteLine("The process failed: {0}", ex.ToString());
             }
             finally
@@ -1018,7 +1013,6 @@ namespace CallaTo
             OdbcCommand objCommand = new OdbcCommand();
             string strFilePath = "";
 
-            string Selection1 = "";
             string Selection2 = "";
             string CompanyCodeName = "";
             string path;
@@ -1354,7 +1348,6 @@ namespace CallaTo
             OdbcCommand objCommand = new OdbcCommand();
             string strFilePath = "";
 
-            string Selection1 = "";
             string Selection2 = "";
             string CompanyCodeName = "";
             string path;
@@ -1791,13 +1784,11 @@ namespace CallaTo
 
                     if (encding_new == "Windows-1252")
                     {
-                        dt_insert = new DataTable();
                         dt_insert = returnTable(InspectedPath, fi.ToString(), distid, "IN");
 
                     }
                     else
                     {
-                        dt_insert = new DataTable();
                         dt_insert = returnTableUnicode(InspectedPath, fi.ToString(), distid, "IN");
                     }
                 }
@@ -1808,13 +1799,11 @@ namespace CallaTo
 
                     if (encding_new == "Windows-1252")
                     {
-                        dt_insert = new DataTable();
                         dt_insert = ReadCSVToTable(InspectedPath, fi.ToString(), distid);
 
                     }
                     else
                     {
-                        dt_insert = new DataTable();
                         dt_insert = ReadCSVToTableUNICODE(InspectedPath, fi.ToString(), distid);
                     }
 
@@ -2168,7 +2157,6 @@ namespace CallaTo
             FileAddToDB FAD = new FileAddToDB();
             string strFilePath = "";
 
-            string Selection1 = "";
             string Selection2 = "";
             string CompanyCodeName = "";
             string path;
@@ -2404,7 +2392,6 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-                string Err = ex.ToString();
                 Console.WriteLine("The process failed: {0}", ex.ToString());
                 a.WriteToLogFile("Error ImportADFile_New_OldImport", ex.Message);
                 dtErrors.Rows.Add(ImportCompanyName + "_" + CompanyCodeName + "_" + Selection + ".txt", "Import(NEW) The process failed:");
@@ -2541,7 +2528,6 @@ namespace CallaTo
             OdbcCommand objCommand = new OdbcCommand();
             string strFilePath = "";
 
-            string Selection1 = "";
             string Selection2 = "";
             string CompanyCodeName = "";
             string path;
@@ -2555,11 +2541,9 @@ namespace CallaTo
             bool successDel = false;
 
             string DateFormat = string.Empty;
-            DateTime dt_cur_max_recorded_date = new DateTime();
             string sqlConnectionString = ConfigurationSettings.AppSettings["SqlConnectionString"].ToString();
             FileAddToDB FTDB = new FileAddToDB();
             int dt_insert_count = 0;
-            int dt_del_count = 0;
 
             bool isDiffImport = false;
             string diffCutOffDate = string.Empty;
@@ -2638,7 +2622,6 @@ namespace CallaTo
                         iniFileCreationPRCSVImport();
                     }
 
-                    dt_cur = new DataTable();
                     dt_cur = ReadCSVToTableImporting(PeriodRejectedDiffPath, FileInfoName.Name.ToString(), Selection, Selection2);
 
                     try
@@ -2763,7 +2746,6 @@ namespace CallaTo
             {
                 dtErrors.Rows.Add("Error ", "Error While calculating date -- " + ex.Message);
                 FTDB.WriteToLogFile("Error in file ", Selection + " at Line " + dt_insert_count);
-                string Err = ex.ToString();
                 Console.WriteLine("The process failed: {0}", ex.ToString());
             }
             finally
@@ -2781,7 +2763,6 @@ namespace CallaTo
             OdbcCommand objCommand = new OdbcCommand();
             string strFilePath = "";
 
-            string Selection1 = "";
             string Selection2 = "";
             string CompanyCodeName = "";
             string path;
@@ -2794,11 +2775,9 @@ namespace CallaTo
             bool isEmptyFile = false;
             bool successDel = false;
             string DateFormat = string.Empty;
-            DateTime dt_cur_max_recorded_date = new DateTime();
             string sqlConnectionString = ConfigurationSettings.AppSettings["SqlConnectionString"].ToString();
             FileAddToDB FTDB = new FileAddToDB();
             int dt_insert_count = 0;
-            int dt_del_count = 0;
 
             try
             {
@@ -2861,7 +2840,6 @@ namespace CallaTo
                         iniFileCreationPRCSVImport();
                     }
 
-                    dt_cur = new DataTable();
                     dt_cur = ReadCSVToTableImporting(InspectedPath, FileInfoName.Name.ToString(), Selection, Selection2);
 
                     try
@@ -3052,7 +3030,6 @@ namespace CallaTo
             {
                 dtErrors.Rows.Add("Error ", "Error While calculating date -- " + ex.Message);
                 FTDB.WriteToLogFile("Error in file ", Selection + " at Line " + dt_insert_count);
-                string Err = ex.ToString();
                 Console.WriteLine("The process failed: {0}", ex.ToString());
             }
             finally
@@ -3071,7 +3048,6 @@ namespace CallaTo
             OdbcCommand objCommand = new OdbcCommand();
 
             string strFilePath = "";
-            string Selection1 = "";
             string Selection2 = "";
             string CompanyCodeName = "";
             string path;
@@ -3085,11 +3061,9 @@ namespace CallaTo
             bool isEmptyFile = false;
             bool successDel = false;
             string DateFormat = string.Empty;
-            DateTime dt_cur_max_recorded_date = new DateTime();
             string sqlConnectionString = ConfigurationSettings.AppSettings["SqlConnectionString"].ToString();
             FileAddToDB FTDB = new FileAddToDB();
             int dt_insert_count = 0;
-            int dt_del_count = 0;
             string templateId = "";
             int RecCount = 0;
             string TemplateTable = "";
@@ -3175,8 +3149,6 @@ namespace CallaTo
 
                     iniFileCreationTemplateCSVImport(templateId);
 
-
-                    dt_cur = new DataTable();
 
                     dt_cur = ReadCSVToTableTemplateImporting(TemplateImportPath, FileInfoName.Name.ToString(), Selection2, strDistId);
 
@@ -3265,7 +3237,6 @@ namespace CallaTo
             {
                 dtErrors.Rows.Add("Error ", "Error While calculating date -- " + ex.Message);
                 FTDB.WriteToLogFile("Error in file ", Selection2 + " at Line " + dt_insert_count);
-                string Err = ex.ToString();
                 Console.WriteLine("The process failed: {0}", ex.ToString());
             }
             finally
@@ -3463,7 +3434,6 @@ namespace CallaTo
 
                                     if (Selection.StartsWith("RETAILER"))
                                     {
-                                        string XYZ = string.Empty;
                                         //Get the index of "," and save in chalan number
                                         int n = IndexOf(textLine, ',', 4);
                                         string chalanNumber = textLine.Substring(0, n - 2);
