@@ -1158,8 +1158,8 @@ namespace CallaTo
                                         objCommand.CommandText = "insert into DistributorDeletePeriod values (?,?,?,?,'false')";
                                         objCommand.Parameters.Clear();
                                         objCommand.Parameters.AddWithValue("@distributorid", Selection2);
-                                        objCommand.Parameters.AddWithValue("@mindate", minDate.ToString("dd/MMM/yyyy"));
-                                        objCommand.Parameters.AddWithValue("@maxdate", maxDate.ToString("dd/MMM/yyyy"));
+                                        objCommand.Parameters.AddWithValue("@mindate", minDate.ToString(strCommonDateFormat));
+                                        objCommand.Parameters.AddWithValue("@maxdate", maxDate.ToString(strCommonDateFormat));
                                         objCommand.Parameters.AddWithValue("@filetype", Selection);
                                         objCommand.Connection = conn;
                                         objCommand.CommandTimeout = 0;
@@ -1494,8 +1494,8 @@ namespace CallaTo
                                         objCommand.CommandText = "insert into DistributorDeletePeriod values (?,?,?,?,'false')";
                                         objCommand.Parameters.Clear();
                                         objCommand.Parameters.AddWithValue("@distributorid", Selection2);
-                                        objCommand.Parameters.AddWithValue("@mindate", minDate.ToString("dd/MMM/yyyy"));
-                                        objCommand.Parameters.AddWithValue("@maxdate", maxDate.ToString("dd/MMM/yyyy"));
+                                        objCommand.Parameters.AddWithValue("@mindate", minDate.ToString(strCommonDateFormat));
+                                        objCommand.Parameters.AddWithValue("@maxdate", maxDate.ToString(strCommonDateFormat));
                                         objCommand.Parameters.AddWithValue("@filetype", Selection);
                                         objCommand.Connection = conn;
                                         objCommand.CommandTimeout = 0;
@@ -1878,7 +1878,7 @@ namespace CallaTo
                 //get hash value from db for this file name
                 OdbcCommand objCommand2 = new OdbcCommand("SELECT HASHCODE FROM FileWiseHashCode WHERE FileName = ? and replace(convert(NVARCHAR, lastimportdate, 106), ' ', '/') = ? order by LastImportDate desc", conn);
                 objCommand2.Parameters.AddWithValue("@filename", fi.ToString());
-                objCommand2.Parameters.AddWithValue("@importdate", dtTodayDate.ToString("dd/MMM/yyyy"));
+                objCommand2.Parameters.AddWithValue("@importdate", dtTodayDate.ToString(strCommonDateFormat));
                 scoreObj = objCommand2.ExecuteScalar();
 
                 if (scoreObj != null && scoreObj != DBNull.Value)
@@ -1913,9 +1913,9 @@ namespace CallaTo
                             objCommand.Parameters.AddWithValue("@filename", fi.ToString());
                             objCommand.Parameters.AddWithValue("@hashcode", caculatedHashValue);
                             objCommand.Parameters.AddWithValue("@distributorid", distid);
-                            objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString("dd/MMM/yyyy"));
-                            objCommand.Parameters.AddWithValue("@mindate", dtMinVoucherDate.ToString("dd/MMM/yyyy"));
-                            objCommand.Parameters.AddWithValue("@maxdate", dtMaxVoucherDate.ToString("dd/MMM/yyyy"));
+                            objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString(strCommonDateFormat));
+                            objCommand.Parameters.AddWithValue("@mindate", dtMinVoucherDate.ToString(strCommonDateFormat));
+                            objCommand.Parameters.AddWithValue("@maxdate", dtMaxVoucherDate.ToString(strCommonDateFormat));
                             objCommand.ExecuteNonQuery();
 
                         }
@@ -1928,7 +1928,7 @@ namespace CallaTo
                             objCommand.Parameters.AddWithValue("@filename", fi.ToString());
                             objCommand.Parameters.AddWithValue("@hashcode", caculatedHashValue);
                             objCommand.Parameters.AddWithValue("@distributorid", distid);
-                            objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString("dd/MMM/yyyy"));
+                            objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString(strCommonDateFormat));
                             objCommand.ExecuteNonQuery();
                         }
                     }
@@ -1959,9 +1959,9 @@ namespace CallaTo
                         objCommand.Parameters.AddWithValue("@filename", fi.ToString());
                         objCommand.Parameters.AddWithValue("@hashcode", caculatedHashValue);
                         objCommand.Parameters.AddWithValue("@distributorid", distid);
-                        objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString("dd/MMM/yyyy"));
-                        objCommand.Parameters.AddWithValue("@mindate", dtMinVoucherDate.ToString("dd/MMM/yyyy"));
-                        objCommand.Parameters.AddWithValue("@maxdate", dtMaxVoucherDate.ToString("dd/MMM/yyyy"));
+                        objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString(strCommonDateFormat));
+                        objCommand.Parameters.AddWithValue("@mindate", dtMinVoucherDate.ToString(strCommonDateFormat));
+                        objCommand.Parameters.AddWithValue("@maxdate", dtMaxVoucherDate.ToString(strCommonDateFormat));
                         objCommand.ExecuteNonQuery();
 
                     }
@@ -1974,7 +1974,7 @@ namespace CallaTo
                         objCommand.Parameters.AddWithValue("@filename", fi.ToString());
                         objCommand.Parameters.AddWithValue("@hashcode", caculatedHashValue);
                         objCommand.Parameters.AddWithValue("@distributorid", distid);
-                        objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString("dd/MMM/yyyy"));
+                        objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString(strCommonDateFormat));
                         objCommand.ExecuteNonQuery();
                     }
                 }
@@ -2682,7 +2682,7 @@ namespace CallaTo
 
                                             if (diffCDate.Date > dtmax.Date && diffCDate.Date <= dtmin.Date)
                                             {
-                                                FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString("dd/MMM/yyyy") + ", Import from frontend ");
+                                                FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString(strCommonDateFormat) + ", Import from frontend ");
                                                 renameFileSaveInDifferentFolder = true;
                                             }
                                             //If Cutoff is Previous Dt
@@ -2691,13 +2691,13 @@ namespace CallaTo
                                                 //if Cutoff is prev day of maxdt
                                                 if (dtmin.AddDays(1).Date == diffCDate.Date)
                                                 {
-                                                    FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString("dd/MMM/yyyy") + ", Import from frontend ");
+                                                    FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString(strCommonDateFormat) + ", Import from frontend ");
                                                     renameFileSaveInDifferentFolder = true;
                                                 }
                                                 //Normal Diff Import
                                                 else
                                                 {
-                                                    FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString("dd/MMM/yyyy") + ", Import from frontend ");
+                                                    FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString(strCommonDateFormat) + ", Import from frontend ");
                                                     renameFileSaveInDifferentFolder = false;
                                                 }
                                             }
@@ -2877,8 +2877,8 @@ namespace CallaTo
                                 objCommand.CommandText = "insert into DistributorDeletePeriod values (?,?,?,?,'false')";
                                 objCommand.Parameters.Clear();
                                 objCommand.Parameters.AddWithValue("@distributorid", Selection2);
-                                objCommand.Parameters.AddWithValue("@mindate", minDate.ToString("dd/MMM/yyyy"));
-                                objCommand.Parameters.AddWithValue("@maxdate", maxDate.ToString("dd/MMM/yyyy"));
+                                objCommand.Parameters.AddWithValue("@mindate", minDate.ToString(strCommonDateFormat));
+                                objCommand.Parameters.AddWithValue("@maxdate", maxDate.ToString(strCommonDateFormat));
                                 objCommand.Parameters.AddWithValue("@filetype", Selection);
                                 objCommand.Connection = conn;
                                 objCommand.CommandTimeout = 0;
@@ -3749,7 +3749,7 @@ namespace CallaTo
 
             OdbcConnection conn = new OdbcConnection(ConfigurationSettings.AppSettings["ConnectionString"]);
 
-            OdbcCommand objCommand = new OdbcCommand("exec SP_CustomerLinkDiff '" + dtToday.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'", conn);
+            OdbcCommand objCommand = new OdbcCommand("exec SP_CustomerLinkDiff '" + dtToday.ToString(strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture) + "'", conn);
             conn.Open();
             objCommand.CommandTimeout = 0;
             objCommand.ExecuteNonQuery();
@@ -3762,7 +3762,7 @@ namespace CallaTo
         {
             OdbcConnection conn = new OdbcConnection(ConfigurationSettings.AppSettings["ConnectionString"]);
 
-            OdbcCommand objCommand = new OdbcCommand("exec SP_ItemLinkDiff '" + dtToday.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'", conn);
+            OdbcCommand objCommand = new OdbcCommand("exec SP_ItemLinkDiff '" + dtToday.ToString(strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture) + "'", conn);
             conn.Open();
             objCommand.CommandTimeout = 0;
             objCommand.ExecuteNonQuery();
