@@ -51,7 +51,7 @@ namespace CallaTo
 
         DataTable dtColumns = new DataTable();
 
-        FileAddToDB a = new FileAddToDB();
+        FileAddToDB importLog = new FileAddToDB();
 
         DataTable dt_cur = new DataTable();
         DateTime minDate = DateTime.Now;
@@ -1869,7 +1869,7 @@ namespace CallaTo
                     }
                     catch (Exception innerEx)
                     {
-                        a.WriteToLogFile("FileInspection:EntryInFileWiseHashCode()," +
+                        importLog.WriteToLogFile("FileInspection:EntryInFileWiseHashCode()," +
                             "Error while executing trgInsertFileWiseHashCode procedure, " +
                             "Error:" + innerEx.Message, DateTime.Now.ToString());
                     }
@@ -1995,13 +1995,13 @@ namespace CallaTo
                     }
                     catch (Exception innerEx)
                     {
-                        a.WriteToLogFile("FileInspection:EntryInFileWiseHashCode()," +
+                        importLog.WriteToLogFile("FileInspection:EntryInFileWiseHashCode()," +
                             "Error while executing trgInsertFileWiseHashCode procedure, " +
                             "Error:" + innerEx.Message, DateTime.Now.ToString());
                     }
                 }
 
-                a.WriteToLogFile("FileWiseEntry Complete " + fi.ToString(), DateTime.Now.ToString());
+                importLog.WriteToLogFile("FileWiseEntry Complete " + fi.ToString(), DateTime.Now.ToString());
                 //Clear Memory
                 dt_insert.Clear();
                 dt_insert.Dispose();
@@ -2009,8 +2009,8 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-                a.WriteToLogFile("Exception ", ex.Message);
-                a.WriteToLogFile("Error", ex.Message + " Line ");
+                importLog.WriteToLogFile("Exception ", ex.Message);
+                importLog.WriteToLogFile("Error", ex.Message + " Line ");
             }
             finally
             {
@@ -2047,7 +2047,7 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-                a.WriteToLogFile("inside  ReadCSVToTable exception ", ex.Message);
+                importLog.WriteToLogFile("inside  ReadCSVToTable exception ", ex.Message);
             }
 
             return dataTable;
@@ -2084,7 +2084,7 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-                a.WriteToLogFile("inside  ReadCSVToTable exception ", ex.Message);
+                importLog.WriteToLogFile("inside  ReadCSVToTable exception ", ex.Message);
             }
 
             return dataTable;
@@ -2144,7 +2144,7 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-                a.WriteToLogFile("inside  returnTable exception ", ex.Message);
+                importLog.WriteToLogFile("inside  returnTable exception ", ex.Message);
             }
             return objDataTable;
         }
@@ -2362,7 +2362,7 @@ namespace CallaTo
                             {
                                 OdbcCommand objCommand2 = new OdbcCommand("UPDATE SETTINGS SET NAME='0' where id='IMPORTERROR'", conn);
                                 objCommand2.ExecuteNonQuery();
-                                a.WriteToLogFile("Error ImportADFile_New_OldImport For Distributor:" + Selection2, ex.Message);
+                                importLog.WriteToLogFile("Error ImportADFile_New_OldImport For Distributor:" + Selection2, ex.Message);
                                 dtErrors.Rows.Add(FileInfoName.Name.ToString(), "Error while importing " + FileInfoName.Name.ToString() + " for Line --" + textLine + "--");
                             }
                         }
@@ -2386,14 +2386,14 @@ namespace CallaTo
 
                     File.Copy(strFilePath, backupFilePath + "\\" + ImportCompanyName + "_" + CompanyCodeName + "_" + Selection + FileInfoName.Extension, true);
                     File.Delete(strFilePath);
-                    a.WriteToLogFile("ImportADFile_New_OldImport Count::", Selection + ":" + count.ToString());
+                    importLog.WriteToLogFile("ImportADFile_New_OldImport Count::", Selection + ":" + count.ToString());
                 }
 
             }
             catch (Exception ex)
             {
                 Console.WriteLine("The process failed: {0}", ex.ToString());
-                a.WriteToLogFile("Error ImportADFile_New_OldImport", ex.Message);
+                importLog.WriteToLogFile("Error ImportADFile_New_OldImport", ex.Message);
                 dtErrors.Rows.Add(ImportCompanyName + "_" + CompanyCodeName + "_" + Selection + ".txt", "Import(NEW) The process failed:");
             }
             finally
@@ -2506,13 +2506,13 @@ namespace CallaTo
 
                 CMD.Connection = CN;
 
-                a.WriteToLogFile(" prImportBizomUpdateSales Started ", DateTime.Now.ToString());
+                importLog.WriteToLogFile(" prImportBizomUpdateSales Started ", DateTime.Now.ToString());
 
                 CMD.CommandText = "exec prImportBizomUpdateSales";
                 CMD.CommandTimeout = 0;
                 CMD.ExecuteNonQuery();
 
-                a.WriteToLogFile(" prImportBizomUpdateSales finished ", DateTime.Now.ToString());
+                importLog.WriteToLogFile(" prImportBizomUpdateSales finished ", DateTime.Now.ToString());
             }
             catch (Exception ex)
             {
