@@ -1757,13 +1757,13 @@ namespace CallaTo
                     delimiter = scoreObj.ToString();
                 }
 
-                string strServerDateTime = string.Empty;
+                string fileContent = string.Empty;
                 string encding_new = string.Empty;
 
                 //Read each line and append it to content piece..
                 using (sr = new StreamReader(InspectedPath + fi.ToString(), System.Text.Encoding.Default))
                 {
-                    strServerDateTime = sr.ReadToEnd();
+                    fileContent = sr.ReadToEnd();
                     System.Text.Encoding enCodeType = sr.CurrentEncoding;
                     encding_new = enCodeType.WebName;
 
@@ -1775,7 +1775,7 @@ namespace CallaTo
 
                 string hashValueInTable = "";
                 string caculatedHashValue = "";
-                caculatedHashValue = getMd5Hash(strServerDateTime);
+                caculatedHashValue = getMd5Hash(fileContent);
 
                 if (encoding.ToUpper() == "TXT")
                 {
@@ -1889,7 +1889,7 @@ namespace CallaTo
                     //else no need to modify it...
                     if (hashValueInTable != caculatedHashValue)
                     {
-                        if (strServerDateTime.ToString().Trim() != "")
+                        if (fileContent.Trim() != "")
                         {
                             DateTime dtMinVoucherDate = new DateTime();
                             DateTime dtMaxVoucherDate = new DateTime();
@@ -1935,7 +1935,7 @@ namespace CallaTo
                 }
                 else
                 {
-                    if (strServerDateTime.ToString().Trim() != "")
+                    if (fileContent.Trim() != "")
                     {
                         DateTime dtMinVoucherDate = new DateTime();
                         DateTime dtMaxVoucherDate = new DateTime();
@@ -2649,9 +2649,8 @@ namespace CallaTo
                                     dt_cur.Columns.Add("DateStr", typeof(DateTime));
                                     foreach (DataRow row in dt_cur.Rows)
                                     {
-                                        DateTime strDate = new DateTime();
-                                        strDate = DateTime.Parse(row["voucherdate"].ToString());
-                                        row["DateStr"] = strDate;
+                                        DateTime voucherDate = DateTime.Parse(row["voucherdate"].ToString());
+                                        row["DateStr"] = voucherDate;
                                     }
 
                                     minDate = Convert.ToDateTime(dt_cur.Compute("MIN(DateStr)", "").ToString()).ToString(strCommonDateFormat);
@@ -2659,17 +2658,17 @@ namespace CallaTo
                                     dt_cur.Columns.Remove("DateStr");
                                 }
 
-                                DateTime dtmax = new DateTime();
-                                DateTime dtmin = new DateTime();
+                                DateTime dtMin = new DateTime();
+                                DateTime dtMax = new DateTime();
 
 
                                 if (minDate != "")
                                 {
-                                    dtmax = DateTime.ParseExact(minDate, strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture);
+                                    dtMin = DateTime.ParseExact(minDate, strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture);
                                 }
                                 if (maxDate != "")
                                 {
-                                    dtmin = DateTime.ParseExact(maxDate, strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture);
+                                    dtMax = DateTime.ParseExact(maxDate, strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture);
                                 }
 
                                 if (minDate != "" && maxDate != "")
@@ -2680,16 +2679,16 @@ namespace CallaTo
                                         {
                                             DateTime diffCDate = DateTime.Parse(diffCutOffDate);
 
-                                            if (diffCDate.Date > dtmax.Date && diffCDate.Date <= dtmin.Date)
+                                            if (diffCDate.Date > dtMin.Date && diffCDate.Date <= dtMax.Date)
                                             {
                                                 FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString(strCommonDateFormat) + ", Import from frontend ");
                                                 renameFileSaveInDifferentFolder = true;
                                             }
                                             //If Cutoff is Previous Dt
-                                            if (diffCDate.Date > dtmin.Date)
+                                            if (diffCDate.Date > dtMax.Date)
                                             {
                                                 //if Cutoff is prev day of maxdt
-                                                if (dtmin.AddDays(1).Date == diffCDate.Date)
+                                                if (dtMax.AddDays(1).Date == diffCDate.Date)
                                                 {
                                                     FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString(strCommonDateFormat) + ", Import from frontend ");
                                                     renameFileSaveInDifferentFolder = true;
@@ -3088,7 +3087,7 @@ namespace CallaTo
                     strFilePath = TemplateImportPath + "\\" + FileInfoName.Name.ToString();
 
                     Selection2 = Path.GetFileNameWithoutExtension(@strFilePath);
-                    string fileNameExtenstion = Path.GetFileNameWithoutExtension(@strFilePath);
+                    string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(@strFilePath);
                     strDistibutorId = Selection2.Replace(ImportCompanyName + "_", "");
                     strDistibutorId = strDistibutorId.Substring(0, strDistibutorId.IndexOf("_"));
                     Selection2 = Selection2.Substring(Selection2.LastIndexOf('_') + 1);
@@ -3211,7 +3210,7 @@ namespace CallaTo
                         }
 
 
-                        File.Copy(strFilePath, WholeFileBackupPath + "\\" + fileNameExtenstion + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".TXT", true);
+                        File.Copy(strFilePath, WholeFileBackupPath + "\\" + fileNameWithoutExtension + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".TXT", true);
                         File.Delete(strFilePath);
                     }
                     catch (SqlException ex)
@@ -3442,16 +3441,16 @@ namespace CallaTo
                                         string invoice = (chalanNumber.Substring(0, n1 - 2));
                                         string lastname = (chalanNumber.Substring(n1 + 1, chalanNumber.Length - n1 - 1));
 
-                                        string NEWNEWNEW = "";
+                                        string lineStart = "";
 
                                         if (lastname != "")
-                                            NEWNEWNEW = invoice + " " + lastname + "\",";
+                                            lineStart = invoice + " " + lastname + "\",";
                                         else
-                                            NEWNEWNEW = invoice + lastname + "\",";
+                                            lineStart = invoice + lastname + "\",";
 
                                         string reamainingString = (textLine.Substring(n + 1, textLine.Length - n - 1));
 
-                                        textLine = NEWNEWNEW + "\"" + reamainingString;
+                                        textLine = lineStart + "\"" + reamainingString;
                                     }
 
 
