@@ -1679,12 +1679,12 @@ namespace CallaTo
 
         private static string getMd5Hash(String input)
         {
-            MD5 mD5 = MD5.Create();
-            byte[] numArray = mD5.ComputeHash(Encoding.Default.GetBytes(input));
+            MD5 md5 = MD5.Create();
+            byte[] hash = md5.ComputeHash(Encoding.Default.GetBytes(input));
             StringBuilder sBuilder = new StringBuilder();
-            for (int i = 0; i < (int)numArray.Length; i++)
+            for (int i = 0; i < hash.Length; i++)
             {
-                sBuilder.Append(numArray[i].ToString("x2"));
+                sBuilder.Append(hash[i].ToString("x2"));
             }
             return sBuilder.ToString();
         }
