@@ -51,7 +51,7 @@ namespace CallaTo
 
         DataTable dtColumns = new DataTable();
 
-        FileAddToDB a = new FileAddToDB();
+        FileAddToDB importLog = new FileAddToDB();
 
         DataTable dt_cur = new DataTable();
         DateTime minDate = DateTime.Now;
@@ -687,7 +687,6 @@ namespace CallaTo
                             iniFileCreationAD(myPath + "\\Receive\\", finfo.Name.ToString());
                         }
 
-                        dt_cur = new DataTable();
                         dt_cur = returnTable(myPath + "\\Receive\\", finfo.Name.ToString(), CompanyCodeName, Selection);
 
                         string BackupFi = finfo.Name.ToString();
@@ -710,11 +709,8 @@ namespace CallaTo
                                 iniFileCreationAD(backupFilePath, fiBackup.Name.ToString());
                             }
 
-                            dt_prev = new DataTable();
                             dt_prev = returnTable(backupFilePath, fiBackup.Name.ToString(), CompanyCodeName, Selection);
-                            dt_insert = new DataTable();
                             dt_insert = CompareDataTables(dt_cur, dt_prev);
-                            dt_delete = new DataTable();
                             dt_delete = CompareDataTables(dt_prev, dt_cur);
 
                             if (Selection.StartsWith("IN"))
@@ -806,7 +802,6 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-                string Err = ex.ToString();
                 Console.WriteLine("The process failed: {0}", ex.ToString());
             }
             finally
@@ -1018,7 +1013,6 @@ namespace CallaTo
             OdbcCommand objCommand = new OdbcCommand();
             string strFilePath = "";
 
-            string Selection1 = "";
             string Selection2 = "";
             string CompanyCodeName = "";
             string path;
@@ -1164,8 +1158,8 @@ namespace CallaTo
                                         objCommand.CommandText = "insert into DistributorDeletePeriod values (?,?,?,?,'false')";
                                         objCommand.Parameters.Clear();
                                         objCommand.Parameters.AddWithValue("@distributorid", Selection2);
-                                        objCommand.Parameters.AddWithValue("@mindate", minDate.ToString("dd/MMM/yyyy"));
-                                        objCommand.Parameters.AddWithValue("@maxdate", maxDate.ToString("dd/MMM/yyyy"));
+                                        objCommand.Parameters.AddWithValue("@mindate", minDate.ToString(strCommonDateFormat));
+                                        objCommand.Parameters.AddWithValue("@maxdate", maxDate.ToString(strCommonDateFormat));
                                         objCommand.Parameters.AddWithValue("@filetype", Selection);
                                         objCommand.Connection = conn;
                                         objCommand.CommandTimeout = 0;
@@ -1354,7 +1348,6 @@ namespace CallaTo
             OdbcCommand objCommand = new OdbcCommand();
             string strFilePath = "";
 
-            string Selection1 = "";
             string Selection2 = "";
             string CompanyCodeName = "";
             string path;
@@ -1501,8 +1494,8 @@ namespace CallaTo
                                         objCommand.CommandText = "insert into DistributorDeletePeriod values (?,?,?,?,'false')";
                                         objCommand.Parameters.Clear();
                                         objCommand.Parameters.AddWithValue("@distributorid", Selection2);
-                                        objCommand.Parameters.AddWithValue("@mindate", minDate.ToString("dd/MMM/yyyy"));
-                                        objCommand.Parameters.AddWithValue("@maxdate", maxDate.ToString("dd/MMM/yyyy"));
+                                        objCommand.Parameters.AddWithValue("@mindate", minDate.ToString(strCommonDateFormat));
+                                        objCommand.Parameters.AddWithValue("@maxdate", maxDate.ToString(strCommonDateFormat));
                                         objCommand.Parameters.AddWithValue("@filetype", Selection);
                                         objCommand.Connection = conn;
                                         objCommand.CommandTimeout = 0;
@@ -1686,12 +1679,12 @@ namespace CallaTo
 
         private static string getMd5Hash(String input)
         {
-            MD5 mD5 = MD5.Create();
-            byte[] numArray = mD5.ComputeHash(Encoding.Default.GetBytes(input));
+            MD5 md5 = MD5.Create();
+            byte[] hash = md5.ComputeHash(Encoding.Default.GetBytes(input));
             StringBuilder sBuilder = new StringBuilder();
-            for (int i = 0; i < (int)numArray.Length; i++)
+            for (int i = 0; i < hash.Length; i++)
             {
-                sBuilder.Append(numArray[i].ToString("x2"));
+                sBuilder.Append(hash[i].ToString("x2"));
             }
             return sBuilder.ToString();
         }
@@ -1764,13 +1757,13 @@ namespace CallaTo
                     delimiter = scoreObj.ToString();
                 }
 
-                string strServerDateTime = string.Empty;
+                string fileContent = string.Empty;
                 string encding_new = string.Empty;
 
                 //Read each line and append it to content piece..
                 using (sr = new StreamReader(InspectedPath + fi.ToString(), System.Text.Encoding.Default))
                 {
-                    strServerDateTime = sr.ReadToEnd();
+                    fileContent = sr.ReadToEnd();
                     System.Text.Encoding enCodeType = sr.CurrentEncoding;
                     encding_new = enCodeType.WebName;
 
@@ -1782,7 +1775,7 @@ namespace CallaTo
 
                 string hashValueInTable = "";
                 string caculatedHashValue = "";
-                caculatedHashValue = getMd5Hash(strServerDateTime);
+                caculatedHashValue = getMd5Hash(fileContent);
 
                 if (encoding.ToUpper() == "TXT")
                 {
@@ -1791,13 +1784,11 @@ namespace CallaTo
 
                     if (encding_new == "Windows-1252")
                     {
-                        dt_insert = new DataTable();
                         dt_insert = returnTable(InspectedPath, fi.ToString(), distid, "IN");
 
                     }
                     else
                     {
-                        dt_insert = new DataTable();
                         dt_insert = returnTableUnicode(InspectedPath, fi.ToString(), distid, "IN");
                     }
                 }
@@ -1808,13 +1799,11 @@ namespace CallaTo
 
                     if (encding_new == "Windows-1252")
                     {
-                        dt_insert = new DataTable();
                         dt_insert = ReadCSVToTable(InspectedPath, fi.ToString(), distid);
 
                     }
                     else
                     {
-                        dt_insert = new DataTable();
                         dt_insert = ReadCSVToTableUNICODE(InspectedPath, fi.ToString(), distid);
                     }
 
@@ -1880,7 +1869,7 @@ namespace CallaTo
                     }
                     catch (Exception innerEx)
                     {
-                        a.WriteToLogFile("FileInspection:EntryInFileWiseHashCode()," +
+                        importLog.WriteToLogFile("FileInspection:EntryInFileWiseHashCode()," +
                             "Error while executing trgInsertFileWiseHashCode procedure, " +
                             "Error:" + innerEx.Message, DateTime.Now.ToString());
                     }
@@ -1889,7 +1878,7 @@ namespace CallaTo
                 //get hash value from db for this file name
                 OdbcCommand objCommand2 = new OdbcCommand("SELECT HASHCODE FROM FileWiseHashCode WHERE FileName = ? and replace(convert(NVARCHAR, lastimportdate, 106), ' ', '/') = ? order by LastImportDate desc", conn);
                 objCommand2.Parameters.AddWithValue("@filename", fi.ToString());
-                objCommand2.Parameters.AddWithValue("@importdate", dtTodayDate.ToString("dd/MMM/yyyy"));
+                objCommand2.Parameters.AddWithValue("@importdate", dtTodayDate.ToString(strCommonDateFormat));
                 scoreObj = objCommand2.ExecuteScalar();
 
                 if (scoreObj != null && scoreObj != DBNull.Value)
@@ -1900,7 +1889,7 @@ namespace CallaTo
                     //else no need to modify it...
                     if (hashValueInTable != caculatedHashValue)
                     {
-                        if (strServerDateTime.ToString().Trim() != "")
+                        if (fileContent.Trim() != "")
                         {
                             DateTime dtMinVoucherDate = new DateTime();
                             DateTime dtMaxVoucherDate = new DateTime();
@@ -1924,9 +1913,9 @@ namespace CallaTo
                             objCommand.Parameters.AddWithValue("@filename", fi.ToString());
                             objCommand.Parameters.AddWithValue("@hashcode", caculatedHashValue);
                             objCommand.Parameters.AddWithValue("@distributorid", distid);
-                            objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString("dd/MMM/yyyy"));
-                            objCommand.Parameters.AddWithValue("@mindate", dtMinVoucherDate.ToString("dd/MMM/yyyy"));
-                            objCommand.Parameters.AddWithValue("@maxdate", dtMaxVoucherDate.ToString("dd/MMM/yyyy"));
+                            objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString(strCommonDateFormat));
+                            objCommand.Parameters.AddWithValue("@mindate", dtMinVoucherDate.ToString(strCommonDateFormat));
+                            objCommand.Parameters.AddWithValue("@maxdate", dtMaxVoucherDate.ToString(strCommonDateFormat));
                             objCommand.ExecuteNonQuery();
 
                         }
@@ -1939,14 +1928,14 @@ namespace CallaTo
                             objCommand.Parameters.AddWithValue("@filename", fi.ToString());
                             objCommand.Parameters.AddWithValue("@hashcode", caculatedHashValue);
                             objCommand.Parameters.AddWithValue("@distributorid", distid);
-                            objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString("dd/MMM/yyyy"));
+                            objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString(strCommonDateFormat));
                             objCommand.ExecuteNonQuery();
                         }
                     }
                 }
                 else
                 {
-                    if (strServerDateTime.ToString().Trim() != "")
+                    if (fileContent.Trim() != "")
                     {
                         DateTime dtMinVoucherDate = new DateTime();
                         DateTime dtMaxVoucherDate = new DateTime();
@@ -1970,9 +1959,9 @@ namespace CallaTo
                         objCommand.Parameters.AddWithValue("@filename", fi.ToString());
                         objCommand.Parameters.AddWithValue("@hashcode", caculatedHashValue);
                         objCommand.Parameters.AddWithValue("@distributorid", distid);
-                        objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString("dd/MMM/yyyy"));
-                        objCommand.Parameters.AddWithValue("@mindate", dtMinVoucherDate.ToString("dd/MMM/yyyy"));
-                        objCommand.Parameters.AddWithValue("@maxdate", dtMaxVoucherDate.ToString("dd/MMM/yyyy"));
+                        objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString(strCommonDateFormat));
+                        objCommand.Parameters.AddWithValue("@mindate", dtMinVoucherDate.ToString(strCommonDateFormat));
+                        objCommand.Parameters.AddWithValue("@maxdate", dtMaxVoucherDate.ToString(strCommonDateFormat));
                         objCommand.ExecuteNonQuery();
 
                     }
@@ -1985,7 +1974,7 @@ namespace CallaTo
                         objCommand.Parameters.AddWithValue("@filename", fi.ToString());
                         objCommand.Parameters.AddWithValue("@hashcode", caculatedHashValue);
                         objCommand.Parameters.AddWithValue("@distributorid", distid);
-                        objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString("dd/MMM/yyyy"));
+                        objCommand.Parameters.AddWithValue("@lastimportdate", dtTodayDate.ToString(strCommonDateFormat));
                         objCommand.ExecuteNonQuery();
                     }
                 }
@@ -2006,13 +1995,13 @@ namespace CallaTo
                     }
                     catch (Exception innerEx)
                     {
-                        a.WriteToLogFile("FileInspection:EntryInFileWiseHashCode()," +
+                        importLog.WriteToLogFile("FileInspection:EntryInFileWiseHashCode()," +
                             "Error while executing trgInsertFileWiseHashCode procedure, " +
                             "Error:" + innerEx.Message, DateTime.Now.ToString());
                     }
                 }
 
-                a.WriteToLogFile("FileWiseEntry Complete " + fi.ToString(), DateTime.Now.ToString());
+                importLog.WriteToLogFile("FileWiseEntry Complete " + fi.ToString(), DateTime.Now.ToString());
                 //Clear Memory
                 dt_insert.Clear();
                 dt_insert.Dispose();
@@ -2020,8 +2009,8 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-                a.WriteToLogFile("Exception ", ex.Message);
-                a.WriteToLogFile("Error", ex.Message + " Line ");
+                importLog.WriteToLogFile("Exception ", ex.Message);
+                importLog.WriteToLogFile("Error", ex.Message + " Line ");
             }
             finally
             {
@@ -2058,7 +2047,7 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-                a.WriteToLogFile("inside  ReadCSVToTable exception ", ex.Message);
+                importLog.WriteToLogFile("inside  ReadCSVToTable exception ", ex.Message);
             }
 
             return dataTable;
@@ -2095,7 +2084,7 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-                a.WriteToLogFile("inside  ReadCSVToTable exception ", ex.Message);
+                importLog.WriteToLogFile("inside  ReadCSVToTable exception ", ex.Message);
             }
 
             return dataTable;
@@ -2155,7 +2144,7 @@ namespace CallaTo
             }
             catch (Exception ex)
             {
-                a.WriteToLogFile("inside  returnTable exception ", ex.Message);
+                importLog.WriteToLogFile("inside  returnTable exception ", ex.Message);
             }
             return objDataTable;
         }
@@ -2168,7 +2157,6 @@ namespace CallaTo
             FileAddToDB FAD = new FileAddToDB();
             string strFilePath = "";
 
-            string Selection1 = "";
             string Selection2 = "";
             string CompanyCodeName = "";
             string path;
@@ -2374,7 +2362,7 @@ namespace CallaTo
                             {
                                 OdbcCommand objCommand2 = new OdbcCommand("UPDATE SETTINGS SET NAME='0' where id='IMPORTERROR'", conn);
                                 objCommand2.ExecuteNonQuery();
-                                a.WriteToLogFile("Error ImportADFile_New_OldImport For Distributor:" + Selection2, ex.Message);
+                                importLog.WriteToLogFile("Error ImportADFile_New_OldImport For Distributor:" + Selection2, ex.Message);
                                 dtErrors.Rows.Add(FileInfoName.Name.ToString(), "Error while importing " + FileInfoName.Name.ToString() + " for Line --" + textLine + "--");
                             }
                         }
@@ -2398,15 +2386,14 @@ namespace CallaTo
 
                     File.Copy(strFilePath, backupFilePath + "\\" + ImportCompanyName + "_" + CompanyCodeName + "_" + Selection + FileInfoName.Extension, true);
                     File.Delete(strFilePath);
-                    a.WriteToLogFile("ImportADFile_New_OldImport Count::", Selection + ":" + count.ToString());
+                    importLog.WriteToLogFile("ImportADFile_New_OldImport Count::", Selection + ":" + count.ToString());
                 }
 
             }
             catch (Exception ex)
             {
-                string Err = ex.ToString();
                 Console.WriteLine("The process failed: {0}", ex.ToString());
-                a.WriteToLogFile("Error ImportADFile_New_OldImport", ex.Message);
+                importLog.WriteToLogFile("Error ImportADFile_New_OldImport", ex.Message);
                 dtErrors.Rows.Add(ImportCompanyName + "_" + CompanyCodeName + "_" + Selection + ".txt", "Import(NEW) The process failed:");
             }
             finally
@@ -2519,13 +2506,13 @@ namespace CallaTo
 
                 CMD.Connection = CN;
 
-                a.WriteToLogFile(" prImportBizomUpdateSales Started ", DateTime.Now.ToString());
+                importLog.WriteToLogFile(" prImportBizomUpdateSales Started ", DateTime.Now.ToString());
 
                 CMD.CommandText = "exec prImportBizomUpdateSales";
                 CMD.CommandTimeout = 0;
                 CMD.ExecuteNonQuery();
 
-                a.WriteToLogFile(" prImportBizomUpdateSales finished ", DateTime.Now.ToString());
+                importLog.WriteToLogFile(" prImportBizomUpdateSales finished ", DateTime.Now.ToString());
             }
             catch (Exception ex)
             {
@@ -2541,7 +2528,6 @@ namespace CallaTo
             OdbcCommand objCommand = new OdbcCommand();
             string strFilePath = "";
 
-            string Selection1 = "";
             string Selection2 = "";
             string CompanyCodeName = "";
             string path;
@@ -2555,11 +2541,9 @@ namespace CallaTo
             bool successDel = false;
 
             string DateFormat = string.Empty;
-            DateTime dt_cur_max_recorded_date = new DateTime();
             string sqlConnectionString = ConfigurationSettings.AppSettings["SqlConnectionString"].ToString();
             FileAddToDB FTDB = new FileAddToDB();
             int dt_insert_count = 0;
-            int dt_del_count = 0;
 
             bool isDiffImport = false;
             string diffCutOffDate = string.Empty;
@@ -2638,7 +2622,6 @@ namespace CallaTo
                         iniFileCreationPRCSVImport();
                     }
 
-                    dt_cur = new DataTable();
                     dt_cur = ReadCSVToTableImporting(PeriodRejectedDiffPath, FileInfoName.Name.ToString(), Selection, Selection2);
 
                     try
@@ -2666,9 +2649,8 @@ namespace CallaTo
                                     dt_cur.Columns.Add("DateStr", typeof(DateTime));
                                     foreach (DataRow row in dt_cur.Rows)
                                     {
-                                        DateTime strDate = new DateTime();
-                                        strDate = DateTime.Parse(row["voucherdate"].ToString());
-                                        row["DateStr"] = strDate;
+                                        DateTime voucherDate = DateTime.Parse(row["voucherdate"].ToString());
+                                        row["DateStr"] = voucherDate;
                                     }
 
                                     minDate = Convert.ToDateTime(dt_cur.Compute("MIN(DateStr)", "").ToString()).ToString(strCommonDateFormat);
@@ -2676,17 +2658,17 @@ namespace CallaTo
                                     dt_cur.Columns.Remove("DateStr");
                                 }
 
-                                DateTime dtmax = new DateTime();
-                                DateTime dtmin = new DateTime();
+                                DateTime dtMin = new DateTime();
+                                DateTime dtMax = new DateTime();
 
 
                                 if (minDate != "")
                                 {
-                                    dtmax = DateTime.ParseExact(minDate, strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture);
+                                    dtMin = DateTime.ParseExact(minDate, strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture);
                                 }
                                 if (maxDate != "")
                                 {
-                                    dtmin = DateTime.ParseExact(maxDate, strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture);
+                                    dtMax = DateTime.ParseExact(maxDate, strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture);
                                 }
 
                                 if (minDate != "" && maxDate != "")
@@ -2697,24 +2679,24 @@ namespace CallaTo
                                         {
                                             DateTime diffCDate = DateTime.Parse(diffCutOffDate);
 
-                                            if (diffCDate.Date > dtmax.Date && diffCDate.Date <= dtmin.Date)
+                                            if (diffCDate.Date > dtMin.Date && diffCDate.Date <= dtMax.Date)
                                             {
-                                                FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString("dd/MMM/yyyy") + ", Import from frontend ");
+                                                FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString(strCommonDateFormat) + ", Import from frontend ");
                                                 renameFileSaveInDifferentFolder = true;
                                             }
                                             //If Cutoff is Previous Dt
-                                            if (diffCDate.Date > dtmin.Date)
+                                            if (diffCDate.Date > dtMax.Date)
                                             {
                                                 //if Cutoff is prev day of maxdt
-                                                if (dtmin.AddDays(1).Date == diffCDate.Date)
+                                                if (dtMax.AddDays(1).Date == diffCDate.Date)
                                                 {
-                                                    FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString("dd/MMM/yyyy") + ", Import from frontend ");
+                                                    FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString(strCommonDateFormat) + ", Import from frontend ");
                                                     renameFileSaveInDifferentFolder = true;
                                                 }
                                                 //Normal Diff Import
                                                 else
                                                 {
-                                                    FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString("dd/MMM/yyyy") + ", Import from frontend ");
+                                                    FAD1.WriteToLogFile("validate" + Selection + "File ", "File is not valid for differential import, as data is invalid as per DiffCutOffDate " + diffCDate.ToString(strCommonDateFormat) + ", Import from frontend ");
                                                     renameFileSaveInDifferentFolder = false;
                                                 }
                                             }
@@ -2763,7 +2745,6 @@ namespace CallaTo
             {
                 dtErrors.Rows.Add("Error ", "Error While calculating date -- " + ex.Message);
                 FTDB.WriteToLogFile("Error in file ", Selection + " at Line " + dt_insert_count);
-                string Err = ex.ToString();
                 Console.WriteLine("The process failed: {0}", ex.ToString());
             }
             finally
@@ -2781,7 +2762,6 @@ namespace CallaTo
             OdbcCommand objCommand = new OdbcCommand();
             string strFilePath = "";
 
-            string Selection1 = "";
             string Selection2 = "";
             string CompanyCodeName = "";
             string path;
@@ -2794,11 +2774,9 @@ namespace CallaTo
             bool isEmptyFile = false;
             bool successDel = false;
             string DateFormat = string.Empty;
-            DateTime dt_cur_max_recorded_date = new DateTime();
             string sqlConnectionString = ConfigurationSettings.AppSettings["SqlConnectionString"].ToString();
             FileAddToDB FTDB = new FileAddToDB();
             int dt_insert_count = 0;
-            int dt_del_count = 0;
 
             try
             {
@@ -2861,7 +2839,6 @@ namespace CallaTo
                         iniFileCreationPRCSVImport();
                     }
 
-                    dt_cur = new DataTable();
                     dt_cur = ReadCSVToTableImporting(InspectedPath, FileInfoName.Name.ToString(), Selection, Selection2);
 
                     try
@@ -2899,8 +2876,8 @@ namespace CallaTo
                                 objCommand.CommandText = "insert into DistributorDeletePeriod values (?,?,?,?,'false')";
                                 objCommand.Parameters.Clear();
                                 objCommand.Parameters.AddWithValue("@distributorid", Selection2);
-                                objCommand.Parameters.AddWithValue("@mindate", minDate.ToString("dd/MMM/yyyy"));
-                                objCommand.Parameters.AddWithValue("@maxdate", maxDate.ToString("dd/MMM/yyyy"));
+                                objCommand.Parameters.AddWithValue("@mindate", minDate.ToString(strCommonDateFormat));
+                                objCommand.Parameters.AddWithValue("@maxdate", maxDate.ToString(strCommonDateFormat));
                                 objCommand.Parameters.AddWithValue("@filetype", Selection);
                                 objCommand.Connection = conn;
                                 objCommand.CommandTimeout = 0;
@@ -3052,7 +3029,6 @@ namespace CallaTo
             {
                 dtErrors.Rows.Add("Error ", "Error While calculating date -- " + ex.Message);
                 FTDB.WriteToLogFile("Error in file ", Selection + " at Line " + dt_insert_count);
-                string Err = ex.ToString();
                 Console.WriteLine("The process failed: {0}", ex.ToString());
             }
             finally
@@ -3071,7 +3047,6 @@ namespace CallaTo
             OdbcCommand objCommand = new OdbcCommand();
 
             string strFilePath = "";
-            string Selection1 = "";
             string Selection2 = "";
             string CompanyCodeName = "";
             string path;
@@ -3085,11 +3060,9 @@ namespace CallaTo
             bool isEmptyFile = false;
             bool successDel = false;
             string DateFormat = string.Empty;
-            DateTime dt_cur_max_recorded_date = new DateTime();
             string sqlConnectionString = ConfigurationSettings.AppSettings["SqlConnectionString"].ToString();
             FileAddToDB FTDB = new FileAddToDB();
             int dt_insert_count = 0;
-            int dt_del_count = 0;
             string templateId = "";
             int RecCount = 0;
             string TemplateTable = "";
@@ -3114,7 +3087,7 @@ namespace CallaTo
                     strFilePath = TemplateImportPath + "\\" + FileInfoName.Name.ToString();
 
                     Selection2 = Path.GetFileNameWithoutExtension(@strFilePath);
-                    string fileNameExtenstion = Path.GetFileNameWithoutExtension(@strFilePath);
+                    string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(@strFilePath);
                     strDistibutorId = Selection2.Replace(ImportCompanyName + "_", "");
                     strDistibutorId = strDistibutorId.Substring(0, strDistibutorId.IndexOf("_"));
                     Selection2 = Selection2.Substring(Selection2.LastIndexOf('_') + 1);
@@ -3175,8 +3148,6 @@ namespace CallaTo
 
                     iniFileCreationTemplateCSVImport(templateId);
 
-
-                    dt_cur = new DataTable();
 
                     dt_cur = ReadCSVToTableTemplateImporting(TemplateImportPath, FileInfoName.Name.ToString(), Selection2, strDistId);
 
@@ -3239,7 +3210,7 @@ namespace CallaTo
                         }
 
 
-                        File.Copy(strFilePath, WholeFileBackupPath + "\\" + fileNameExtenstion + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".TXT", true);
+                        File.Copy(strFilePath, WholeFileBackupPath + "\\" + fileNameWithoutExtension + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".TXT", true);
                         File.Delete(strFilePath);
                     }
                     catch (SqlException ex)
@@ -3265,7 +3236,6 @@ namespace CallaTo
             {
                 dtErrors.Rows.Add("Error ", "Error While calculating date -- " + ex.Message);
                 FTDB.WriteToLogFile("Error in file ", Selection2 + " at Line " + dt_insert_count);
-                string Err = ex.ToString();
                 Console.WriteLine("The process failed: {0}", ex.ToString());
             }
             finally
@@ -3463,7 +3433,6 @@ namespace CallaTo
 
                                     if (Selection.StartsWith("RETAILER"))
                                     {
-                                        string XYZ = string.Empty;
                                         //Get the index of "," and save in chalan number
                                         int n = IndexOf(textLine, ',', 4);
                                         string chalanNumber = textLine.Substring(0, n - 2);
@@ -3472,16 +3441,16 @@ namespace CallaTo
                                         string invoice = (chalanNumber.Substring(0, n1 - 2));
                                         string lastname = (chalanNumber.Substring(n1 + 1, chalanNumber.Length - n1 - 1));
 
-                                        string NEWNEWNEW = "";
+                                        string lineStart = "";
 
                                         if (lastname != "")
-                                            NEWNEWNEW = invoice + " " + lastname + "\",";
+                                            lineStart = invoice + " " + lastname + "\",";
                                         else
-                                            NEWNEWNEW = invoice + lastname + "\",";
+                                            lineStart = invoice + lastname + "\",";
 
                                         string reamainingString = (textLine.Substring(n + 1, textLine.Length - n - 1));
 
-                                        textLine = NEWNEWNEW + "\"" + reamainingString;
+                                        textLine = lineStart + "\"" + reamainingString;
                                     }
 
 
@@ -3779,7 +3748,7 @@ namespace CallaTo
 
             OdbcConnection conn = new OdbcConnection(ConfigurationSettings.AppSettings["ConnectionString"]);
 
-            OdbcCommand objCommand = new OdbcCommand("exec SP_CustomerLinkDiff '" + dtToday.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'", conn);
+            OdbcCommand objCommand = new OdbcCommand("exec SP_CustomerLinkDiff '" + dtToday.ToString(strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture) + "'", conn);
             conn.Open();
             objCommand.CommandTimeout = 0;
             objCommand.ExecuteNonQuery();
@@ -3792,7 +3761,7 @@ namespace CallaTo
         {
             OdbcConnection conn = new OdbcConnection(ConfigurationSettings.AppSettings["ConnectionString"]);
 
-            OdbcCommand objCommand = new OdbcCommand("exec SP_ItemLinkDiff '" + dtToday.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'", conn);
+            OdbcCommand objCommand = new OdbcCommand("exec SP_ItemLinkDiff '" + dtToday.ToString(strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture) + "'", conn);
             conn.Open();
             objCommand.CommandTimeout = 0;
             objCommand.ExecuteNonQuery();
