@@ -76,11 +76,11 @@ namespace CallaTo
             }
             catch (SqlException se)
             {
-                WriteToLog("executeBrandWiseAvailabilityStoredProcedure", se.Message.ToString() + " " + Convert.ToString(se.InnerException));
+                WriteToLog("executeBrandWiseAvailabilityStoredProcedure", se.Message + " " + Convert.ToString(se.InnerException));
             }
             catch (Exception ee)
             {
-                WriteToLog("executeBrandWiseAvailabilityStoredProcedure", ee.Message.ToString() + " " + Convert.ToString(ee.InnerException));
+                WriteToLog("executeBrandWiseAvailabilityStoredProcedure", ee.Message + " " + Convert.ToString(ee.InnerException));
             }
             finally
             {
@@ -134,11 +134,11 @@ namespace CallaTo
             }
             catch (SqlException se)
             {
-                WriteToLog("executeTSEUniverseStoredProcedure", se.Message.ToString() + " " + Convert.ToString(se.InnerException));
+                WriteToLog("executeTSEUniverseStoredProcedure", se.Message + " " + Convert.ToString(se.InnerException));
             }
             catch (Exception ee)
             {
-                WriteToLog("executeTSEUniverseStoredProcedure", ee.Message.ToString() + " " + Convert.ToString(ee.InnerException));
+                WriteToLog("executeTSEUniverseStoredProcedure", ee.Message + " " + Convert.ToString(ee.InnerException));
             }
             finally
             {
@@ -559,11 +559,11 @@ namespace CallaTo
             }
             catch (SqlException se)
             {
-                WriteToLog("executeSP_PackwiseAvailabilityStoredProcedure", se.Message.ToString() + " " + Convert.ToString(se.InnerException));
+                WriteToLog("executeSP_PackwiseAvailabilityStoredProcedure", se.Message + " " + Convert.ToString(se.InnerException));
             }
             catch (Exception ee)
             {
-                WriteToLog("executeSP_PackwiseAvailabilityStoredProcedure", ee.Message.ToString() + " " + Convert.ToString(ee.InnerException));
+                WriteToLog("executeSP_PackwiseAvailabilityStoredProcedure", ee.Message + " " + Convert.ToString(ee.InnerException));
             }
             finally
             {

@@ -341,12 +341,12 @@ namespace CallaTo
             }
             catch (SqlException SqlSECusMast)
             {
-                WriteToLog("executeNewCustomerStoredProcedure", SqlSECusMast.Message.ToString() + " " + (SqlSECusMast.InnerException != null ? SqlSECusMast.InnerException.ToString() : ""));
+                WriteToLog("executeNewCustomerStoredProcedure", SqlSECusMast.Message + " " + (SqlSECusMast.InnerException != null ? SqlSECusMast.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             catch (Exception exp)
             {
-                WriteToLog("executeNewCustomerStoredProcedure", exp.Message.ToString() + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
+                WriteToLog("executeNewCustomerStoredProcedure", exp.Message + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             finally
@@ -412,12 +412,12 @@ namespace CallaTo
             }
             catch (SqlException SqlSECusMast)
             {
-                WriteToLog("executeClosedCustomerStoredProcedure", SqlSECusMast.Message.ToString() + " " + (SqlSECusMast.InnerException != null ? SqlSECusMast.InnerException.ToString() : ""));
+                WriteToLog("executeClosedCustomerStoredProcedure", SqlSECusMast.Message + " " + (SqlSECusMast.InnerException != null ? SqlSECusMast.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             catch (Exception exp)
             {
-                WriteToLog("executeClosedCustomerStoredProcedure", exp.Message.ToString() + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
+                WriteToLog("executeClosedCustomerStoredProcedure", exp.Message + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             finally
@@ -485,12 +485,12 @@ namespace CallaTo
             }
             catch (SqlException SqlSEUserCount)
             {
-                WriteToLog("executeUnBilledOutletReportStoredProcedure", SqlSEUserCount.Message.ToString() + " " + (SqlSEUserCount.InnerException != null ? SqlSEUserCount.InnerException.ToString() : ""));
+                WriteToLog("executeUnBilledOutletReportStoredProcedure", SqlSEUserCount.Message + " " + (SqlSEUserCount.InnerException != null ? SqlSEUserCount.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             catch (Exception exp)
             {
-                WriteToLog("executeUnBilledOutletReportStoredProcedure", exp.Message.ToString() + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
+                WriteToLog("executeUnBilledOutletReportStoredProcedure", exp.Message + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             finally
@@ -564,12 +564,12 @@ namespace CallaTo
             }
             catch (SqlException SqlSEUserCount)
             {
-                WriteToLog("executeCustomerAreaJumpingReportStoredProcedure", SqlSEUserCount.Message.ToString() + " " + (SqlSEUserCount.InnerException != null ? SqlSEUserCount.InnerException.ToString() : ""));
+                WriteToLog("executeCustomerAreaJumpingReportStoredProcedure", SqlSEUserCount.Message + " " + (SqlSEUserCount.InnerException != null ? SqlSEUserCount.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             catch (Exception exp)
             {
-                WriteToLog("executeCustomerAreaJumpingReportStoredProcedure", exp.Message.ToString() + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
+                WriteToLog("executeCustomerAreaJumpingReportStoredProcedure", exp.Message + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             finally

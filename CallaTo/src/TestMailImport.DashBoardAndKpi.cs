@@ -533,12 +533,12 @@ namespace CallaTo
             }
             catch (SqlException sqlErr)
             {
-                WriteToLog("executeAreaLevelStoredProcedure", sqlErr.Message.ToString() + " " + sqlErr.InnerException?.ToString());
+                WriteToLog("executeAreaLevelStoredProcedure", sqlErr.Message + " " + sqlErr.InnerException?.ToString());
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             catch (Exception normalErr)
             {
-                WriteToLog("executeAreaLevelStoredProcedure", normalErr.Message.ToString() + " " + normalErr.InnerException?.ToString());
+                WriteToLog("executeAreaLevelStoredProcedure", normalErr.Message + " " + normalErr.InnerException?.ToString());
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             finally

@@ -178,8 +178,8 @@ namespace CallaTo
             catch (SqlException SQLException)
             {
                 WriteToLog("executeStockAnalysisStoredProcedure", "SQL EXCEPTION --- MESSAGE " + SQLException.Message);
-                WriteToLog("executeStockAnalysisStoredProcedure", "SQL EXCEPTION --- STACK TRACE " + SQLException.StackTrace.ToString());
-                string ErrText = SQLException.Message.ToString();
+                WriteToLog("executeStockAnalysisStoredProcedure", "SQL EXCEPTION --- STACK TRACE " + SQLException.StackTrace);
+                string ErrText = SQLException.Message;
                 WriteToLog("executeStockAnalysisStoredProcedure", "INNER EXCEPTION --- ");
                 Exception InnerEx = SQLException;
                 while (InnerEx.InnerException != null)
@@ -636,11 +636,11 @@ namespace CallaTo
             }
             catch (SqlException SQLException)
             {
-                WriteToLog("executeStockAndSalesStoredProcedure", SQLException.Message.ToString() + " " + (SQLException.InnerException != null ? SQLException.InnerException.ToString() : ""));
+                WriteToLog("executeStockAndSalesStoredProcedure", SQLException.Message + " " + (SQLException.InnerException != null ? SQLException.InnerException.ToString() : ""));
             }
             catch (Exception Exception)
             {
-                WriteToLog("executeStockAndSalesStoredProcedure", Exception.Message.ToString() + " " + (Exception.InnerException != null ? Exception.InnerException.ToString() : ""));
+                WriteToLog("executeStockAndSalesStoredProcedure", Exception.Message + " " + (Exception.InnerException != null ? Exception.InnerException.ToString() : ""));
             }
             finally
             {

@@ -274,11 +274,11 @@ namespace CallaTo
             catch (SqlException eDB)
             {
 
-                WriteToLog("executeTargetVsAchievementStoredProcedure", eDB.Message.ToString() + " " + eDB.InnerException);
+                WriteToLog("executeTargetVsAchievementStoredProcedure", eDB.Message + " " + eDB.InnerException);
             }
             catch (Exception e)
             {
-                WriteToLog("executeTargetVsAchievementStoredProcedure", e.Message.ToString() + " " + e.InnerException);
+                WriteToLog("executeTargetVsAchievementStoredProcedure", e.Message + " " + e.InnerException);
 
 
             }
@@ -341,11 +341,11 @@ namespace CallaTo
             catch (SqlException eDB)
             {
 
-                WriteToLog("executeDistributorStatusStoredProcedure", eDB.Message.ToString() + " " + eDB.InnerException);
+                WriteToLog("executeDistributorStatusStoredProcedure", eDB.Message + " " + eDB.InnerException);
             }
             catch (Exception e)
             {
-                WriteToLog("executeDistributorStatusStoredProcedure", e.Message.ToString() + " " + e.InnerException);
+                WriteToLog("executeDistributorStatusStoredProcedure", e.Message + " " + e.InnerException);
 
 
             }
@@ -408,11 +408,11 @@ namespace CallaTo
             catch (SqlException eDB)
             {
 
-                WriteToLog("executeMTDReportStoredProcedure", eDB.Message.ToString() + " " + eDB.InnerException);
+                WriteToLog("executeMTDReportStoredProcedure", eDB.Message + " " + eDB.InnerException);
             }
             catch (Exception e)
             {
-                WriteToLog("executeMTDReportStoredProcedure", e.Message.ToString() + " " + e.InnerException);
+                WriteToLog("executeMTDReportStoredProcedure", e.Message + " " + e.InnerException);
 
 
             }
@@ -510,7 +510,7 @@ namespace CallaTo
             }
             catch (Exception e)
             {
-                WriteToLog("executeMTDReportStoredProcedure", e.Message.ToString() + " " + e.InnerException);
+                WriteToLog("executeMTDReportStoredProcedure", e.Message + " " + e.InnerException);
 
 
             }
@@ -573,11 +573,11 @@ namespace CallaTo
             catch (SqlException eDB)
             {
 
-                WriteToLog("executeCurrentSalesStatusStoredProcedure", eDB.Message.ToString() + " " + eDB.InnerException);
+                WriteToLog("executeCurrentSalesStatusStoredProcedure", eDB.Message + " " + eDB.InnerException);
             }
             catch (Exception e)
             {
-                WriteToLog("executeCurrentSalesStatusStoredProcedure", e.Message.ToString() + " " + e.InnerException);
+                WriteToLog("executeCurrentSalesStatusStoredProcedure", e.Message + " " + e.InnerException);
 
 
             }
@@ -647,11 +647,11 @@ namespace CallaTo
             catch (SqlException eDB)
             {
 
-                WriteToLog("executeCurrentSalesStatusParaStoredProcedure", eDB.Message.ToString() + " " + eDB.InnerException);
+                WriteToLog("executeCurrentSalesStatusParaStoredProcedure", eDB.Message + " " + eDB.InnerException);
             }
             catch (Exception e)
             {
-                WriteToLog("executeCurrentSalesStatusParaStoredProcedure", e.Message.ToString() + " " + e.InnerException);
+                WriteToLog("executeCurrentSalesStatusParaStoredProcedure", e.Message + " " + e.InnerException);
 
 
             }
