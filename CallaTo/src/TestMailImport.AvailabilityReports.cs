@@ -33,7 +33,7 @@ namespace CallaTo
 
                 DateTime systemDate = System.DateTime.Now;
                 systemDate = DateTime.Parse(systemDate.ToString());
-                fileName = Convert.ToString(systemDate.ToString("yyyyMMMddhhmmss"));
+                fileName = systemDate.ToString("yyyyMMMddhhmmss");
 
                 
                 DS = new DataSet();
@@ -101,7 +101,7 @@ namespace CallaTo
                 WriteToLog("executeTSEUniverseStoredProcedure", "BEGIN ");
                 DateTime systemDate = System.DateTime.Now;
                 systemDate = DateTime.Parse(systemDate.ToString());
-                fileName = Convert.ToString(systemDate.ToString("yyyyMMMddhhmmss"));
+                fileName = systemDate.ToString("yyyyMMMddhhmmss");
 
                 DS = new DataSet();
                 //FNGETUSERCHILDREN
@@ -517,7 +517,7 @@ namespace CallaTo
                 WriteToLog("executeSP_PackwiseAvailabilityStoredProcedure", "BEGIN ");
                 DateTime systemDate = System.DateTime.Now;
                 systemDate = DateTime.Parse(systemDate.ToString());
-                fileName = Convert.ToString(systemDate.ToString("yyyyMMMddhhmmss"));
+                fileName = systemDate.ToString("yyyyMMMddhhmmss");
 
                 DS = new DataSet();
                 SPConn = new SqlConnection(SqlConnectionString);

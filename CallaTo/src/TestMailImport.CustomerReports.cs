@@ -301,7 +301,7 @@ namespace CallaTo
 
                 System.DateTime DDT = System.DateTime.Now;
                 DDT = System.DateTime.Parse(DDT.ToString());
-                DT = System.Convert.ToString(DDT.ToString("yyyyMMMddhhmmss"));
+                DT = DDT.ToString("yyyyMMMddhhmmss");
                 dsoriginal = new DataSet();
 
                 SPConn = new SqlConnection(SqlConnectionString);
@@ -371,7 +371,7 @@ namespace CallaTo
 
                 DateTime DDT = System.DateTime.Now;
                 DDT = System.DateTime.Parse(DDT.ToString());
-                DT = Convert.ToString(DDT.ToString("yyyyMMMddhhmmss"));
+                DT = DDT.ToString("yyyyMMMddhhmmss");
                 dsoriginal = new DataSet();
 
                 SPConn = new SqlConnection(SqlConnectionString);
@@ -443,7 +443,7 @@ namespace CallaTo
                 SqlDataAdapter odacOriginal;
                 DateTime DDT = System.DateTime.Now;
                 DDT = System.DateTime.Parse(DDT.ToString());
-                DT = Convert.ToString(DDT.ToString("yyyyMMMddhhmmss"));
+                DT = DDT.ToString("yyyyMMMddhhmmss");
                 dsoriginal = new DataSet();
                 SPConn = new SqlConnection(SqlConnectionString);
                 SPComm = new SqlCommand("dbo.prUnBilledOutletReport", SPConn);
@@ -517,7 +517,7 @@ namespace CallaTo
                 SqlDataAdapter odacOriginal;
                 DateTime DDT = System.DateTime.Now;
                 DDT = System.DateTime.Parse(DDT.ToString());
-                DT = Convert.ToString(DDT.ToString("yyyyMMMddhhmmss"));
+                DT = DDT.ToString("yyyyMMMddhhmmss");
                 dsoriginal = new DataSet();
                 SPConn = new SqlConnection(SqlConnectionString);
                 SPComm = new SqlCommand("dbo.prCustomerAreaJumpingReport", SPConn);

@@ -204,7 +204,7 @@ namespace CallaTo
                     DateTime d1 = System.DateTime.Now;
                     d1 = DateTime.Parse(d1.ToString());
 
-                    pid = Convert.ToString(d1.ToString("yyyyMMMddhhmmss"));
+                    pid = d1.ToString("yyyyMMMddhhmmss");
                     ExecutiveId = UserId + pid;
                     if (isDivision != "")
                     {
@@ -506,7 +506,7 @@ namespace CallaTo
                     DateTime d1 = System.DateTime.Now;
                     d1 = DateTime.Parse(d1.ToString());
 
-                    pid = Convert.ToString(d1.ToString("yyyyMMMddhhmmss"));
+                    pid = d1.ToString("yyyyMMMddhhmmss");
                     ExecutiveId = UserId + pid;
 
                     InsertTimeStamp(connectionString, ExecutiveId, condition);

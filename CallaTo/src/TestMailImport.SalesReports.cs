@@ -209,7 +209,7 @@ namespace CallaTo
 
 					System.DateTime dt = System.DateTime.Now;
 					dt = System.DateTime.Parse(dt.ToString());
-					whereid = System.Convert.ToString(dt.ToString("yyyyMMMddhhmmss"));
+					whereid = dt.ToString("yyyyMMMddhhmmss");
 
 					rptStatus = UserId + whereid;
 					if (isDivision != "")

@@ -112,7 +112,7 @@ namespace CallaTo
 
                     DateTime dtm = System.DateTime.Now;
                     dtm = DateTime.Parse(dtm.ToString());
-                    dateTimeNow = Convert.ToString(dtm.ToString("yyyyMMMddhhmmss"));
+                    dateTimeNow = dtm.ToString("yyyyMMMddhhmmss");
                     WhereId = UserId + dateTimeNow;
 
                     //remove the Are Column and insert Time stamp
@@ -451,7 +451,7 @@ namespace CallaTo
 
                     DateTime dtm = System.DateTime.Now;
                     dtm = DateTime.Parse(dtm.ToString());
-                    dateTimeNow = Convert.ToString(dtm.ToString("yyyyMMMddhhmmss"));
+                    dateTimeNow = dtm.ToString("yyyyMMMddhhmmss");
                     WhereId = UserId + dateTimeNow;
 
                     //remove the Are Column and insert Time stamp                    

@@ -196,7 +196,7 @@ namespace CallaTo
 
                     DateTime dt1 = System.DateTime.Now;
                     dt1 = DateTime.Parse(dt1.ToString());
-                    strSuffix = Convert.ToString(dt1.ToString("yyyyMMMddhhmmss"));
+                    strSuffix = dt1.ToString("yyyyMMMddhhmmss");
 
                     TimeStampId = TargetUserId + strSuffix;
 
@@ -300,7 +300,7 @@ namespace CallaTo
                 WriteToLog("executeDistributorStatusStoredProcedure", "BEGIN ");
                 DateTime dt1 = System.DateTime.Now;
                 dt1 = DateTime.Parse(dt1.ToString());
-                strSuffix = Convert.ToString(dt1.ToString("yyyyMMMddhhmmss"));
+                strSuffix = dt1.ToString("yyyyMMMddhhmmss");
 
                 ds = new DataSet();
 
@@ -367,7 +367,7 @@ namespace CallaTo
                 WriteToLog("executeMTDReportStoredProcedure", "BEGIN ");
                 DateTime dt1 = System.DateTime.Now;
                 dt1 = DateTime.Parse(dt1.ToString());
-                strSuffix = Convert.ToString(dt1.ToString("yyyyMMMddhhmmss"));
+                strSuffix = dt1.ToString("yyyyMMMddhhmmss");
 
                 ds = new DataSet();
 
@@ -435,7 +435,7 @@ namespace CallaTo
                 WriteToLog("execute MTD_YTD_Availability StoredProcedure", "BEGIN ");
                 DateTime dt1 = System.DateTime.Now;
                 dt1 = DateTime.Parse(dt1.ToString());
-                strSuffix = Convert.ToString(dt1.ToString("yyyyMMMddhhmmss"));
+                strSuffix = dt1.ToString("yyyyMMMddhhmmss");
 
                 ds = new DataSet();
 
@@ -532,7 +532,7 @@ namespace CallaTo
                 WriteToLog("executeCurrentSalesStatusStoredProcedure", "BEGIN ");
                 DateTime dt1 = System.DateTime.Now;
                 dt1 = DateTime.Parse(dt1.ToString());
-                strSuffix = Convert.ToString(dt1.ToString("yyyyMMMddhhmmss"));
+                strSuffix = dt1.ToString("yyyyMMMddhhmmss");
 
                 ds = new DataSet();
 
@@ -599,7 +599,7 @@ namespace CallaTo
                 WriteToLog("executeCurrentSalesStatusParaStoredProcedure", "BEGIN ");
                 DateTime dt1 = System.DateTime.Now;
                 dt1 = DateTime.Parse(dt1.ToString());
-                strSuffix = Convert.ToString(dt1.ToString("yyyyMMMddhhmmss"));
+                strSuffix = dt1.ToString("yyyyMMMddhhmmss");
 
                 ds = new DataSet();
 
