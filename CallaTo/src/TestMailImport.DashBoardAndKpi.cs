@@ -229,41 +229,41 @@ namespace CallaTo
                 WriteToLog("ProcessData", "Inside Pre Processed Report");
 
 
-                if (Math.Floor((decimal)Pos).ToString() == "501")
+                if (Pos.ToString() == "501")
                     compname = "Sales Analysis";
-                else if (Math.Floor((decimal)Pos).ToString() == "502")
+                else if (Pos.ToString() == "502")
                     compname = "Purchase Analysis";
-                else if (Math.Floor((decimal)Pos).ToString() == "503")
+                else if (Pos.ToString() == "503")
                     compname = "Stock Analysis";
-                else if (Math.Floor((decimal)Pos).ToString() == "504")
+                else if (Pos.ToString() == "504")
                     compname = "Stock Sales Analysis";
-                else if (Math.Floor((decimal)Pos).ToString() == "505")
+                else if (Pos.ToString() == "505")
                     compname = "Target Vs Achivement";
-                else if (Math.Floor((decimal)Pos).ToString() == "506")
+                else if (Pos.ToString() == "506")
                     compname = "Distributor Status";
-                else if (Math.Floor((decimal)Pos).ToString() == "507")
+                else if (Pos.ToString() == "507")
                     compname = "Sales Analysis";
-                else if (Math.Floor((decimal)Pos).ToString() == "508")
+                else if (Pos.ToString() == "508")
                     compname = "Sales Analysis";
-                else if (Math.Floor((decimal)Pos).ToString() == "509")
+                else if (Pos.ToString() == "509")
                     compname = "Sales Analysis";
-                else if (Math.Floor((decimal)Pos).ToString() == "515")
+                else if (Pos.ToString() == "515")
                     compname = "Brand Launching";
-                else if (Math.Floor((decimal)Pos).ToString() == "538")
+                else if (Pos.ToString() == "538")
                     compname = "New Party";
-                else if (Math.Floor((decimal)Pos).ToString() == "539")
+                else if (Pos.ToString() == "539")
                     compname = "Closed Party";
-                else if (Math.Floor((decimal)Pos).ToString() == "500")
+                else if (Pos.ToString() == "500")
                     compname = "Query Report";
                 format = dtReportTitle.Rows[0]["Format"].ToString();
 
-                CallStoredProcedure(Math.Floor((decimal)Pos).ToString(), "");
+                CallStoredProcedure(Pos.ToString(), "");
                 DataSet dsReport = new DataSet();
                 if (DataGrid1 != null)
                 {
                     dsReport.Tables.Add(DataGrid1.Copy());
                     rptName = FavouriteId + "_" + UserId + "_PREPROCESSED";
-                    if (Math.Floor((decimal)Pos).ToString() == "515")
+                    if (Pos.ToString() == "515")
                     {
                         excelNewBrand(dsReport, rptName, compname, rptTitle, format);
                     }

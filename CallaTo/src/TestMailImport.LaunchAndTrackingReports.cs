@@ -158,12 +158,12 @@ using System.Web;
                 this.conn.Open();
 
                 OdbcCommand cmdprcStrItm = new OdbcCommand("select Branchid from usermaster where id=?", conn);
-                cmdprcStrItm.Parameters.AddWithValue("@id", (object)this.UserId ?? string.Empty);
+                cmdprcStrItm.Parameters.AddWithValue("@id", this.UserId ?? string.Empty);
                 string prcStrItmCode = cmdprcStrItm.ExecuteScalar().ToString();
 
                 sqlCmd = "Select criteria From favouriteReport Where Id = ?";
                 cmd1 = new OdbcCommand(sqlCmd, conn);
-                cmd1.Parameters.AddWithValue("@Id", (object)pubReportId ?? string.Empty);
+                cmd1.Parameters.AddWithValue("@Id", pubReportId ?? string.Empty);
                 reader1 = cmd1.ExecuteReader();
                 reader1.Read();
                 this.conn.Close();
@@ -306,7 +306,7 @@ using System.Web;
                 this.conn.Open();
                 sqlCmd = "Select criteria From favouriteReport Where Id = ?";
                 cmd1 = new OdbcCommand(sqlCmd, conn);
-                cmd1.Parameters.AddWithValue("@Id", (object)pubReportId ?? string.Empty);
+                cmd1.Parameters.AddWithValue("@Id", pubReportId ?? string.Empty);
                 reader1 = cmd1.ExecuteReader();
                 string originalCritiria = "";
                 if (reader1.Read())
