@@ -512,8 +512,7 @@ namespace CallaTo
             try
             {
                 string rptCritera = criteria;
-                string[] args = new string[2];
-                args = rptCritera.Split('_');
+                string[] args = rptCritera.Split('_');
                 WriteToLog("executeSP_PackwiseAvailabilityStoredProcedure", "BEGIN ");
                 DateTime systemDate = System.DateTime.Now;
                 systemDate = DateTime.Parse(systemDate.ToString());

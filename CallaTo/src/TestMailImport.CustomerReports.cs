@@ -89,15 +89,11 @@ namespace CallaTo
                             }
                             else if (iCtrr == 1)
                             {
-                                string s = oDS.Tables[0].Rows[iRow1][iCtrr].ToString();
-
                                 pCol++;
                                 oStringBuilder.Append("<td id='Td-" + iRow1 + "' align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[iRow1][iCtrr].ToString())) + "</td>");
                             }
                             else if (iCtrr == 2)
                             {
-                                string s = oDS.Tables[0].Rows[iRow1][iCtrr].ToString();
-
                                 skuCol += 2;
                                 oStringBuilder.Append("<td id='Tdd-" + iRow1 + "' align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[iRow1][iCtrr].ToString())) + "</td>");
 
@@ -437,8 +433,7 @@ namespace CallaTo
             try
             {
                 string sCriteria = criteria;
-                string[] arrCriteria = new string[2];
-                arrCriteria = sCriteria.Split(new char[] { ' ' });
+                string[] arrCriteria = sCriteria.Split(new char[] { ' ' });
                 WriteToLog("executeUnBilledOutletReportStoredProcedure", "BEGIN ");
                 SqlDataAdapter odacOriginal;
                 DateTime DDT = System.DateTime.Now;
@@ -511,8 +506,7 @@ namespace CallaTo
             try
             {
                 string sCriteria = criteria;
-                string[] arrCriteria = new string[2];
-                arrCriteria = sCriteria.Split(new char[] { '|' });
+                string[] arrCriteria = sCriteria.Split(new char[] { '|' });
                 WriteToLog("executeCustomerAreaJumpingReportStoredProcedure", "BEGIN ");
                 SqlDataAdapter odacOriginal;
                 DateTime DDT = System.DateTime.Now;

@@ -680,7 +680,6 @@ namespace CallaTo
 
             DateTime dtToday = DateTime.Today;
             int currentDayOfWeek = (int)dtToday.DayOfWeek;
-            int sundayOffset = (int)DayOfWeek.Saturday - (int)dtToday.DayOfWeek;
             DateTime sunday = dtToday.Subtract(new TimeSpan(currentDayOfWeek, 0, 0, 0));
             DateTime previousWeekFrom = sunday.Subtract(new TimeSpan(7, 0, 0, 0));
             DateTime previousWeekTo = previousWeekFrom.Add(new TimeSpan(6, 0, 0, 0));

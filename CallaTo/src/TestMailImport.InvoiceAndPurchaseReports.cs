@@ -375,9 +375,6 @@ namespace CallaTo
                     start1 = condition.IndexOf("{fryr}", 0, condition.Length);
                     start2 = condition.IndexOf("{toyr}", 0, condition.Length);
 
-                    start1 = condition.IndexOf("{fryr}", 0, condition.Length);
-                    start2 = condition.IndexOf("{toyr}", 0, condition.Length);
-
                     if ((start1 != -1) && (start2 != -1))
                     {
                         getCurrentYear();

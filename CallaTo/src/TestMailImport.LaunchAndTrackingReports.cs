@@ -169,8 +169,7 @@ using System.Web;
                 this.conn.Close();
                
                 string originalCritiria = criteria; 
-                string[] strArray = new string[19];
-                strArray = originalCritiria.Split('_');
+                string[] strArray = originalCritiria.Split('_');
 
                 try
                 {
@@ -313,8 +312,7 @@ using System.Web;
                     originalCritiria = reader1["criteria"].ToString();
                 this.conn.Close();
 
-                string[] strArray = new string[8];
-                strArray = originalCritiria.Split('_');
+                string[] strArray = originalCritiria.Split('_');
 
                 try
                 {
@@ -508,8 +506,6 @@ using System.Web;
                 this.conn = new OdbcConnection(this.connectionString);
                 this.conn.Open();
 
-                string lastNDays = "";
-                lastNDays = ExcelDataset;
                 
                 try
                 {

@@ -179,13 +179,11 @@ namespace CallaTo
             {
                 WriteToLog("executeStockAnalysisStoredProcedure", "SQL EXCEPTION --- MESSAGE " + SQLException.Message);
                 WriteToLog("executeStockAnalysisStoredProcedure", "SQL EXCEPTION --- STACK TRACE " + SQLException.StackTrace);
-                string ErrText = SQLException.Message;
                 WriteToLog("executeStockAnalysisStoredProcedure", "INNER EXCEPTION --- ");
                 Exception InnerEx = SQLException;
                 while (InnerEx.InnerException != null)
                 {
                     WriteToLog("executeStockAnalysisStoredProcedure", InnerEx.InnerException.ToString());
-                    ErrText += InnerEx.InnerException.ToString();
                     InnerEx = InnerEx.InnerException;
                 }
             }
