@@ -48,13 +48,13 @@ namespace CallaTo
                     start = criteria.IndexOf(":") + 1;
                     Length = criteria.IndexOf(" ") - start;
                     SalesRow = criteria.Substring(start, Length).Trim();
-                    criteria = criteria.Remove(0, criteria.IndexOf("COL:") - 0);
+                    criteria = criteria.Remove(0, criteria.IndexOf("COL:"));
 
                     //Get Column Group
                     start = criteria.IndexOf(":") + 1;
                     Length = criteria.IndexOf(" ") - start;
                     SalesCol = criteria.Substring(start, Length).Trim();
-                    criteria = criteria.Remove(0, criteria.IndexOf("WHERE:") - 0);
+                    criteria = criteria.Remove(0, criteria.IndexOf("WHERE:"));
 
                     //Get Where Clause
                     start = criteria.IndexOf(":") + 1;
@@ -216,21 +216,21 @@ namespace CallaTo
                     InsertTimeStamp(connectionString, ExecutiveId, condition5);
 
                     //Get Sub Total
-                    criteria = criteria.Remove(0, criteria.IndexOf("SUBTOTAL:") - 0);
+                    criteria = criteria.Remove(0, criteria.IndexOf("SUBTOTAL:"));
 
                     start = criteria.IndexOf(":") + 1;
                     Length = criteria.IndexOf(" ") - start;
                     subTotal = criteria.Substring(start, Length).Trim();
 
                     //Get ORDER BY
-                    criteria = criteria.Remove(0, criteria.IndexOf("ORDERBY:") - 0);
+                    criteria = criteria.Remove(0, criteria.IndexOf("ORDERBY:"));
 
                     start = criteria.IndexOf(":") + 1;
                     Length = criteria.IndexOf(" ") - start;
                     orderBy = criteria.Substring(start, Length).Trim();
 
                     //Get Executive Id                    
-                    criteria = criteria.Remove(0, criteria.IndexOf("SALESMAN:") - 0);
+                    criteria = criteria.Remove(0, criteria.IndexOf("SALESMAN:"));
 
                     start = criteria.IndexOf(":") + 1;
                     Data1 = criteria.Remove(0, start);
@@ -352,19 +352,19 @@ namespace CallaTo
                     start = criteria.IndexOf(":") + 1;
                     Length = criteria.IndexOf(" ") - start;
                     PurchaseRow = criteria.Substring(start, Length).Trim();
-                    criteria = criteria.Remove(0, criteria.IndexOf("COL:") - 0);
+                    criteria = criteria.Remove(0, criteria.IndexOf("COL:"));
 
                     //Get Column Group
                     start = criteria.IndexOf(":") + 1;
                     Length = criteria.IndexOf(" ") - start;
                     PurchaseCol = criteria.Substring(start, Length).Trim();
-                    criteria = criteria.Remove(0, criteria.IndexOf("VALUEQTY:") - 0);
+                    criteria = criteria.Remove(0, criteria.IndexOf("VALUEQTY:"));
 
                     //Get Value
                     start = criteria.IndexOf(":") + 1;
                     Length = criteria.IndexOf(" ") - start;
                     Value = criteria.Substring(start, Length).Trim();
-                    criteria = criteria.Remove(0, criteria.IndexOf("WHERE:") - 0);
+                    criteria = criteria.Remove(0, criteria.IndexOf("WHERE:"));
 
 
                     //Get Where Clause
@@ -509,13 +509,13 @@ namespace CallaTo
                     InsertTimeStamp(connectionString, ExecutiveId, condition);
 
                     //Get Having Clause
-                    criteria = criteria.Remove(0, criteria.IndexOf("HAVING:") - 0);
+                    criteria = criteria.Remove(0, criteria.IndexOf("HAVING:"));
                     start = criteria.IndexOf(":") + 1;
                     Length = criteria.IndexOf(" ") - start;
                     Having = criteria.Substring(start, Length).Trim();
 
 
-                    criteria = criteria.Remove(0, criteria.IndexOf("PURCHASEAS:") - 0);
+                    criteria = criteria.Remove(0, criteria.IndexOf("PURCHASEAS:"));
 
                     start = criteria.IndexOf(":") + 1;
                     Length = criteria.IndexOf(" ") - start;
@@ -523,7 +523,7 @@ namespace CallaTo
 
 
 
-                    criteria = criteria.Remove(0, criteria.IndexOf("DATA:") - 0);
+                    criteria = criteria.Remove(0, criteria.IndexOf("DATA:"));
                     start = criteria.IndexOf(":") + 1;
                     criteria = criteria.Remove(0, start);
 
