@@ -26,10 +26,10 @@ namespace CallaTo
             string SalesCol = "";
             string SalesData = "";
             string condition5 = "";
-            string ExecutiveId = "";
+            string WhereId = "";
             string subTotal = "";
             string orderBy = "";
-            string Data1 = "";
+            string ExecutiveId = "";
             string Data2 = "";
 
             try
@@ -205,7 +205,7 @@ namespace CallaTo
                     d1 = DateTime.Parse(d1.ToString());
 
                     pid = d1.ToString("yyyyMMMddhhmmss");
-                    ExecutiveId = UserId + pid;
+                    WhereId = UserId + pid;
                     if (isDivision != "")
                     {
                         condition5 = condition5 + "and PItem.Itemid in (select ItemId from ItemDetails where ItemDetails.groupid=\"itemtype\" and itemdetails.subgroupid=(select subgroupmaster.id from subgroupmaster where groupid=\"itemtype\" and id=\"" + isDivision + "\"))";
@@ -213,7 +213,7 @@ namespace CallaTo
                         condition5 = condition5.Replace("and and", "and");
                     }
 
-                    InsertTimeStamp(connectionString, ExecutiveId, condition5);
+                    InsertTimeStamp(connectionString, WhereId, condition5);
 
                     //Get Sub Total
                     criteria = criteria.Remove(0, criteria.IndexOf("SUBTOTAL:"));
@@ -233,7 +233,7 @@ namespace CallaTo
                     criteria = criteria.Remove(0, criteria.IndexOf("SALESMAN:"));
 
                     start = criteria.IndexOf(":") + 1;
-                    Data1 = criteria.Remove(0, start);
+                    ExecutiveId = criteria.Remove(0, start);
 
                     Data2 = criteria;
                     criteria = "";
@@ -262,7 +262,7 @@ namespace CallaTo
                 SPComm.Parameters["@ColGroup"].Value = SalesCol;
 
                 SPComm.Parameters.Add(new System.Data.SqlClient.SqlParameter("@WhereId", SqlDbType.VarChar, 50, ParameterDirection.Input.ToString()));
-                SPComm.Parameters["@WhereId"].Value = ExecutiveId;
+                SPComm.Parameters["@WhereId"].Value = WhereId;
 
                 SPComm.Parameters.Add(new System.Data.SqlClient.SqlParameter("@UserId", System.Data.SqlDbType.VarChar, 15, ParameterDirection.Input.ToString()));
                 SPComm.Parameters["@UserId"].Value = UserId;
@@ -274,7 +274,7 @@ namespace CallaTo
                 SPComm.Parameters["@orderBy"].Value = orderBy;
 
                 SPComm.Parameters.Add(new SqlParameter("@ExecutiveId", SqlDbType.VarChar));
-                SPComm.Parameters["@ExecutiveId"].Value = Data1;
+                SPComm.Parameters["@ExecutiveId"].Value = ExecutiveId;
 
                 WriteToLog("executeInvoiceCountStoredProcedure", "After Setting Store Procedure Parameter and Before Executing Store Procedure For User " + UserId);
 
@@ -336,8 +336,8 @@ namespace CallaTo
             string condition = "";
             string Having = "";
             string purchaseAs = "";
-            string ExecutiveId = "";
-            string Data1 = "";
+            string WhereId = "";
+            string DataClause = "";
             string strHeader = "";
             string Value = string.Empty;
             try
@@ -504,9 +504,9 @@ namespace CallaTo
                     d1 = DateTime.Parse(d1.ToString());
 
                     pid = d1.ToString("yyyyMMMddhhmmss");
-                    ExecutiveId = UserId + pid;
+                    WhereId = UserId + pid;
 
-                    InsertTimeStamp(connectionString, ExecutiveId, condition);
+                    InsertTimeStamp(connectionString, WhereId, condition);
 
                     //Get Having Clause
                     criteria = criteria.Remove(0, criteria.IndexOf("HAVING:"));
@@ -528,7 +528,7 @@ namespace CallaTo
                     criteria = criteria.Remove(0, start);
 
 
-                    Data1 = criteria;
+                    DataClause = criteria;
                     criteria = "";
 
 
@@ -549,7 +549,7 @@ namespace CallaTo
                 SPComm.Parameters["@ColGroup"].Value = PurchaseCol;
 
                 SPComm.Parameters.Add(new System.Data.SqlClient.SqlParameter("@WhereId", System.Data.SqlDbType.VarChar, 50, ParameterDirection.Input.ToString()));
-                SPComm.Parameters["@WhereId"].Value = ExecutiveId;
+                SPComm.Parameters["@WhereId"].Value = WhereId;
 
                 SPComm.Parameters.Add(new System.Data.SqlClient.SqlParameter("@UserId", System.Data.SqlDbType.VarChar, 15, ParameterDirection.Input.ToString()));
                 SPComm.Parameters["@UserId"].Value = UserId;
@@ -564,7 +564,7 @@ namespace CallaTo
                 SPComm.Parameters["@PurchaseAs"].Value = purchaseAs;
 
                 SPComm.Parameters.Add(new System.Data.SqlClient.SqlParameter("@DataClause", System.Data.SqlDbType.VarChar, 50, ParameterDirection.Input.ToString()));
-                SPComm.Parameters["@DataClause"].Value = Data1;
+                SPComm.Parameters["@DataClause"].Value = DataClause;
 
                 WriteToLog("executePurchaseStoredProcedure", " After Setting Store Procedure Parameter, Before Executing Store Procedure For User " + UserId);
                 SPConn.Open();
