@@ -581,7 +581,7 @@ namespace CallaTo
 
             conn = new OdbcConnection(connectionString);
 
-            string[] dummyVar = criteria.Trim().Split(' ');
+            string[] arrCriteria = criteria.Trim().Split(' ');
 
             string v_AsOnDate;
             DateTime TodaysDate = DateTime.Today.Date;
@@ -602,16 +602,16 @@ namespace CallaTo
                 SPComm.Parameters.Add(new SqlParameter("@UserId", SqlDbType.VarChar, 2000, ParameterDirection.Input.ToString()));
                 SPComm.Parameters["@UserId"].Value = UserId;
                 SPComm.Parameters.Add(new SqlParameter("@DistributorId", SqlDbType.VarChar, 2000, ParameterDirection.Input.ToString()));
-                SPComm.Parameters["@DistributorId"].Value = dummyVar[0].Substring(dummyVar[0].IndexOf(':') + 1);
+                SPComm.Parameters["@DistributorId"].Value = arrCriteria[0].Substring(arrCriteria[0].IndexOf(':') + 1);
 
                 SPComm.Parameters.Add(new SqlParameter("@AsOnDate", SqlDbType.VarChar, 2000, ParameterDirection.Input.ToString()));
                 SPComm.Parameters["@AsOnDate"].Value = v_AsOnDate;
 
                 SPComm.Parameters.Add(new SqlParameter("@StockNorm", SqlDbType.VarChar, 2000, ParameterDirection.Input.ToString()));
-                SPComm.Parameters["@StockNorm"].Value = dummyVar[2].Substring(dummyVar[2].IndexOf(':') + 1);
+                SPComm.Parameters["@StockNorm"].Value = arrCriteria[2].Substring(arrCriteria[2].IndexOf(':') + 1);
 
                 SPComm.Parameters.Add(new SqlParameter("@StrUOM", SqlDbType.VarChar, 2000, ParameterDirection.Input.ToString()));
-                SPComm.Parameters["@StrUOM"].Value = dummyVar[3].Substring(dummyVar[3].IndexOf(':') + 1);
+                SPComm.Parameters["@StrUOM"].Value = arrCriteria[3].Substring(arrCriteria[3].IndexOf(':') + 1);
 
                 WriteToLog(" executeDistributorReOrderLevel", "After Setting Store Procedure Parameter and Before Executing Store Procedure For User " + UserId);
                 SPConn.Open();
@@ -629,7 +629,7 @@ namespace CallaTo
 
                 int tblCnt = DS.Tables[0].Columns.Count;
                 if (ExcelDataset == "Excel")
-                    excel(DS, rptName, "Distributor Re-Order Level", "As On Date: " + dummyVar[1].Substring(dummyVar[1].IndexOf(':') + 1) + ", UOM: " + dummyVar[3].Substring(dummyVar[3].IndexOf(':') + 1), format);
+                    excel(DS, rptName, "Distributor Re-Order Level", "As On Date: " + arrCriteria[1].Substring(arrCriteria[1].IndexOf(':') + 1) + ", UOM: " + arrCriteria[3].Substring(arrCriteria[3].IndexOf(':') + 1), format);
                 else if (ExcelDataset == "DASHBOARD")
                 {
                     dsDashBoard = DS;

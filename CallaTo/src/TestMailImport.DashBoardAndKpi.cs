@@ -668,9 +668,9 @@ namespace CallaTo
         {
             DateTime dtToday = DateTime.Today;
             int currentDayOfWeek = (int)dtToday.DayOfWeek;
-            int sundayOffset = (int)DayOfWeek.Saturday - (int)dtToday.DayOfWeek;
+            int saturdayOffset = (int)DayOfWeek.Saturday - (int)dtToday.DayOfWeek;
             DateTime sunday = dtToday.Subtract(new TimeSpan(currentDayOfWeek, 0, 0, 0));
-            DateTime saturday = dtToday.Add(new TimeSpan(sundayOffset, 0, 0, 0));
+            DateTime saturday = dtToday.Add(new TimeSpan(saturdayOffset, 0, 0, 0));
 
             CurrentWeekFrom = sunday.ToString("dd-MMM-yyyy");
             CurrentWeekTo = saturday.ToString("dd-MMM-yyyy");

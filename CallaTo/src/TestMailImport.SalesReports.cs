@@ -33,7 +33,7 @@ namespace CallaTo
             string rptIncludePromotion = "";
             string rptAdditionalDetails = "";
             string rptIncludeDateValidation = "";
-            string rptStatus = "";
+            string rptWhereId = "";
             string whereid = "";
             string rptSalesDataFor = "";
 
@@ -211,7 +211,7 @@ namespace CallaTo
 					dt = System.DateTime.Parse(dt.ToString());
 					whereid = dt.ToString("yyyyMMMddhhmmss");
 
-					rptStatus = UserId + whereid;
+					rptWhereId = UserId + whereid;
 					if (isDivision != "")
 					{
 						rptWhereClause = rptWhereClause + "and PItem.Itemid in (select ItemId from ItemDetails where ItemDetails.groupid=\"itemtype\" and itemdetails.subgroupid=(select subgroupmaster.id from subgroupmaster where groupid=\"itemtype\" and id=\"" + isDivision + "\"))";
@@ -219,7 +219,7 @@ namespace CallaTo
 						rptWhereClause = rptWhereClause.Replace("and and", "and");
 					}
 
-					InsertTimeStamp(connectionString, rptStatus, rptWhereClause);
+					InsertTimeStamp(connectionString, rptWhereId, rptWhereClause);
 
 					criteria = criteria.Remove(0, criteria.IndexOf("ORDER:"));
 					i = criteria.IndexOf(":") + 1;
@@ -322,7 +322,7 @@ namespace CallaTo
 				SPComm.Parameters["@ColGroup"].Value = rptColGroup;
 
 				SPComm.Parameters.Add(new SqlParameter("@WhereId", SqlDbType.VarChar, 50, ParameterDirection.Input.ToString()));
-				SPComm.Parameters["@WhereId"].Value = rptStatus;
+				SPComm.Parameters["@WhereId"].Value = rptWhereId;
 
 				SPComm.Parameters.Add(new SqlParameter("@OrderClause", SqlDbType.VarChar));
 				SPComm.Parameters["@OrderClause"].Value = rptOrderClause;
@@ -403,11 +403,11 @@ namespace CallaTo
 
 						SqlCommand comm = new SqlCommand(sqlCom, SPConn);
 						comm.Parameters.AddWithValue("@controlid", controlid);
-						string sitedesc = (string)comm.ExecuteScalar();
-						WriteToLog("Control name ", controlid + " : " + sitedesc);
+						string reportControlName = (string)comm.ExecuteScalar();
+						WriteToLog("Control name ", controlid + " : " + reportControlName);
 
-						if (sitedesc != null)
-							DS.Tables[0].Columns[cols].ColumnName = sitedesc;
+						if (reportControlName != null)
+							DS.Tables[0].Columns[cols].ColumnName = reportControlName;
 
 
 
@@ -563,7 +563,7 @@ namespace CallaTo
             string rptIncludePromotion = "";
             string rptAdditionalDetails = "";
             string rptIncludeDateValidation = "";
-            string rptStatus = "";
+            string rptWhereId = "";
             string whereid = "";
             string rptSalesDataFor = "";
 

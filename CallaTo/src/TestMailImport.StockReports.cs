@@ -151,11 +151,11 @@ namespace CallaTo
                 SPConn.Open();
                 WriteToLog("executeStockAnalysisStoredProcedure", "After Executing Store Procedure For User " + UserId);
 
-                SqlDataAdapter myCommand = new SqlDataAdapter(SPComm);
+                SqlDataAdapter da = new SqlDataAdapter(SPComm);
 
-                myCommand.SelectCommand = SPComm;
-                myCommand.SelectCommand.CommandTimeout = 0;
-                myCommand.Fill(SPDataSet, "StockAnalysis");
+                da.SelectCommand = SPComm;
+                da.SelectCommand.CommandTimeout = 0;
+                da.Fill(SPDataSet, "StockAnalysis");
                 WriteToLog("After Filling Dataset For Stock Analysis For User ", UserId);
 
                 rptTitle = rptTitle.Replace("WISE:", "");
@@ -517,22 +517,22 @@ namespace CallaTo
                 WriteToLog("executeStockAndSalesStoredProcedure", "After Setting Store Procedure Parameter, Before Exec Store Procedure For User "+UserId);
                 SPConn.Open();
                 WriteToLog("executeStockAndSalesStoredProcedure", "After Exec Store Procedure For User "+UserId);
-                SqlDataAdapter myCommand = new SqlDataAdapter(SPComm);
+                SqlDataAdapter da = new SqlDataAdapter(SPComm);
 
-                myCommand.SelectCommand = SPComm;
-                myCommand.SelectCommand.CommandTimeout = 0;
-                myCommand.Fill(SPDataSet, "StockAndSales");
+                da.SelectCommand = SPComm;
+                da.SelectCommand.CommandTimeout = 0;
+                da.Fill(SPDataSet, "StockAndSales");
                 WriteToLog("After Filling DataSet For Stock and Sales For User ", UserId);
                 //Remove a .
-                int rCnt = 0, dCnt = 0;
+                int colCount = 0, rowCount = 0;
                 #region RemoveDots
                 if (SPDataSet.Tables.Count > 0)
                 {
-                    rCnt = SPDataSet.Tables[0].Columns.Count;
-                    dCnt = SPDataSet.Tables[0].Rows.Count;
+                    colCount = SPDataSet.Tables[0].Columns.Count;
+                    rowCount = SPDataSet.Tables[0].Rows.Count;
                 
                     string ColName = "";
-                    for (int i = 0; i < rCnt; i++)
+                    for (int i = 0; i < colCount; i++)
                     {
                         ColName = SPDataSet.Tables[0].Columns[i].ColumnName.ToString();
                         int tFindbrIndex = 0; int tFindy = 0;
@@ -599,9 +599,9 @@ namespace CallaTo
 
                 #region RemoveDatesSeries
 
-                for (int i = 0; i < dCnt; i++)
+                for (int i = 0; i < rowCount; i++)
                 {
-                    for (int j = 0; j < rCnt; j++)
+                    for (int j = 0; j < colCount; j++)
                     {
                         string ColName = SPDataSet.Tables[0].Rows[i].ItemArray.GetValue(j).ToString();
                         if (ColName.IndexOf("{") >= 0)
