@@ -33,7 +33,7 @@ namespace CallaTo
 
                 DateTime systemDate = System.DateTime.Now;
                 systemDate = DateTime.Parse(systemDate.ToString());
-                fileName = Convert.ToString(systemDate.ToString("yyyyMMMddhhmmss"));
+                fileName = systemDate.ToString("yyyyMMMddhhmmss");
 
                 
                 DS = new DataSet();
@@ -76,11 +76,11 @@ namespace CallaTo
             }
             catch (SqlException se)
             {
-                WriteToLog("executeBrandWiseAvailabilityStoredProcedure", se.Message.ToString() + " " + Convert.ToString(se.InnerException));
+                WriteToLog("executeBrandWiseAvailabilityStoredProcedure", se.Message + " " + Convert.ToString(se.InnerException));
             }
             catch (Exception ee)
             {
-                WriteToLog("executeBrandWiseAvailabilityStoredProcedure", ee.Message.ToString() + " " + Convert.ToString(ee.InnerException));
+                WriteToLog("executeBrandWiseAvailabilityStoredProcedure", ee.Message + " " + Convert.ToString(ee.InnerException));
             }
             finally
             {
@@ -101,7 +101,7 @@ namespace CallaTo
                 WriteToLog("executeTSEUniverseStoredProcedure", "BEGIN ");
                 DateTime systemDate = System.DateTime.Now;
                 systemDate = DateTime.Parse(systemDate.ToString());
-                fileName = Convert.ToString(systemDate.ToString("yyyyMMMddhhmmss"));
+                fileName = systemDate.ToString("yyyyMMMddhhmmss");
 
                 DS = new DataSet();
                 //FNGETUSERCHILDREN
@@ -134,11 +134,11 @@ namespace CallaTo
             }
             catch (SqlException se)
             {
-                WriteToLog("executeTSEUniverseStoredProcedure", se.Message.ToString() + " " + Convert.ToString(se.InnerException));
+                WriteToLog("executeTSEUniverseStoredProcedure", se.Message + " " + Convert.ToString(se.InnerException));
             }
             catch (Exception ee)
             {
-                WriteToLog("executeTSEUniverseStoredProcedure", ee.Message.ToString() + " " + Convert.ToString(ee.InnerException));
+                WriteToLog("executeTSEUniverseStoredProcedure", ee.Message + " " + Convert.ToString(ee.InnerException));
             }
             finally
             {
@@ -512,12 +512,11 @@ namespace CallaTo
             try
             {
                 string rptCritera = criteria;
-                string[] args = new string[2];
-                args = rptCritera.Split('_');
+                string[] args = rptCritera.Split('_');
                 WriteToLog("executeSP_PackwiseAvailabilityStoredProcedure", "BEGIN ");
                 DateTime systemDate = System.DateTime.Now;
                 systemDate = DateTime.Parse(systemDate.ToString());
-                fileName = Convert.ToString(systemDate.ToString("yyyyMMMddhhmmss"));
+                fileName = systemDate.ToString("yyyyMMMddhhmmss");
 
                 DS = new DataSet();
                 SPConn = new SqlConnection(SqlConnectionString);
@@ -559,11 +558,11 @@ namespace CallaTo
             }
             catch (SqlException se)
             {
-                WriteToLog("executeSP_PackwiseAvailabilityStoredProcedure", se.Message.ToString() + " " + Convert.ToString(se.InnerException));
+                WriteToLog("executeSP_PackwiseAvailabilityStoredProcedure", se.Message + " " + Convert.ToString(se.InnerException));
             }
             catch (Exception ee)
             {
-                WriteToLog("executeSP_PackwiseAvailabilityStoredProcedure", ee.Message.ToString() + " " + Convert.ToString(ee.InnerException));
+                WriteToLog("executeSP_PackwiseAvailabilityStoredProcedure", ee.Message + " " + Convert.ToString(ee.InnerException));
             }
             finally
             {
@@ -582,7 +581,7 @@ namespace CallaTo
 
             conn = new OdbcConnection(connectionString);
 
-            string[] dummyVar = criteria.Trim().Split(' ');
+            string[] arrCriteria = criteria.Trim().Split(' ');
 
             string v_AsOnDate;
             DateTime TodaysDate = DateTime.Today.Date;
@@ -603,16 +602,16 @@ namespace CallaTo
                 SPComm.Parameters.Add(new SqlParameter("@UserId", SqlDbType.VarChar, 2000, ParameterDirection.Input.ToString()));
                 SPComm.Parameters["@UserId"].Value = UserId;
                 SPComm.Parameters.Add(new SqlParameter("@DistributorId", SqlDbType.VarChar, 2000, ParameterDirection.Input.ToString()));
-                SPComm.Parameters["@DistributorId"].Value = dummyVar[0].Substring(dummyVar[0].IndexOf(':') + 1);
+                SPComm.Parameters["@DistributorId"].Value = arrCriteria[0].Substring(arrCriteria[0].IndexOf(':') + 1);
 
                 SPComm.Parameters.Add(new SqlParameter("@AsOnDate", SqlDbType.VarChar, 2000, ParameterDirection.Input.ToString()));
                 SPComm.Parameters["@AsOnDate"].Value = v_AsOnDate;
 
                 SPComm.Parameters.Add(new SqlParameter("@StockNorm", SqlDbType.VarChar, 2000, ParameterDirection.Input.ToString()));
-                SPComm.Parameters["@StockNorm"].Value = dummyVar[2].Substring(dummyVar[2].IndexOf(':') + 1);
+                SPComm.Parameters["@StockNorm"].Value = arrCriteria[2].Substring(arrCriteria[2].IndexOf(':') + 1);
 
                 SPComm.Parameters.Add(new SqlParameter("@StrUOM", SqlDbType.VarChar, 2000, ParameterDirection.Input.ToString()));
-                SPComm.Parameters["@StrUOM"].Value = dummyVar[3].Substring(dummyVar[3].IndexOf(':') + 1);
+                SPComm.Parameters["@StrUOM"].Value = arrCriteria[3].Substring(arrCriteria[3].IndexOf(':') + 1);
 
                 WriteToLog(" executeDistributorReOrderLevel", "After Setting Store Procedure Parameter and Before Executing Store Procedure For User " + UserId);
                 SPConn.Open();
@@ -630,7 +629,7 @@ namespace CallaTo
 
                 int tblCnt = DS.Tables[0].Columns.Count;
                 if (ExcelDataset == "Excel")
-                    excel(DS, rptName, "Distributor Re-Order Level", "As On Date: " + dummyVar[1].Substring(dummyVar[1].IndexOf(':') + 1) + ", UOM: " + dummyVar[3].Substring(dummyVar[3].IndexOf(':') + 1), format);
+                    excel(DS, rptName, "Distributor Re-Order Level", "As On Date: " + arrCriteria[1].Substring(arrCriteria[1].IndexOf(':') + 1) + ", UOM: " + arrCriteria[3].Substring(arrCriteria[3].IndexOf(':') + 1), format);
                 else if (ExcelDataset == "DASHBOARD")
                 {
                     dsDashBoard = DS;

@@ -89,15 +89,11 @@ namespace CallaTo
                             }
                             else if (iCtrr == 1)
                             {
-                                string s = oDS.Tables[0].Rows[iRow1][iCtrr].ToString();
-
                                 pCol++;
                                 oStringBuilder.Append("<td id='Td-" + iRow1 + "' align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[iRow1][iCtrr].ToString())) + "</td>");
                             }
                             else if (iCtrr == 2)
                             {
-                                string s = oDS.Tables[0].Rows[iRow1][iCtrr].ToString();
-
                                 skuCol += 2;
                                 oStringBuilder.Append("<td id='Tdd-" + iRow1 + "' align=left>" + ((oDS.Tables[0].Rows[iRow1][iCtrr].ToString() == "") ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[iRow1][iCtrr].ToString())) + "</td>");
 
@@ -301,7 +297,7 @@ namespace CallaTo
 
                 System.DateTime DDT = System.DateTime.Now;
                 DDT = System.DateTime.Parse(DDT.ToString());
-                DT = System.Convert.ToString(DDT.ToString("yyyyMMMddhhmmss"));
+                DT = DDT.ToString("yyyyMMMddhhmmss");
                 dsoriginal = new DataSet();
 
                 SPConn = new SqlConnection(SqlConnectionString);
@@ -341,12 +337,12 @@ namespace CallaTo
             }
             catch (SqlException SqlSECusMast)
             {
-                WriteToLog("executeNewCustomerStoredProcedure", SqlSECusMast.Message.ToString() + " " + (SqlSECusMast.InnerException != null ? SqlSECusMast.InnerException.ToString() : ""));
+                WriteToLog("executeNewCustomerStoredProcedure", SqlSECusMast.Message + " " + (SqlSECusMast.InnerException != null ? SqlSECusMast.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             catch (Exception exp)
             {
-                WriteToLog("executeNewCustomerStoredProcedure", exp.Message.ToString() + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
+                WriteToLog("executeNewCustomerStoredProcedure", exp.Message + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             finally
@@ -371,7 +367,7 @@ namespace CallaTo
 
                 DateTime DDT = System.DateTime.Now;
                 DDT = System.DateTime.Parse(DDT.ToString());
-                DT = Convert.ToString(DDT.ToString("yyyyMMMddhhmmss"));
+                DT = DDT.ToString("yyyyMMMddhhmmss");
                 dsoriginal = new DataSet();
 
                 SPConn = new SqlConnection(SqlConnectionString);
@@ -412,12 +408,12 @@ namespace CallaTo
             }
             catch (SqlException SqlSECusMast)
             {
-                WriteToLog("executeClosedCustomerStoredProcedure", SqlSECusMast.Message.ToString() + " " + (SqlSECusMast.InnerException != null ? SqlSECusMast.InnerException.ToString() : ""));
+                WriteToLog("executeClosedCustomerStoredProcedure", SqlSECusMast.Message + " " + (SqlSECusMast.InnerException != null ? SqlSECusMast.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             catch (Exception exp)
             {
-                WriteToLog("executeClosedCustomerStoredProcedure", exp.Message.ToString() + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
+                WriteToLog("executeClosedCustomerStoredProcedure", exp.Message + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             finally
@@ -437,13 +433,12 @@ namespace CallaTo
             try
             {
                 string sCriteria = criteria;
-                string[] arrCriteria = new string[2];
-                arrCriteria = sCriteria.Split(new char[] { ' ' });
+                string[] arrCriteria = sCriteria.Split(new char[] { ' ' });
                 WriteToLog("executeUnBilledOutletReportStoredProcedure", "BEGIN ");
                 SqlDataAdapter odacOriginal;
                 DateTime DDT = System.DateTime.Now;
                 DDT = System.DateTime.Parse(DDT.ToString());
-                DT = Convert.ToString(DDT.ToString("yyyyMMMddhhmmss"));
+                DT = DDT.ToString("yyyyMMMddhhmmss");
                 dsoriginal = new DataSet();
                 SPConn = new SqlConnection(SqlConnectionString);
                 SPComm = new SqlCommand("dbo.prUnBilledOutletReport", SPConn);
@@ -485,12 +480,12 @@ namespace CallaTo
             }
             catch (SqlException SqlSEUserCount)
             {
-                WriteToLog("executeUnBilledOutletReportStoredProcedure", SqlSEUserCount.Message.ToString() + " " + (SqlSEUserCount.InnerException != null ? SqlSEUserCount.InnerException.ToString() : ""));
+                WriteToLog("executeUnBilledOutletReportStoredProcedure", SqlSEUserCount.Message + " " + (SqlSEUserCount.InnerException != null ? SqlSEUserCount.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             catch (Exception exp)
             {
-                WriteToLog("executeUnBilledOutletReportStoredProcedure", exp.Message.ToString() + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
+                WriteToLog("executeUnBilledOutletReportStoredProcedure", exp.Message + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             finally
@@ -511,13 +506,12 @@ namespace CallaTo
             try
             {
                 string sCriteria = criteria;
-                string[] arrCriteria = new string[2];
-                arrCriteria = sCriteria.Split(new char[] { '|' });
+                string[] arrCriteria = sCriteria.Split(new char[] { '|' });
                 WriteToLog("executeCustomerAreaJumpingReportStoredProcedure", "BEGIN ");
                 SqlDataAdapter odacOriginal;
                 DateTime DDT = System.DateTime.Now;
                 DDT = System.DateTime.Parse(DDT.ToString());
-                DT = Convert.ToString(DDT.ToString("yyyyMMMddhhmmss"));
+                DT = DDT.ToString("yyyyMMMddhhmmss");
                 dsoriginal = new DataSet();
                 SPConn = new SqlConnection(SqlConnectionString);
                 SPComm = new SqlCommand("dbo.prCustomerAreaJumpingReport", SPConn);
@@ -564,12 +558,12 @@ namespace CallaTo
             }
             catch (SqlException SqlSEUserCount)
             {
-                WriteToLog("executeCustomerAreaJumpingReportStoredProcedure", SqlSEUserCount.Message.ToString() + " " + (SqlSEUserCount.InnerException != null ? SqlSEUserCount.InnerException.ToString() : ""));
+                WriteToLog("executeCustomerAreaJumpingReportStoredProcedure", SqlSEUserCount.Message + " " + (SqlSEUserCount.InnerException != null ? SqlSEUserCount.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             catch (Exception exp)
             {
-                WriteToLog("executeCustomerAreaJumpingReportStoredProcedure", exp.Message.ToString() + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
+                WriteToLog("executeCustomerAreaJumpingReportStoredProcedure", exp.Message + " " + (exp.InnerException != null ? exp.InnerException.ToString() : ""));
                 sendMail(getSettings("LOGFILEMAILID"), logFilePath + logFile, "ERROR");
             }
             finally

@@ -158,19 +158,18 @@ using System.Web;
                 this.conn.Open();
 
                 OdbcCommand cmdprcStrItm = new OdbcCommand("select Branchid from usermaster where id=?", conn);
-                cmdprcStrItm.Parameters.AddWithValue("@id", (object)this.UserId ?? string.Empty);
+                cmdprcStrItm.Parameters.AddWithValue("@id", this.UserId ?? string.Empty);
                 string prcStrItmCode = cmdprcStrItm.ExecuteScalar().ToString();
 
                 sqlCmd = "Select criteria From favouriteReport Where Id = ?";
                 cmd1 = new OdbcCommand(sqlCmd, conn);
-                cmd1.Parameters.AddWithValue("@Id", (object)pubReportId ?? string.Empty);
+                cmd1.Parameters.AddWithValue("@Id", pubReportId ?? string.Empty);
                 reader1 = cmd1.ExecuteReader();
                 reader1.Read();
                 this.conn.Close();
                
                 string originalCritiria = criteria; 
-                string[] strArray = new string[19];
-                strArray = originalCritiria.Split('_');
+                string[] strArray = originalCritiria.Split('_');
 
                 try
                 {
@@ -306,15 +305,14 @@ using System.Web;
                 this.conn.Open();
                 sqlCmd = "Select criteria From favouriteReport Where Id = ?";
                 cmd1 = new OdbcCommand(sqlCmd, conn);
-                cmd1.Parameters.AddWithValue("@Id", (object)pubReportId ?? string.Empty);
+                cmd1.Parameters.AddWithValue("@Id", pubReportId ?? string.Empty);
                 reader1 = cmd1.ExecuteReader();
                 string originalCritiria = "";
                 if (reader1.Read())
                     originalCritiria = reader1["criteria"].ToString();
                 this.conn.Close();
 
-                string[] strArray = new string[8];
-                strArray = originalCritiria.Split('_');
+                string[] strArray = originalCritiria.Split('_');
 
                 try
                 {
@@ -508,8 +506,6 @@ using System.Web;
                 this.conn = new OdbcConnection(this.connectionString);
                 this.conn.Open();
 
-                string lastNDays = "";
-                lastNDays = ExcelDataset;
                 
                 try
                 {

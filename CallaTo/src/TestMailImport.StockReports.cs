@@ -112,7 +112,7 @@ namespace CallaTo
 
                     DateTime dtm = System.DateTime.Now;
                     dtm = DateTime.Parse(dtm.ToString());
-                    dateTimeNow = Convert.ToString(dtm.ToString("yyyyMMMddhhmmss"));
+                    dateTimeNow = dtm.ToString("yyyyMMMddhhmmss");
                     WhereId = UserId + dateTimeNow;
 
                     //remove the Are Column and insert Time stamp
@@ -151,11 +151,11 @@ namespace CallaTo
                 SPConn.Open();
                 WriteToLog("executeStockAnalysisStoredProcedure", "After Executing Store Procedure For User " + UserId);
 
-                SqlDataAdapter myCommand = new SqlDataAdapter(SPComm);
+                SqlDataAdapter da = new SqlDataAdapter(SPComm);
 
-                myCommand.SelectCommand = SPComm;
-                myCommand.SelectCommand.CommandTimeout = 0;
-                myCommand.Fill(SPDataSet, "StockAnalysis");
+                da.SelectCommand = SPComm;
+                da.SelectCommand.CommandTimeout = 0;
+                da.Fill(SPDataSet, "StockAnalysis");
                 WriteToLog("After Filling Dataset For Stock Analysis For User ", UserId);
 
                 rptTitle = rptTitle.Replace("WISE:", "");
@@ -178,14 +178,12 @@ namespace CallaTo
             catch (SqlException SQLException)
             {
                 WriteToLog("executeStockAnalysisStoredProcedure", "SQL EXCEPTION --- MESSAGE " + SQLException.Message);
-                WriteToLog("executeStockAnalysisStoredProcedure", "SQL EXCEPTION --- STACK TRACE " + SQLException.StackTrace.ToString());
-                string ErrText = SQLException.Message.ToString();
+                WriteToLog("executeStockAnalysisStoredProcedure", "SQL EXCEPTION --- STACK TRACE " + SQLException.StackTrace);
                 WriteToLog("executeStockAnalysisStoredProcedure", "INNER EXCEPTION --- ");
                 Exception InnerEx = SQLException;
                 while (InnerEx.InnerException != null)
                 {
                     WriteToLog("executeStockAnalysisStoredProcedure", InnerEx.InnerException.ToString());
-                    ErrText += InnerEx.InnerException.ToString();
                     InnerEx = InnerEx.InnerException;
                 }
             }
@@ -451,7 +449,7 @@ namespace CallaTo
 
                     DateTime dtm = System.DateTime.Now;
                     dtm = DateTime.Parse(dtm.ToString());
-                    dateTimeNow = Convert.ToString(dtm.ToString("yyyyMMMddhhmmss"));
+                    dateTimeNow = dtm.ToString("yyyyMMMddhhmmss");
                     WhereId = UserId + dateTimeNow;
 
                     //remove the Are Column and insert Time stamp                    
@@ -519,22 +517,22 @@ namespace CallaTo
                 WriteToLog("executeStockAndSalesStoredProcedure", "After Setting Store Procedure Parameter, Before Exec Store Procedure For User "+UserId);
                 SPConn.Open();
                 WriteToLog("executeStockAndSalesStoredProcedure", "After Exec Store Procedure For User "+UserId);
-                SqlDataAdapter myCommand = new SqlDataAdapter(SPComm);
+                SqlDataAdapter da = new SqlDataAdapter(SPComm);
 
-                myCommand.SelectCommand = SPComm;
-                myCommand.SelectCommand.CommandTimeout = 0;
-                myCommand.Fill(SPDataSet, "StockAndSales");
+                da.SelectCommand = SPComm;
+                da.SelectCommand.CommandTimeout = 0;
+                da.Fill(SPDataSet, "StockAndSales");
                 WriteToLog("After Filling DataSet For Stock and Sales For User ", UserId);
                 //Remove a .
-                int rCnt = 0, dCnt = 0;
+                int colCount = 0, rowCount = 0;
                 #region RemoveDots
                 if (SPDataSet.Tables.Count > 0)
                 {
-                    rCnt = SPDataSet.Tables[0].Columns.Count;
-                    dCnt = SPDataSet.Tables[0].Rows.Count;
+                    colCount = SPDataSet.Tables[0].Columns.Count;
+                    rowCount = SPDataSet.Tables[0].Rows.Count;
                 
                     string ColName = "";
-                    for (int i = 0; i < rCnt; i++)
+                    for (int i = 0; i < colCount; i++)
                     {
                         ColName = SPDataSet.Tables[0].Columns[i].ColumnName.ToString();
                         int tFindbrIndex = 0; int tFindy = 0;
@@ -601,9 +599,9 @@ namespace CallaTo
 
                 #region RemoveDatesSeries
 
-                for (int i = 0; i < dCnt; i++)
+                for (int i = 0; i < rowCount; i++)
                 {
-                    for (int j = 0; j < rCnt; j++)
+                    for (int j = 0; j < colCount; j++)
                     {
                         string ColName = SPDataSet.Tables[0].Rows[i].ItemArray.GetValue(j).ToString();
                         if (ColName.IndexOf("{") >= 0)
@@ -636,11 +634,11 @@ namespace CallaTo
             }
             catch (SqlException SQLException)
             {
-                WriteToLog("executeStockAndSalesStoredProcedure", SQLException.Message.ToString() + " " + (SQLException.InnerException != null ? SQLException.InnerException.ToString() : ""));
+                WriteToLog("executeStockAndSalesStoredProcedure", SQLException.Message + " " + (SQLException.InnerException != null ? SQLException.InnerException.ToString() : ""));
             }
             catch (Exception Exception)
             {
-                WriteToLog("executeStockAndSalesStoredProcedure", Exception.Message.ToString() + " " + (Exception.InnerException != null ? Exception.InnerException.ToString() : ""));
+                WriteToLog("executeStockAndSalesStoredProcedure", Exception.Message + " " + (Exception.InnerException != null ? Exception.InnerException.ToString() : ""));
             }
             finally
             {

@@ -196,7 +196,7 @@ namespace CallaTo
 
                     DateTime dt1 = System.DateTime.Now;
                     dt1 = DateTime.Parse(dt1.ToString());
-                    strSuffix = Convert.ToString(dt1.ToString("yyyyMMMddhhmmss"));
+                    strSuffix = dt1.ToString("yyyyMMMddhhmmss");
 
                     TimeStampId = TargetUserId + strSuffix;
 
@@ -274,11 +274,11 @@ namespace CallaTo
             catch (SqlException eDB)
             {
 
-                WriteToLog("executeTargetVsAchievementStoredProcedure", eDB.Message.ToString() + " " + eDB.InnerException);
+                WriteToLog("executeTargetVsAchievementStoredProcedure", eDB.Message + " " + eDB.InnerException);
             }
             catch (Exception e)
             {
-                WriteToLog("executeTargetVsAchievementStoredProcedure", e.Message.ToString() + " " + e.InnerException);
+                WriteToLog("executeTargetVsAchievementStoredProcedure", e.Message + " " + e.InnerException);
 
 
             }
@@ -300,7 +300,7 @@ namespace CallaTo
                 WriteToLog("executeDistributorStatusStoredProcedure", "BEGIN ");
                 DateTime dt1 = System.DateTime.Now;
                 dt1 = DateTime.Parse(dt1.ToString());
-                strSuffix = Convert.ToString(dt1.ToString("yyyyMMMddhhmmss"));
+                strSuffix = dt1.ToString("yyyyMMMddhhmmss");
 
                 ds = new DataSet();
 
@@ -341,11 +341,11 @@ namespace CallaTo
             catch (SqlException eDB)
             {
 
-                WriteToLog("executeDistributorStatusStoredProcedure", eDB.Message.ToString() + " " + eDB.InnerException);
+                WriteToLog("executeDistributorStatusStoredProcedure", eDB.Message + " " + eDB.InnerException);
             }
             catch (Exception e)
             {
-                WriteToLog("executeDistributorStatusStoredProcedure", e.Message.ToString() + " " + e.InnerException);
+                WriteToLog("executeDistributorStatusStoredProcedure", e.Message + " " + e.InnerException);
 
 
             }
@@ -367,7 +367,7 @@ namespace CallaTo
                 WriteToLog("executeMTDReportStoredProcedure", "BEGIN ");
                 DateTime dt1 = System.DateTime.Now;
                 dt1 = DateTime.Parse(dt1.ToString());
-                strSuffix = Convert.ToString(dt1.ToString("yyyyMMMddhhmmss"));
+                strSuffix = dt1.ToString("yyyyMMMddhhmmss");
 
                 ds = new DataSet();
 
@@ -408,11 +408,11 @@ namespace CallaTo
             catch (SqlException eDB)
             {
 
-                WriteToLog("executeMTDReportStoredProcedure", eDB.Message.ToString() + " " + eDB.InnerException);
+                WriteToLog("executeMTDReportStoredProcedure", eDB.Message + " " + eDB.InnerException);
             }
             catch (Exception e)
             {
-                WriteToLog("executeMTDReportStoredProcedure", e.Message.ToString() + " " + e.InnerException);
+                WriteToLog("executeMTDReportStoredProcedure", e.Message + " " + e.InnerException);
 
 
             }
@@ -435,7 +435,7 @@ namespace CallaTo
                 WriteToLog("execute MTD_YTD_Availability StoredProcedure", "BEGIN ");
                 DateTime dt1 = System.DateTime.Now;
                 dt1 = DateTime.Parse(dt1.ToString());
-                strSuffix = Convert.ToString(dt1.ToString("yyyyMMMddhhmmss"));
+                strSuffix = dt1.ToString("yyyyMMMddhhmmss");
 
                 ds = new DataSet();
 
@@ -510,7 +510,7 @@ namespace CallaTo
             }
             catch (Exception e)
             {
-                WriteToLog("executeMTDReportStoredProcedure", e.Message.ToString() + " " + e.InnerException);
+                WriteToLog("executeMTDReportStoredProcedure", e.Message + " " + e.InnerException);
 
 
             }
@@ -532,7 +532,7 @@ namespace CallaTo
                 WriteToLog("executeCurrentSalesStatusStoredProcedure", "BEGIN ");
                 DateTime dt1 = System.DateTime.Now;
                 dt1 = DateTime.Parse(dt1.ToString());
-                strSuffix = Convert.ToString(dt1.ToString("yyyyMMMddhhmmss"));
+                strSuffix = dt1.ToString("yyyyMMMddhhmmss");
 
                 ds = new DataSet();
 
@@ -573,11 +573,11 @@ namespace CallaTo
             catch (SqlException eDB)
             {
 
-                WriteToLog("executeCurrentSalesStatusStoredProcedure", eDB.Message.ToString() + " " + eDB.InnerException);
+                WriteToLog("executeCurrentSalesStatusStoredProcedure", eDB.Message + " " + eDB.InnerException);
             }
             catch (Exception e)
             {
-                WriteToLog("executeCurrentSalesStatusStoredProcedure", e.Message.ToString() + " " + e.InnerException);
+                WriteToLog("executeCurrentSalesStatusStoredProcedure", e.Message + " " + e.InnerException);
 
 
             }
@@ -599,7 +599,7 @@ namespace CallaTo
                 WriteToLog("executeCurrentSalesStatusParaStoredProcedure", "BEGIN ");
                 DateTime dt1 = System.DateTime.Now;
                 dt1 = DateTime.Parse(dt1.ToString());
-                strSuffix = Convert.ToString(dt1.ToString("yyyyMMMddhhmmss"));
+                strSuffix = dt1.ToString("yyyyMMMddhhmmss");
 
                 ds = new DataSet();
 
@@ -647,11 +647,11 @@ namespace CallaTo
             catch (SqlException eDB)
             {
 
-                WriteToLog("executeCurrentSalesStatusParaStoredProcedure", eDB.Message.ToString() + " " + eDB.InnerException);
+                WriteToLog("executeCurrentSalesStatusParaStoredProcedure", eDB.Message + " " + eDB.InnerException);
             }
             catch (Exception e)
             {
-                WriteToLog("executeCurrentSalesStatusParaStoredProcedure", e.Message.ToString() + " " + e.InnerException);
+                WriteToLog("executeCurrentSalesStatusParaStoredProcedure", e.Message + " " + e.InnerException);
 
 
             }
