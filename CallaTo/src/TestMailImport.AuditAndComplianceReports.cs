@@ -434,7 +434,7 @@ namespace CallaTo
                                                     ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString().Substring(oDS.Tables[tablecnt].Rows[j][k].ToString().IndexOf("}") + 1)) + "</td>");
                                                 }
                                                 else
-                                                    ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString().ToString()) + "</td>");
+                                                    ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
                                             }
 										}
 									}
@@ -682,7 +682,7 @@ namespace CallaTo
                                                     ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString().Substring(oDS.Tables[tablecnt].Rows[j][k].ToString().IndexOf("}") + 1)) + "</td>");
                                                 }
                                                 else
-                                                    ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString().ToString()) + "</td>");
+                                                    ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
                                             }
 										}
 									}

@@ -161,7 +161,7 @@ namespace CallaTo
                                        
                                         else
                                         {
-                                            sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[p].Rows[i][c].ToString().ToString()) + "</td>");
+                                            sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[p].Rows[i][c].ToString()) + "</td>");
                                         }
                                     }
                                 }

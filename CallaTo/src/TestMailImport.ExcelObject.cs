@@ -98,17 +98,17 @@ namespace CallaTo
                             else if (!string.IsNullOrEmpty(strValue) && DateTime.TryParse(strValue, out dt) && string.IsNullOrEmpty(strDateFormatType))
                             {
                                 rt1 = dt.ToString("dd-MMM-yyyy HH:mm:ss");
-                                arrData[rowNo, iColCount] = rt1.ToString().Trim();
+                                arrData[rowNo, iColCount] = rt1.Trim();
                             }
                             else if (!string.IsNullOrEmpty(strValue) && DateTime.TryParse(strValue, out dt) && !string.IsNullOrEmpty(strDateFormatType))
                             {
                                 rt1 = dt.ToString(strDateFormatType);
-                                arrData[rowNo, iColCount] = rt1.ToString().Trim();
+                                arrData[rowNo, iColCount] = rt1.Trim();
                             }
                             else
                             {
                                 if (!string.IsNullOrEmpty(strValue))
-                                    arrData[rowNo, iColCount] = strValue.ToString().Trim();
+                                    arrData[rowNo, iColCount] = strValue.Trim();
                                 else
                                     arrData[rowNo, iColCount] = "";
                             }

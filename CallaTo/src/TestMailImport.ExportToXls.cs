@@ -124,13 +124,13 @@ namespace CallaTo
                                     else
                                     {
                                         #region AVAILABILITY
-                                        if (oDS.Tables[l].Rows[m][k].ToString().ToString() != "")
+                                        if (oDS.Tables[l].Rows[m][k].ToString() != "")
                                         {
 
-                                            if (oDS.Tables[l].Rows[m][k].ToString().ToString() == "PLACED")
-                                                sb.Append("<td align=left><Font color=green >" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().ToString()) + "</font></td>");
+                                            if (oDS.Tables[l].Rows[m][k].ToString() == "PLACED")
+                                                sb.Append("<td align=left><Font color=green >" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</font></td>");
                                             else
-                                                sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().ToString()) + "</td>");
+                                                sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
                                         }
                                         else
                                             sb.Append("<td align=left><Font color=red >ATTACK</font></td>");
@@ -300,7 +300,7 @@ namespace CallaTo
                                         {
                                             if (oDS.Tables[l].Rows[m][k].ToString().IndexOf(":") == 14 || oDS.Tables[l].Rows[m][k].ToString().IndexOf(":") == 15)
                                             {
-                                                sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().ToString()) + "</td>");
+                                                sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
                                             }
 
                                             else
@@ -311,7 +311,7 @@ namespace CallaTo
                                             sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().Substring(oDS.Tables[l].Rows[m][k].ToString().IndexOf("}") + 1)) + "</td>");
                                         }
                                         else
-                                            sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().ToString()) + "</td>");
+                                            sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
 
                                         #endregion
 

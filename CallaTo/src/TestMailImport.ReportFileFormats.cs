@@ -208,14 +208,14 @@ namespace CallaTo
                                                     {
                                                         if (!oDS.Tables[i].Rows[j][k].ToString().Contains(":{"))
                                                             oSB.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
-                                                                .ToString().ToString()) + "</td>");
+                                                                .ToString()) + "</td>");
                                                         else
                                                             oSB.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
                                                                .ToString().Substring(oDS.Tables[i].Rows[j][k].ToString().IndexOf(":") + 1)) + "</td>");
                                                     }
                                                     else
                                                         oSB.Append("<td align=left>[" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
-                                                            .ToString().ToString()) + "]</td>");
+                                                            .ToString()) + "]</td>");
                                                 }
                                                 else if (oDS.Tables[i].Rows[j][k].ToString().IndexOf("}") >= 0)
                                                 {
@@ -224,20 +224,20 @@ namespace CallaTo
                                                 }
                                                 else
                                                 {
-                                                    if (oDS.Tables[i].Rows[j][k].ToString().ToString() == "NA")
+                                                    if (oDS.Tables[i].Rows[j][k].ToString() == "NA")
                                                     {
                                                         if (oDS.Tables[i].Columns[k].ColumnName == "Lag Invoice Days" || oDS.Tables[i].Columns[k].ColumnName == "Lag Upload Days")
                                                         {
                                                             oSB.Append("<td align=right>" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
-                                                               .ToString().ToString()) + "</td>");
+                                                               .ToString()) + "</td>");
                                                         }
                                                         else
                                                             oSB.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
-                                                       .ToString().ToString()) + "</td>");
+                                                       .ToString()) + "</td>");
                                                     }
                                                     else
                                                         oSB.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[i].Rows[j][k]
-                                                                .ToString().ToString()) + "</td>");
+                                                                .ToString()) + "</td>");
                                                 }
                                             }
                                         }
