@@ -125,7 +125,7 @@ namespace CallaTo
                             }
                             else
                             {
-                                bool isalpha = IsNumeric(oDS.Tables[p].Rows[i][c].ToString());
+                                bool isNumber = IsNumeric(oDS.Tables[p].Rows[i][c].ToString());
                                 string x ="";
                                 if (ReportTitle.Contains("SALES SUMMARY"))
                                 {
@@ -140,7 +140,7 @@ namespace CallaTo
                                 {
                                     if (x == "SUBTOTAL" || y == "SUBTOTAL" || y == "GRANDTOTAL")
                                     {
-                                        if (isalpha)
+                                        if (isNumber)
                                             if (oDS.Tables[p].Rows[i][c].ToString().Contains("."))
                                             sb.Append("<td style=" + excelTotal.ToString() + ">" + HttpUtility.HtmlEncode(oDS.Tables[p].Rows[i][c].ToString()) + "</td>");
                                             else 
@@ -150,7 +150,7 @@ namespace CallaTo
                                     }
                                     else
                                     {
-                                        if (isalpha)
+                                        if (isNumber)
                                         {
                                             if (oDS.Tables[p].Rows[i][c].ToString().Contains("."))
                                                 sb.Append("<td >" + HttpUtility.HtmlEncode(oDS.Tables[p].Rows[i][c].ToString()) + "</td>");

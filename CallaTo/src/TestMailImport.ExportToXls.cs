@@ -370,15 +370,15 @@ namespace CallaTo
             return sb.ToString();
         }
 
-        bool IsNumeric(string NDays)
+        bool IsNumeric(string value)
         {
             bool isNum;
-            int NewDate;
-            isNum = Int32.TryParse(NDays, out NewDate);
+            int intValue;
+            isNum = Int32.TryParse(value, out intValue);
             if (!isNum)
             {
-                double retNum;
-                isNum = Double.TryParse(NDays, out retNum);
+                double doubleValue;
+                isNum = Double.TryParse(value, out doubleValue);
             }
             return isNum;
         }
