@@ -119,7 +119,6 @@ namespace CallaTo
 
 		public string GetControlName(string ColName)
 		{
-			string strname="";
 			string myname="";
 			SqlConnection SPConn = null;
 
@@ -514,10 +513,8 @@ namespace CallaTo
 		
 		private string FindControlNameById(string strControlId)
 		{
-			string strControlName;
 			string strQuery = "Select controlname from reportcontrolmaster where controlid='" + (strControlId ?? "").Replace("'", "''") + "'";
-			strControlName = ReturnScaler(ConfigurationSettings.AppSettings["ConnectionString"], strQuery);
-			return strControlName;
+			return ReturnScaler(ConfigurationSettings.AppSettings["ConnectionString"], strQuery);
 		}
 
 		private string SelsalixMiniAttendanceReport_Export_Excel(string CName, string ReportTitle, string Control, string WC, string Criteria, DataSet oDS, bool isColumnHeader, bool isSrno)

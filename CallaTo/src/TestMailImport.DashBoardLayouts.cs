@@ -16,13 +16,10 @@ namespace CallaTo
         public string DashBoard_Excel_OLD(string ReportTitle, DataSet oDS)
         {
             this.compname = "";
-            string df = "";
-            string gs = "";
 
             WriteToLog("Export_Master_Excel ", "Start");
             System.Text.StringBuilder sbTableDetails = null;
             System.Text.StringBuilder sbTableTotal = null;
-            int gtotal = 0;
 
             try
             {
@@ -111,13 +108,10 @@ namespace CallaTo
         {
             fetchExcelCss();
             this.compname = "";
-            string df = "";
-            string gs = "";
 
             WriteToLog("Export_Master_Excel ", "Start");
             System.Text.StringBuilder sbTableDetails = null;
             System.Text.StringBuilder sbTableTotal = null;
-            int gtotal = 0;
 
             try
             {
@@ -179,13 +173,11 @@ namespace CallaTo
                             }
                             else if (columncount == 1)
                             {
-                                string z = oDS.Tables[0].Rows[rowcount][columncount].ToString();
                                 VicNyL++;
                                 sbTableDetails.Append("<td id='Td-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                             }
                             else if (columncount == 2)
                             {
-                                string z = oDS.Tables[0].Rows[rowcount][columncount].ToString();
                                 VicNySku = VicNySku + 2;
                                 sbTableDetails.Append("<td id='Tdd-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                             }
@@ -261,13 +253,10 @@ namespace CallaTo
         {
             fetchExcelCss();
             this.compname = "";
-            string df = "";
-            string gs = "";
 
             WriteToLog("Export_Master_Excel ", "Start");
             System.Text.StringBuilder sbTableDetails = null;
             System.Text.StringBuilder sbTableTotal = null;
-            int gtotal = 0;
             int k = 0, jcount = 0;
             int setvalue, prevCount = 0;
 
@@ -382,13 +371,10 @@ namespace CallaTo
         {
             fetchExcelCss();
             this.compname = "";
-            string df = "";
-            string gs = "";
 
             WriteToLog("Export_Master_Excel ", "Start");
             System.Text.StringBuilder sbTableDetails = null;
             System.Text.StringBuilder sbTableTotal = null;
-            int gtotal = 0;
 
             try
             {

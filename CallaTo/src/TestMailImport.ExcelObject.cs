@@ -35,21 +35,18 @@ namespace CallaTo
             try
             {
                 String[] merge = { CName, ReportTitle, "Generated on " + DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"), Criteria };
-                string[,] Main = new string[merge.Length + 1, 1];
 
                 object[,] arrData = new object[dataTable.Rows.Count + 1, dataTable.Columns.Count];
                 string[,] headerArr = new string[1, dataTable.Columns.Count];
 
 
                 int rowHeader = 0;
-                int colHeader = 0;
                 DateTime dt;
 
                 //Main Header Code
                 for (int i = 0; i < merge.Length; i++)
                 {
                     var rt = merge[i];
-                    Main[rowHeader, colHeader] = rt;
                     rowHeader = rowHeader + 1;
                     workSheet.Cells[rowHeader, 1].Value = rt;
                     workSheet.Range[workSheet.Cells[rowHeader, 1], workSheet.Cells[rowHeader, dataTable.Columns.Count]].Merge();

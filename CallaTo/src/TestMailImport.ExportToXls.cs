@@ -63,8 +63,6 @@ namespace CallaTo
 
                         for (int k = 0; k <= oDS.Tables[l].Columns.Count - 1; k++)
                         {
-                            string tempcolName = oDS.Tables[l].Columns[k].ColumnName.ToString();
-                            int occId = 0;
                             TestMailImport oEM = new TestMailImport();
 
                             if (isSrno & isColumnHeader)
