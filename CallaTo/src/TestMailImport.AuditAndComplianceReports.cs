@@ -490,9 +490,9 @@ namespace CallaTo
 			try
 			{
 				con.Open();
-				OdbcCommand strsql = new OdbcCommand(Query, con);
-				strsql.CommandTimeout = 0;
-				object value = strsql.ExecuteScalar();
+				OdbcCommand command = new OdbcCommand(Query, con);
+				command.CommandTimeout = 0;
+				object value = command.ExecuteScalar();
 				if ((value != null) && (value != DBNull.Value))
 				{
 					strReturn = value.ToString();

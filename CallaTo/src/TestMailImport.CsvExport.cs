@@ -65,42 +65,42 @@ namespace CallaTo
                             int start = 0; TestMailImport te = new TestMailImport();
                             if (isSrno & isColumnHeader)
                             {
-                                string srr = oDS.Tables[p].Columns[c].ColumnName.ToString();
-                                int aaa = 0;
-                                if (srr.IndexOf(":{") >= 0)
+                                string colName = oDS.Tables[p].Columns[c].ColumnName.ToString();
+                                int groupStart = 0;
+                                if (colName.IndexOf(":{") >= 0)
                                 {
-                                    string abcd = "";
+                                    string part = "";
                                     {
-                                        while (srr.IndexOf(":{") >= 0)
+                                        while (colName.IndexOf(":{") >= 0)
                                         {
-                                            start = srr.IndexOf("}");
-                                            aaa = srr.IndexOf(":{");
-                                            abcd = srr.Substring(aaa, start + 1 - aaa);
-                                            srr = srr.Replace(abcd, "-");
-                                            if (srr.IndexOf("-") == 0)
+                                            start = colName.IndexOf("}");
+                                            groupStart = colName.IndexOf(":{");
+                                            part = colName.Substring(groupStart, start + 1 - groupStart);
+                                            colName = colName.Replace(part, "-");
+                                            if (colName.IndexOf("-") == 0)
                                             {
-                                                start = srr.IndexOf("-");
-                                                abcd = srr.Substring(start +1);
-                                                srr = abcd;
+                                                start = colName.IndexOf("-");
+                                                part = colName.Substring(start +1);
+                                                colName = part;
                                             }
                                         }
-                                        while (srr.IndexOf(":") >= 0)
+                                        while (colName.IndexOf(":") >= 0)
                                         {
-                                            abcd = srr.Substring(srr.IndexOf(":"),1);
-                                            abcd = srr.Replace(abcd, "");
-                                            srr = abcd;
+                                            part = colName.Substring(colName.IndexOf(":"),1);
+                                            part = colName.Replace(part, "");
+                                            colName = part;
                                         }
-                                        sb.Append("<td> " + HttpUtility.HtmlEncode(srr) + " </td>");
+                                        sb.Append("<td> " + HttpUtility.HtmlEncode(colName) + " </td>");
                                     }
                                 }
-                                else if (srr.ToString().Contains("}"))
+                                else if (colName.ToString().Contains("}"))
                                 {
-                                    string abcd1 = srr.Substring(srr.IndexOf('}'),srr.Length-srr.IndexOf('}'));
-                                    sb.Append("<td> " + HttpUtility.HtmlEncode(abcd1.ToString().Replace("}", "").Replace("{", "")) + " </td>");
+                                    string afterBrace = colName.Substring(colName.IndexOf('}'),colName.Length-colName.IndexOf('}'));
+                                    sb.Append("<td> " + HttpUtility.HtmlEncode(afterBrace.ToString().Replace("}", "").Replace("{", "")) + " </td>");
                                 }
                                 else
                                 {
-                                    sb.Append("<td> " + HttpUtility.HtmlEncode(srr.ToString()) + " </td>");
+                                    sb.Append("<td> " + HttpUtility.HtmlEncode(colName.ToString()) + " </td>");
                                 }
                             }
 
@@ -126,19 +126,19 @@ namespace CallaTo
                             else
                             {
                                 bool isNumber = IsNumeric(oDS.Tables[p].Rows[i][c].ToString());
-                                string x ="";
+                                string subtotalCell ="";
                                 if (ReportTitle.Contains("SALES SUMMARY"))
                                 {
                                     string subtotal = (string)System.Web.HttpContext.Current.Session["SalesSubTotal"];
                                     if (subtotal == null || subtotal == "")
-                                        x = "";
+                                        subtotalCell = "";
                                     else
-                                        x = oDS.Tables[p].Rows[i][subtotal].ToString();
+                                        subtotalCell = oDS.Tables[p].Rows[i][subtotal].ToString();
                                 }                                    
-                                string y = oDS.Tables[p].Rows[i][1].ToString();
+                                string totalRow = oDS.Tables[p].Rows[i][1].ToString();
                                 if (isSrno & isColumnHeader)
                                 {
-                                    if (x == "SUBTOTAL" || y == "SUBTOTAL" || y == "GRANDTOTAL")
+                                    if (subtotalCell == "SUBTOTAL" || totalRow == "SUBTOTAL" || totalRow == "GRANDTOTAL")
                                     {
                                         if (isNumber)
                                             if (oDS.Tables[p].Rows[i][c].ToString().Contains("."))

@@ -141,8 +141,8 @@ namespace CallaTo
 
                 int setprevValue;
                 int jcount = 0;
-                int VicNy = 0, VicNySku = 0;
-                int VicNyL = 0, VicNyLSku = 0;
+                int brandEndRow = 0, skuStartRow = 0;
+                int brandStartRow = 0, skuEndRow = 0;
 
                 for (int rowcount = 0; rowcount <= oDS.Tables[0].Rows.Count - 1; rowcount++)
                 {
@@ -162,7 +162,7 @@ namespace CallaTo
                                 else { setprevValue = jcount + 3; }
 
                                 jcount = rowcount - 1;
-                                VicNy = jcount;
+                                brandEndRow = jcount;
 
                                 string strdisval = "\"" + setprevValue.ToString() + "-" + jcount.ToString() + "\"";
 
@@ -173,12 +173,12 @@ namespace CallaTo
                             }
                             else if (columncount == 1)
                             {
-                                VicNyL++;
+                                brandStartRow++;
                                 sbTableDetails.Append("<td id='Td-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                             }
                             else if (columncount == 2)
                             {
-                                VicNySku = VicNySku + 2;
+                                skuStartRow = skuStartRow + 2;
                                 sbTableDetails.Append("<td id='Tdd-" + rowcount.ToString() + "' align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                             }
                             else
@@ -193,24 +193,24 @@ namespace CallaTo
                             {
                                 if (oDS.Tables[0].Rows[rowcount][1].ToString() != "")
                                 {
-                                    VicNy = rowcount - 1;
+                                    brandEndRow = rowcount - 1;
 
-                                    string strdisval1 = "\"" + VicNyL.ToString() + "-" + VicNy.ToString() + "\"";
+                                    string strdisval1 = "\"" + brandStartRow.ToString() + "-" + brandEndRow.ToString() + "\"";
 
-                                    VicNyL = VicNy + 2;
+                                    brandStartRow = brandEndRow + 2;
 
                                     sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td><img ID='imgTab' onclick='javascript:Toggle1(this, " + strdisval1 + ",3);'  src='plus.gif' /></td><td></td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                                 }
                                 else if (oDS.Tables[0].Rows[rowcount][2].ToString() != "")
                                 {
-                                    if (VicNyL > VicNySku)
-                                        VicNySku++;
+                                    if (brandStartRow > skuStartRow)
+                                        skuStartRow++;
 
-                                    VicNyLSku = rowcount - 1;
+                                    skuEndRow = rowcount - 1;
 
-                                    string strdisval1 = "\"" + VicNySku.ToString() + "-" + VicNyLSku.ToString() + "\"";
+                                    string strdisval1 = "\"" + skuStartRow.ToString() + "-" + skuEndRow.ToString() + "\"";
 
-                                    VicNySku = VicNyLSku + 2;
+                                    skuStartRow = skuEndRow + 2;
 
                                     sbTableDetails.Append("<td>&nbsp;&nbsp;</td><td>&nbsp;&nbsp;</td><td><img ID='imgTab' onclick='javascript:ToggleSKU(this, " + strdisval1 + ",3);'  src='plus.gif' /></td><td align=right  style=\"font-size:8pt;\">" + (oDS.Tables[0].Rows[rowcount][columncount].ToString() == "" ? "&nbsp;" : HttpUtility.HtmlEncode(oDS.Tables[0].Rows[rowcount][columncount].ToString())) + "</td>");
                                 }
