@@ -558,7 +558,7 @@ namespace CallaTo
             int cols = 0;
             int count = 0;
             int spancount = 1;
-            int spanCount = 1;
+            int spanRowCount = 1;
             try
             {
                 for (int i = 0; i <= oDS.Tables[0].Columns.Count - 1; i++)
@@ -785,11 +785,11 @@ namespace CallaTo
                                         {
                                             if (i == 0)
                                             {
-                                                spanCount += 1;
+                                                spanRowCount += 1;
                                             }
                                             else if (i > 0 && oDS.Tables[0].Rows[i][1].ToString() != oDS.Tables[0].Rows[i - 1][1].ToString())
                                             {
-                                                spanCount += 1;
+                                                spanRowCount += 1;
                                             }
                                             spancount++;
                                         }
@@ -800,10 +800,10 @@ namespace CallaTo
                                         }
                                         else
                                         {
-                                            if (c > 0 && spanCount > 1)
+                                            if (c > 0 && spanRowCount > 1)
                                             {
-                                                sb.Append("<td style='padding:5px' align=left rowspan= \"" + spanCount.ToString() + "\" >" + HttpUtility.HtmlEncode(x) + "</td>");
-                                                spanCount = 1;
+                                                sb.Append("<td style='padding:5px' align=left rowspan= \"" + spanRowCount.ToString() + "\" >" + HttpUtility.HtmlEncode(x) + "</td>");
+                                                spanRowCount = 1;
                                                 spancount = 1;
                                             }
                                             else
