@@ -235,7 +235,7 @@ namespace CallaTo
                             int occId = 0;
                             TestMailImport oEM = new TestMailImport();
 
-                            if ((!tempcolName.Contains("-")) || (!tempcolName.Contains("-"))) { if (colGrpTemp != null) { if ((colGrpTemp.Contains("BRAND") || colGrpTemp.Contains("BRANDALIAS") || colGrpTemp.Contains("ITEMALIAS")) || ((colGrpTemp.Contains("ITEM")))) { if (tempcolName.Contains("~")) { occId = tempcolName.IndexOf("~"); string tempStringSubBrand5 = tempcolName.Substring(occId + 1); tempcolName = tempStringSubBrand5; } } } }
+                            if (!tempcolName.Contains("-")) { if (colGrpTemp != null) { if ((colGrpTemp.Contains("BRAND") || colGrpTemp.Contains("BRANDALIAS") || colGrpTemp.Contains("ITEMALIAS")) || ((colGrpTemp.Contains("ITEM")))) { if (tempcolName.Contains("~")) { occId = tempcolName.IndexOf("~"); string tempStringSubBrand5 = tempcolName.Substring(occId + 1); tempcolName = tempStringSubBrand5; } } } }
 
                             if (isSrno & isColumnHeader)
                             {

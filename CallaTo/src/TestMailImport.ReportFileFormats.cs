@@ -65,7 +65,7 @@ namespace CallaTo
                                 int index = 0;
                                 TestMailImport m = new TestMailImport();
                                 string colnamestd = colGroup;
-                                if (!strColumnName.Contains("-") || !strColumnName.Contains("-"))
+                                if (!strColumnName.Contains("-"))
                                 {
                                     if (colnamestd != null)
                                         if (colnamestd.Contains("BRAND") || colnamestd.Contains("BRANDALIAS") || colnamestd.Contains("ITEMALIAS") || colnamestd.Contains("ITEM"))
