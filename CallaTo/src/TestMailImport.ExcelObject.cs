@@ -54,7 +54,7 @@ namespace CallaTo
 
                 workSheet.Range[workSheet.Cells[1, 1], workSheet.Cells[6, dataTable.Columns.Count]].Font.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.Chocolate);
                 
-                string rt1 = string.Empty;
+                string dateText = string.Empty;
                 if (dataTable.Rows.Count > 0)
                 {
                     foreach (DataRow dr in dataTable.Rows)
@@ -64,7 +64,7 @@ namespace CallaTo
                         srno = srno + 1;
                         foreach (DataColumn dc in dataTable.Columns)
                         {
-                            rt1 = string.Empty;
+                            dateText = string.Empty;
                             if (srno == 1)
                             {
                                 headerArr[0, iColumnCount] = dataTable.Columns[iColumnCount].ColumnName;
@@ -94,13 +94,13 @@ namespace CallaTo
                             }
                             else if (!string.IsNullOrEmpty(strValue) && DateTime.TryParse(strValue, out dt) && string.IsNullOrEmpty(strDateFormatType))
                             {
-                                rt1 = dt.ToString("dd-MMM-yyyy HH:mm:ss");
-                                arrData[rowNo, iColCount] = rt1.Trim();
+                                dateText = dt.ToString("dd-MMM-yyyy HH:mm:ss");
+                                arrData[rowNo, iColCount] = dateText.Trim();
                             }
                             else if (!string.IsNullOrEmpty(strValue) && DateTime.TryParse(strValue, out dt) && !string.IsNullOrEmpty(strDateFormatType))
                             {
-                                rt1 = dt.ToString(strDateFormatType);
-                                arrData[rowNo, iColCount] = rt1.Trim();
+                                dateText = dt.ToString(strDateFormatType);
+                                arrData[rowNo, iColCount] = dateText.Trim();
                             }
                             else
                             {
