@@ -119,7 +119,6 @@ namespace CallaTo
 
 		public string GetControlName(string ColName)
 		{
-			string strname="";
 			string myname="";
 			SqlConnection SPConn = null;
 
@@ -434,7 +433,7 @@ namespace CallaTo
                                                     ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString().Substring(oDS.Tables[tablecnt].Rows[j][k].ToString().IndexOf("}") + 1)) + "</td>");
                                                 }
                                                 else
-                                                    ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString().ToString()) + "</td>");
+                                                    ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
                                             }
 										}
 									}
@@ -491,9 +490,9 @@ namespace CallaTo
 			try
 			{
 				con.Open();
-				OdbcCommand strsql = new OdbcCommand(Query, con);
-				strsql.CommandTimeout = 0;
-				object value = strsql.ExecuteScalar();
+				OdbcCommand command = new OdbcCommand(Query, con);
+				command.CommandTimeout = 0;
+				object value = command.ExecuteScalar();
 				if ((value != null) && (value != DBNull.Value))
 				{
 					strReturn = value.ToString();
@@ -514,10 +513,8 @@ namespace CallaTo
 		
 		private string FindControlNameById(string strControlId)
 		{
-			string strControlName;
 			string strQuery = "Select controlname from reportcontrolmaster where controlid='" + (strControlId ?? "").Replace("'", "''") + "'";
-			strControlName = ReturnScaler(ConfigurationSettings.AppSettings["ConnectionString"], strQuery);
-			return strControlName;
+			return ReturnScaler(ConfigurationSettings.AppSettings["ConnectionString"], strQuery);
 		}
 
 		private string SelsalixMiniAttendanceReport_Export_Excel(string CName, string ReportTitle, string Control, string WC, string Criteria, DataSet oDS, bool isColumnHeader, bool isSrno)
@@ -682,7 +679,7 @@ namespace CallaTo
                                                     ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString().Substring(oDS.Tables[tablecnt].Rows[j][k].ToString().IndexOf("}") + 1)) + "</td>");
                                                 }
                                                 else
-                                                    ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString().ToString()) + "</td>");
+                                                    ss.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[tablecnt].Rows[j][k].ToString()) + "</td>");
                                             }
 										}
 									}

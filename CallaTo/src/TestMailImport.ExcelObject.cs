@@ -35,21 +35,18 @@ namespace CallaTo
             try
             {
                 String[] merge = { CName, ReportTitle, "Generated on " + DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"), Criteria };
-                string[,] Main = new string[merge.Length + 1, 1];
 
                 object[,] arrData = new object[dataTable.Rows.Count + 1, dataTable.Columns.Count];
                 string[,] headerArr = new string[1, dataTable.Columns.Count];
 
 
                 int rowHeader = 0;
-                int colHeader = 0;
                 DateTime dt;
 
                 //Main Header Code
                 for (int i = 0; i < merge.Length; i++)
                 {
                     var rt = merge[i];
-                    Main[rowHeader, colHeader] = rt;
                     rowHeader = rowHeader + 1;
                     workSheet.Cells[rowHeader, 1].Value = rt;
                     workSheet.Range[workSheet.Cells[rowHeader, 1], workSheet.Cells[rowHeader, dataTable.Columns.Count]].Merge();
@@ -57,7 +54,7 @@ namespace CallaTo
 
                 workSheet.Range[workSheet.Cells[1, 1], workSheet.Cells[6, dataTable.Columns.Count]].Font.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.Chocolate);
                 
-                string rt1 = string.Empty;
+                string dateText = string.Empty;
                 if (dataTable.Rows.Count > 0)
                 {
                     foreach (DataRow dr in dataTable.Rows)
@@ -67,7 +64,7 @@ namespace CallaTo
                         srno = srno + 1;
                         foreach (DataColumn dc in dataTable.Columns)
                         {
-                            rt1 = string.Empty;
+                            dateText = string.Empty;
                             if (srno == 1)
                             {
                                 headerArr[0, iColumnCount] = dataTable.Columns[iColumnCount].ColumnName;
@@ -97,18 +94,18 @@ namespace CallaTo
                             }
                             else if (!string.IsNullOrEmpty(strValue) && DateTime.TryParse(strValue, out dt) && string.IsNullOrEmpty(strDateFormatType))
                             {
-                                rt1 = dt.ToString("dd-MMM-yyyy HH:mm:ss");
-                                arrData[rowNo, iColCount] = rt1.ToString().Trim();
+                                dateText = dt.ToString("dd-MMM-yyyy HH:mm:ss");
+                                arrData[rowNo, iColCount] = dateText.Trim();
                             }
                             else if (!string.IsNullOrEmpty(strValue) && DateTime.TryParse(strValue, out dt) && !string.IsNullOrEmpty(strDateFormatType))
                             {
-                                rt1 = dt.ToString(strDateFormatType);
-                                arrData[rowNo, iColCount] = rt1.ToString().Trim();
+                                dateText = dt.ToString(strDateFormatType);
+                                arrData[rowNo, iColCount] = dateText.Trim();
                             }
                             else
                             {
                                 if (!string.IsNullOrEmpty(strValue))
-                                    arrData[rowNo, iColCount] = strValue.ToString().Trim();
+                                    arrData[rowNo, iColCount] = strValue.Trim();
                                 else
                                     arrData[rowNo, iColCount] = "";
                             }

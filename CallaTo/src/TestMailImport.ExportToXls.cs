@@ -63,8 +63,6 @@ namespace CallaTo
 
                         for (int k = 0; k <= oDS.Tables[l].Columns.Count - 1; k++)
                         {
-                            string tempcolName = oDS.Tables[l].Columns[k].ColumnName.ToString();
-                            int occId = 0;
                             TestMailImport oEM = new TestMailImport();
 
                             if (isSrno & isColumnHeader)
@@ -124,13 +122,13 @@ namespace CallaTo
                                     else
                                     {
                                         #region AVAILABILITY
-                                        if (oDS.Tables[l].Rows[m][k].ToString().ToString() != "")
+                                        if (oDS.Tables[l].Rows[m][k].ToString() != "")
                                         {
 
-                                            if (oDS.Tables[l].Rows[m][k].ToString().ToString() == "PLACED")
-                                                sb.Append("<td align=left><Font color=green >" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().ToString()) + "</font></td>");
+                                            if (oDS.Tables[l].Rows[m][k].ToString() == "PLACED")
+                                                sb.Append("<td align=left><Font color=green >" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</font></td>");
                                             else
-                                                sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().ToString()) + "</td>");
+                                                sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
                                         }
                                         else
                                             sb.Append("<td align=left><Font color=red >ATTACK</font></td>");
@@ -237,7 +235,7 @@ namespace CallaTo
                             int occId = 0;
                             TestMailImport oEM = new TestMailImport();
 
-                            if ((!tempcolName.Contains("-")) || (!tempcolName.Contains("-"))) { if (colGrpTemp != null) { if ((colGrpTemp.Contains("BRAND") || colGrpTemp.Contains("BRANDALIAS") || colGrpTemp.Contains("ITEMALIAS")) || ((colGrpTemp.Contains("ITEM")))) { if (tempcolName.Contains("~")) { occId = tempcolName.IndexOf("~"); string tempStringSubBrand5 = tempcolName.Substring(occId + 1); tempcolName = tempStringSubBrand5; } } } }
+                            if (!tempcolName.Contains("-")) { if (colGrpTemp != null) { if ((colGrpTemp.Contains("BRAND") || colGrpTemp.Contains("BRANDALIAS") || colGrpTemp.Contains("ITEMALIAS")) || ((colGrpTemp.Contains("ITEM")))) { if (tempcolName.Contains("~")) { occId = tempcolName.IndexOf("~"); string tempStringSubBrand5 = tempcolName.Substring(occId + 1); tempcolName = tempStringSubBrand5; } } } }
 
                             if (isSrno & isColumnHeader)
                             {
@@ -300,7 +298,7 @@ namespace CallaTo
                                         {
                                             if (oDS.Tables[l].Rows[m][k].ToString().IndexOf(":") == 14 || oDS.Tables[l].Rows[m][k].ToString().IndexOf(":") == 15)
                                             {
-                                                sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().ToString()) + "</td>");
+                                                sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
                                             }
 
                                             else
@@ -311,7 +309,7 @@ namespace CallaTo
                                             sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().Substring(oDS.Tables[l].Rows[m][k].ToString().IndexOf("}") + 1)) + "</td>");
                                         }
                                         else
-                                            sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString().ToString()) + "</td>");
+                                            sb.Append("<td align=left>" + HttpUtility.HtmlEncode(oDS.Tables[l].Rows[m][k].ToString()) + "</td>");
 
                                         #endregion
 
@@ -370,15 +368,15 @@ namespace CallaTo
             return sb.ToString();
         }
 
-        bool IsNumeric(string NDays)
+        bool IsNumeric(string value)
         {
             bool isNum;
-            int NewDate;
-            isNum = Int32.TryParse(NDays, out NewDate);
+            int intValue;
+            isNum = Int32.TryParse(value, out intValue);
             if (!isNum)
             {
-                double retNum;
-                isNum = Double.TryParse(NDays, out retNum);
+                double doubleValue;
+                isNum = Double.TryParse(value, out doubleValue);
             }
             return isNum;
         }
