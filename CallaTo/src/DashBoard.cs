@@ -220,7 +220,7 @@ public class DashBoard {
                     num = Convert.ToDecimal(string.IsNullOrEmpty(arryMy[j]) ? "0.0" : arryMy[j]);
                 if(num > maximum)
                     maximum = num;
-                string key = strDataValue[i, 0].ToString();
+                string key = strDataValue[i, 0];
                 if(key.Length > maxlen)
                     maxlen = key.Length;
             }

@@ -44,29 +44,29 @@ namespace CallaTo
                 {
                     #region ColumnHeader
                     oStringBuilder.Replace("<table>", "");
-                    oStringBuilder.Append("<table><tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelMainHeader.ToString() + ">" + ReportTitle);
+                    oStringBuilder.Append("<table><tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelMainHeader + ">" + ReportTitle);
                     oStringBuilder.Append("</TD></tr>");
-                    oStringBuilder.Append("<tr><TD colspan=" + colCount.ToString() + " style=" + excelTitle.ToString() + "> Generated On " + System.DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"));
+                    oStringBuilder.Append("<tr><TD colspan=" + colCount.ToString() + " style=" + excelTitle + "> Generated On " + System.DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"));
                     oStringBuilder.Append("</TD></tr>");
-                    oStringBuilder.Append("<tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelTitle.ToString() + ">" + Control);
+                    oStringBuilder.Append("<tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelTitle + ">" + Control);
                     oStringBuilder.Append("</TD></tr>");
-                    oStringBuilder.Append("<tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelTitle.ToString() + ">" + WC);
+                    oStringBuilder.Append("<tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelTitle + ">" + WC);
                     oStringBuilder.Append("</TD></tr>");
-                    oStringBuilder.Append("<tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelTitle.ToString() + ">" + Criteria);
+                    oStringBuilder.Append("<tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelTitle + ">" + Criteria);
                     oStringBuilder.Append("</TD></tr></table>");
                     oStringBuilder.Append("<table border=\"1\" cellspacing=\"0\">");
 
-                    oStringBuilder.Append("<tr style=" + excelHeader.ToString() + ">");
+                    oStringBuilder.Append("<tr style=" + excelHeader + ">");
 
                     for (int intcol = 0; intcol <= oDS.Tables[0].Columns.Count - 1; intcol++)
                     {
-                        string ParentItemValue = oDS.Tables[0].Columns[intcol].ColumnName.ToString();
+                        string ParentItemValue = oDS.Tables[0].Columns[intcol].ColumnName;
                         if (isSrno && isColumnHeader)
                         {
                             if (ParentItemValue == "PER_ACH")
                                 oStringBuilder.Append("<td>%ACHD</td>");
                             else
-                                oStringBuilder.Append("<td> " + oDS.Tables[0].Columns[intcol].ColumnName.ToString() + " </td>");
+                                oStringBuilder.Append("<td> " + oDS.Tables[0].Columns[intcol].ColumnName + " </td>");
                         }
 
                         if (isSrno && (ParentItemValue == "TARGET" || ParentItemValue == "GROWTH"))
@@ -75,7 +75,7 @@ namespace CallaTo
                         if (!isSrno && isColumnHeader)
                         {
                             if (oDS.Tables[0].Columns[intcol].ColumnName != "SL")
-                                oStringBuilder.Append("<td> " + oDS.Tables[0].Columns[intcol].ColumnName.ToString() + " </td>");
+                                oStringBuilder.Append("<td> " + oDS.Tables[0].Columns[intcol].ColumnName + " </td>");
                         }
                     }
                     oStringBuilder.Append("</tr>");
@@ -86,7 +86,7 @@ namespace CallaTo
                 for (int introw = 0; introw <= oDS.Tables[0].Rows.Count - 1; introw++)
                 {
                     Boolean skip_for_srno = false;
-                    oStringBuilder.Append("<tr align=right style = " + excelTD.ToString() + ">");
+                    oStringBuilder.Append("<tr align=right style = " + excelTD + ">");
                     for (int intcol = 0; intcol <= oDS.Tables[0].Columns.Count - 1; intcol++)
                     {
                         if (skip_for_srno)
@@ -95,7 +95,7 @@ namespace CallaTo
                         }
                         if (isSrno && isColumnHeader)
                         {
-                            string ParentItemValue = oDS.Tables[0].Columns[intcol].ColumnName.ToString();
+                            string ParentItemValue = oDS.Tables[0].Columns[intcol].ColumnName;
                             if (ParentItemValue == "TARGET" || ParentItemValue == "GROWTH")
                             {
                                 oStringBuilder.Append("<td align=right>" + (oDS.Tables[0].Rows[introw][intcol].ToString() == "" ? 0 : oDS.Tables[0].Rows[introw][intcol]) + "</td>");
@@ -594,7 +594,7 @@ namespace CallaTo
                             xmlWriterCustClass.WriteWhitespace("\n");
                         }
                     }
-                    if (CustomerClassName[custClass].ToString() == "Off Premise")
+                    if (CustomerClassName[custClass] == "Off Premise")
                     {
                         OdbcDataReader  drCustClass1 = null;
                         userquery = "select id,Name,alias from subgroupmaster where id in (select distinct subgroupid from customerdetails where groupid='CUSTOMERCLASS' and customerid in (select CustomerId from customerdivisionsalesman where userid in (select usercode from fnGetUserChildren(?)) and userid in (select usercode from fnGetUserChildren(?))))";
@@ -628,7 +628,7 @@ namespace CallaTo
                         xmlWriterCustClass.WriteWhitespace("\n");
                     }
 
-                    if (CustomerClassName[custClass].ToString() == "On Premise")
+                    if (CustomerClassName[custClass] == "On Premise")
                     {
                         OdbcDataReader drCustClass1 = null;
                         userquery = "select id,Name,alias from subgroupmaster where id in (select distinct subgroupid from customerdetails where groupid='CUSTOMERCLASS' and customerid in (select CustomerId from customerdivisionsalesman where userid in (select usercode from fnGetUserChildren(?)) and userid in (select usercode from fnGetUserChildren(?))))";

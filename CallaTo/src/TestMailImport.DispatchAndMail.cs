@@ -236,7 +236,7 @@ namespace CallaTo
 				{
 					tran.Rollback();
 				}
-				Console.WriteLine(ex.Message.ToString());
+				Console.WriteLine(ex.Message);
 			}
 			finally
 			{

@@ -442,7 +442,7 @@ namespace CallaTo
                                                 DateTime a = new DateTime();
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Daily Case");
@@ -477,7 +477,7 @@ namespace CallaTo
                                                 DateTime a = new DateTime();
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Weekly Case");
@@ -512,7 +512,7 @@ namespace CallaTo
                                                 DateTime a = new DateTime();
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Fortnight Case");
@@ -547,7 +547,7 @@ namespace CallaTo
                                                 DateTime a = new DateTime();
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Monthly Case");
@@ -582,7 +582,7 @@ namespace CallaTo
                                                 DateTime a = new DateTime();
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Quarterly Case");
@@ -617,7 +617,7 @@ namespace CallaTo
                                                 DateTime a = new DateTime();
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For HalfYearly Case");
@@ -651,7 +651,7 @@ namespace CallaTo
                                                 DateTime a = new DateTime();
                                                 a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Yearly Case");

@@ -371,7 +371,7 @@ namespace CallaTo
                 WriteToLog("ProcessData", "ProcessData Finished");
                 if (ExcelDataset == "Excel")
                 {
-                    string destPath = logFilePath + "MailLog" + Convert.ToString(DateTime.Parse(System.DateTime.Now.ToString()).ToString("yyyyMMMddhhmmss") + ".txt");
+                    string destPath = logFilePath + "MailLog" + DateTime.Parse(System.DateTime.Now.ToString()).ToString("yyyyMMMddhhmmss") + ".txt";
                     File.Copy(logFilePath + logFile, destPath);
                 }
             }

@@ -72,7 +72,7 @@ namespace CallaTo
                         if (sc.Contains("prDumpReport"))
                         {
                             string[] arr = sc.Split(',');
-                            if (arr[1].ToString() == "'4'")
+                            if (arr[1] == "'4'")
                             {
                                 rptTitle = "YOUR SELSALIX UPLOAD SNAPSHOT - PLS CHECK";
                                 format = "10";
@@ -381,7 +381,7 @@ namespace CallaTo
                                             else
                                             {
                                                 WriteToLog("ProcessData", "Before Mail not sent For Daily Case");
-                                                string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 System.IO.File.Copy(logFilePath + logFile, sRenamedFile, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Daily Case");
@@ -405,7 +405,7 @@ namespace CallaTo
                                                 {
                                                     WriteToLog("ProcessData", "Before Mail not sent For Weekly Case");
 
-                                                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
                                                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                     WriteToLog("ProcessData", "After Mail not sent For Weekly Case");
@@ -430,7 +430,7 @@ namespace CallaTo
                                                 {
                                                     WriteToLog("ProcessData", "Before Mail not sent For Fortnight Case");
 
-                                                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
                                                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                     WriteToLog("ProcessData", "After Mail not sent For Fortnight Case");
@@ -455,7 +455,7 @@ namespace CallaTo
                                                 {
                                                     WriteToLog("ProcessData", "Before Mail not sent For Monthly Case");
 
-                                                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
                                                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                     WriteToLog("ProcessData", "After Mail not sent For Monthly Case");
@@ -480,7 +480,7 @@ namespace CallaTo
                                                 {
                                                     WriteToLog("ProcessData", "Before Mail not sent For Quarterly Case");
 
-                                                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
                                                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                     WriteToLog("ProcessData", "After Mail not sent For Quarterly Case");
@@ -506,7 +506,7 @@ namespace CallaTo
                                                 {
                                                     WriteToLog("ProcessData", "Before Mail not sent For HalfYearly Case");
 
-                                                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
                                                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                     WriteToLog("ProcessData", "After Mail not sent For HalfYearly Case");
@@ -532,7 +532,7 @@ namespace CallaTo
                                                 {
                                                     WriteToLog("ProcessData", "Before Mail not sent For Yearly Case");
 
-                                                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
                                                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                     WriteToLog("ProcessData", "After Mail not sent For Yearly Case");
@@ -581,7 +581,7 @@ namespace CallaTo
                 WriteToLog("ProcessData", "ProcessData Finished");
                 if (ExcelDataset == "Excel")
                 {
-                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile, true);
                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "");
                 }

@@ -77,7 +77,7 @@ namespace CallaTo
                 bool iscontrolId = false;
                 for (int i = 0; i < dtFinalFav.Columns.Count; i++)
                 {
-                    if (dtFinalFav.Columns[i].ColumnName.ToString().ToUpper() == "CONTROLID")
+                    if (dtFinalFav.Columns[i].ColumnName.ToUpper() == "CONTROLID")
                     {
                         iscontrolId = true;
                         break;
@@ -139,7 +139,7 @@ namespace CallaTo
                         {
                             string[] splitByComma;
                             splitByComma = strScript.Split(new char[] { ',' });
-                            if (splitByComma[1].ToString() == "'4'")
+                            if (splitByComma[1] == "'4'")
                             {
                                 format = "10";
                                 DataSet resultantDumpDataSet = new DataSet();
@@ -615,19 +615,19 @@ namespace CallaTo
             {
                 if (strErrorLog.ToUpper().Equals("TRUE"))
                 {
-                    WriteToExcelErrorLog("Excel File Exception : ---- ", CEx.Message.ToString());
+                    WriteToExcelErrorLog("Excel File Exception : ---- ", CEx.Message);
                 }
-                WriteToLog(" Test.aspx.cs :SaveAsExcel() COMException ", strFilePath + " ---- " + CEx.StackTrace.ToString());
-                WriteToLog(" Test.aspx.cs :SaveAsExcel() COMException ", strFilePath + " ---- " + CEx.Message.ToString());
+                WriteToLog(" Test.aspx.cs :SaveAsExcel() COMException ", strFilePath + " ---- " + CEx.StackTrace);
+                WriteToLog(" Test.aspx.cs :SaveAsExcel() COMException ", strFilePath + " ---- " + CEx.Message);
             }
             catch (Exception OtherEx)
             {
                 if (strErrorLog.ToUpper().Equals("TRUE"))
                 {
-                    WriteToExcelErrorLog("Excel File Exception : ---- ", OtherEx.Message.ToString());
+                    WriteToExcelErrorLog("Excel File Exception : ---- ", OtherEx.Message);
                 }
-                WriteToLog(" Test.aspx.cs :SaveAsExcel()", strFilePath + " ---- " + OtherEx.StackTrace.ToString());
-                WriteToLog(" Test.aspx.cs :SaveAsExcel()", strFilePath + " ---- " + OtherEx.Message.ToString());
+                WriteToLog(" Test.aspx.cs :SaveAsExcel()", strFilePath + " ---- " + OtherEx.StackTrace);
+                WriteToLog(" Test.aspx.cs :SaveAsExcel()", strFilePath + " ---- " + OtherEx.Message);
             }
         }
 

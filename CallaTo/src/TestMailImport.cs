@@ -272,8 +272,8 @@ namespace CallaTo
             }
             catch (Exception e)
             {
-                WriteToLog("readINI", e.Message.ToString());
-                WriteToLog("readINI", e.StackTrace.ToString());
+                WriteToLog("readINI", e.Message);
+                WriteToLog("readINI", e.StackTrace);
             }
             finally
             {
@@ -342,7 +342,7 @@ namespace CallaTo
 
                         for (int n = 0; n <= oDS.Tables[ij].Columns.Count - 1; n++)
                         {
-                            string Column = oDS.Tables[ij].Columns[n].ColumnName.ToString();
+                            string Column = oDS.Tables[ij].Columns[n].ColumnName;
 
                         }
                         sbuild.Append("<tr style=\"color:#FFF;background-color:#03668D;font-weight:bold;text-align:left;font-size: 12px;\"><td></td><td></td><td></td><td></td><td></td><td align=\"center\" colspan = \"3\"><b>INITIAL</b></td><td align=\"center\" colspan = \"3\"><b>REPEAT SEP-OCT</b></td><td align=\"center\" colspan = \"3\"><b>REPEAT NOV</b></td><td align=\"center\" colspan = \"3\"><b>REPEAT DEC</b></td>");
@@ -351,7 +351,7 @@ namespace CallaTo
 
                         for (int i_col = 0; i_col <= oDS.Tables[ij].Columns.Count - 1; i_col++)
                         {
-                            string strColumnname = oDS.Tables[ij].Columns[i_col].ColumnName.ToString();
+                            string strColumnname = oDS.Tables[ij].Columns[i_col].ColumnName;
                             int index = 0;
                             TestMailImport im = new TestMailImport();
 
@@ -372,7 +372,7 @@ namespace CallaTo
                             }
                             if (isSrno && isColumnHeader)
                             {
-                                string str1 = oDS.Tables[ij].Columns[i_col].ColumnName.ToString();
+                                string str1 = oDS.Tables[ij].Columns[i_col].ColumnName;
                                 if (str1.Contains("_"))
                                     sbuild.Append("<td style=\"font-family:Verdana;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(str1.Substring(str1.LastIndexOf("_") + 1)) + " </td>");
                                 else
@@ -381,7 +381,7 @@ namespace CallaTo
                             if (!isSrno && isColumnHeader)
                             {
                                 if (oDS.Tables[ij].Columns[i_col].ColumnName != "SL")
-                                    sbuild.Append("<td style=\"font-family:Verdana;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(oDS.Tables[ij].Columns[i_col].ColumnName.ToString()) + " </td>");
+                                    sbuild.Append("<td style=\"font-family:Verdana;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(oDS.Tables[ij].Columns[i_col].ColumnName) + " </td>");
                             }
                         }
 
@@ -512,7 +512,7 @@ namespace CallaTo
 
                         for (int n = 0; n <= oDS.Tables[ij].Columns.Count - 1; n++)
                         {
-                            string Column = oDS.Tables[ij].Columns[n].ColumnName.ToString();
+                            string Column = oDS.Tables[ij].Columns[n].ColumnName;
                             if (!Column.Contains("_"))
                             {
                                 itCountP++;
@@ -563,7 +563,7 @@ namespace CallaTo
 
                         for (int i_col = 0; i_col <= oDS.Tables[ij].Columns.Count - 1; i_col++)
                         {
-                            string strColumnname = oDS.Tables[ij].Columns[i_col].ColumnName.ToString();
+                            string strColumnname = oDS.Tables[ij].Columns[i_col].ColumnName;
                             int index = 0;
                             TestMailImport im = new TestMailImport();
 
@@ -584,7 +584,7 @@ namespace CallaTo
                             }
                             if (isSrno && isColumnHeader)
                             {
-                                string str1 = oDS.Tables[ij].Columns[i_col].ColumnName.ToString();
+                                string str1 = oDS.Tables[ij].Columns[i_col].ColumnName;
                                 if (str1.Contains("_") && str1 != "GRAND_TOTAL")
                                     sbuild.Append("<td style=\"font-family:Verdana;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(str1.Substring(str1.LastIndexOf("_") + 1)) + " </td>");
                                 else if (str1 == "GRAND_TOTAL")
@@ -595,7 +595,7 @@ namespace CallaTo
                             if (!isSrno && isColumnHeader)
                             {
                                 if (oDS.Tables[ij].Columns[i_col].ColumnName != "SL")
-                                    sbuild.Append("<td style=\"font-family:Verdana;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(oDS.Tables[ij].Columns[i_col].ColumnName.ToString()) + " </td>");
+                                    sbuild.Append("<td style=\"font-family:Verdana;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(oDS.Tables[ij].Columns[i_col].ColumnName) + " </td>");
                             }
                         }
                         sbuild.Append("</tr>");
