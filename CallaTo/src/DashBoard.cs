@@ -54,7 +54,6 @@ public class DashBoard {
             dataAdapter.Dispose();
             DataTable dt = dsDashBoardAll.Tables["DASHBOARDAll"];
             DataTable dt1 = dsDashBoardAll.Tables["GROUPBYUSRIDRPTID"];
-            DataSet dsChart = new DataSet();
 
             foreach(DataRow dr in dt1.Rows) {
                 UserID = dr[0].ToString();
@@ -64,7 +63,6 @@ public class DashBoard {
                 FavouriteID = rows[0][1].ToString();
                 strDataValue = new string[rows.Length, 2];
                 for(int i = 0; i <= rows.GetUpperBound(0); i++) {
-                    string val = rows[i][3].ToString();
                     if(int.Parse(rows[i][3].ToString()) == 0 && graphType == "")
                         graphType = rows[i][6].ToString();
                     if(int.Parse(rows[i][3].ToString()) == 1 && reportTitle == "")
@@ -142,8 +140,6 @@ public class DashBoard {
         Decimal maximum = 0;
         int imgWidth = (55 * strDataValue.Length / 2 * arrVal.Length);
         int imgHeight = 470;
-        Pen myPen = new Pen(System.Drawing.Color.Red);
-        Pen sPen = new Pen(System.Drawing.Color.Black, 3);
         Bitmap myBitmap = new Bitmap(imgWidth, imgHeight);
         Graphics g = Graphics.FromImage(myBitmap);
         g.FillRectangle(new SolidBrush(Color.White), 0, 0, imgWidth, imgHeight);
@@ -178,10 +174,10 @@ public class DashBoard {
                 key = strDataValue[i, 0];
                 val = arrVal[j];
                 Decimal amt = Convert.ToDecimal(string.IsNullOrEmpty(arryMy[j]) ? "0" : arryMy[j]);
-                Decimal maxAmt = Convert.ToDecimal(maximum);
-                Decimal maxHeight = Convert.ToDecimal(375);
+                Decimal maxAmt = maximum;
+                Decimal maxHeight = 375;
                 Decimal per = maxAmt == 0 ? 0 : amt / maxAmt;
-                int height = Convert.ToInt32((per * Convert.ToInt32(375)));
+                int height = Convert.ToInt32(per * maxHeight);
                 g.FillRectangle(sb, y, 400 - height, 45, height);
                 g.DrawString(val, f1, sb, Convert.ToSingle(y), 400);
                 g.DrawString(arryMy[j], f2, sb, Convert.ToSingle(y), 400 - height - 15);
@@ -205,7 +201,6 @@ public class DashBoard {
     private void DrawLineChart(string reportTitle) {
         string[] arrDate = strDataValue[0, 1].Split(',');
         Decimal maximum = 0;
-        int imgWidth = (51 * strDataValue.Length) + 1;
         int imgHeight = 480;
         Pen myPen = new Pen(System.Drawing.Color.Red);
         Pen sPen = new Pen(System.Drawing.Color.Black, 3);
@@ -243,11 +238,11 @@ public class DashBoard {
             myPen = new Pen(Color.FromArgb(rnd.Next(0, 255), rnd.Next(0, 255), rnd.Next(0, 255)), 3);
             for(int j = 0; j < arryMy.Length; j++) {
                 Decimal num = Convert.ToDecimal(string.IsNullOrEmpty(arryMy[j]) ? "0.0" : arryMy[j]);
-                Decimal max = Convert.ToDecimal(maximum);
-                Decimal maxHeight = Convert.ToDecimal(375);
+                Decimal max = maximum;
+                Decimal maxHeight = 375;
                 Decimal retNum = max == 0 ? 0 : num / max;
                 key1 = strDataValue[i, 0];
-                int height = Convert.ToInt32(retNum * (Convert.ToInt32(375)));
+                int height = Convert.ToInt32(retNum * maxHeight);
                 if(j != 0) {
                     nxt = new Point(prvx, 400 - prvy);
                     prv = new Point(prvx + 2, 400 - prvy);
@@ -446,7 +441,6 @@ public class DashBoard {
         List<string> insertValues = new List<string>();
         DataRow rst = adTable.Rows[1];
         for(int i = 0; i < adTable.Columns.Count; i++) {
-            string fldValue = "";
             if(adTable.Columns[i].ColumnName != "SRNO" && adTable.Columns[i].ColumnName != "SL" && adTable.Columns[i].ColumnName != "TOTAL") {
                 int parsedValue;
                 bool tryParse = Int32.TryParse(Convert.ToString(rst[i]), System.Globalization.NumberStyles.Any, NumberFormatInfo.InvariantInfo, out parsedValue);
