@@ -34,8 +34,6 @@ namespace CallaTo
             {
                 WriteToLog("Export_Master_Excel ", "Before Creating  Object");
                 int colCount = oDS.Tables[0].Columns.Count;
-                System.IO.StringWriter oStringWriter = new System.IO.StringWriter();
-                System.Web.UI.HtmlTextWriter oHtmlTextWriter = new System.Web.UI.HtmlTextWriter(oStringWriter);
                 oStringBuilder = new StringBuilder();
                 oStringBuilder.Append("<table>");
 
@@ -282,7 +280,6 @@ namespace CallaTo
             string ASMInstID = "";
             string NimIDs = "";
             string InstitutionID = "''";
-            int rlInstCount = 0;
             string[] rlInst = new String[2];
 
             cmd = new OdbcCommand("select name from settings where id = 'AREAIDFORXML'", conn);
@@ -516,7 +513,6 @@ namespace CallaTo
             userquery = "select Id from usermaster where type in ('2','1') order by id";
             OdbcDataReader dr_usermaster = SearchRecord(connectionString, userquery);
 
-            int countVal = 0;
             string[] ASMDetails = new String[4];
             iniValue = System.Configuration.ConfigurationSettings.AppSettings["ConnectionString"];
             OdbcCommand com = new OdbcCommand("select Name from settings where id = 'ASMRETAIL'", conn);

@@ -30,7 +30,7 @@ namespace CallaTo
 				WriteToLog("Export_to_CSV ", "Before isColumnHeader If Condition");
 				if (isColumnHeader)
 				{
-					int n = Convert.ToInt32(b / 3);
+					int n = b / 3;
 					string width = "";
 					for (int i = 0; i < n; i++)
 					{
@@ -397,7 +397,7 @@ namespace CallaTo
 				if (dr.Read())
 					controlName = dr["Name"].ToString();
 			}
-			catch (OdbcException ex)
+			catch (OdbcException)
 			{
 
 			}

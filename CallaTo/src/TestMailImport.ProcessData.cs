@@ -166,10 +166,8 @@ namespace CallaTo
                                     toDt = PreviousWeekTo;
                                     break;
                                 case 7:
-                                    trialCriteria = trialCriteria;
                                     break;
                                 case 8:
-                                    trialCriteria = trialCriteria;
                                     if (frmDt != "")
                                     {
                                         trialCriteria = trialCriteria.Insert(insertStart + 2, "\"" + frmDt + "\" ");
@@ -439,8 +437,7 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
@@ -474,8 +471,7 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
@@ -509,8 +505,7 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
@@ -544,8 +539,7 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
@@ -579,8 +573,7 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
@@ -614,8 +607,7 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
@@ -648,8 +640,7 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
                                                 string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);

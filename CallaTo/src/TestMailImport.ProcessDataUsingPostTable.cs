@@ -60,7 +60,6 @@ namespace CallaTo
 
                         string mailto = reader.GetValue(reader.GetOrdinal("mailto")).ToString();
                         rptName = reader.GetValue(reader.GetOrdinal("outputfilename")).ToString();
-                        string extn = "";
                         strSendMailAs = reader.GetValue(reader.GetOrdinal("SendMailAs")).ToString();
                         DataSet ds = new DataSet();
 
@@ -170,7 +169,6 @@ namespace CallaTo
 
 
 
-                                ds = new DataSet();
                                 dsMailDump.Tables.Add(dt2);
                                 ds = dsMailDump;
                             }
@@ -330,7 +328,6 @@ namespace CallaTo
                                         }
                                     }
                                     StreamWriter outStream = System.IO.File.CreateText(rptPath + rptName);
-                                    StringBuilder xlWrite = new StringBuilder();
                                     outStream.Write(sb.ToString());
                                     outStream.Close();
                                 }
@@ -559,8 +556,7 @@ namespace CallaTo
                     }
                 }
 
-                string exe = "";
-                exe = "exec prPostFavouriteReport";
+                string exe = "exec prPostFavouriteReport";
                 OdbcCommand com12 = new OdbcCommand(exe, connection);
                 com12.ExecuteNonQuery();
             }

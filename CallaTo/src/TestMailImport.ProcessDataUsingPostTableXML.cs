@@ -89,8 +89,7 @@ namespace CallaTo
                     try
                     {
                         #region getting xml file details
-                        List<ImportXmlData.PendingMailXML> PenddxmlDetails = new List<ImportXmlData.PendingMailXML>();
-                        PenddxmlDetails = impXML.ReadToPendingMailXml();
+                        List<ImportXmlData.PendingMailXML> PenddxmlDetails = impXML.ReadToPendingMailXml();
                         int nxml = 0;
                         foreach (ImportXmlData.PendingMailXML pnddxml in PenddxmlDetails)
                         {
@@ -102,8 +101,7 @@ namespace CallaTo
                         intXML = nxml + 1;
                         #endregion
 
-                        int ID = 0;
-                        ID = Convert.ToInt32(dr["Id"].ToString());
+                        int ID = Convert.ToInt32(dr["Id"].ToString());
                         string strMail = dr["FavouriteId"].ToString();
                         string strMailID = dr["mailto"].ToString();
                         rptName = dr["outputfilename"].ToString();
@@ -118,7 +116,6 @@ namespace CallaTo
                             rptName = rptName.Substring(0, rptName.LastIndexOf(' ')) + DateTime.Now.ToString("ddMMMyyyyhhmmss");
 
                         #region MIS_ADDED_020510
-                        string FromMail = "";
                         strSendMailAs = dr["SendMailAs"].ToString();
                         DataSet ds1 = new DataSet();
                         #endregion
@@ -158,7 +155,6 @@ namespace CallaTo
                                 cmd.CommandType = CommandType.Text;
                                 sda.SelectCommand = cmd;
                                 sda.Fill(ds1);
-                                dt = new DataTable();
                                 dt = ds1.Tables[0].Copy();
                                 dt.TableName = "SalesDump";
                                 resultantDumpDataSet.Tables.Add(dt);
@@ -174,8 +170,7 @@ namespace CallaTo
                                 cmd.CommandType = CommandType.Text;
                                 sda.SelectCommand = cmd;
                                 sda.Fill(ds1);
-                                DataTable dtAdjustHeader = new DataTable();
-                                dtAdjustHeader = ds1.Tables[0].Copy();
+                                DataTable dtAdjustHeader = ds1.Tables[0].Copy();
                                 dtAdjustHeader.TableName = "AdjustmentDump";
                                 #endregion
 
@@ -190,8 +185,7 @@ namespace CallaTo
                                 cmd.CommandType = CommandType.Text;
                                 sda.SelectCommand = cmd;
                                 sda.Fill(ds1);
-                                DataTable dtPurchase = new DataTable();
-                                dtPurchase = ds1.Tables[0].Copy();
+                                DataTable dtPurchase = ds1.Tables[0].Copy();
                                 dtPurchase.TableName = "PurchaseDump";
                                 resultantDumpDataSet.Tables.Add(dtPurchase);
 
@@ -199,7 +193,6 @@ namespace CallaTo
 
                                 #region
 
-                                ds1 = new DataSet();
                                 resultantDumpDataSet.Tables.Add(dtAdjustHeader);
 
                                 ds1 = resultantDumpDataSet;
@@ -278,8 +271,6 @@ namespace CallaTo
                                     {
                                         string OutPut_html = "";
 
-                                        System.IO.StringWriter stringWrite = new System.IO.StringWriter();
-                                        System.Web.UI.HtmlTextWriter htmlWrite = new HtmlTextWriter(stringWrite);
                                         OutPut_html = DistributorQualityCheck_ExportToExcel(ds1, rptName, rptTitle, format, copyFileTo, "");
                                         WriteToLog("Excel Favourite Report", "Before Checking File Exist For Path " + rptPath + rptName);
                                         rptName = rptName + "." + format;
@@ -373,7 +364,6 @@ namespace CallaTo
                                         }
                                     }
                                     StreamWriter sw = System.IO.File.CreateText(rptPath + rptName);
-                                    StringBuilder strContent = new StringBuilder();
                                     sw.Write(sb.ToString());
                                     sw.Close();
                                 }
@@ -562,7 +552,6 @@ namespace CallaTo
                         WriteToExcelErrorLog(strFilePath, "HTML File Size : ---- " + f.Length.ToString());
                     }
 
-                    System.Diagnostics.Process xlQuit = System.Diagnostics.Process.GetCurrentProcess();
                     System.Diagnostics.Process[] xlProcesses = System.Diagnostics.Process.GetProcessesByName("Excel");
                     int iProcessCountbeforeOpenExcel = xlProcesses.Length;
                     WriteToExcelErrorLog(" No. of Excel Processes already exist : ---- ", iProcessCountbeforeOpenExcel.ToString());
@@ -604,7 +593,6 @@ namespace CallaTo
 
                 if (strErrorLog.ToUpper().Equals("TRUE"))
                 {
-                    System.Diagnostics.Process xlQuit = System.Diagnostics.Process.GetCurrentProcess();
                     System.Diagnostics.Process[] xlProcesses = System.Diagnostics.Process.GetProcessesByName("Excel");
                     int iProcessCountbeforeOpenExcel = xlProcesses.Length;
                     WriteToExcelErrorLog(" No. of Excel Processes after saving excel: ---- ", iProcessCountbeforeOpenExcel.ToString());
@@ -666,10 +654,8 @@ namespace CallaTo
                     tw.WriteLine(FunctionName + " ### " + message);
                 tw.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string dsg = e.Message;
-
             }
         }
     }

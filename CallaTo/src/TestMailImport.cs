@@ -227,9 +227,8 @@ namespace CallaTo
                     Directory.CreateDirectory(rptPath);
                 }
             }
-            catch (OdbcException OdbcException)
+            catch (OdbcException)
             {
-                string Oout = OdbcException.ToString();
                 throw;
             }
             finally
@@ -289,16 +288,7 @@ namespace CallaTo
 
 
             System.Text.StringBuilder sbuild = null;
-            string strText;
-            int x = 0;
-            int itCount = 0;
-            int inc = 0;
-            int inc1 = 0;
-            int inc2 = 0;
-            string[] headerSplit = new string[4];
-            int[] MONYYYY = new int[14];
             string[] Monthnames = new string[13];
-            string MonthRange;
             Monthnames[01] = "JAN";
             Monthnames[02] = "FEB";
             Monthnames[03] = "MAR";
@@ -311,15 +301,11 @@ namespace CallaTo
             Monthnames[10] = "OCT";
             Monthnames[11] = "NOV";
             Monthnames[12] = "DEC";
-            int i = 1;
             CName = "";
             System.Web.HttpContext.Current.Session["ErrorLocation"] = "Export Class, Export To Text Function";
             System.Web.HttpContext.Current.Session["ErrorPosition"] = "Export Master Excel Function, Begin";
             try
             {
-
-                System.IO.StringWriter stringWrite = new System.IO.StringWriter();
-                System.Web.UI.HtmlTextWriter htmlWrite = new System.Web.UI.HtmlTextWriter(stringWrite);
 
                 sbuild = new System.Text.StringBuilder();
                 System.Web.HttpContext.Current.Session["ErrorPosition"] = "Export Master Excel Function, After StringBuilder Object";
@@ -458,7 +444,6 @@ namespace CallaTo
 
 
             System.Text.StringBuilder sbuild = null;
-            int xtp = 0;
             int itCountP = 0;
             int incp = 0;
             int incp1 = 0;
@@ -487,9 +472,6 @@ namespace CallaTo
             System.Web.HttpContext.Current.Session["ErrorPosition"] = "Export Master Excel Function, Begin";
             try
             {
-
-                System.IO.StringWriter stringWrite = new System.IO.StringWriter();
-                System.Web.UI.HtmlTextWriter htmlWrite = new System.Web.UI.HtmlTextWriter(stringWrite);
 
                 sbuild = new System.Text.StringBuilder();
                 System.Web.HttpContext.Current.Session["ErrorPosition"] = "Export Master Excel Function, After StringBuilder Object";
