@@ -346,9 +346,9 @@ namespace CallaTo
                     if (reader.GetValue(reader.GetOrdinal("Action")).ToString() == "0")
                     {
                         WriteToLog("ProcessData", "Inside If Action = 0 Condition"); 
-                        string aa = reader["ExecutedOn"].ToString();
-                        if (aa != "")
-                            lastSentDate = Convert.ToDateTime(aa);
+                        string executedOn = reader["ExecutedOn"].ToString();
+                        if (executedOn != "")
+                            lastSentDate = Convert.ToDateTime(executedOn);
                         rptTitle = reader.GetValue(reader.GetOrdinal("ReportTitle")).ToString();
                         frequency = reader.GetValue(reader.GetOrdinal("Frequency")).ToString();
                         if (ExcelDataset == "Dataset")
@@ -374,9 +374,9 @@ namespace CallaTo
                     else if (reader.GetValue(reader.GetOrdinal("Action")).ToString() == "1")
                     {
                         WriteToLog("ProcessData", "Inside If Action = 1 Condition"); 
-                        string aa = reader["ExecutedOn"].ToString();
-                        if (aa != "")
-                            lastSentDate = Convert.ToDateTime(aa);
+                        string executedOn = reader["ExecutedOn"].ToString();
+                        if (executedOn != "")
+                            lastSentDate = Convert.ToDateTime(executedOn);
                         rptTitle = reader.GetValue(reader.GetOrdinal("ReportTitle")).ToString();
                         frequency = reader.GetValue(reader.GetOrdinal("Frequency")).ToString();
                         if (ExcelDataset == "Dataset")

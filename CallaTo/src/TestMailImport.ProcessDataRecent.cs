@@ -49,10 +49,10 @@ namespace CallaTo
 
                     if (controlId == "503.000")   ////if report type is of Product dispatch Programme
                     {
-                        int vrd = 0;
-                        vrd = trialCriteria.LastIndexOf(":") + 1;
-                        trialCriteria = trialCriteria.Remove(vrd);
-                        trialCriteria = trialCriteria.Insert(vrd, frmDt);
+                        int lastToDate = 0;
+                        lastToDate = trialCriteria.LastIndexOf(":") + 1;
+                        trialCriteria = trialCriteria.Remove(lastToDate);
+                        trialCriteria = trialCriteria.Insert(lastToDate, frmDt);
                     }
                     else
                     {
@@ -324,20 +324,20 @@ namespace CallaTo
                     string dayLimit = Int32.Parse(nDays).ToString();
                     if (trialCriteria.Contains("and day("))
                     {
-                        int ce = trialCriteria.IndexOf("=", trialCriteria.IndexOf(")<="));
-                        int cf = trialCriteria.IndexOf(" ", ce);
-                        trialCriteria = trialCriteria.Remove(ce + 1, cf - ce);
-                        trialCriteria = trialCriteria.Insert(ce + 1, dayLimit + "  ");
+                        int startIndex = trialCriteria.IndexOf("=", trialCriteria.IndexOf(")<="));
+                        int endIndex = trialCriteria.IndexOf(" ", startIndex);
+                        trialCriteria = trialCriteria.Remove(startIndex + 1, endIndex - startIndex);
+                        trialCriteria = trialCriteria.Insert(startIndex + 1, dayLimit + "  ");
                     }
                     else
                     {
-                        int cg = trialCriteria.IndexOf("ORDER:");
-                        if (cg > -1)
+                        int insertPos = trialCriteria.IndexOf("ORDER:");
+                        if (insertPos > -1)
                         {
                             if (trialCriteria.Contains("VoucherDate"))
-                                trialCriteria = trialCriteria.Insert(cg, "and day(voucherdate)<=" + dayLimit + "  ");
+                                trialCriteria = trialCriteria.Insert(insertPos, "and day(voucherdate)<=" + dayLimit + "  ");
                             else if (trialCriteria.Contains("ChalanDate"))
-                                trialCriteria = trialCriteria.Insert(cg, "and day(chalandate)<=" + dayLimit + "  ");
+                                trialCriteria = trialCriteria.Insert(insertPos, "and day(chalandate)<=" + dayLimit + "  ");
                         }
                         else
                         {
