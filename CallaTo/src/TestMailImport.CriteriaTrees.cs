@@ -416,20 +416,20 @@ namespace CallaTo
                         xmlWriterArea.WriteWhitespace("\n");
                         xmlWriterArea.WriteWhitespace("\t");
                         userquery = "select distinct octroizoneid,octroizone from vw_customermaster where octroizoneid not in (" + InstitutionID + ") and areaid in (select areaid from areatree where parentid in (select areaid from areatree where parentid=?)) and id in (select CustomerId from customerdivisionsalesman where userid in (select usercode from fnGetUserChildren(?)))";
-                        OdbcDataReader drUserMaster = SearchRecord(iniValue, userquery, strAreaId, rlInst[0]);
-                        while (drUserMaster.Read())
+                        OdbcDataReader drOctroiZone = SearchRecord(iniValue, userquery, strAreaId, rlInst[0]);
+                        while (drOctroiZone.Read())
                         {
-                            string strUserName = drUserMaster["octroizone"].ToString();
-                            string strUserId = drUserMaster["octroizoneid"].ToString();
+                            string strOctroiZoneName = drOctroiZone["octroizone"].ToString();
+                            string strOctroiZoneId = drOctroiZone["octroizoneid"].ToString();
                             xmlWriterArea.WriteStartElement("OctroiZone");
-                            xmlWriterArea.WriteAttributeString("name", strUserName);
-                            xmlWriterArea.WriteAttributeString("value", strUserId);
+                            xmlWriterArea.WriteAttributeString("name", strOctroiZoneName);
+                            xmlWriterArea.WriteAttributeString("value", strOctroiZoneId);
                             xmlWriterArea.WriteAttributeString("parentid", strAreaId);
-                            xmlWriterArea.WriteString(strUserName);
+                            xmlWriterArea.WriteString(strOctroiZoneName);
                             xmlWriterArea.WriteFullEndElement();
                             xmlWriterArea.WriteWhitespace("\n");
                         }
-                        drUserMaster.Close();
+                        drOctroiZone.Close();
                         xmlWriterArea.WriteFullEndElement();
                         xmlWriterArea.WriteWhitespace("\n");
                     }

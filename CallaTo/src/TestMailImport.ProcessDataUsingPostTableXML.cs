@@ -50,10 +50,10 @@ namespace CallaTo
                     }
                 }
                 strSql = "SELECT * from POSTFAVOURITEREPORTMASTER where Executed='False'";
-                OdbcDataAdapter strSql1 = new OdbcDataAdapter(strSql, connOdbc);
-                strSql1.SelectCommand.CommandTimeout = 0;
+                OdbcDataAdapter da = new OdbcDataAdapter(strSql, connOdbc);
+                da.SelectCommand.CommandTimeout = 0;
                 DataSet ds = new DataSet();
-                strSql1.Fill(ds);
+                da.Fill(ds);
 
                 DataTable dtTemp = dtFinalFav.Clone();
                 dtTemp.Columns.Remove("FavouriteId");
