@@ -34,8 +34,6 @@ namespace CallaTo
             {
                 WriteToLog("Export_Master_Excel ", "Before Creating  Object");
                 int colCount = oDS.Tables[0].Columns.Count;
-                System.IO.StringWriter oStringWriter = new System.IO.StringWriter();
-                System.Web.UI.HtmlTextWriter oHtmlTextWriter = new System.Web.UI.HtmlTextWriter(oStringWriter);
                 oStringBuilder = new StringBuilder();
                 oStringBuilder.Append("<table>");
 
@@ -44,29 +42,29 @@ namespace CallaTo
                 {
                     #region ColumnHeader
                     oStringBuilder.Replace("<table>", "");
-                    oStringBuilder.Append("<table><tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelMainHeader.ToString() + ">" + ReportTitle);
+                    oStringBuilder.Append("<table><tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelMainHeader + ">" + ReportTitle);
                     oStringBuilder.Append("</TD></tr>");
-                    oStringBuilder.Append("<tr><TD colspan=" + colCount.ToString() + " style=" + excelTitle.ToString() + "> Generated On " + System.DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"));
+                    oStringBuilder.Append("<tr><TD colspan=" + colCount.ToString() + " style=" + excelTitle + "> Generated On " + System.DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"));
                     oStringBuilder.Append("</TD></tr>");
-                    oStringBuilder.Append("<tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelTitle.ToString() + ">" + Control);
+                    oStringBuilder.Append("<tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelTitle + ">" + Control);
                     oStringBuilder.Append("</TD></tr>");
-                    oStringBuilder.Append("<tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelTitle.ToString() + ">" + WC);
+                    oStringBuilder.Append("<tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelTitle + ">" + WC);
                     oStringBuilder.Append("</TD></tr>");
-                    oStringBuilder.Append("<tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelTitle.ToString() + ">" + Criteria);
+                    oStringBuilder.Append("<tr><TD align=center colspan=" + colCount.ToString() + " style=" + excelTitle + ">" + Criteria);
                     oStringBuilder.Append("</TD></tr></table>");
                     oStringBuilder.Append("<table border=\"1\" cellspacing=\"0\">");
 
-                    oStringBuilder.Append("<tr style=" + excelHeader.ToString() + ">");
+                    oStringBuilder.Append("<tr style=" + excelHeader + ">");
 
                     for (int intcol = 0; intcol <= oDS.Tables[0].Columns.Count - 1; intcol++)
                     {
-                        string ParentItemValue = oDS.Tables[0].Columns[intcol].ColumnName.ToString();
+                        string ParentItemValue = oDS.Tables[0].Columns[intcol].ColumnName;
                         if (isSrno && isColumnHeader)
                         {
                             if (ParentItemValue == "PER_ACH")
                                 oStringBuilder.Append("<td>%ACHD</td>");
                             else
-                                oStringBuilder.Append("<td> " + oDS.Tables[0].Columns[intcol].ColumnName.ToString() + " </td>");
+                                oStringBuilder.Append("<td> " + oDS.Tables[0].Columns[intcol].ColumnName + " </td>");
                         }
 
                         if (isSrno && (ParentItemValue == "TARGET" || ParentItemValue == "GROWTH"))
@@ -75,7 +73,7 @@ namespace CallaTo
                         if (!isSrno && isColumnHeader)
                         {
                             if (oDS.Tables[0].Columns[intcol].ColumnName != "SL")
-                                oStringBuilder.Append("<td> " + oDS.Tables[0].Columns[intcol].ColumnName.ToString() + " </td>");
+                                oStringBuilder.Append("<td> " + oDS.Tables[0].Columns[intcol].ColumnName + " </td>");
                         }
                     }
                     oStringBuilder.Append("</tr>");
@@ -86,7 +84,7 @@ namespace CallaTo
                 for (int introw = 0; introw <= oDS.Tables[0].Rows.Count - 1; introw++)
                 {
                     Boolean skip_for_srno = false;
-                    oStringBuilder.Append("<tr align=right style = " + excelTD.ToString() + ">");
+                    oStringBuilder.Append("<tr align=right style = " + excelTD + ">");
                     for (int intcol = 0; intcol <= oDS.Tables[0].Columns.Count - 1; intcol++)
                     {
                         if (skip_for_srno)
@@ -95,7 +93,7 @@ namespace CallaTo
                         }
                         if (isSrno && isColumnHeader)
                         {
-                            string ParentItemValue = oDS.Tables[0].Columns[intcol].ColumnName.ToString();
+                            string ParentItemValue = oDS.Tables[0].Columns[intcol].ColumnName;
                             if (ParentItemValue == "TARGET" || ParentItemValue == "GROWTH")
                             {
                                 oStringBuilder.Append("<td align=right>" + (oDS.Tables[0].Rows[introw][intcol].ToString() == "" ? 0 : oDS.Tables[0].Rows[introw][intcol]) + "</td>");
@@ -282,7 +280,6 @@ namespace CallaTo
             string ASMInstID = "";
             string NimIDs = "";
             string InstitutionID = "''";
-            int rlInstCount = 0;
             string[] rlInst = new String[2];
 
             cmd = new OdbcCommand("select name from settings where id = 'AREAIDFORXML'", conn);
@@ -419,20 +416,20 @@ namespace CallaTo
                         xmlWriterArea.WriteWhitespace("\n");
                         xmlWriterArea.WriteWhitespace("\t");
                         userquery = "select distinct octroizoneid,octroizone from vw_customermaster where octroizoneid not in (" + InstitutionID + ") and areaid in (select areaid from areatree where parentid in (select areaid from areatree where parentid=?)) and id in (select CustomerId from customerdivisionsalesman where userid in (select usercode from fnGetUserChildren(?)))";
-                        OdbcDataReader drUserMaster = SearchRecord(iniValue, userquery, strAreaId, rlInst[0]);
-                        while (drUserMaster.Read())
+                        OdbcDataReader drOctroiZone = SearchRecord(iniValue, userquery, strAreaId, rlInst[0]);
+                        while (drOctroiZone.Read())
                         {
-                            string strUserName = drUserMaster["octroizone"].ToString();
-                            string strUserId = drUserMaster["octroizoneid"].ToString();
+                            string strOctroiZoneName = drOctroiZone["octroizone"].ToString();
+                            string strOctroiZoneId = drOctroiZone["octroizoneid"].ToString();
                             xmlWriterArea.WriteStartElement("OctroiZone");
-                            xmlWriterArea.WriteAttributeString("name", strUserName);
-                            xmlWriterArea.WriteAttributeString("value", strUserId);
+                            xmlWriterArea.WriteAttributeString("name", strOctroiZoneName);
+                            xmlWriterArea.WriteAttributeString("value", strOctroiZoneId);
                             xmlWriterArea.WriteAttributeString("parentid", strAreaId);
-                            xmlWriterArea.WriteString(strUserName);
+                            xmlWriterArea.WriteString(strOctroiZoneName);
                             xmlWriterArea.WriteFullEndElement();
                             xmlWriterArea.WriteWhitespace("\n");
                         }
-                        drUserMaster.Close();
+                        drOctroiZone.Close();
                         xmlWriterArea.WriteFullEndElement();
                         xmlWriterArea.WriteWhitespace("\n");
                     }
@@ -516,7 +513,6 @@ namespace CallaTo
             userquery = "select Id from usermaster where type in ('2','1') order by id";
             OdbcDataReader dr_usermaster = SearchRecord(connectionString, userquery);
 
-            int countVal = 0;
             string[] ASMDetails = new String[4];
             iniValue = System.Configuration.ConfigurationSettings.AppSettings["ConnectionString"];
             OdbcCommand com = new OdbcCommand("select Name from settings where id = 'ASMRETAIL'", conn);
@@ -594,7 +590,7 @@ namespace CallaTo
                             xmlWriterCustClass.WriteWhitespace("\n");
                         }
                     }
-                    if (CustomerClassName[custClass].ToString() == "Off Premise")
+                    if (CustomerClassName[custClass] == "Off Premise")
                     {
                         OdbcDataReader  drCustClass1 = null;
                         userquery = "select id,Name,alias from subgroupmaster where id in (select distinct subgroupid from customerdetails where groupid='CUSTOMERCLASS' and customerid in (select CustomerId from customerdivisionsalesman where userid in (select usercode from fnGetUserChildren(?)) and userid in (select usercode from fnGetUserChildren(?))))";
@@ -628,7 +624,7 @@ namespace CallaTo
                         xmlWriterCustClass.WriteWhitespace("\n");
                     }
 
-                    if (CustomerClassName[custClass].ToString() == "On Premise")
+                    if (CustomerClassName[custClass] == "On Premise")
                     {
                         OdbcDataReader drCustClass1 = null;
                         userquery = "select id,Name,alias from subgroupmaster where id in (select distinct subgroupid from customerdetails where groupid='CUSTOMERCLASS' and customerid in (select CustomerId from customerdivisionsalesman where userid in (select usercode from fnGetUserChildren(?)) and userid in (select usercode from fnGetUserChildren(?))))";

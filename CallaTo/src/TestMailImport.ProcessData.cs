@@ -166,10 +166,8 @@ namespace CallaTo
                                     toDt = PreviousWeekTo;
                                     break;
                                 case 7:
-                                    trialCriteria = trialCriteria;
                                     break;
                                 case 8:
-                                    trialCriteria = trialCriteria;
                                     if (frmDt != "")
                                     {
                                         trialCriteria = trialCriteria.Insert(insertStart + 2, "\"" + frmDt + "\" ");
@@ -348,9 +346,9 @@ namespace CallaTo
                     if (reader.GetValue(reader.GetOrdinal("Action")).ToString() == "0")
                     {
                         WriteToLog("ProcessData", "Inside If Action = 0 Condition"); 
-                        string aa = reader["ExecutedOn"].ToString();
-                        if (aa != "")
-                            lastSentDate = Convert.ToDateTime(aa);
+                        string executedOn = reader["ExecutedOn"].ToString();
+                        if (executedOn != "")
+                            lastSentDate = Convert.ToDateTime(executedOn);
                         rptTitle = reader.GetValue(reader.GetOrdinal("ReportTitle")).ToString();
                         frequency = reader.GetValue(reader.GetOrdinal("Frequency")).ToString();
                         if (ExcelDataset == "Dataset")
@@ -376,9 +374,9 @@ namespace CallaTo
                     else if (reader.GetValue(reader.GetOrdinal("Action")).ToString() == "1")
                     {
                         WriteToLog("ProcessData", "Inside If Action = 1 Condition"); 
-                        string aa = reader["ExecutedOn"].ToString();
-                        if (aa != "")
-                            lastSentDate = Convert.ToDateTime(aa);
+                        string executedOn = reader["ExecutedOn"].ToString();
+                        if (executedOn != "")
+                            lastSentDate = Convert.ToDateTime(executedOn);
                         rptTitle = reader.GetValue(reader.GetOrdinal("ReportTitle")).ToString();
                         frequency = reader.GetValue(reader.GetOrdinal("Frequency")).ToString();
                         if (ExcelDataset == "Dataset")
@@ -439,10 +437,9 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Daily Case");
@@ -474,10 +471,9 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Weekly Case");
@@ -509,10 +505,9 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Fortnight Case");
@@ -544,10 +539,9 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Monthly Case");
@@ -579,10 +573,9 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Quarterly Case");
@@ -614,10 +607,9 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For HalfYearly Case");
@@ -648,10 +640,9 @@ namespace CallaTo
                                                 path = logFilePath;
                                                 string path1;
                                                 path1 = "MailLog";
-                                                DateTime a = new DateTime();
-                                                a = DateTime.Now;
+                                                DateTime a = DateTime.Now;
                                                 a = DateTime.Parse(a.ToString());
-                                                string path2 = path + path1 + Convert.ToString(a.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string path2 = path + path1 + a.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 File.Copy(logFilePath + logFile, path2, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), path2, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Yearly Case");

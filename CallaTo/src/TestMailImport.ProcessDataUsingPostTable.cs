@@ -60,7 +60,6 @@ namespace CallaTo
 
                         string mailto = reader.GetValue(reader.GetOrdinal("mailto")).ToString();
                         rptName = reader.GetValue(reader.GetOrdinal("outputfilename")).ToString();
-                        string extn = "";
                         strSendMailAs = reader.GetValue(reader.GetOrdinal("SendMailAs")).ToString();
                         DataSet ds = new DataSet();
 
@@ -72,7 +71,7 @@ namespace CallaTo
                         if (sc.Contains("prDumpReport"))
                         {
                             string[] arr = sc.Split(',');
-                            if (arr[1].ToString() == "'4'")
+                            if (arr[1] == "'4'")
                             {
                                 rptTitle = "YOUR SELSALIX UPLOAD SNAPSHOT - PLS CHECK";
                                 format = "10";
@@ -170,7 +169,6 @@ namespace CallaTo
 
 
 
-                                ds = new DataSet();
                                 dsMailDump.Tables.Add(dt2);
                                 ds = dsMailDump;
                             }
@@ -330,7 +328,6 @@ namespace CallaTo
                                         }
                                     }
                                     StreamWriter outStream = System.IO.File.CreateText(rptPath + rptName);
-                                    StringBuilder xlWrite = new StringBuilder();
                                     outStream.Write(sb.ToString());
                                     outStream.Close();
                                 }
@@ -381,7 +378,7 @@ namespace CallaTo
                                             else
                                             {
                                                 WriteToLog("ProcessData", "Before Mail not sent For Daily Case");
-                                                string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                 System.IO.File.Copy(logFilePath + logFile, sRenamedFile, true);
                                                 sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                 WriteToLog("ProcessData", "After Mail not sent For Daily Case");
@@ -405,7 +402,7 @@ namespace CallaTo
                                                 {
                                                     WriteToLog("ProcessData", "Before Mail not sent For Weekly Case");
 
-                                                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
                                                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                     WriteToLog("ProcessData", "After Mail not sent For Weekly Case");
@@ -430,7 +427,7 @@ namespace CallaTo
                                                 {
                                                     WriteToLog("ProcessData", "Before Mail not sent For Fortnight Case");
 
-                                                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
                                                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                     WriteToLog("ProcessData", "After Mail not sent For Fortnight Case");
@@ -455,7 +452,7 @@ namespace CallaTo
                                                 {
                                                     WriteToLog("ProcessData", "Before Mail not sent For Monthly Case");
 
-                                                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
                                                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                     WriteToLog("ProcessData", "After Mail not sent For Monthly Case");
@@ -480,7 +477,7 @@ namespace CallaTo
                                                 {
                                                     WriteToLog("ProcessData", "Before Mail not sent For Quarterly Case");
 
-                                                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
                                                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                     WriteToLog("ProcessData", "After Mail not sent For Quarterly Case");
@@ -506,7 +503,7 @@ namespace CallaTo
                                                 {
                                                     WriteToLog("ProcessData", "Before Mail not sent For HalfYearly Case");
 
-                                                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
                                                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                     WriteToLog("ProcessData", "After Mail not sent For HalfYearly Case");
@@ -532,7 +529,7 @@ namespace CallaTo
                                                 {
                                                     WriteToLog("ProcessData", "Before Mail not sent For Yearly Case");
 
-                                                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                                                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                                                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile);
                                                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "ERROR");
                                                     WriteToLog("ProcessData", "After Mail not sent For Yearly Case");
@@ -559,8 +556,7 @@ namespace CallaTo
                     }
                 }
 
-                string exe = "";
-                exe = "exec prPostFavouriteReport";
+                string exe = "exec prPostFavouriteReport";
                 OdbcCommand com12 = new OdbcCommand(exe, connection);
                 com12.ExecuteNonQuery();
             }
@@ -581,7 +577,7 @@ namespace CallaTo
                 WriteToLog("ProcessData", "ProcessData Finished");
                 if (ExcelDataset == "Excel")
                 {
-                    string sRenamedFile = logFilePath + "MailLog" + System.Convert.ToString(System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt");
+                    string sRenamedFile = logFilePath + "MailLog" + System.DateTime.Now.ToString("yyyyMMMddhhmmss") + ".txt";
                     System.IO.File.Copy(logFilePath + logFile, sRenamedFile, true);
                     sendMail(getSettings("LOGFILEMAILID"), sRenamedFile, "");
                 }

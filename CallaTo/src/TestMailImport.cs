@@ -227,9 +227,8 @@ namespace CallaTo
                     Directory.CreateDirectory(rptPath);
                 }
             }
-            catch (OdbcException OdbcException)
+            catch (OdbcException)
             {
-                string Oout = OdbcException.ToString();
                 throw;
             }
             finally
@@ -272,8 +271,8 @@ namespace CallaTo
             }
             catch (Exception e)
             {
-                WriteToLog("readINI", e.Message.ToString());
-                WriteToLog("readINI", e.StackTrace.ToString());
+                WriteToLog("readINI", e.Message);
+                WriteToLog("readINI", e.StackTrace);
             }
             finally
             {
@@ -289,16 +288,7 @@ namespace CallaTo
 
 
             System.Text.StringBuilder sbuild = null;
-            string strText;
-            int x = 0;
-            int itCount = 0;
-            int inc = 0;
-            int inc1 = 0;
-            int inc2 = 0;
-            string[] headerSplit = new string[4];
-            int[] MONYYYY = new int[14];
             string[] Monthnames = new string[13];
-            string MonthRange;
             Monthnames[01] = "JAN";
             Monthnames[02] = "FEB";
             Monthnames[03] = "MAR";
@@ -311,15 +301,11 @@ namespace CallaTo
             Monthnames[10] = "OCT";
             Monthnames[11] = "NOV";
             Monthnames[12] = "DEC";
-            int i = 1;
             CName = "";
             System.Web.HttpContext.Current.Session["ErrorLocation"] = "Export Class, Export To Text Function";
             System.Web.HttpContext.Current.Session["ErrorPosition"] = "Export Master Excel Function, Begin";
             try
             {
-
-                System.IO.StringWriter stringWrite = new System.IO.StringWriter();
-                System.Web.UI.HtmlTextWriter htmlWrite = new System.Web.UI.HtmlTextWriter(stringWrite);
 
                 sbuild = new System.Text.StringBuilder();
                 System.Web.HttpContext.Current.Session["ErrorPosition"] = "Export Master Excel Function, After StringBuilder Object";
@@ -342,7 +328,7 @@ namespace CallaTo
 
                         for (int n = 0; n <= oDS.Tables[ij].Columns.Count - 1; n++)
                         {
-                            string Column = oDS.Tables[ij].Columns[n].ColumnName.ToString();
+                            string Column = oDS.Tables[ij].Columns[n].ColumnName;
 
                         }
                         sbuild.Append("<tr style=\"color:#FFF;background-color:#03668D;font-weight:bold;text-align:left;font-size: 12px;\"><td></td><td></td><td></td><td></td><td></td><td align=\"center\" colspan = \"3\"><b>INITIAL</b></td><td align=\"center\" colspan = \"3\"><b>REPEAT SEP-OCT</b></td><td align=\"center\" colspan = \"3\"><b>REPEAT NOV</b></td><td align=\"center\" colspan = \"3\"><b>REPEAT DEC</b></td>");
@@ -351,7 +337,7 @@ namespace CallaTo
 
                         for (int i_col = 0; i_col <= oDS.Tables[ij].Columns.Count - 1; i_col++)
                         {
-                            string strColumnname = oDS.Tables[ij].Columns[i_col].ColumnName.ToString();
+                            string strColumnname = oDS.Tables[ij].Columns[i_col].ColumnName;
                             int index = 0;
                             TestMailImport im = new TestMailImport();
 
@@ -372,7 +358,7 @@ namespace CallaTo
                             }
                             if (isSrno && isColumnHeader)
                             {
-                                string str1 = oDS.Tables[ij].Columns[i_col].ColumnName.ToString();
+                                string str1 = oDS.Tables[ij].Columns[i_col].ColumnName;
                                 if (str1.Contains("_"))
                                     sbuild.Append("<td style=\"font-family:Verdana;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(str1.Substring(str1.LastIndexOf("_") + 1)) + " </td>");
                                 else
@@ -381,7 +367,7 @@ namespace CallaTo
                             if (!isSrno && isColumnHeader)
                             {
                                 if (oDS.Tables[ij].Columns[i_col].ColumnName != "SL")
-                                    sbuild.Append("<td style=\"font-family:Verdana;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(oDS.Tables[ij].Columns[i_col].ColumnName.ToString()) + " </td>");
+                                    sbuild.Append("<td style=\"font-family:Verdana;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(oDS.Tables[ij].Columns[i_col].ColumnName) + " </td>");
                             }
                         }
 
@@ -458,7 +444,6 @@ namespace CallaTo
 
 
             System.Text.StringBuilder sbuild = null;
-            int xtp = 0;
             int itCountP = 0;
             int incp = 0;
             int incp1 = 0;
@@ -488,9 +473,6 @@ namespace CallaTo
             try
             {
 
-                System.IO.StringWriter stringWrite = new System.IO.StringWriter();
-                System.Web.UI.HtmlTextWriter htmlWrite = new System.Web.UI.HtmlTextWriter(stringWrite);
-
                 sbuild = new System.Text.StringBuilder();
                 System.Web.HttpContext.Current.Session["ErrorPosition"] = "Export Master Excel Function, After StringBuilder Object";
 
@@ -512,7 +494,7 @@ namespace CallaTo
 
                         for (int n = 0; n <= oDS.Tables[ij].Columns.Count - 1; n++)
                         {
-                            string Column = oDS.Tables[ij].Columns[n].ColumnName.ToString();
+                            string Column = oDS.Tables[ij].Columns[n].ColumnName;
                             if (!Column.Contains("_"))
                             {
                                 itCountP++;
@@ -563,7 +545,7 @@ namespace CallaTo
 
                         for (int i_col = 0; i_col <= oDS.Tables[ij].Columns.Count - 1; i_col++)
                         {
-                            string strColumnname = oDS.Tables[ij].Columns[i_col].ColumnName.ToString();
+                            string strColumnname = oDS.Tables[ij].Columns[i_col].ColumnName;
                             int index = 0;
                             TestMailImport im = new TestMailImport();
 
@@ -584,7 +566,7 @@ namespace CallaTo
                             }
                             if (isSrno && isColumnHeader)
                             {
-                                string str1 = oDS.Tables[ij].Columns[i_col].ColumnName.ToString();
+                                string str1 = oDS.Tables[ij].Columns[i_col].ColumnName;
                                 if (str1.Contains("_") && str1 != "GRAND_TOTAL")
                                     sbuild.Append("<td style=\"font-family:Verdana;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(str1.Substring(str1.LastIndexOf("_") + 1)) + " </td>");
                                 else if (str1 == "GRAND_TOTAL")
@@ -595,7 +577,7 @@ namespace CallaTo
                             if (!isSrno && isColumnHeader)
                             {
                                 if (oDS.Tables[ij].Columns[i_col].ColumnName != "SL")
-                                    sbuild.Append("<td style=\"font-family:Verdana;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(oDS.Tables[ij].Columns[i_col].ColumnName.ToString()) + " </td>");
+                                    sbuild.Append("<td style=\"font-family:Verdana;font-size:10pt;align=right;\"> " + HttpUtility.HtmlEncode(oDS.Tables[ij].Columns[i_col].ColumnName) + " </td>");
                             }
                         }
                         sbuild.Append("</tr>");
