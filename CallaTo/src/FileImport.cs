@@ -1692,7 +1692,7 @@ namespace CallaTo
         public void ConvertDataTableToStringAndInsertEntry(String fi, string distid, string connectionstring, DateTime dtTodayDate)
         {
             string myPath = "";
-            string encoding = "";
+            string fileType = "";
             String delimiter = "";
             StreamReader sr;
 
@@ -1738,7 +1738,7 @@ namespace CallaTo
                 scoreObj = objCommand1.ExecuteScalar();
                 if (scoreObj != null && scoreObj != DBNull.Value)
                 {
-                    encoding = scoreObj.ToString();
+                    fileType = scoreObj.ToString();
                 }
 
                 ///
@@ -1758,14 +1758,14 @@ namespace CallaTo
                 }
 
                 string fileContent = string.Empty;
-                string encding_new = string.Empty;
+                string fileEncoding = string.Empty;
 
                 //Read each line and append it to content piece..
                 using (sr = new StreamReader(InspectedPath + fi.ToString(), System.Text.Encoding.Default))
                 {
                     fileContent = sr.ReadToEnd();
                     System.Text.Encoding enCodeType = sr.CurrentEncoding;
-                    encding_new = enCodeType.WebName;
+                    fileEncoding = enCodeType.WebName;
 
                 }
 
@@ -1777,12 +1777,12 @@ namespace CallaTo
                 string caculatedHashValue = "";
                 caculatedHashValue = getMd5Hash(fileContent);
 
-                if (encoding.ToUpper() == "TXT")
+                if (fileType.ToUpper() == "TXT")
                 {
                     //Call above function to create schema.ini file.
                     iniFileCreationIN(InspectedPath, fi);
 
-                    if (encding_new == "Windows-1252")
+                    if (fileEncoding == "Windows-1252")
                     {
                         dt_insert = returnTable(InspectedPath, fi.ToString(), distid, "IN");
 
@@ -1792,12 +1792,12 @@ namespace CallaTo
                         dt_insert = returnTableUnicode(InspectedPath, fi.ToString(), distid, "IN");
                     }
                 }
-                else if (encoding.ToUpper() == "CSV")
+                else if (fileType.ToUpper() == "CSV")
                 {
 
                     iniFileCreationINCSV(InspectedPath, fi.ToString(), delimiter);
 
-                    if (encding_new == "Windows-1252")
+                    if (fileEncoding == "Windows-1252")
                     {
                         dt_insert = ReadCSVToTable(InspectedPath, fi.ToString(), distid);
 

@@ -166,7 +166,7 @@ namespace CallaTo
         {
             //Search row from usermaster
             string userquery = "";
-            string iniValue = "";
+            string ConnectionString = "";
             userquery = "select Id from usermaster where type in ('2','1') order by id";
 
 
@@ -201,7 +201,7 @@ namespace CallaTo
                 }
                 //initialize xml writer
                 xmlWriterBrand = new XmlTextWriter(HttpContext.Current.Server.MapPath(strXMLPath), null);
-                iniValue = System.Configuration.ConfigurationSettings.AppSettings["ConnectionString"];
+                ConnectionString = System.Configuration.ConfigurationSettings.AppSettings["ConnectionString"];
                 xmlWriterBrand.WriteStartDocument();
                 xmlWriterBrand.WriteWhitespace("\n");
                 xmlWriterBrand.WriteStartElement("Brand");
@@ -218,7 +218,7 @@ namespace CallaTo
                     SerialNo1 = drBrand[1].ToString();
 
                     userquery = "SELECT Name, Id,alias from SUBGROUPMASTER where GroupId='BRAND' and Id=?";
-                    OdbcDataReader drSubGroup = SearchRecord(iniValue, userquery, ReportId1);
+                    OdbcDataReader drSubGroup = SearchRecord(ConnectionString, userquery, ReportId1);
 
                     while (drSubGroup.Read())
                     {
@@ -235,7 +235,7 @@ namespace CallaTo
 
                         //Search row from Item
                         userquery = "select id,Name from Itemmaster,itemdetails where itemmaster.id=itemdetails.itemid and itemdetails.subgroupid=? order by Itemmaster.displayorder";
-                        OdbcDataReader drItem = SearchRecord(iniValue, userquery, strSubGId);
+                        OdbcDataReader drItem = SearchRecord(ConnectionString, userquery, strSubGId);
                         while (drItem.Read())
                         {
 
@@ -267,7 +267,7 @@ namespace CallaTo
         {
             //Search row from usermaster
             string userquery = "";
-            string iniValue = "";
+            string ConnectionString = "";
             userquery = "select Id from usermaster where type in ('2','1') order by id";
             OdbcDataReader dr_usermaster = SearchRecord(connectionString, userquery);
             string UserAreaId = "";
@@ -329,7 +329,7 @@ namespace CallaTo
                     writer.Close();
                 }
 
-                iniValue = System.Configuration.ConfigurationSettings.AppSettings["ConnectionString"];
+                ConnectionString = System.Configuration.ConfigurationSettings.AppSettings["ConnectionString"];
 
                 if (dr_usermaster["Id"].ToString() != "" || dr_usermaster["Id"].ToString() != null)
                 {
@@ -402,7 +402,7 @@ namespace CallaTo
                     }
                     userquery += ",areaparentlist,(select UserAreaId from UserAreaMapping where UserId = ? ) as a where AreaParentId like '%' + a.UserAreaId + '%' and " + (rlInst[0] != "" ? "pcustomer.customerid = CustOfUser.customerid and " : "") + "pcustomer.areaid = areaparentlist.areaid )";
                     queryValues.Add(dr_usermaster["Id"].ToString());
-                    OdbcDataReader drAreaSubZone = SearchRecord(iniValue, userquery, queryValues.ToArray());
+                    OdbcDataReader drAreaSubZone = SearchRecord(ConnectionString, userquery, queryValues.ToArray());
                     while (drAreaSubZone.Read())
                     {
 
@@ -416,7 +416,7 @@ namespace CallaTo
                         xmlWriterArea.WriteWhitespace("\n");
                         xmlWriterArea.WriteWhitespace("\t");
                         userquery = "select distinct octroizoneid,octroizone from vw_customermaster where octroizoneid not in (" + InstitutionID + ") and areaid in (select areaid from areatree where parentid in (select areaid from areatree where parentid=?)) and id in (select CustomerId from customerdivisionsalesman where userid in (select usercode from fnGetUserChildren(?)))";
-                        OdbcDataReader drOctroiZone = SearchRecord(iniValue, userquery, strAreaId, rlInst[0]);
+                        OdbcDataReader drOctroiZone = SearchRecord(ConnectionString, userquery, strAreaId, rlInst[0]);
                         while (drOctroiZone.Read())
                         {
                             string strOctroiZoneName = drOctroiZone["octroizone"].ToString();
@@ -446,7 +446,7 @@ namespace CallaTo
                     xmlWriterArea.WriteWhitespace("\n");
 
                     userquery = "select distinct OCTROIZONEID as Id, OCTROIZONE as Name from PCustomer p, (select distinct CustomerId from fnGetCustomersOnly(?)) as a,(select distinct CustomerId from fnGetCustomersOnly(?)) as b where p.CustomerId = a.Customerid and p.CustomerId = b.Customerid";
-                    OdbcDataReader drSubInstitution = SearchRecord(iniValue, userquery, rlInst[1], dr_usermaster["Id"].ToString());
+                    OdbcDataReader drSubInstitution = SearchRecord(ConnectionString, userquery, rlInst[1], dr_usermaster["Id"].ToString());
                     while (drSubInstitution.Read())
                     {
 
@@ -475,7 +475,7 @@ namespace CallaTo
                     xmlWriterArea.WriteWhitespace("\n");
 
                     userquery = "select * from subgroupmaster where id in ('" + NimIDs + "')";
-                    OdbcDataReader drSub = SearchRecord(iniValue, userquery);
+                    OdbcDataReader drSub = SearchRecord(ConnectionString, userquery);
                     while (drSub.Read())
                     {
 
@@ -506,7 +506,7 @@ namespace CallaTo
 
         public void createCustClassXML()
         {
-            string iniValue = "";
+            string ConnectionString = "";
             string InstVal = "";
             //Search row from usermaster
             string userquery = "";
@@ -514,7 +514,7 @@ namespace CallaTo
             OdbcDataReader dr_usermaster = SearchRecord(connectionString, userquery);
 
             string[] ASMDetails = new String[4];
-            iniValue = System.Configuration.ConfigurationSettings.AppSettings["ConnectionString"];
+            ConnectionString = System.Configuration.ConfigurationSettings.AppSettings["ConnectionString"];
             OdbcCommand com = new OdbcCommand("select Name from settings where id = 'ASMRETAIL'", conn);
             ASMDetails[0] = com.ExecuteScalar().ToString();
             ASMDetails[1] = com.ExecuteScalar().ToString();
@@ -538,7 +538,7 @@ namespace CallaTo
                 string offLicVal = "";
                 userquery = "select Name from settings where id = 'OFFLICENCE'";
 
-                OdbcDataReader drOffLicense = SearchRecord(iniValue, userquery);
+                OdbcDataReader drOffLicense = SearchRecord(ConnectionString, userquery);
                 while (drOffLicense.Read())
                 {
                     offLicVal = drOffLicense["Name"].ToString();
@@ -603,7 +603,7 @@ namespace CallaTo
                         else
                             userquery += "and id not in ('')";
 
-                        drCustClass1 = SearchRecord(iniValue, userquery, ASMDetails[custClass], dr_usermaster["Id"].ToString());
+                        drCustClass1 = SearchRecord(ConnectionString, userquery, ASMDetails[custClass], dr_usermaster["Id"].ToString());
 
                         while (drCustClass1.Read())
                         {
@@ -638,7 +638,7 @@ namespace CallaTo
                             userquery += "and id not in ('')";
 
                         userquery += " and id in (select distinct customerclassid from vw_customermaster where octroizoneid not in (" + InstVal + ") )";
-                        drCustClass1 = SearchRecord(iniValue, userquery, ASMDetails[custClass], dr_usermaster["Id"].ToString());
+                        drCustClass1 = SearchRecord(ConnectionString, userquery, ASMDetails[custClass], dr_usermaster["Id"].ToString());
 
                         while (drCustClass1.Read())
                         {
@@ -667,7 +667,7 @@ namespace CallaTo
                         else
                             userquery += " and id not in ('')";
                         userquery = userquery + " and id in (select distinct customerclassid from vw_customermaster where octroizoneid in (" + InstVal + ") )";
-                        drCustClass1 = SearchRecord(iniValue, userquery, ASMDetails[custClass], dr_usermaster["Id"].ToString());
+                        drCustClass1 = SearchRecord(ConnectionString, userquery, ASMDetails[custClass], dr_usermaster["Id"].ToString());
                         while (drCustClass1.Read())
                         {
 

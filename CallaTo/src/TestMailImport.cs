@@ -288,19 +288,6 @@ namespace CallaTo
 
 
             System.Text.StringBuilder sbuild = null;
-            string[] Monthnames = new string[13];
-            Monthnames[01] = "JAN";
-            Monthnames[02] = "FEB";
-            Monthnames[03] = "MAR";
-            Monthnames[04] = "APR";
-            Monthnames[05] = "MAY";
-            Monthnames[06] = "JUN";
-            Monthnames[07] = "JUL";
-            Monthnames[08] = "AUG";
-            Monthnames[09] = "SEP";
-            Monthnames[10] = "OCT";
-            Monthnames[11] = "NOV";
-            Monthnames[12] = "DEC";
             CName = "";
             System.Web.HttpContext.Current.Session["ErrorLocation"] = "Export Class, Export To Text Function";
             System.Web.HttpContext.Current.Session["ErrorPosition"] = "Export Master Excel Function, Begin";
